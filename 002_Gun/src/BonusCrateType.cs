@@ -1,0 +1,10 @@
+/// <summary>
+/// Implicit ordinals, basic = 0.
+/// </summary>
+public enum BonusCrateType
+{
+    basic,
+    special,
+    weapon,
+    pvpBoosts
+}

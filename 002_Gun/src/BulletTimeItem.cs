@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// A type with no members of its own; the class itself identifies the power-up.
+/// </summary>
+public class BulletTimeItem : PowerupItem
+{
+}

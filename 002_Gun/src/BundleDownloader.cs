@@ -1,0 +1,68 @@
+using System;
+using Gun.SimpleComponents;
+using UnityEngine;
+
+public class BundleDownloader : MonoBehaviour
+{
+
+    public UILabel buttonLabel;
+
+    private Action onFinishedDownload;
+    private ChallengeMissionSet currentSet;
+    private bool downloadStarted;
+
+    public static BundleDownloader Instance;
+
+    void Awake()
+    {
+        buttonLabel.text = Localization.Get("download", true);
+        Instance = this;
+
+    }
+
+    public void SetBundleDownloader(ChallengeMissionSet set, Action onFinished)
+    {
+        currentSet = set;
+        onFinishedDownload = onFinished;
+
+    }
+
+    void OnClick()
+    {
+        if (downloadStarted)
+        {
+            CancelDownload();
+        }
+        else
+        {
+            StartDownload();
+        }
+    }
+
+    private void StartDownload()
+    {
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
+        BundleDownloadManager.Instance.PreloadWorld(currentSet, OnDownloadFinished);
+        DownloadProgressBar.StartDownload();
+
+        buttonLabel.text = Localization.Get("confirmationcancel", true);
+        downloadStarted = true;
+    }
+
+    private void OnDownloadFinished()
+    {
+        Screen.sleepTimeout = SleepTimeout.SystemSetting;
+        downloadStarted = false;
+
+        onFinishedDownload.Invoke();
+    }
+
+    public void CancelDownload()
+    {
+        BundleDownloadManager.Instance.CancelPreloading();
+
+        buttonLabel.text = Localization.Get("download", true);
+
+        downloadStarted = false;
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Keeps a single static Animator, so only the most recently awakened instance is driven.
+/// </summary>
+public class CashMoveAnim : MonoBehaviour
+{
+    public static Animator anim;
+
+    private void Awake()
+    {
+        try
+        {
+            // GetComponent returns null rather than throwing when the component is missing, so a
+            // null anim shows up later in Play or Stop.
+            anim = GetComponent<Animator>();
+        }
+        catch (Exception ex)
+        {
+            Debug.LogWarning("Animator doesen't exist, error: " + ex);
+        }
+    }
+
+    public static void Play()
+    {
+        anim.SetTrigger("go");
+    }
+
+    public static void Stop()
+    {
+        anim.SetBool("go", false);
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using InGameCashManagment;
+using UnityHelpers;
+
+/// <summary>
+/// Has no members, so adding it to an object changes nothing.
+/// </summary>
+public class ForceWinMission : MonoBehaviour
+{
+
+}

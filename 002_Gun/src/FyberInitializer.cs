@@ -1,0 +1,13 @@
+using UnityEngine;
+using Fyber;
+using DeltaDNA;
+using UnityHelpers;
+
+public class FyberInitializer : MonoBehaviour
+{
+
+	public void Awake(){
+		// Keeps this object alive across scene loads.
+		DontDestroyOnLoad (this);
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class GAButton : MonoBehaviour
+{
+    public GAButton()
+    {
+    }
+
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class GoogleAnalyticsDataSupplier : MonoBehaviour 
+{
+    public GoogleAnalyticsV4 googleAnalytics;
+
+    /// <summary>
+    /// Nothing is written when no tracker is assigned.
+    /// </summary>
+    void Awake()
+    {
+        if(googleAnalytics != null)
+        {
+            googleAnalytics.productName = CurrentBundleVersion.productName;
+            googleAnalytics.bundleIdentifier = CurrentBundleVersion.bundleId;
+            googleAnalytics.bundleVersion = CurrentBundleVersion.version;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds no fields; the type itself tells it apart.
+/// </summary>
+public class MegaClipItem : PowerupItem
+{		
+}
