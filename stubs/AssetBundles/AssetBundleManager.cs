@@ -1,0 +1,96 @@
+// Stand-in for Unity's AssetBundleManager sample: there is no bundle server, so every bundle counts as cached,
+// nothing is ever downloading (progress -1, no queue, no errors) and assets come back as blank placeholders.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace AssetBundles
+{
+    public class AssetBundleManager : MonoBehaviour
+    {
+        static readonly List<string> loadedBundles = new List<string>();
+        static string sourceUrl;
+
+        /// The manifest placeholder, made by Initialize (an AssetBundleManifest when the engine stand-in has that type).
+        public static Object AssetBundleManifestObject { get; private set; }
+        public static bool Initialized { get; private set; }
+        public static bool FailedToDownloadManifest { get; set; }
+        /// The build date saved with the last manifest; no manifest was ever saved here.
+        public static int buildDateWhenManifestSaved { get { return 0; } }
+
+        public static void SetSourceAssetBundleURL(string absolutePath)
+        {
+            sourceUrl = absolutePath.EndsWith("/") ? absolutePath : absolutePath + "/";
+            Debug.Log("AssetBundleManager: source " + sourceUrl + " (no bundle server; placeholders are used)");
+        }
+
+        public static void Initialize()
+        {
+            if (AssetBundleManifestObject == null)
+                AssetBundleManifestObject = Placeholder(Type.GetType("UnityEngine.AssetBundleManifest") ?? typeof(Object), Utility.GetPlatformName());
+            Initialized = true;
+        }
+
+        public static bool IsBundleCached(string assetBundleName) { return true; }
+
+        public static void PreLoadAssetBundle(string assetBundleName) { MarkLoaded(assetBundleName); }
+
+        /// Overall download progress, -1 when nothing is downloading (always, here).
+        public static float CheckProgress() { return -1f; }
+
+        public static int GetQueuedDownloads() { return 0; }
+
+        public static void CancelDownload() { }
+
+        public static string GetDownloadError(string assetBundleName) { return null; }
+
+        public static bool GetDownloadErrors(out string assetBundleName, out string error)
+        {
+            assetBundleName = null;
+            error = null;
+            return false;
+        }
+
+        public static string[] GetLoadedAssetBundleNames() { return loadedBundles.ToArray(); }
+
+        public static void UnloadAssetBundle(string assetBundleName) { loadedBundles.Remove(assetBundleName); }
+
+        public static AssetBundleLoadAssetOperation LoadAssetAsync(string assetBundleName, string assetName, Type type)
+        {
+            MarkLoaded(assetBundleName);
+            return new AssetBundleLoadAssetOperation(Placeholder(type, assetName));
+        }
+
+        public static AssetBundleLoadOperation LoadLevelAsync(string assetBundleName, string levelName, bool isAdditive, bool allowSceneActivation = true)
+        {
+            MarkLoaded(assetBundleName);
+            return new AssetBundleLoadLevelOperation(levelName, isAdditive, allowSceneActivation);
+        }
+
+        static void MarkLoaded(string assetBundleName)
+        {
+            if (!loadedBundles.Contains(assetBundleName)) loadedBundles.Add(assetBundleName);
+        }
+
+        /// A blank asset of the type: a GameObject outside every scene, like a prefab, or an empty object of the type.
+        static Object Placeholder(Type type, string name)
+        {
+            Object asset;
+            if (type == null || type == typeof(GameObject))
+            {
+                var go = new GameObject(name);
+                EngineLoop.GameObjects.Remove(go);
+                return go;
+            }
+            ConstructorInfo sized = type.GetConstructor(new[] { typeof(int), typeof(int) });
+            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null && sized != null)
+                asset = (Object)sized.Invoke(new object[] { 2, 2 });
+            else
+                asset = (Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            return asset;
+        }
+    }
+}
