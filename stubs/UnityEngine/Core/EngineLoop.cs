@@ -167,6 +167,7 @@ namespace UnityEngine
         {
             c.done = true;
             coroutines.Remove(c);
+            foreach (Coroutine waiter in coroutines.Where(w => w.wait == c && !w.done && !w.owner.destroyed && w.owner.gameObject.activeInHierarchy).ToList()) Step(waiter);
         }
 
         static bool UpdatePhaseReady(Coroutine c)
