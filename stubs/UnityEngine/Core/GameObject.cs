@@ -87,8 +87,9 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(transformComponent)) return transformComponent;
                 Transform replacement = (Transform)Activator.CreateInstance(type, true);
                 replacement.Attach(this);
+                int index = components.FindIndex(c => ReferenceEquals(c, transformComponent));
                 replacement.TakeOver(transformComponent);
-                components[components.IndexOf(transformComponent)] = replacement;
+                components[index] = replacement;
                 transformComponent = replacement;
                 return replacement;
             }

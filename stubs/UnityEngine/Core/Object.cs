@@ -34,9 +34,7 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            Object o = other as Object;
-            if (o == null && other != null) return false;
-            return this == o;
+            return ReferenceEquals(this, other) || (other == null && !Alive(this));
         }
 
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -131,7 +129,10 @@ namespace UnityEngine
                     if (pair.Key is Component src && !(src is Transform))
                         CopyFields(src, pair.Value, map);
                     else if (pair.Key is Transform st)
+                    {
                         ((Transform)pair.Value).CopyLocal(st);
+                        CopyFields(st, pair.Value, map);
+                    }
                 clone.name = sourceGo.name + "(Clone)";
                 if (parent != null) clone.transform.SetParent(parent, worldStays && position == null);
                 if (position != null) clone.transform.position = position.Value;
@@ -169,7 +170,7 @@ namespace UnityEngine
         {
             for (Type t = src.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
             {
-                if (t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)) break;
+                if (t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(Transform)) break;
                 foreach (FieldInfo f in t.GetFields(Fields))
                     if (IsSerialized(f)) f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
             }
