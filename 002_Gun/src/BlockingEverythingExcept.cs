@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using UnityHelpers;
+using Action = System.Action;
 
 /// <summary>
 /// Covers the screen with a blocker and places a clickable copy over one target's collider, so only

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityHelpers;
+using Action = System.Action;
 using Galnovia;
 
 /// <summary>

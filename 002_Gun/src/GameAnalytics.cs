@@ -10,6 +10,7 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityHelpers;
+using Action = System.Action;
 using Object = UnityEngine.Object;
 
 /// <summary>

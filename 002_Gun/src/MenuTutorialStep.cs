@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityHelpers;
+using Action = System.Action;
 using System;
 
 /// <summary>

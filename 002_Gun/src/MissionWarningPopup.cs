@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Gun;
 using Galnovia.AnimEngine;
 using UnityHelpers;
+using Action = System.Action;
 
 public class MissionWarningPopup : AbstractPopup
 {

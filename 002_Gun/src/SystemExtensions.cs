@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityHelpers;
+using Action = System.Action;
 
 public static class SystemExtensions
 {

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityHelpers;
+using Action = System.Action;
 
 /// <summary>
 /// Main-menu entry point that maps named buttons to scene objects and shows tutorial steps on them.

@@ -4,6 +4,7 @@ using Galnovia;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityHelpers;
+using Action = System.Action;
 using Galnovia.Interfaces;
 
 /// <summary>

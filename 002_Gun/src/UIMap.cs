@@ -7,6 +7,7 @@ using Gun.Map;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityHelpers;
+using Action = System.Action;
 
 /// <summary>
 /// Singleton that owns the tree of UINode screens found under its transform, the back history and

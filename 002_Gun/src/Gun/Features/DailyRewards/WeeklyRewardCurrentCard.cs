@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using Galnovia;
 using UnityHelpers;
+using Action = System.Action;
 
 namespace Gun.Features.DailyRewards
 {
