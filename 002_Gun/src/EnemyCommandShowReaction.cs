@@ -1,4 +1,4 @@
-using Avocado.UnityExtensions.UnityHelpers;
+using UnityHelpers;
 using UnityEngine;
 
 /// <summary>

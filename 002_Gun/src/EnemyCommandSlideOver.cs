@@ -1,5 +1,5 @@
 using UnityEngine;
-using Avocado.UnityExtensions.UnityHelpers;
+using UnityHelpers;
 
 /// <summary>
 /// Walk variant that moves along the path at a fixed slide speed with the "slideOver" state.

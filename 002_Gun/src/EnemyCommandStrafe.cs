@@ -1,5 +1,5 @@
 using UnityEngine;
-using Avocado.UnityExtensions.UnityHelpers;
+using UnityHelpers;
 
 /// <summary>
 /// Walk variant moving sideways, with the posture set from the crouch flags and the side from

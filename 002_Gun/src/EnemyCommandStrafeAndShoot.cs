@@ -1,5 +1,5 @@
 using UnityEngine;
-using Avocado.UnityExtensions.UnityHelpers;
+using UnityHelpers;
 
 /// <summary>
 /// Strafe that also shoots for the whole move and stops when the move ends.

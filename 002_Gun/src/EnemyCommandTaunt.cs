@@ -1,5 +1,5 @@
 using UnityEngine;
-using Avocado.UnityExtensions.UnityHelpers;
+using UnityHelpers;
 
 /// <summary>
 /// Plays a taunt animation variant and finishes after a fixed 1 s.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Avocado.UnityExtensions.UnityHelpers;
+using UnityHelpers;
 
 /// <summary>
 /// Slides the letterbox strips in or out; the static toggle is shared by every instance.

@@ -7,7 +7,7 @@ using UnityHelpers;
 using UnityEngine;
 
 using Galnovia.AnimEngine;
-using GameAnalytics;
+using static GameAnalytics;
 
 /// <summary>
 /// Promotion popup.

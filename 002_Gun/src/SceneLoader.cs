@@ -2,10 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using AssetBundles;
 using Galnovia.dataSynchro;
-using GameAnalytics;
+using static GameAnalytics;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using DDebug = UnityHelpers.DDebug;
 
 /// <summary>
 /// SceneLoader - singleton object which is always present in game instead of exit game scene.

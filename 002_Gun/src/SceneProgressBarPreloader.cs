@@ -1,6 +1,6 @@
 using System.Collections;
 using AssetBundles;
-using GameAnalytics;
+using static GameAnalytics;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityHelpers;

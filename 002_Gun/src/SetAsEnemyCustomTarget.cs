@@ -1,5 +1,4 @@
 using UnityEngine;
-using DDebug = UnityHelpers.DDebug;
 
 public class SetAsEnemyCustomTarget : MonoBehaviour
 {

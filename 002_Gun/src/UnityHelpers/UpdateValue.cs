@@ -28,7 +28,7 @@ namespace UnityHelpers {
 			if(_timeScaleIndependent) {
 				// Dividing by the scale undoes the slowdown, e.g. dt 0.05 at scale 0.5 counts as
 				// 0.1; a scale of 0 freezes it.
-				float currentTimeScale = UnityHelpers.TimeScale.scale;
+				float currentTimeScale = TimeScale.scale;
 				base.Step(currentTimeScale != 0 ? dt / currentTimeScale : 0f);
 			} else {
 				base.Step(dt);
