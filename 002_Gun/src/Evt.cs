@@ -10,4 +10,45 @@ public class Evt : EvtBase<EvtDelegate>
 			item();
 		}
 	}
+
+	// Evt.Register<T..>(name, listener) and Evt.Unregister<T..> forward to Evt<T..>.
+	public static void Register<T1>(string eventName, EvtDelegate<T1> listener)
+	{
+		Evt<T1>.Register(eventName, listener);
+	}
+
+	public static void Unregister<T1>(string eventName, EvtDelegate<T1> listener)
+	{
+		Evt<T1>.Unregister(eventName, listener);
+	}
+
+	public static void Register<T1, T2>(string eventName, EvtDelegate<T1, T2> listener)
+	{
+		Evt<T1, T2>.Register(eventName, listener);
+	}
+
+	public static void Unregister<T1, T2>(string eventName, EvtDelegate<T1, T2> listener)
+	{
+		Evt<T1, T2>.Unregister(eventName, listener);
+	}
+
+	public static void Register<T1, T2, T3>(string eventName, EvtDelegate<T1, T2, T3> listener)
+	{
+		Evt<T1, T2, T3>.Register(eventName, listener);
+	}
+
+	public static void Unregister<T1, T2, T3>(string eventName, EvtDelegate<T1, T2, T3> listener)
+	{
+		Evt<T1, T2, T3>.Unregister(eventName, listener);
+	}
+
+	public static void Register<T1, T2, T3, T4>(string eventName, EvtDelegate<T1, T2, T3, T4> listener)
+	{
+		Evt<T1, T2, T3, T4>.Register(eventName, listener);
+	}
+
+	public static void Unregister<T1, T2, T3, T4>(string eventName, EvtDelegate<T1, T2, T3, T4> listener)
+	{
+		Evt<T1, T2, T3, T4>.Unregister(eventName, listener);
+	}
 }
