@@ -260,7 +260,7 @@ public abstract class AbstractPopup : MonoBehaviour
     /// <summary>
     /// Returns false when the popup was queued instead; callers must then skip showing it.
     /// </summary>
-    protected virtual bool Show(bool enqueue, params object[] showParams)
+    protected virtual bool Show(bool enqueue = true, params object[] showParams)
     {
         if (enqueue)
         {

@@ -139,7 +139,7 @@ public class BriefingPanel : MonoBehaviour
         }
     }
 
-    public void Show(ChallengeMission mission, ChallengeMissionSet set, List<ChallengeMission> missionsArray, bool disableArrows, bool locked) {
+    public void Show(ChallengeMission mission, ChallengeMissionSet set, List<ChallengeMission> missionsArray, bool disableArrows = false, bool locked = false) {
         viewedSet = set;
         viewedMission = mission;
         viewedMissionsArray = missionsArray;

@@ -41,7 +41,7 @@ public class CameraZoomController : MonoBehaviour
 	/// <summary>
 	/// No bounds check, so an index outside cameraSet throws.
 	/// </summary>
-	public Camera Camera(int index)
+	public Camera Camera(int index = 0)
 	{
 		return cameraSet[index];
 	}

@@ -13,7 +13,7 @@ public abstract class DailyTask
 
     public const string taskCompletedEvent = "DailyTask.onTaskCompleted";
 
-    protected DailyTask(int id, TaskReward reward, UIButtonDelegate.UIDelegate onGoButtonClicked)
+    protected DailyTask(int id, TaskReward reward, UIButtonDelegate.UIDelegate onGoButtonClicked = null)
     {
         Id = id;
         Reward = reward;

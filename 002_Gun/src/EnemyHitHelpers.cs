@@ -41,7 +41,7 @@ public class EnemyHitHelpers : MonoBehaviour
         return damage;
     }
 
-    public static void HitEnemyLogic(Enemy enemy, float damage, Vector3 hitPosition, bool barrel, float coinMultiplier = 1f)
+    public static void HitEnemyLogic(Enemy enemy, float damage, Vector3 hitPosition, bool barrel = false, float coinMultiplier = 1f)
     {
         HitEnemySharedLogic(enemy, ComputeDamage(damage, Enemy.BodyPart.body), hitPosition, false, barrel, coinMultiplier);
     }

@@ -11,6 +11,10 @@ public class FacebookShareDailyTask : DailyTask {
   static Action OnHaveInternetConnection;
   static PopupLoader.PopupDelegate<ConfirmMonit> onHasNoInternetConnection;
 
+  public FacebookShareDailyTask(int id, TaskReward reward, int sharesToDo = 1) : base(id, reward, Share) {
+    StepsToComplete = sharesToDo;
+  }
+
   public override string CurrentStepPrefsKey {
     get {
       return "NoSyncDailyTask_" + GetType().Name + Id + StepsToComplete;

@@ -68,7 +68,7 @@ public class GearPreview : MonoBehaviour
 		KillLoading ();
 	}
 
-	public void Display2DIcon (GearItem gearItem, GearSkin gearSkin, GearIconMode iconMode, float size, int textureDepth = 13, Color? glowColor = null, Action onDisplayed = null, Action<float> onLoadProgress = null)
+	public void Display2DIcon (GearItem gearItem, GearSkin gearSkin, GearIconMode iconMode, float size = 1f, int textureDepth = 13, Color? glowColor = null, Action onDisplayed = null, Action<float> onLoadProgress = null)
 	{
 		if (gearSkin == null)
 		{
@@ -149,7 +149,7 @@ public class GearPreview : MonoBehaviour
 	/// <param name="addShadow">If set to <c>true</c> add shadow.</param>
 	/// <param name="showProgressBar">If set to <c>true</c> show progress bar.</param>
 	/// <param name="onDisplayed">On displayed.</param>
-	public void Display3DModel (GearItem gearItem, GearSkin gearSkin, float size, bool addShadow, bool showProgressBar = true, Action onDisplayed = null, Action<float> onLoadProgress = null)
+	public void Display3DModel (GearItem gearItem, GearSkin gearSkin, float size = 1f, bool addShadow = true, bool showProgressBar = true, Action onDisplayed = null, Action<float> onLoadProgress = null)
 	{
 		if (gearSkin == null)
 		{

@@ -136,7 +136,7 @@ public class TooltipsManagerMainMenu : MonoSingleton<TooltipsManagerMainMenu> {
 	/// stood then even if they have since moved. Called before Start, the stored list is still null
 	/// and this throws.
 	/// </summary>
-	public void ShowTooltipForButton(GUIButton button, string labelText, bool triggerDefaultClick, MenuSpeechBubble.BubblePointerDirection alignment, Vector2 offset, MenuTutorialStep.ExtraParams extraParams, Action onClick=null) {
+	public void ShowTooltipForButton(GUIButton button, string labelText, bool triggerDefaultClick, MenuSpeechBubble.BubblePointerDirection alignment, Vector2 offset, MenuTutorialStep.ExtraParams extraParams = 0, Action onClick=null) {
 		GameObject gameObject = GetButton(button);
 		Vector3 savedPos = Vector3.zero;
 		int index = _objectsWithOriginalPosStored.IndexOf(gameObject);

@@ -1,5 +1,10 @@
 public class WatchVideoAdDailyTask : DailyTask
 {
+	public WatchVideoAdDailyTask(int id, TaskReward reward, int videosToWatch = 1) : base(id, reward, WatchVideo)
+	{
+		base.StepsToComplete = videosToWatch;
+	}
+
 	public override string CurrentStepPrefsKey
 	{
 		get

@@ -104,7 +104,7 @@ namespace Galnovia
         /// adopted into tracking, and moved between stores if startTrackAs asks for the other one.
         /// With dont, it stays where it was found.
         /// </summary>
-        public static string GetString( string key, string defaultValue, StartTrackMode startTrackAs )
+        public static string GetString( string key, string defaultValue = DEFAULT_STRING, StartTrackMode startTrackAs = StartTrackMode.encrypted )
 		{
 		    _fullKey = AllKeysData.GetFullKeyFor( key );
             if( !string.IsNullOrEmpty( _fullKey ) )
@@ -166,7 +166,7 @@ namespace Galnovia
 	        return originalValue;
 		}
 		
-		public static void SetString( string key, string value, bool encrypt )
+		public static void SetString( string key, string value, bool encrypt = true )
 		{
             // Registers the key before writing, so the index already lists it even if the write
             // fails. A key tracked under another type or encryption gets a second entry with a
@@ -193,7 +193,7 @@ namespace Galnovia
             _lastChangeTime =  Time.realtimeSinceStartup;
         }
 		
-		public static float GetFloat( string key, float defaultValue, StartTrackMode startTrackAs  )
+		public static float GetFloat( string key, float defaultValue = DEFAULT_FLOAT, StartTrackMode startTrackAs = StartTrackMode.encrypted  )
 		{
 		    _fullKey = AllKeysData.GetFullKeyFor( key );
             if( !string.IsNullOrEmpty( _fullKey ) )
@@ -253,7 +253,7 @@ namespace Galnovia
 	        return  originalValue;
 		}
 		
-		public static void SetFloat( string key, float value, bool encrypt )
+		public static void SetFloat( string key, float value, bool encrypt = true )
 		{
             _fullKey = AllKeysData.AddKey( key, VarType.floatType, encrypt );
 		    
@@ -274,7 +274,7 @@ namespace Galnovia
             _lastChangeTime =  Time.realtimeSinceStartup;			
 		}
 
-        public static int GetInt( string key, int defaultValue, StartTrackMode startTrackAs )
+        public static int GetInt( string key, int defaultValue = DEFAULT_INT, StartTrackMode startTrackAs = StartTrackMode.encrypted )
         {
             _fullKey = AllKeysData.GetFullKeyFor( key );
             if( !string.IsNullOrEmpty( _fullKey ) )
@@ -334,7 +334,7 @@ namespace Galnovia
             return  originalValue;
         }
         
-        public static void SetInt( string key, int value, bool encrypt )
+        public static void SetInt( string key, int value, bool encrypt = true )
 		{
             Debug.Log("+++ PersistentData.SetInt : " + key + " | " + value  + " | " + encrypt );
             _fullKey = AllKeysData.AddKey( key, VarType.intType, encrypt );
@@ -359,7 +359,7 @@ namespace Galnovia
 		/// <summary>
 		/// Plain longs are stored as decimal strings, since PlayerPrefs only stores 32-bit ints.
 		/// </summary>
-		public static long GetLong( string key, long defaultValue, StartTrackMode startTrackAs  )
+		public static long GetLong( string key, long defaultValue = DEFAULT_LONG, StartTrackMode startTrackAs = StartTrackMode.encrypted  )
 		{
             _fullKey = AllKeysData.GetFullKeyFor( key );
             if( !string.IsNullOrEmpty( _fullKey ) )
@@ -435,7 +435,7 @@ namespace Galnovia
 	        return  originalValue;
 		}
 		
-        public static void SetLong( string key, long value, bool encrypt )
+        public static void SetLong( string key, long value, bool encrypt = true )
 		{
             _fullKey = AllKeysData.AddKey( key, VarType.longType, encrypt );
 		    
@@ -457,7 +457,7 @@ namespace Galnovia
             _lastChangeTime =  Time.realtimeSinceStartup;
         }
 
-		public static bool GetBool( string key, bool defaultValue, StartTrackMode startTrackAs  )
+		public static bool GetBool( string key, bool defaultValue = DEFAULT_BOOL, StartTrackMode startTrackAs = StartTrackMode.encrypted  )
 		{
             Debug.Log("+++ PersistentData.GetBool : " + key + " | " + defaultValue + " | " + startTrackAs );
             _fullKey = AllKeysData.GetFullKeyFor( key );
@@ -523,7 +523,7 @@ namespace Galnovia
 	        return  originalValue;
 		}
 
-        public static void SetBool( string key, bool value, bool encrypt )
+        public static void SetBool( string key, bool value, bool encrypt = true )
 		{
             Debug.Log("+++ PersistentData.SetBool : " + key + " | " + value  + " | " + encrypt );
             _fullKey = AllKeysData.AddKey( key, VarType.boolType, encrypt );

@@ -58,7 +58,7 @@ namespace UnityHelpers
 
         #region RUNNER BEHAVIOUR PROPERTIES
 
-        public void Start(GameObject newTarget)
+        public void Start(GameObject newTarget = null)
         {
             if (newTarget != null)
             {
