@@ -11,7 +11,14 @@ public class AdVedioCallBack : MonoBehaviour
         freeEagles,
         boosts,
         quintuple,
-        getPromo
+        getPromo,
+        // The game's names for the same icons.
+        Bullet = getGun,
+        Icon1 = freeCoins,
+        MenuPanel = freeEagles,
+        mission = boosts,
+        NewClick = quintuple,
+        full = getPromo
     }
 
     private System.Action callback;

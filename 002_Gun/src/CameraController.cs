@@ -525,7 +525,7 @@ public class CameraController : MonoBehaviour {
             return Input.gyro.attitude;
         }
         if (androidDiveController == null) {
-            if (currentControlsType == ControlsType.gyro) {
+            if (currentControlsType == ControlsType.GYRO) {
                 androidDiveController = gameObject.GetComponent<OpenDiveController>();
                 if (androidDiveController == null) { 
                     DDebug.LogError("Android dive controller is still null, exiting", LogTags.defaultTag);
@@ -569,7 +569,7 @@ public class CameraController : MonoBehaviour {
 
         // Calibration waits until the gyro reports a non-zero attitude, because until then the
         // sensor has not delivered data. firstUpdate stays true until that happens.
-        if (firstUpdate && currentControlsType == ControlsType.gyro) {
+        if (firstUpdate && currentControlsType == ControlsType.GYRO) {
             if (GetGyroQuaternion().x != 0 || GetGyroQuaternion().y != 0 || GetGyroQuaternion().z != 0) {
                 lastUsedGyro = GetGyroQuaternion( );
                 ResetBaseOrientation();
@@ -592,7 +592,7 @@ public class CameraController : MonoBehaviour {
         if (playerDead || locked != 0) {
             return;
         }
-        if (currentControlsType == ControlsType.gyro) {
+        if (currentControlsType == ControlsType.GYRO) {
             if (playerRotationEnabled) {
                 switch (_cameraBehavior){
                     case CameraBehavior.NotSet:
@@ -910,7 +910,7 @@ public class CameraController : MonoBehaviour {
         if (playerRotationEnabled) {
             #endregion
             if (!useUnityGyro) {
-                if (currentControlsType == ControlsType.gyro && lastOrientationRight) {
+                if (currentControlsType == ControlsType.GYRO && lastOrientationRight) {
                     // In landscape-right the device is upside down relative to landscape-left, so
                     // the camera is rolled 180 degrees to stay level.
                     newRotation *= Quaternion.Euler(0, 0, 180);

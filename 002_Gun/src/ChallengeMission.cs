@@ -580,6 +580,7 @@ public class ChallengeMission : ScriptableObject {
         boss = 3,
         weaponTrial = 4,
         sniper = 5,
+        tutorial = 6,
         pvp_sniper = 7,
 		shootingRange = 8,
     }

@@ -64,9 +64,9 @@ public class ControlsSwitchButton : MonoBehaviour
     {
         gameObject.GetComponent<Toggle>().On = !IsSwipe();
 
-        // The camera behaviour may not be detected yet. Detection must run first, or None would
+        // The camera behaviour may not be detected yet. Detection must run first, or NotSet would
         // count as "no gyro" and dim the controls.
-        if (CameraController._cameraBehavior == CameraBehavior.None)
+        if (CameraController._cameraBehavior == CameraBehavior.NotSet)
         {
             CameraController.DetectBehavior(false);
         }

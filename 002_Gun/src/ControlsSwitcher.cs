@@ -66,7 +66,7 @@ public class ControlsSwitcher : MonoBehaviour
 
     void UpdateToggle()
     {
-        if (CameraController._cameraBehavior == CameraBehavior.None)
+        if (CameraController._cameraBehavior == CameraBehavior.NotSet)
         {
             CameraController.DetectBehavior(false);
         }

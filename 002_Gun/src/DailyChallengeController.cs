@@ -466,7 +466,7 @@ public static class DailyChallengeController {
 	/// Stores the server time together with the local time at that moment, so serverTime can run
 	/// forward on the local clock.
 	/// </summary>
-	public static long set_serverTimestamp {
+	public static long serverTimestamp {
 		set{
 			_serverTimestamp = value;
 			_localTimestamp = localTime;

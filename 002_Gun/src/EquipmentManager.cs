@@ -582,6 +582,13 @@ public class EquipmentManager : MonoBehaviour {
 		return notBought;
     }
 
+	/// <summary>
+	/// Weapons the player owns or can buy in the arsenal; the shop's price list does not narrow it.
+	/// </summary>
+	public List<WeaponItem> GetWeaponsPurchasableAndAlreadyPurchasedFromSalePrices(ItemPrice[] prices) {
+		return AllWeapons.Where(x => x.AvailableInArsenal || PersistentDataAccessors.ItemIsBought(x)).ToList();
+	}
+
 	public List<GearItem> GetWeaponsBetterThanUserOwns(bool forGold = true, bool forEagles = true) {
 		if (!forGold && !forEagles)
 			return new List<GearItem> ();

@@ -49,8 +49,8 @@ public class FireAndMovement : MonoBehaviour
 
     private void Update()
     {
-        // The movement button is hidden whenever the controls type is movement.
-        movementWidget.alpha = UserPreferences.currentControlsType != ControlsType.movement ? 1f : 0f;
+        // The movement button is hidden with gyro controls, where moving the device aims.
+        movementWidget.alpha = UserPreferences.currentControlsType != ControlsType.GYRO ? 1f : 0f;
 
         // The left half of the screen belongs to movement; the cooldown only counts down on frames
         // with no touch on that half, so a held finger keeps the button in place.

@@ -15,6 +15,7 @@ public class MenuTutorialStep : MonoBehaviour {
 	public enum ExtraParams {
 		addFade = 1 << 0,
 		dontBlock = 1 << 1,
+		ParticlesAtMenu = 1 << 2,
 	}
 
 	[SerializeField]

@@ -211,7 +211,7 @@ public class MissionStarDisplay : MonoBehaviour
         {
             // A star only flies once time has ended; before that the loop waits while the box has
             // room.
-            if (StarBonusManager.starsInBox < StarBonusManager.MaxStarsInBox || StarBonusManager.isTimeEnd)
+            if (StarBonusManager.starsInBox < StarBonusManager.starsRequiredToGetBonus || StarBonusManager.isTimeEnd)
             {
                 if (StarBonusManager.isTimeEnd)
                 {
@@ -228,7 +228,7 @@ public class MissionStarDisplay : MonoBehaviour
                         StarBonusManager.StarsGathered = 0;
                     }
                     // Busy-waits a frame at a time until the box is full.
-                    while (StarBonusManager.starsInBox < StarBonusManager.MaxStarsInBox)
+                    while (StarBonusManager.starsInBox < StarBonusManager.starsRequiredToGetBonus)
                     {
                         yield return null;
                     }
@@ -238,7 +238,7 @@ public class MissionStarDisplay : MonoBehaviour
             {
                 // When the box is full, waits first for room and then for time to end, then pauses
                 // 0.3 s before counting the star.
-                while (StarBonusManager.starsInBox >= StarBonusManager.MaxStarsInBox)
+                while (StarBonusManager.starsInBox >= StarBonusManager.starsRequiredToGetBonus)
                 {
                     yield return null;
                 }

@@ -809,7 +809,7 @@ public class PlayerManager : MonoSingleton<PlayerManager>
 		// happens only once.
 		if (!ObscuredPrefs.GetBool("STARTING_CONTROLS_SET", false))
 		{
-			if (CameraController._cameraBehavior == CameraBehavior.None)
+			if (CameraController._cameraBehavior == CameraBehavior.NotSet)
 			{
 				CameraController.DetectBehavior();
 			}
@@ -924,7 +924,7 @@ public class PlayerManager : MonoSingleton<PlayerManager>
 	{
 		if (!ObscuredPrefs.GetBool("STARTING_CONTROLS_SET", false))
 		{
-			if (CameraController._cameraBehavior == CameraBehavior.None)
+			if (CameraController._cameraBehavior == CameraBehavior.NotSet)
 			{
 				CameraController.DetectBehavior();
 			}

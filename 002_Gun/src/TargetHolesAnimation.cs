@@ -48,7 +48,7 @@ public class TargetHolesAnimation : MonoBehaviour
 				// is rounded down until the exact values are set after the loop.
 				int scoreToSet = score / holePositions.Length * i;
 				int rewardToSet = reward / holePositions.Length * i;
-				if (formatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.Number)
+				if (formatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.points)
 				{
 					scoreLabel.text = scoreToSet.ToString();
 					rewardLabel.text = rewardToSet.ToString();
@@ -64,7 +64,7 @@ public class TargetHolesAnimation : MonoBehaviour
 			int num = j + 1;
 			j = num;
 		}
-		if (formatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.Number)
+		if (formatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.points)
 		{
 			scoreLabel.text = score.ToString();
 			rewardLabel.text = reward.ToString();

@@ -218,7 +218,7 @@ public class TutorialUiEventListener : MonoBehaviour
 				animator.SetBool(showAimingTutorialSwipeHash, false);
 			}, gameObject);
 		}
-		else if (UserPreferences.currentControlsType == ControlsType.GYROSCOPE && eventsToRegister == EventsToRegister.firstMissionAimingTutorialGyro)
+		else if (UserPreferences.currentControlsType == ControlsType.GYRO && eventsToRegister == EventsToRegister.firstMissionAimingTutorialGyro)
 		{
 			animator.SetBool(showAimingTutorialGyroHash, true);
 
@@ -236,7 +236,7 @@ public class TutorialUiEventListener : MonoBehaviour
 		{
 			animator.SetBool(showAimingTutorialSwipeHash, false);
 		}
-		else if (UserPreferences.currentControlsType == ControlsType.GYROSCOPE && eventsToRegister == EventsToRegister.firstMissionAimingTutorialGyro)
+		else if (UserPreferences.currentControlsType == ControlsType.GYRO && eventsToRegister == EventsToRegister.firstMissionAimingTutorialGyro)
 		{
 			animator.SetBool(showAimingTutorialGyroHash, false);
 		}

@@ -52,7 +52,7 @@ public static class UserPreferences {
 		// The value is written and saved before "controlsTypeChanged" is dispatched, so listeners
 		// that read currentControlsType see the new value.
 		set{ObscuredPrefs.SetInt("controlsType", (int)value); ObscuredPrefs.Save(); Evt.Dispatch("controlsTypeChanged");}
-		get{return (ControlsType)ObscuredPrefs.GetInt("controlsType", (int)ControlsType.LeftySlide);}
+		get{return (ControlsType)ObscuredPrefs.GetInt("controlsType", (int)ControlsType.SWIPE);}
 	}
 	public const float swipeSensitivityLowValue = 0.15f;
 	public const float swipeSensitivityNormalValue = 0.2f;

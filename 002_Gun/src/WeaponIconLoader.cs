@@ -26,7 +26,7 @@ public class WeaponIconLoader : MonoBehaviour
         
         foreach(WeaponItem wpn in _allWeapons)
         {
-            WeaponSkin[] allSkins = wpn.GetSkinsArray();
+            WeaponSkin[] allSkins = wpn.availableSkins;
             foreach(WeaponSkin skn in allSkins)
             {
                 yield return null;

@@ -152,7 +152,7 @@ namespace Gun.PvP
         {
             // Before the game has moved past the lobby stage a leaving player frees the slot;
             // after that the slot keeps the player and shows disconnected.
-            if (PhotonMultiplayerManager.Instance.currentGameState <= MultiplayerGameState.joinedLobby)
+            if (PhotonMultiplayerManager.Instance.currentGameState <= PhotonMultiplayerManager.LobbyState.WAITING_FOR_PLAYERS)
             {
                 _waitingAnim.SetActive(true);
                 _bigWaitingAnim.StartAnimation(Localization.Get("waiting", true).Trim(new char[] { '.' }));

@@ -468,9 +468,9 @@ namespace Gun.PvP {
 		}
 
 		private void PlayerDisconnected(string playerID) {
-			// Once the game has been initialised, leaving is handled elsewhere and the lobby keeps
-			// its state.
-			if (pmm.currentGameState < PhotonMultiplayerManager.GameState.GameInited) {
+			// From LOCKED_FOR_AI on, the manager turns a leaving player into an AI, so the lobby
+			// keeps its slot.
+			if (pmm.currentGameState < PhotonMultiplayerManager.LobbyState.LOCKED_FOR_AI) {
 				Debug.LogFormat ("=== Player {0} disconnected", playerID);
 				playerToInfo.Remove(playerID);
 				for (int i = 0; i < players.Count; ++i) {

@@ -768,9 +768,9 @@ namespace Gun.PvP
                 confirmMonit.onConfirmClick = (Action<GameObject>)(go =>
                 {
                     SceneLoader.Instance.LoadMainMenu("worldView", true);
-                    PopupLoader.Instance.HidePopup<PvPDeathmatchFinishedPopup>((PopupLoader.PopupHideDelegate) null);
-                    PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>((PopupLoader.PopupHideDelegate) null);
-                    PopupLoader.Instance.HidePopup<PvPRankProgressPopup>((PopupLoader.PopupHideDelegate) null);
+                    PopupLoader.Instance.HidePopup<PvPDeathmatchFinishedPopup>(null);
+                    PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>(null);
+                    PopupLoader.Instance.HidePopup<PvPRankProgressPopup>(null);
                 });
       }), (GameObject) null);
     }
@@ -928,7 +928,7 @@ namespace Gun.PvP
             PvPSniperMission.PlayerState currentPlayer = this.CurrentPlayer;
             currentPlayer.Score = -1f;
             this._dontActualizeGameState = true;
-            PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>((PopupLoader.PopupHideDelegate) null);
+            PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>(null);
             PopupLoader.Instance.UnloadPopup<PvPPlayerIsDeadDeathmatchPopup>();
             this.DisplayConnectionLostPopup(true);
             Evt<string>.Dispatch("GameAnalytics.PvPMissionAbandoned", "photonDisconnect");
@@ -951,8 +951,8 @@ namespace Gun.PvP
         {
           if (!(playerID == PvPSniperMission.myID))
             return;
-          PopupLoader.Instance.HidePopup<PvPDeathmatchFinishedPopup>((PopupLoader.PopupHideDelegate) null);
-          PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>((PopupLoader.PopupHideDelegate) null);
+          PopupLoader.Instance.HidePopup<PvPDeathmatchFinishedPopup>(null);
+          PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>(null);
           this.DisplaySummary(this.GetScoresToAdd(1f));
         }
       }
