@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityHelpers;
 
 /// <summary>
 /// Info popup with a single confirm button whose label, colour and click action can be swapped;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Animator;
 using LocalNotifications;
 using DTools;
 using DevToDev;

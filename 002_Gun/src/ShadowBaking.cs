@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityHelpers;
 
 /// <summary>
 /// Bakes shadow decal projectors under static props into two shared decal containers, one for floor

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 
+using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
 using CodeStage.AntiCheat.ObscuredTypes;

@@ -136,7 +136,7 @@ public class TooltipsManagerMainMenu : MonoSingleton<TooltipsManagerMainMenu> {
 	/// stood then even if they have since moved. Called before Start, the stored list is still null
 	/// and this throws.
 	/// </summary>
-	public void ShowTooltipForButton(GUIButton button, string labelText, bool triggerDefaultClick, MenuSpeechBubble.BubblePointerDirection alignment, Vector2 offset, MenuTutorialStep.ExtraParams extraParams = 0, Action onClick=null) {
+	public void ShowTooltipForButton(GUIButton button, string labelText, bool triggerDefaultClick, MenuSpeechBubble.BubblePointerDirection alignment, Vector2 offset, MenuTutorialStep.ExtraParams extraParams = 0, Action onCloseAction=null) {
 		GameObject gameObject = GetButton(button);
 		Vector3 savedPos = Vector3.zero;
 		int index = _objectsWithOriginalPosStored.IndexOf(gameObject);
@@ -144,7 +144,7 @@ public class TooltipsManagerMainMenu : MonoSingleton<TooltipsManagerMainMenu> {
 		// position, which Show treats as "no forced position".
 		if(index > -1)
 			savedPos = _originalPositions[index];
-		ShowTooltip (labelText, gameObject, triggerDefaultClick, alignment, offset, extraParams, savedPos, onClick);
+		ShowTooltip (labelText, gameObject, triggerDefaultClick, alignment, offset, extraParams, savedPos, onCloseAction);
 	}
 
 	/// <summary>
@@ -152,7 +152,7 @@ public class TooltipsManagerMainMenu : MonoSingleton<TooltipsManagerMainMenu> {
 	/// assumed to give its own feedback.
 	/// </summary>
 	public void ShowTooltip(string labelText, GameObject button, bool triggerDefaultClick, MenuSpeechBubble.BubblePointerDirection alignment, Vector2 offset, 
-	                        MenuTutorialStep.ExtraParams extraParams, Vector3 forcePosition = default(Vector3), Action onClick=null) {
+	                        MenuTutorialStep.ExtraParams extraParams = 0, Vector3 forcePosition = default(Vector3), Action onCloseAction=null) {
 		_MenuTutorialStep.Show(labelText,  button, alignment, offset, extraParams, forcePosition, () => {
 			UnityEngine.UI.Button unityButton = null;
 			if (triggerDefaultClick) {
@@ -173,8 +173,8 @@ public class TooltipsManagerMainMenu : MonoSingleton<TooltipsManagerMainMenu> {
 			if (unityButton == null) {
 				_clickSound.Play();
 			}
-			if (onClick != null) 
-			   onClick();
+			if (onCloseAction != null) 
+			   onCloseAction();
 		});
 	}
 

@@ -1,3 +1,4 @@
+using UnityEngine;
 using Galnovia.Interfaces;
 
 /// <summary>

@@ -3,8 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Product.Utils;
-
 public class UUIPromoTimer : MonoBehaviour
 {
 	private Coroutine _timerCoroutine;

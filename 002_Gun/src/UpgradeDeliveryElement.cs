@@ -4,7 +4,6 @@ using DTools;
 using TexturePackerManaging;
 using UnityEngine.UI;
 using DevToDev;
-using Animator;
 
 public class UpgradeDeliveryElement : MonoBehaviour
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityHelpers;
 
 /// <summary>
 /// Colours one upgrade step; the upgrading states pulse the colour on a repeating invoke.
