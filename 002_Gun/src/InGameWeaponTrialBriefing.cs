@@ -300,7 +300,7 @@ public class InGameWeaponTrialBriefing : MonoBehaviour
         Debug.Log("SET_ITEM " + weapon + " " + skin);
       {
         var gPrev = UnityHelpers.MonoSingleton<GearPreviewMeister>.instance.GetOrInstantiateGearPreview(weaponIcon.gameObject);
-        gPrev.Display2DIcon(weapon, skin, GearIconMode.BigResolution | GearIconMode.Glow,   rot: 2.5f, mult: 13);
+        gPrev.Display2DIcon(weapon, skin, GearIconMode.BigResolution | GearIconMode.Glow,   2.5f, 13);
       }
 	}
 

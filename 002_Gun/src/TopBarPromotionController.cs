@@ -220,7 +220,7 @@ public class TopBarPromotionController : MonoBehaviour {
         // A 3D style preview is drawn only when a weapon was found; otherwise the preview is
         // cleared.
         if(wI != null) {
-            gPreview.Display2DIcon(wI, wS, GearIconMode.SmallResolution | GearIconMode.Glow, iconScale:1.3f, glowPriority:7);
+            gPreview.Display2DIcon(wI, wS, GearIconMode.SmallResolution | GearIconMode.Glow, 1.3f, 7);
         } else {
             gPreview.ClearPreview();
         }

@@ -677,7 +677,7 @@ namespace Gun.Map
                 	MapView.CurrentMission = mission;
                 	MapView.Instance.CurrentSet = set;
 				}
-				UnityHelpers.Call.Delegate del = delegate()
+				UnityHelpers.Call.Delegate loadMission = delegate()
 				{
 					if (set != null && mission != null)
 					{
@@ -713,11 +713,11 @@ namespace Gun.Map
 					// The screen stays blocked for the one-second delay so no other menu input
 					// gets in before loading.
 					MenuScreenBlocker.Block();
-					Delayed.Call(1.0f, del);
+					Delayed.Call(1.0f, loadMission);
 				}
 				else
 				{
-					del();
+					loadMission();
 				}
 				return true;
                     }
