@@ -11,7 +11,7 @@ public class Evt : EvtBase<EvtDelegate>
 		}
 	}
 
-	// Evt.Register<T..>(name, listener) and Evt.Unregister<T..> forward to Evt<T..>.
+	// Evt.Register<T..>(name, listener), Evt.Unregister<T..> and Evt.Dispatch(name, args..) forward to Evt<T..>.
 	public static void Register<T1>(string eventName, EvtDelegate<T1> listener)
 	{
 		Evt<T1>.Register(eventName, listener);
@@ -50,5 +50,15 @@ public class Evt : EvtBase<EvtDelegate>
 	public static void Unregister<T1, T2, T3, T4>(string eventName, EvtDelegate<T1, T2, T3, T4> listener)
 	{
 		Evt<T1, T2, T3, T4>.Unregister(eventName, listener);
+	}
+
+	public static void Dispatch<T1>(string eventName, T1 arg)
+	{
+		Evt<T1>.Dispatch(eventName, arg);
+	}
+
+	public static void Dispatch<T1, T2>(string eventName, T1 arg1, T2 arg2)
+	{
+		Evt<T1, T2>.Dispatch(eventName, arg1, arg2);
 	}
 }

@@ -80,7 +80,7 @@ public class NotificationMarkerView : MonoBehaviour
     public void OnDestroy()
     {
 	    Evt.Unregister(EventKey, Deactivate);
-	    Evt.Unregister(Events.MAKE_VISIBLE, OnMakeVisible);
+	    Evt.Unregister<NotificationType, bool>(Events.MAKE_VISIBLE, OnMakeVisible);
     }
 	#endregion
     
@@ -175,7 +175,7 @@ public class NotificationMarkerView : MonoBehaviour
 
 		UpdateView();
 
-	    Evt.Register(Events.MAKE_VISIBLE, OnMakeVisible);
+	    Evt.Register<NotificationType, bool>(Events.MAKE_VISIBLE, OnMakeVisible);
 		Evt.Register(EventKey, Deactivate);
     }
     

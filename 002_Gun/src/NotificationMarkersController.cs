@@ -278,12 +278,12 @@ public class NotificationMarkersController : MonoBehaviour
 
 	private void RegisterEvents()
 	{
-		Evt.Register("ChallengeMissionSetSlot.specOpNotificationLabelChange",  OnNewSpecOpNotificationLabelChange);
+		Evt.Register<bool>("ChallengeMissionSetSlot.specOpNotificationLabelChange",  OnNewSpecOpNotificationLabelChange);
 	}
 	
 	private void UnregisterEvents()
 	{
-		Evt.Unregister("ChallengeMissionSetSlot.specOpNotificationLabelChange", OnNewSpecOpNotificationLabelChange);
+		Evt.Unregister<bool>("ChallengeMissionSetSlot.specOpNotificationLabelChange", OnNewSpecOpNotificationLabelChange);
 	}
 
 	private void OnNewSpecOpNotificationLabelChange(bool visible)

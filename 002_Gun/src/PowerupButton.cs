@@ -52,7 +52,7 @@ public class PowerupButton : MonoBehaviour
 	{
 		if (powerup != null)
 		{
-			Evt.Unregister(powerup.itemKey + "_timeUpdate", UpdateProgress);
+			Evt.Unregister<float>(powerup.itemKey + "_timeUpdate", UpdateProgress);
 			Evt.Unregister(powerup.itemKey + "_end", PowerupFinished);
 		}
 	}
@@ -68,7 +68,7 @@ public class PowerupButton : MonoBehaviour
 	/// </summary>
 	private void PowerupFinished()
 	{
-		Evt.Unregister(powerup.itemKey + "_timeUpdate", UpdateProgress);
+		Evt.Unregister<float>(powerup.itemKey + "_timeUpdate", UpdateProgress);
 		Evt.Unregister(powerup.itemKey + "_end", PowerupFinished);
 		EnableBuyIcon();
 		usingBoost = false;
@@ -123,7 +123,7 @@ public class PowerupButton : MonoBehaviour
 		boostCooldownLeft = 10f;
 		cooldownIcon.fillAmount = 0f;
 		boostUsePrice = Mathf.Min(boostUsePrice * 2, 16);
-		Evt.Register(powerup.itemKey + "_timeUpdate", UpdateProgress);
+		Evt.Register<float>(powerup.itemKey + "_timeUpdate", UpdateProgress);
 		Evt.Register(powerup.itemKey + "_end", PowerupFinished);
 	}
 

@@ -80,7 +80,7 @@ public class SimpleMonit : AbstractPopup
 
 	public virtual void Show()
 	{
-		if (Show(force: false))
+		if (Show(enqueue: false))
 		{
 			ShowPopup();
 			SetDefaultTitle();
