@@ -335,7 +335,7 @@ namespace Gun.PvP
             this.RespawnLocalPlayer();
           }));
           onFound.SetOnCountdownFinishedAction((PvPPlayerIsDeadDeathmatchPopup.OnCountdownFinished) (() => this.RespawnLocalPlayer()));
-        }), (GameObject) null);
+        }), null);
       }), (GameObject) null);
     }
 
@@ -751,7 +751,7 @@ namespace Gun.PvP
         return;
       this._summaryDisplayed = true;
       PvPRank currentRankData = PvPRankManager.Instance.GetCurrentRankData();
-      PopupLoader.Instance.GetPopup<PvPRankProgressPopup>((PopupLoader.PopupDelegate<PvPRankProgressPopup>) (onFound => onFound.SetData(poinstToAdd, currentRankData.goldPerMatch, currentRankData.eaglePerMatch)), (GameObject) null);
+      PopupLoader.Instance.GetPopup<PvPRankProgressPopup>((PopupLoader.PopupDelegate<PvPRankProgressPopup>) (onFound => onFound.SetData(poinstToAdd, currentRankData.goldPerMatch, currentRankData.eaglePerMatch)), null);
     }
 
     private void DisplayConnectionLostPopup(bool shallGivePenalty = false)
@@ -772,7 +772,7 @@ namespace Gun.PvP
                     PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>(null);
                     PopupLoader.Instance.HidePopup<PvPRankProgressPopup>(null);
                 });
-      }), (GameObject) null);
+      }), null);
     }
 
     private void DisplayResultPopup()
@@ -814,7 +814,7 @@ namespace Gun.PvP
         }));
         if (results[0].name == this.CurrentPlayer.nickName)
           ++UserPreferences.PvPSniperWonAmount;
-      }), (GameObject) null);
+      }), null);
     }
 
     private void HidePlayerIsDeadPopup()
