@@ -129,6 +129,11 @@ namespace UnityEngine
             return Dot(axis, Cross(from, to)) < 0f ? -angle : angle;
         }
 
+        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
+        {
+            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
+        }
+
         // The same critically damped spring as Mathf.SmoothDamp, with the speed limit on the whole vector.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
