@@ -1,0 +1,14 @@
+// Stand-in for Unity's UnityEngine.Assertions.Assert: a failed assertion is logged as an error, as in Unity's default mode.
+namespace UnityEngine.Assertions
+{
+    public static class Assert
+    {
+        public static void IsTrue(bool condition, string message = null)
+        {
+            if (!condition)
+            {
+                Debug.LogError("Assertion failed. " + message);
+            }
+        }
+    }
+}
