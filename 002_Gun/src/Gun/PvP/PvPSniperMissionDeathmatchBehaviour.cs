@@ -335,7 +335,7 @@ namespace Gun.PvP
             this.RespawnLocalPlayer();
           }));
           onFound.SetOnCountdownFinishedAction((PvPPlayerIsDeadDeathmatchPopup.OnCountdownFinished) (() => this.RespawnLocalPlayer()));
-        }), (GameObject) null);
+        }), null);
       }), (GameObject) null);
     }
 
@@ -751,7 +751,7 @@ namespace Gun.PvP
         return;
       this._summaryDisplayed = true;
       PvPRank currentRankData = PvPRankManager.Instance.GetCurrentRankData();
-      PopupLoader.Instance.GetPopup<PvPRankProgressPopup>((PopupLoader.PopupDelegate<PvPRankProgressPopup>) (onFound => onFound.SetData(poinstToAdd, currentRankData.goldPerMatch, currentRankData.eaglePerMatch)), (GameObject) null);
+      PopupLoader.Instance.GetPopup<PvPRankProgressPopup>((PopupLoader.PopupDelegate<PvPRankProgressPopup>) (onFound => onFound.SetData(poinstToAdd, currentRankData.goldPerMatch, currentRankData.eaglePerMatch)), null);
     }
 
     private void DisplayConnectionLostPopup(bool shallGivePenalty = false)
@@ -768,11 +768,11 @@ namespace Gun.PvP
                 confirmMonit.onConfirmClick = (Action<GameObject>)(go =>
                 {
                     SceneLoader.Instance.LoadMainMenu("worldView", true);
-                    PopupLoader.Instance.HidePopup<PvPDeathmatchFinishedPopup>((PopupLoader.PopupHideDelegate) null);
-                    PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>((PopupLoader.PopupHideDelegate) null);
-                    PopupLoader.Instance.HidePopup<PvPRankProgressPopup>((PopupLoader.PopupHideDelegate) null);
+                    PopupLoader.Instance.HidePopup<PvPDeathmatchFinishedPopup>(null);
+                    PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>(null);
+                    PopupLoader.Instance.HidePopup<PvPRankProgressPopup>(null);
                 });
-      }), (GameObject) null);
+      }), null);
     }
 
     private void DisplayResultPopup()
@@ -814,7 +814,7 @@ namespace Gun.PvP
         }));
         if (results[0].name == this.CurrentPlayer.nickName)
           ++UserPreferences.PvPSniperWonAmount;
-      }), (GameObject) null);
+      }), null);
     }
 
     private void HidePlayerIsDeadPopup()
@@ -928,7 +928,7 @@ namespace Gun.PvP
             PvPSniperMission.PlayerState currentPlayer = this.CurrentPlayer;
             currentPlayer.Score = -1f;
             this._dontActualizeGameState = true;
-            PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>((PopupLoader.PopupHideDelegate) null);
+            PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>(null);
             PopupLoader.Instance.UnloadPopup<PvPPlayerIsDeadDeathmatchPopup>();
             this.DisplayConnectionLostPopup(true);
             Evt<string>.Dispatch("GameAnalytics.PvPMissionAbandoned", "photonDisconnect");
@@ -951,8 +951,8 @@ namespace Gun.PvP
         {
           if (!(playerID == PvPSniperMission.myID))
             return;
-          PopupLoader.Instance.HidePopup<PvPDeathmatchFinishedPopup>((PopupLoader.PopupHideDelegate) null);
-          PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>((PopupLoader.PopupHideDelegate) null);
+          PopupLoader.Instance.HidePopup<PvPDeathmatchFinishedPopup>(null);
+          PopupLoader.Instance.HidePopup<PvPPlayerIsDeadDeathmatchPopup>(null);
           this.DisplaySummary(this.GetScoresToAdd(1f));
         }
       }
