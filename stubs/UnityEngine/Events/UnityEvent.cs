@@ -1,12 +1,8 @@
-// Stand-in for Unity's UnityEngine.Events (UnityAction, UnityEvent, UnityEvent<T0>): keeps runtime listeners and runs them on Invoke.
+// Stand-in for Unity's UnityEngine.Events.UnityEvent and UnityEvent<T0>: keep runtime listeners and run them on Invoke.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
     [System.Serializable]
     public class UnityEvent
     {

@@ -35,7 +35,9 @@ namespace UnityEngine.Networking
         {
             error = WWW.NoNetworkError;
             isDone = true;
-            return new AsyncOperation();
+            var operation = new AsyncOperation();
+            operation.Finish();
+            return operation;
         }
 
         public void Dispose()
