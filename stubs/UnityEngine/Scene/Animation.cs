@@ -17,7 +17,6 @@ namespace UnityEngine
         readonly List<AnimationState> states = new List<AnimationState>();
 
         public WrapMode wrapMode;
-        public bool playAutomatically = true;
 
         // The default clip; setting it also makes it a state of its own name.
         public AnimationClip clip
@@ -46,8 +45,6 @@ namespace UnityEngine
             AnimationState s = Find(name);
             return s == null ? null : s.clip;
         }
-
-        public int GetClipCount() { return m_Names.Count; }
 
         public bool Play() { return m_Clip != null && Play(m_Clip.name); }
 

@@ -7,7 +7,7 @@ namespace UnityEngine
         bool paused;
         float position;
         float syncedAt;
-        float pitchValue = 1f;
+        [SerializeField] float pitchValue = 1f;
         float oneShotsEndAt = float.NegativeInfinity;
 
         public AudioClip clip;
@@ -54,8 +54,6 @@ namespace UnityEngine
 
         public void Pause() { Sync(); paused = playing; }
 
-        public void UnPause() { Sync(); paused = false; }
-
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
@@ -64,6 +62,11 @@ namespace UnityEngine
             float end = Time.unscaledTime + clip.length / Mathf.Max(Mathf.Abs(pitchValue), 0.0001f);
             oneShotsEndAt = Mathf.Max(oneShotsEndAt, end);
         }
+
+        // Called by the engine loop: a source set to play on awake starts when enabled, and stops when disabled.
+        void OnEnable() { if (playOnAwake) { Play(); } }
+
+        void OnDisable() { Stop(); }
 
         // As in Unity: a temporary "One shot audio" object plays the clip and is destroyed when it ends.
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f)

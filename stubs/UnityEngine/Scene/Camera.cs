@@ -35,8 +35,6 @@ namespace UnityEngine
             get { return Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c.depth).ToArray(); }
         }
 
-        public static int allCamerasCount { get { return allCameras.Length; } }
-
         // Stand-in: the shader and tag last given to SetReplacementShader.
         public Shader replacementShader { get; private set; }
         public string replacementTag { get; private set; }
@@ -59,8 +57,6 @@ namespace UnityEngine
             get { Rect r = pixelRect; return m_Aspect > 0f ? m_Aspect : (r.height > 0f ? r.width / r.height : 1f); }
             set { m_Aspect = value; }
         }
-
-        public void ResetAspect() { m_Aspect = 0f; }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
@@ -116,8 +112,6 @@ namespace UnityEngine
             this.replacementTag = replacementTag;
         }
 
-        public void ResetReplacementShader() { SetReplacementShader(null, null); }
-
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
         {
             List<CommandBuffer> list;
@@ -140,7 +134,5 @@ namespace UnityEngine
             List<CommandBuffer> list;
             return buffers.TryGetValue(evt, out list) ? list.ToArray() : new CommandBuffer[0];
         }
-
-        public int commandBufferCount { get { return buffers.Values.Sum(l => l.Count); } }
     }
 }

@@ -4,12 +4,9 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
 
         // Axis-aligned world bounds; a bare collider is a point at its position.
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
-
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
     }
 
     public class BoxCollider : Collider
@@ -23,7 +20,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
 
         // The shared mesh's bounds, or a unit box without a mesh.
         public override Bounds bounds

@@ -28,8 +28,6 @@ namespace UnityEngine.Rendering
     {
         readonly List<string> commands = new List<string>();
 
-        public string name { get; set; } = "";
-
         // Stand-in: the commands recorded since the last Clear, one line each.
         public IList<string> recorded { get { return commands.AsReadOnly(); } }
 

@@ -15,8 +15,6 @@ namespace UnityEngine
         public float distance { get; set; }
 
         public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(normal, point) + distance; }
-
-        public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
     }
 
     public static class GeometryUtility

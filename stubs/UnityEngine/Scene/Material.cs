@@ -28,8 +28,6 @@ namespace UnityEngine
         public void SetFloat(int nameID, float value) { m_Properties.Set(Shader.IdToName(nameID), value); }
         public float GetFloat(string name) { return m_Properties.Get(name, 0f); }
         public float GetFloat(int nameID) { return GetFloat(Shader.IdToName(nameID)); }
-        public void SetInt(string name, int value) { SetFloat(name, value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
         public void SetColor(string name, Color value) { m_Properties.Set(name, value); }
         public void SetColor(int nameID, Color value) { m_Properties.Set(Shader.IdToName(nameID), value); }
         public Color GetColor(string name) { return m_Properties.Get(name, new Color(0f, 0f, 0f, 0f)); }
@@ -39,7 +37,6 @@ namespace UnityEngine
         public void SetTexture(int nameID, Texture value) { m_Properties.Set(Shader.IdToName(nameID), value); }
         public Texture GetTexture(string name) { return m_Properties.Get<Texture>(name, null); }
         public Texture GetTexture(int nameID) { return GetTexture(Shader.IdToName(nameID)); }
-        public bool HasProperty(string name) { return m_Properties.names.Contains(name); }
     }
 
     // A material's values by property name; lists so that Instantiate copies them.

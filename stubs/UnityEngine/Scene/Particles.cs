@@ -7,11 +7,10 @@ namespace UnityEngine
         float stoppedAt = float.NegativeInfinity;
         float pausedAt = float.NaN;
 
-        public float duration { get; set; } = 5f;
-        public bool loop { get; set; } = true;
-        public bool playOnAwake { get; set; } = true;
-        public float startLifetime { get; set; } = 5f;
-        public int maxParticles { get; set; } = 1000;
+        public float duration = 5f;
+        public bool loop = true;
+        public float startLifetime = 5f;
+        public int maxParticles = 1000;
 
         // Emitting: played, not stopped, and (unless looping) within its duration.
         public bool isPlaying
@@ -25,8 +24,6 @@ namespace UnityEngine
         }
 
         public bool isPaused { get { return !float.IsNaN(pausedAt); } }
-
-        public bool isStopped { get { return !isPlaying && !isPaused && !IsAlive(false); } }
 
         public void Play(bool withChildren = true)
         {
@@ -88,6 +85,6 @@ namespace UnityEngine
 
     public class ParticleEmitter : Component
     {
-        public bool emit { get; set; } = true;
+        public bool emit = true;
     }
 }

@@ -100,8 +100,6 @@ namespace UnityEngine
     {
         [SerializeField] List<Vector3> m_Positions = new List<Vector3> { Vector3.zero, Vector3.zero };
 
-        public bool useWorldSpace = true;
-
         public int positionCount
         {
             get { return m_Positions.Count; }

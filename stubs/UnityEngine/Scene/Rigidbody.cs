@@ -8,8 +8,6 @@ namespace UnityEngine
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public float mass = 1f;
-        public float drag;
-        public float angularDrag = 0.05f;
         public bool isKinematic;
         public bool useGravity = true;
 

@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public FilterMode filterMode = FilterMode.Bilinear;
         public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-        public int anisoLevel = 1;
 
         public int width { get { return m_Width; } }
         public int height { get { return m_Height; } }
@@ -53,24 +52,8 @@ namespace UnityEngine
             if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) { m_Pixels[y * m_Width + x] = color; }
         }
 
-        public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
-
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null || colors.Length != m_Pixels.Length) { throw new ArgumentException("Array size must be width*height of the texture."); }
-            Array.Copy(colors, m_Pixels, colors.Length);
-        }
-
         // Uploads to the GPU in Unity; the pixels here are already current.
         public void Apply() { }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-
-        public bool Resize(int width, int height)
-        {
-            Reinitialize(width, height, m_Format);
-            return true;
-        }
 
         // Copies a rectangle of the active render target to (destX, destY); nothing is rendered, so it is blank.
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -127,8 +110,6 @@ namespace UnityEngine
 
         // Its contents are undefined afterwards; there are none here.
         public void DiscardContents() { }
-
-        public void Release() { }
     }
 
     public class Sprite : Object
