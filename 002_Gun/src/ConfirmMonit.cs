@@ -1,5 +1,4 @@
 using System;
-using Holders;
 using UnityEngine;
 using UnityHelpers;
 

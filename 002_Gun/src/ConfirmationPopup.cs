@@ -3,7 +3,6 @@ using System;
 using Galnovia.AnimEngine;
 using System.Collections;
 using System.Collections.Generic;
-using UIExtensions;
 using UnityHelpers;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,5 +1,4 @@
 using System;
-using FyberPlugin;
 using JsonFx.Json;
 using UnityEngine;
 using UnityHelpers;

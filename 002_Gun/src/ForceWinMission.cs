@@ -1,5 +1,4 @@
 using UnityEngine;
-using InGameCashManagment;
 using UnityHelpers;
 
 /// <summary>

@@ -1,8 +1,5 @@
 using UnityEngine;
 using Animator;
-using LocalNotifications;
-using DTools;
-using DevToDev;
 
 /// <summary>
 /// Grants hard currency for watching a rewarded ad and shows the result popups.

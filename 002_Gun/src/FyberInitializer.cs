@@ -1,5 +1,4 @@
 using UnityEngine;
-using Fyber;
 using DeltaDNA;
 using UnityHelpers;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Gun.PlayerWidget;
 
 /// <summary>
 /// Test screen for versus play: find an opponent, ready up, count down, then send each local shot

@@ -1,6 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using Gun.Features.DailyRewards;
-using I2.Loc;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using DeltaDNA;
-using Holoville.HOTween.Plugins;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityHelpers;
 using Gun.Map;
-using Gun.Missions;
 
 public class PvPReturnToMenuBtn : MonoBehaviour {
 	UIButtonDelegate playButton;

@@ -1,5 +1,3 @@
-using Gun.Scripts;
-using Gun.Scripts.UI;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Galnovia.AnimEngine;
-using GameManagers;
 using System;
 using System.Collections;
 using System.Collections.Generic;

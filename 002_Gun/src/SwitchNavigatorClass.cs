@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityHelpers;
 
-using DevToDev;
 
 /// <summary>
 /// Carousel of gear previews, one holder per weapon category; each holder tracks its own current

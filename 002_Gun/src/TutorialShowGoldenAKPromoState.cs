@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Galnovia.Interfaces;
-using Galnovia.Aspects;
 
 /// <summary>
 /// Show the ak 47 golden promo. Just as a hint to let the user know of it's existance

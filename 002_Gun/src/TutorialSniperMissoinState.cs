@@ -1,6 +1,5 @@
 using UnityEngine;
 using Galnovia.Interfaces;
-using Galnovia.Aspects;
 
 /// <summary>
 /// Override normal mission to launch sniper riffle

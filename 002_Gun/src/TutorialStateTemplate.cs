@@ -1,5 +1,4 @@
 using Galnovia.Interfaces;
-using Galnovia.Aspects;
 
 /// <summary>
 /// State template

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Galnovia.Interfaces;
-using Galnovia.Aspects;
 
 /// <summary>
 /// Regular daily task execution

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Galnovia.Interfaces;
-using Galnovia.Aspects;
 
 
 public class TutorialTaskChallengeMissoinState : TutorialStatePlayMission

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using Galnovia.Interfaces;
-using Galnovia.Utilities;
 using Galnovia;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Galnovia.Interfaces;
-using Galnovia.Utilities;
 using Galnovia;
 
 #region Tutorial forced mission tasks 

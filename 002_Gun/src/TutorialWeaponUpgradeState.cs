@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Galnovia;
 using Galnovia.Interfaces;
-using Galnovia.Utilities;
-using Galnovia.Texts;
 
 #region Tutorial Weapon Upgrades 
 /// <summary>

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System;
-using DTools;
-using TexturePackerManaging;
 using UnityEngine.UI;
-using DevToDev;
 using Animator;
 
 public class UpgradeDeliveryElement : MonoBehaviour

@@ -1,5 +1,4 @@
 using System;
-using TNetSdk;
 using UnityEngine;
 
 /// <summary>

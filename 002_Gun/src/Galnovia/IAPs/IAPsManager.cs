@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Galnovia.Utilities;
 using Galnovia.Interfaces;
 using Galnovia.IAPs;
 using UnityEngine.Purchasing;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Galnovia.Interfaces;
-using Galnovia.Utilities;
 
 namespace Galnovia.IAPs
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Galnovia.Utilities;
 using Galnovia.IAPs;
 using UnityEngine.Purchasing;
 using UnityEngine;

@@ -13,7 +13,6 @@ using System.Linq;
 using UnityEngine;
 using UnityHelpers;
 
-using Stores;
 
 namespace Gun.Map {
     /// <summary>

@@ -1,5 +1,4 @@
 namespace Gun.PvP {
-	using DarkTonic.MasterAudio;
 	using System.Collections;
 	using System.Collections.Generic;
 	using UnityEngine;

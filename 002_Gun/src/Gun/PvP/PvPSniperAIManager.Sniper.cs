@@ -1,13 +1,10 @@
 namespace Gun.PvP
 {
-    using Gun.Scripts;
-    using Gun.Scripts.UI;
     using UnityEngine;
     using UnityEngine.UI;
     using System.Linq;
     using UnityEngine.Events;
     using UnityHelpers;
-    using Gun.Scripts.Turbo.Runtime.Base;
     using System.Collections.Generic;
 
     /// <summary>
