@@ -1,8 +1,6 @@
 // Stand-in for the Facebook SDK's Facebook.Unity results and AccessToken: what a call answers; here always
 // an error or a cancel, and no access token.
-using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace Facebook.Unity
 {
@@ -22,7 +20,6 @@ namespace Facebook.Unity
     public interface IGraphResult : IResult
     {
         IList<object> ResultList { get; }
-        Texture2D Texture { get; }
     }
 
     public interface IShareResult : IResult
@@ -51,7 +48,6 @@ namespace Facebook.Unity
         public IDictionary<string, object> ResultDictionary { get; private set; }
         public AccessToken AccessToken { get { return null; } }
         public IList<object> ResultList { get; private set; }
-        public Texture2D Texture { get { return null; } }
         public string PostId { get { return null; } }
     }
 
