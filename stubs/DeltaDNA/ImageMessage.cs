@@ -1,7 +1,6 @@
 // Stand-in for deltaDNA's DeltaDNA.ImageMessage: made only from a decision that carries an image; its
 // resources live on the engage server, which can't be reached, so fetching them fails.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace DeltaDNA
