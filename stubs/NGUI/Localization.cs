@@ -15,6 +15,7 @@ public static class Localization
     private static Dictionary<string, string[]> mDict = new Dictionary<string, string[]>();
     private static string[] mLanguages;
     private static string mLanguage;
+    private static int mIndex;
     private static bool mLoaded;
 
     // Every row by key, values one per language; the "KEY" row holds the language names.
@@ -53,10 +54,10 @@ public static class Localization
     {
         string[] vals;
         if (string.IsNullOrEmpty(key) || !mDictionary.TryGetValue(key, out vals)) return key;
-        int index = 0;
-        if (!string.IsNullOrEmpty(mLanguage))
-            index = mLanguages != null ? System.Array.IndexOf(mLanguages, mLanguage) : -1;
-        if (index < 0) return key;
+        // A language the data doesn't know keeps the last known one (the first until one is chosen), as NGUI does.
+        int index = mLanguages != null && mLanguage != null ? System.Array.IndexOf(mLanguages, mLanguage) : -1;
+        if (index >= 0) mIndex = index;
+        else index = mIndex;
         string text = index < vals.Length ? vals[index] : null;
         if (string.IsNullOrEmpty(text) && unusedTextAsDefault && vals.Length > 0) text = vals[0];
         return text ?? key;
