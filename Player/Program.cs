@@ -21,7 +21,7 @@ static class Program
         EngineLoop.RunInitializeOnLoadMethods(game, RuntimeInitializeLoadType.AfterSceneLoad);
         int frames = 1;
         for (; frames < maxFrames && !EngineLoop.QuitRequested; frames++) EngineLoop.Tick();
-        Console.WriteLine("Player: stopped after " + frames + " frames (" + Time.time.ToString("F1") + " s of game time)"
+        System.Console.WriteLine("Player: stopped after " + frames + " frames (" + Time.time.ToString("F1") + " s of game time)"
             + (EngineLoop.QuitRequested ? ", the game quit" : "") + "; scene reached: " + SceneManager.GetActiveScene().name);
         return 0;
     }
