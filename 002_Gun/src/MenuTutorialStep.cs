@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityHelpers;
+using Action = System.Action;
 using System;
 
 /// <summary>
@@ -14,6 +15,7 @@ public class MenuTutorialStep : MonoBehaviour {
 	public enum ExtraParams {
 		addFade = 1 << 0,
 		dontBlock = 1 << 1,
+		ParticlesAtMenu = 1 << 2,
 	}
 
 	[SerializeField]

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using DeltaDNA;
-using Holoville.HOTween.Plugins;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
@@ -809,7 +808,7 @@ public class PlayerManager : MonoSingleton<PlayerManager>
 		// happens only once.
 		if (!ObscuredPrefs.GetBool("STARTING_CONTROLS_SET", false))
 		{
-			if (CameraController._cameraBehavior == CameraBehavior.None)
+			if (CameraController._cameraBehavior == CameraBehavior.NotSet)
 			{
 				CameraController.DetectBehavior();
 			}
@@ -924,7 +923,7 @@ public class PlayerManager : MonoSingleton<PlayerManager>
 	{
 		if (!ObscuredPrefs.GetBool("STARTING_CONTROLS_SET", false))
 		{
-			if (CameraController._cameraBehavior == CameraBehavior.None)
+			if (CameraController._cameraBehavior == CameraBehavior.NotSet)
 			{
 				CameraController.DetectBehavior();
 			}
