@@ -2,7 +2,6 @@
 // nothing is ever downloading (progress -1, no queue, no errors) and assets come back as blank placeholders.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -13,8 +12,8 @@ namespace AssetBundles
         static readonly List<string> loadedBundles = new List<string>();
         static string sourceUrl;
 
-        /// The manifest placeholder, made by Initialize (an AssetBundleManifest when the engine stand-in has that type).
-        public static Object AssetBundleManifestObject { get; private set; }
+        /// The manifest, made by Initialize: it lists no bundles.
+        public static AssetBundleManifest AssetBundleManifestObject { get; private set; }
         public static bool Initialized { get; private set; }
         public static bool FailedToDownloadManifest { get; set; }
         /// The build date saved with the last manifest; no manifest was ever saved here.
@@ -29,7 +28,7 @@ namespace AssetBundles
         public static void Initialize()
         {
             if (AssetBundleManifestObject == null)
-                AssetBundleManifestObject = Placeholder(Type.GetType("UnityEngine.AssetBundleManifest") ?? typeof(Object), Utility.GetPlatformName());
+                AssetBundleManifestObject = new AssetBundleManifest { name = "AssetBundleManifest" };
             Initialized = true;
         }
 
@@ -74,21 +73,19 @@ namespace AssetBundles
             if (!loadedBundles.Contains(assetBundleName)) loadedBundles.Add(assetBundleName);
         }
 
-        /// A blank asset of the type: a GameObject outside every scene, like a prefab, or an empty object of the type.
+        /// A blank asset of the type: a GameObject outside every scene (like a prefab), a 1x1 texture, an empty clip or object.
         static Object Placeholder(Type type, string name)
         {
-            Object asset;
             if (type == null || type == typeof(GameObject))
             {
                 var go = new GameObject(name);
                 EngineLoop.GameObjects.Remove(go);
                 return go;
             }
-            ConstructorInfo sized = type.GetConstructor(new[] { typeof(int), typeof(int) });
-            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null && sized != null)
-                asset = (Object)sized.Invoke(new object[] { 2, 2 });
-            else
-                asset = (Object)Activator.CreateInstance(type, true);
+            if (type == typeof(Texture2D) || type == typeof(Texture)) return Texture2D.Placeholder(name);
+            if (type == typeof(Sprite)) return Sprite.Placeholder(name);
+            if (type == typeof(AudioClip)) return AudioClip.Create(name, 0, 1, 44100, false);
+            var asset = (Object)Activator.CreateInstance(type, true);
             asset.name = name;
             return asset;
         }
