@@ -69,6 +69,7 @@ namespace UnityEngine
             public string userName { get; set; } = string.Empty;
             public string id { get; set; } = string.Empty;
             public bool authenticated { get; set; }
+            public IUserProfile[] friends { get; } = new IUserProfile[0];
 
             public void Authenticate(Action<bool> callback)
             {

@@ -12,6 +12,7 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser : IUserProfile
     {
         bool authenticated { get; }
+        IUserProfile[] friends { get; }
         void Authenticate(Action<bool> callback);
     }
 
