@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Galnovia;
+using Galnovia.Aspects;
 using Galnovia.Interfaces;
 
 /// <summary>
@@ -217,7 +218,7 @@ public abstract class TutorialState
 				continue;
 
 			if (cheapest == null || upgrades[nextLevel].Price < cheapest.upgrade.Price)
-				cheapest = new GearUpgradeData(statName, upgrades[nextLevel]);
+				cheapest = new GearUpgradeData(weapon, statName, upgrades[nextLevel]);
 		}
 		return cheapest;
 	}
@@ -234,7 +235,7 @@ public abstract class TutorialState
 			if (upgrade == null)
 				break;
 
-			PersistentData.SetInt(weapon.itemKey + "_" + upgrade.statName, PersistentDataAccessors.IsItemUpgraded(weapon, upgrade.statName) + 1);
+			PersistentData.SetInt(weapon.itemKey + "_" + upgrade.parameter, PersistentDataAccessors.IsItemUpgraded(weapon, upgrade.parameter) + 1);
 		}
 		PersistentData.Save();
 	}
