@@ -1,7 +1,6 @@
 using UnityEngine;
 using Galnovia.Aspects;
 using Galnovia.Interfaces;
-using Galnovia.Fundamentals;
 
 /// <summary>
 /// Upgrade some weapon
@@ -114,9 +113,9 @@ public class TutorialSecondWeaponUpgradeState : TutorialState
         {
             UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance.ShowTooltipForButton(
                 TooltipsManagerMainMenu.GUIButton.primarySelect, Localization.Get("tutorialselectprimarymissions", true), true
-                , pointingDirection: MenuSpeechBubble.BubblePointerDirection.topLeft
-                , bubbleOffsetMultiplier: new Vector2(0.1f, -0.1f)
-                , onTooltipClick: delegate {
+                , alignment: MenuSpeechBubble.BubblePointerDirection.topLeft
+                , offset: new Vector2(0.1f, -0.1f)
+                , onCloseAction: delegate {
                     selectSniperMissions.Exit();
                 }
             );
@@ -145,9 +144,9 @@ public class TutorialSecondWeaponUpgradeState : TutorialState
 
             UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance.ShowTooltipForButton(
                   TooltipsManagerMainMenu.GUIButton.playMission, Localization.Get("tutorialplaymissionafterupgrade", true), true
-                , pointingDirection: MenuSpeechBubble.BubblePointerDirection.bottomRight
-                , bubbleOffsetMultiplier: new Vector2(-0.1f, 0.1f)
-                , onTooltipClick: delegate {
+                , alignment: MenuSpeechBubble.BubblePointerDirection.bottomRight
+                , offset: new Vector2(-0.1f, 0.1f)
+                , onCloseAction: delegate {
                     playNextMission.Exit();
                 }
             );
@@ -184,7 +183,7 @@ public class TutorialSecondWeaponUpgradeState : TutorialState
             UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance.ShowTooltip(Localization.Get("tutorialupgradepopupbubble", true),
                   warningPopup.secondaryUpgradeButton.gameObject, true, MenuSpeechBubble.BubblePointerDirection.bottomRight,
                   new Vector2(-0.3f, 0.05f),
-                  onTooltipClick: delegate {
+                  onCloseAction: delegate {
                       // Hack! Undo all the hacks
                       SetLayerForObjectAndChildren(menuTutorialStep, LayerMask.NameToLayer("Default"));
                       menuTutorialStep.transform.parent = tooltipsOriginalParent;
@@ -243,8 +242,8 @@ public class TutorialSecondWeaponUpgradeState : TutorialState
 
             // Show cmd
             UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance.ShowTooltipForButton(TooltipsManagerMainMenu.GUIButton.arsenalUpgrade, Localization.Get("tutorialupgradeyourweapon", true)
-                , pointingDirection: MenuSpeechBubble.BubblePointerDirection.bottomLeft
-                , bubbleOffsetMultiplier: new Vector2(0.1f, 0.1f)
+                , alignment: MenuSpeechBubble.BubblePointerDirection.bottomLeft
+                , offset: new Vector2(0.1f, 0.1f)
             );
         };
 
@@ -277,9 +276,9 @@ public class TutorialSecondWeaponUpgradeState : TutorialState
             EvtBase<EvtDelegate<GearItem, string, GearItemUpgrade, int>>.Register("UserUpgradeItem", onWeaponUpgraded);
 
             UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance.ShowTooltipForButton(TooltipsManagerMainMenu.GUIButton.arsenalSkipDeliveryTime
-                , text: Localization.Get("tutorialdeliverupgrade", true)
-                , pointingDirection: MenuSpeechBubble.BubblePointerDirection.bottomLeft
-                , bubbleOffsetMultiplier: new Vector2(0.1f, 0.1f)
+                , labelText: Localization.Get("tutorialdeliverupgrade", true)
+                , alignment: MenuSpeechBubble.BubblePointerDirection.bottomLeft
+                , offset: new Vector2(0.1f, 0.1f)
             );
         };
 
@@ -299,9 +298,9 @@ public class TutorialSecondWeaponUpgradeState : TutorialState
         {
             UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance.ShowTooltipForButton(
                 TooltipsManagerMainMenu.GUIButton.arsenalBackToMissions, Localization.Get("tutorialbackfromupgradetomissions", true), false,
-                pointingDirection:              MenuSpeechBubble.BubblePointerDirection.bottomRight,                  
-                bubbleOffsetMultiplier:         new Vector2(-0.1f, 0.1f),
-                onTooltipClick:                 delegate {
+                alignment:              MenuSpeechBubble.BubblePointerDirection.bottomRight,                  
+                offset:         new Vector2(-0.1f, 0.1f),
+                onCloseAction:                 delegate {
                     playBubble.Exit();
                 }
             );

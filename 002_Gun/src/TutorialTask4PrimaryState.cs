@@ -87,8 +87,8 @@ public class TutorialTask4PrimaryState : TutorialTaskState
 		{
 			TooltipsManagerMainMenu tooltipsManager = UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance;
 			tooltipsManager.ShowTooltip(Localization.Get("tutorialpickfifthtask"), tooltipsManager.GetGoButtonForTask(_stateTask),
-				false, pointingDirection: MenuSpeechBubble.BubblePointerDirection.leftBottom
-				, bubbleOffsetMultiplier: new UnityEngine.Vector2(0.2f, 0.0f), onTooltipClick: delegate {
+				false, alignment: MenuSpeechBubble.BubblePointerDirection.leftBottom
+				, offset: new UnityEngine.Vector2(0.2f, 0.0f), onCloseAction: delegate {
 					goForSurvivalMission.Exit();
 				}
 			);

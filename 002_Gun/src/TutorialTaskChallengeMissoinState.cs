@@ -105,9 +105,9 @@ public class TutorialTaskChallengeMissoinState : TutorialStatePlayMission
         {
             UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance.ShowTooltipForButton(
                 TooltipsManagerMainMenu.GUIButton.challengeSelect, Localization.Get("tutorialplaychallengemission"), false,
-                pointingDirection: MenuSpeechBubble.BubblePointerDirection.bottomLeft,
-                bubbleOffsetMultiplier: new Vector2(0.1f, 0.1f),
-                onTooltipClick: delegate {
+                alignment: MenuSpeechBubble.BubblePointerDirection.bottomLeft,
+                offset: new Vector2(0.1f, 0.1f),
+                onCloseAction: delegate {
                     selectChallengeMissions.Exit();
                 }
             );
