@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityHelpers;
+using Action = System.Action;
 
 /// <summary>
 /// Asks which slot a weapon goes to: the buttons show the weapons equipped now, and picking one
