@@ -714,7 +714,7 @@ public class ArsenalUI : MonoBehaviour
 					Localization.Get("shortOfCoins") + "\n" +
 					Localization.Get("wantSomeMore").ToUpper();
 					
-					popup.Show(Localization.Get("balancepopupcoinsheader"), message, immuneToUnlimitedBackPushing:false);
+					popup.Show(Localization.Get("balancepopupcoinsheader"), message, queue:false);
 										
 					popup.SetConfirmButtonLabel(Localization.Get("menuButtonOffers"));
 					};

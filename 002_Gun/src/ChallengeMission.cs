@@ -511,7 +511,7 @@ public class ChallengeMission : ScriptableObject {
             if (HasStarHeadshots) {
                 starsNow++;
                 UserPreferences.SoftCurrency += missionSet.rewardForStar;
-                Evt<string, int, int>.Dispatch("GameAnalytics.Bonus", "missionHeadshotStarBonus", missionSet.rewardForStar);
+                Evt<string, int, int>.Dispatch("GameAnalytics.Bonus", "missionHeadshotStarBonus", missionSet.rewardForStar, 0);
             }
             MoneyForFirstStars++;
         }
@@ -520,7 +520,7 @@ public class ChallengeMission : ScriptableObject {
             if (HasStarHealth) {
                 starsNow++;
                 UserPreferences.SoftCurrency += missionSet.rewardForStar;
-                Evt<string, int, int>.Dispatch("GameAnalytics.Bonus", "missionHealthStarBonus", missionSet.rewardForStar);
+                Evt<string, int, int>.Dispatch("GameAnalytics.Bonus", "missionHealthStarBonus", missionSet.rewardForStar, 0);
             }
             MoneyForSecondStars++;
         }

@@ -604,8 +604,8 @@ public class DailyTaskManager : MonoBehaviour
 			case("CollectStarsDailyTask"): RestoreTask(index, new CollectStarsDailyTask(taskId, DailyTaskReward, amountParameter)); break;
 			case("BarrelDestroyedDailyTask"): RestoreTask(index, new BarrelDestroyedDailyTask(taskId, DailyTaskReward, amountParameter)); break;
 			case("ReloadWeaponDailyTask"): RestoreTask(index, new ReloadWeaponDailyTask(taskId, DailyTaskReward, amountParameter)); break;
-			case("SpecificKillEnemiesDailyTask_SNIPER_RIFLE"): RestoreTask(index, new SpecificKillEnemiesDailyTask(taskId, DailyTaskReward, amountParameter, GearItem.GearItemCategory.SNIPER_RIFLE, headshot: true, uncovered: true)); break;
-			case("SpecificKillEnemiesDailyTask_ASSAULT_RIFLE"): RestoreTask(index, new SpecificKillEnemiesDailyTask(taskId, DailyTaskReward, amountParameter, GearItem.GearItemCategory.ASSAULT_RIFLE, close: true)); break;
+			case("SpecificKillEnemiesDailyTask_SNIPER_RIFLE"): RestoreTask(index, new SpecificKillEnemiesDailyTask(taskId, DailyTaskReward, amountParameter, GearItem.GearItemCategory.SNIPER_RIFLE, weaponTypeRequired: true, headshotRequired: true, zoomRequired: false)); break;
+			case("SpecificKillEnemiesDailyTask_ASSAULT_RIFLE"): RestoreTask(index, new SpecificKillEnemiesDailyTask(taskId, DailyTaskReward, amountParameter, GearItem.GearItemCategory.ASSAULT_RIFLE, weaponTypeRequired: false, headshotRequired: false, zoomRequired: true)); break;
 			case("DominatingDailyTask"): RestoreTask(index, new DominatingDailyTask(taskId, DailyTaskReward, amountParameter)); break;
 			case("PvpKillsDailyTask"): RestoreTask(index, new PvpKillsDailyTask(taskId, DailyTaskReward, null, amountParameter)); break;
 			case("WinPvpDailyTask"): RestoreTask(index, new WinPvpDailyTask(taskId, DailyTaskReward, null, amountParameter)); break;
@@ -640,8 +640,8 @@ public class DailyTaskManager : MonoBehaviour
 		tasks.Add(new CollectStarsDailyTask(nextTaskIndex, DailyTaskReward, 5*rng.Next(2, 5)));
 		tasks.Add(new BarrelDestroyedDailyTask(nextTaskIndex, DailyTaskReward, rng.Next(1, 6)));
 		tasks.Add(new ReloadWeaponDailyTask(nextTaskIndex, DailyTaskReward, rng.Next(1, 6)));
-		tasks.Add(new SpecificKillEnemiesDailyTask(nextTaskIndex, DailyTaskReward, rng.Next(2, 4), GearItem.GearItemCategory.SNIPER_RIFLE, headshot: true, uncovered: true));
-		tasks.Add(new SpecificKillEnemiesDailyTask(nextTaskIndex, DailyTaskReward, rng.Next(1, 6), GearItem.GearItemCategory.ASSAULT_RIFLE, close: true));
+		tasks.Add(new SpecificKillEnemiesDailyTask(nextTaskIndex, DailyTaskReward, rng.Next(2, 4), GearItem.GearItemCategory.SNIPER_RIFLE, weaponTypeRequired: true, headshotRequired: true, zoomRequired: false));
+		tasks.Add(new SpecificKillEnemiesDailyTask(nextTaskIndex, DailyTaskReward, rng.Next(1, 6), GearItem.GearItemCategory.ASSAULT_RIFLE, weaponTypeRequired: false, headshotRequired: false, zoomRequired: true));
 		tasks.Add(new DominatingDailyTask(nextTaskIndex, DailyTaskReward, 3));
 		//PvP challenges
 		List<DailyTask> pvpTasks = new List<DailyTask>();

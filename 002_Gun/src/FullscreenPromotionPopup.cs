@@ -129,7 +129,7 @@ public partial class FullscreenPromotionPopup : AbstractSingletonPopup<Fullscree
         PMPurchaseController.Instance.RequestAvailableProducts();
 
         // AddListener adds a listener again on each successful Show, so repeated shows on the same
-        // instance stack OnConfirmPurchase calls on the buy button.
+        // instance stack PurchasePromoProduct calls on the buy button.
         SetPackConfirmButtonActions();
 
         
@@ -186,11 +186,11 @@ public partial class FullscreenPromotionPopup : AbstractSingletonPopup<Fullscree
     public void SetTimer(TimePromotionData promoData) {
         if (promoData != null && _PromoTimer != null) {
             _PromoTimer.SetTimer(
-                startTime:promoData.startTime, 
-                durationSec:promoData.durationSecs, 
-                timeText:_TimerText, 
+                promotionStartTime:promoData.startTime, 
+                promotionDuration:promoData.durationSecs, 
+                timeDisplay:_TimerText, 
                 mode:PromoTimer.DisplayMode.labeled, 
-                callback: 
+                onFinished: 
                 delegate() {
                     PeriodicalPromotions.ClearPromo (promoData);
                     Hide ();
@@ -302,7 +302,7 @@ public partial class FullscreenPromotionPopup : AbstractSingletonPopup<Fullscree
     }
 
     private void SetPackConfirmButtonActions() {
-        _BuyButton.onClick.AddListener(OnConfirmPurchase);
+        _BuyButton.onClick.AddListener(PurchasePromoProduct);
     }
 
     private bool IsPopupShowable(PMProductInfo baseProduct, PMProductInfo promoProduct, int duration) {
@@ -390,11 +390,11 @@ public partial class FullscreenPromotionPopup : AbstractSingletonPopup<Fullscree
         var promoData = PeriodicalPromotions.SetPromotion(_productToBuy, _baseProduct, _promoDuration, true);
         if (promoData != null && _PromoTimer != null) {
             _PromoTimer.SetTimer(
-                startTime: promoData.startTime,
-                durationSec: promoData.durationSecs,
-                timeText: _TimerText,
+                promotionStartTime: promoData.startTime,
+                promotionDuration: promoData.durationSecs,
+                timeDisplay: _TimerText,
                 mode: PromoTimer.DisplayMode.labeled,
-                callback:
+                onFinished:
                 delegate () {
                     PeriodicalPromotions.ClearPromo(promoData);
                     Hide();

@@ -160,7 +160,7 @@ public sealed class GooglePlayGamesMultiplayerMatch : MultiplayerMatch, RealTime
 			yield return waitTime;
 		}
 
-		Evt.Dispatch(EVENT_PLAYERS_ARE_READY_TO_PLAY);
+		Evt.Dispatch(EVENT_PLAYERS_ARE_READY);
 		Debug.Log("WaitForPlayersToReadyUp - players are ready", LogTags.pvp);
 
 		Evt.Unregister(EVENT_LOCAL_PLAYER_IS_READY, OnPlayerIsReady);

@@ -119,7 +119,7 @@ public class MissionsScreen : MonoBehaviour
 
         PopupLoader.PopupDelegate<AdvertPopup> del = delegate (AdvertPopup advert)
         {
-            advert.Show(Adverts.Type.interstitial, "YOUR_ADMOB_INTERSTITIAL_AD_UNIT_ID", null, null, null, skipWeaponBonus: true);
+            advert.Show(Adverts.Type.interstitial, "YOUR_ADMOB_INTERSTITIAL_AD_UNIT_ID");
         };
         PopupLoader.Instance.GetPopup(del);
     }

@@ -61,7 +61,7 @@ public class SimpleMonit : AbstractPopup
 			// Visibility and analytics wait until the intro animation finishes when a clip is set;
 			// without a clip they happen at once.
 			UIClipAnimation uIClipAnimation = base.gameObject.SafeComponent<UIClipAnimation>();
-			uIClipAnimation.SetAnimationParams(animationClip, base.gameObject, 0f, 1.2f, isAnimationActive: true);
+			uIClipAnimation.SetAnimationParams(animationClip, base.gameObject, 0f, 1.2f, playBackwards: false);
 			uIClipAnimation.OnFinished = delegate
 			{
 				base.gameObject.SetActive(value: true);
@@ -103,7 +103,7 @@ public class SimpleMonit : AbstractPopup
 		if (animationClip != null)
 		{
 			UIClipAnimation uIClipAnimation = base.gameObject.SafeComponent<UIClipAnimation>();
-			uIClipAnimation.SetAnimationParams(animationClip, base.gameObject, 0f, 1.2f, isAnimationActive: false);
+			uIClipAnimation.SetAnimationParams(animationClip, base.gameObject, 0f, 1.2f, playBackwards: true);
 			uIClipAnimation.OnFinished = delegate
 			{
 				base.gameObject.SetActive(value: false);

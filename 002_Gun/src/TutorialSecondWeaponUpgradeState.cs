@@ -241,7 +241,7 @@ public class TutorialSecondWeaponUpgradeState : TutorialState
             EvtBase<EvtDelegate<GearItem, GearItemUpgrade, int>>.Register("ArsenalWeaponParameters_UpgradePurchased", onUserBoughtUpgrade);
 
             // Show cmd
-            UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance.ShowTooltipForButton(TooltipsManagerMainMenu.GUIButton.arsenalUpgrade, Localization.Get("tutorialupgradeyourweapon", true)
+            UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance.ShowTooltipForButton(TooltipsManagerMainMenu.GUIButton.arsenalUpgrade, Localization.Get("tutorialupgradeyourweapon", true), true
                 , alignment: MenuSpeechBubble.BubblePointerDirection.bottomLeft
                 , offset: new Vector2(0.1f, 0.1f)
             );
@@ -276,7 +276,7 @@ public class TutorialSecondWeaponUpgradeState : TutorialState
             EvtBase<EvtDelegate<GearItem, string, GearItemUpgrade, int>>.Register("UserUpgradeItem", onWeaponUpgraded);
 
             UnityHelpers.MonoSingleton<TooltipsManagerMainMenu>.instance.ShowTooltipForButton(TooltipsManagerMainMenu.GUIButton.arsenalSkipDeliveryTime
-                , labelText: Localization.Get("tutorialdeliverupgrade", true)
+                , labelText: Localization.Get("tutorialdeliverupgrade", true), triggerDefaultClick: true
                 , alignment: MenuSpeechBubble.BubblePointerDirection.bottomLeft
                 , offset: new Vector2(0.1f, 0.1f)
             );

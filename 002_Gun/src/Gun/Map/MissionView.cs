@@ -339,7 +339,7 @@ namespace Gun.Map
 						{
 							PopupLoader.PopupDelegate<MissionWarningPopup> del = delegate (MissionWarningPopup warning)
 							{
-								warning.Show(MissionWarningPopup.PopupType.cannotPlay_armory, mission, set, playOnlyButton.SafeComponent<UIButtonDelegate>().ClickButton, closable: true);
+								warning.Show(MissionWarningPopup.PopupType.cannotPlay_armory, mission, set, playOnlyButton.SafeComponent<UIButtonDelegate>().ClickButton);
 							};
 							
 							PopupLoader.Instance.GetPopup(del);
@@ -348,7 +348,7 @@ namespace Gun.Map
 						{
 							PopupLoader.PopupDelegate<MissionWarningPopup> del = delegate (MissionWarningPopup warning)
 							{
-								warning.Show(MissionWarningPopup.PopupType.canPlay_armory, mission, set, () => PlayMission(), closable: false);
+								warning.Show(MissionWarningPopup.PopupType.canPlay_armory, mission, set, () => PlayMission());
 							};
 							
 							PopupLoader.Instance.GetPopup(del);
@@ -357,7 +357,7 @@ namespace Gun.Map
 						{
 							PopupLoader.PopupDelegate<MissionWarningPopup> del = delegate (MissionWarningPopup warning)
 							{
-								warning.Show(MissionWarningPopup.PopupType.canPlay_upgrade, mission, set, () => PlayMission(), closable: false);
+								warning.Show(MissionWarningPopup.PopupType.canPlay_upgrade, mission, set, () => PlayMission());
 							};
 							
 							PopupLoader.Instance.GetPopup(del);
@@ -426,11 +426,11 @@ namespace Gun.Map
 
                                 if (mission.RecommendedWeaponPower > maxPowerFound)
                                 {
-                                    warning.Show(MissionWarningPopup.PopupType.canPlay_armory, mission, set, () => PlayMission(), closable: false);
+                                    warning.Show(MissionWarningPopup.PopupType.canPlay_armory, mission, set, () => PlayMission());
                                 }
                                 else
                                 {
-                                    warning.Show(MissionWarningPopup.PopupType.canPlay_upgrade, mission, set, () => PlayMission(), closable: false);
+                                    warning.Show(MissionWarningPopup.PopupType.canPlay_upgrade, mission, set, () => PlayMission());
 
                                 }
 

@@ -244,7 +244,7 @@ namespace Gun.PvP
       this.ei[enemyNum].respawnSeq = UnityHelpers.Delayed.Call(11f, (UnityHelpers.Call.Delegate) (() =>
       {
         this.ChangeAliveState(enemyID, true, string.Empty, 0.0f);
-        this.ei[enemyNum].respawnSeq = (UnityHelpers.Call) null;
+        this.ei[enemyNum].respawnSeq = (UnityHelpers.Sequence) null;
       }), (GameObject) null);
     }
 
@@ -427,7 +427,7 @@ namespace Gun.PvP
       if (this.ei[index1].respawnSeq == null)
         return;
       this.ei[index1].respawnSeq.Abort();
-      this.ei[index1].respawnSeq = (UnityHelpers.Call) null;
+      this.ei[index1].respawnSeq = (UnityHelpers.Sequence) null;
     }
 
     private void EnemyKilledEnemy(string enemyWhoKilled, string enemyWhoWasKilled, bool headshot)

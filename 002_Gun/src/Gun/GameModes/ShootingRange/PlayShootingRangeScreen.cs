@@ -427,7 +427,7 @@ namespace Gun.GameModes.ShootingRange
         private void OnConnectToFacebookButtonClicked()
         {
             // Login to social
-            SocialManager.SignIn(null, waitForSigningDone: false, onDone: delegate(bool signed)
+            SocialManager.SignIn(silentMode: false, onSocialSignIn: delegate(bool signed)
                 {
                     if (signed)
                     {
