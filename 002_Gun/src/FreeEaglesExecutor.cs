@@ -1,7 +1,4 @@
 using UnityEngine;
-using LocalNotifications;
-using DTools;
-using DevToDev;
 
 /// <summary>
 /// Grants hard currency for watching a rewarded ad and shows the result popups.
