@@ -31,7 +31,7 @@ public class EnemyCommandDie : EnemyCommand
         if (anim != null)
         {
             anim.stateAction = " ";
-            anim.stateMoving = Moving.die;
+            anim.stateMoving = AnimState.Moving.die;
         }
         isDone = true;
     }
