@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Galnovia;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Gun.Tests
+{
+    /// The scene's part for the arsenal and shop jobs: the gear catalogue (assets), the equipment manager,
+    /// the popup loader holding a confirmation popup (as its bundle would give it), UI objects with their fields.
+    public abstract class ShopTest : GameTest
+    {
+        protected static readonly Type[] Widgets =
+        {
+            typeof(UILabel), typeof(UISprite), typeof(UIButtonDelegate), typeof(UnityEngine.UI.Text),
+            typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(Animator)
+        };
+
+        protected static void Set(object target, string field, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new ArgumentException(field);
+        }
+
+        /// A component on an object of its own, its empty widget fields (GameObjects, labels, buttons) given child
+        /// objects, as the scene would hold them; setup runs before Awake.
+        protected static T Make<T>(string name, Action<T> setup = null, Transform parent = null) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null) go.transform.SetParent(parent, false);
+            T c = go.AddComponent<T>();
+            for (Type t = typeof(T); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (f.GetValue(c) is Object o && o != null) continue;
+                    if (f.FieldType != typeof(GameObject) && f.FieldType != typeof(UIText) && Array.IndexOf(Widgets, f.FieldType) < 0) continue;
+                    var child = new GameObject(f.Name);
+                    child.transform.SetParent(go.transform, false);
+                    if (f.FieldType == typeof(GameObject)) { f.SetValue(c, child); continue; }
+                    if (f.FieldType == typeof(UIText)) child.AddComponent<UILabel>();
+                    f.SetValue(c, child.AddComponent(f.FieldType));
+                }
+            }
+            setup?.Invoke(c);
+            go.SetActive(true);
+            return c;
+        }
+
+        protected static void Click(GameObject button) { button.SendMessage("OnClick"); }
+
+        protected static T Item<T>(string key, int price, bool soft = false) where T : GearItem
+        {
+            T item = ScriptableObject.CreateInstance<T>();
+            item.itemKey = item.gearName = item.name = key;
+            Set(item, "price", price);
+            Set(item, "currencyTypeIsSoft", soft);
+            return item;
+        }
+
+        protected static EquipmentManager Equipment(params GearItem[] items)
+        {
+            var collection = ScriptableObject.CreateInstance<GearItemCollection>();
+            collection.items.AddRange(items);
+            return Make<EquipmentManager>("EquipmentManager", m => Set(m, "allGearsCollection", collection));
+        }
+
+        /// The popup loader with a confirmation popup already loaded.
+        protected static ConfirmationPopup Confirmation()
+        {
+            Make<PopupLoader>("PopupLoader", l =>
+            {
+                l.Camera2D = new GameObject("Camera2D").AddComponent<Camera>();
+                l.Camera3D = new GameObject("Camera3D").AddComponent<Camera>();
+            });
+            ConfirmationPopup popup = Make<ConfirmationPopup>("ConfirmationPopup", p =>
+            {
+                p.confirmButton.AddComponent<UISprite>();
+                p.cancelButton.AddComponent<UISprite>();
+            });
+            popup.transform.SetParent(PopupLoader.Instance.Camera2D.transform, false);
+            PopupLoader.Instance.CurrentPopups.Add(typeof(ConfirmationPopup).ToString(), popup);
+            return popup;
+        }
+
+        /// The player taps the popup's confirm button; its blink plays, then the purchase runs.
+        protected static void Confirm(ConfirmationPopup popup)
+        {
+            EngineLoop.Tick();
+            Click(popup.confirmButton);
+            EngineLoop.RunFor(0.5f);
+        }
+
+        protected List<string> Record<T>(string evt, Func<T, string> show)
+        {
+            var seen = new List<string>();
+            Evt<T>.Register(evt, v => seen.Add(show(v)));
+            return seen;
+        }
+    }
+
+    public class CurrencyTests : ShopTest
+    {
+        [Fact]
+        public void EarningAndSpendingSendEventsSaveAndFillThePiggyBank()
+        {
+            var earnedSoft = Record<int>("EarnSoftCurrency", n => "+" + n);
+            var spentSoft = Record<int>("SpendSoftCurrency", n => "-" + n);
+            var hard = new List<int>();
+            Evt<int>.Register("EarnHardCurrency", n => hard.Add(n));
+            Evt<int>.Register("SpendHardCurrency", n => hard.Add(-n));
+
+            UserPreferences.SoftCurrency += 300;
+            UserPreferences.SoftCurrency -= 120;
+            UserPreferences.HardCurrency += 7;
+            UserPreferences.HardCurrency -= 2;
+
+            Assert.Equal(new[] { "+300" }, earnedSoft);
+            Assert.Equal(new[] { "-120" }, spentSoft);
+            Assert.Equal(new[] { 7, -2 }, hard);
+            Assert.Equal((180f, 5f), (UserPreferences.SoftCurrency, UserPreferences.HardCurrency));
+            Assert.Equal((300, 7), (UserPreferences.LifetimeSoftCurrency, UserPreferences.LifetimeHardCurrency));
+            Assert.Equal((300, 7), (PiggyBank.SoftCurrencyGathered, PiggyBank.HardCurrencyGathered));
+
+            PlayerPrefs.Reload();
+            Assert.Equal((180f, 5f), (UserPreferences.SoftCurrency, UserPreferences.HardCurrency));
+        }
+
+        [Fact]
+        public void ThePiggyBankKeepsItsShareUpToItsCapAndEmpties()
+        {
+            UserPreferences.CoinsPercentage = 0.5f;
+            UserPreferences.MaxEaglesPiggyBank = 10;
+            UserPreferences.MaxBoostsPiggyBank = 3;
+
+            UserPreferences.SoftCurrency += 301;
+            UserPreferences.HardCurrency += 8;
+            UserPreferences.HardCurrency += 8;
+            UserPreferences.Grenades += 2;
+            UserPreferences.Grenades -= 1;
+            UserPreferences.Grenades += 2;
+
+            Assert.Equal((150, 10, 3), (PiggyBank.SoftCurrencyGathered, PiggyBank.HardCurrencyGathered, PiggyBank.GrenadesGathered));
+
+            PiggyBank.EmptyPiggyBank();
+            Assert.Equal((0, 0, 0), (PiggyBank.SoftCurrencyGathered, PiggyBank.HardCurrencyGathered, PiggyBank.GrenadesGathered));
+            Assert.Equal((301f, 16f, 3), (UserPreferences.SoftCurrency, UserPreferences.HardCurrency, UserPreferences.Grenades));
+        }
+    }
+}
