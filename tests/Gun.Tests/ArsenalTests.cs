@@ -71,6 +71,7 @@ namespace Gun.Tests
         {
             var collection = ScriptableObject.CreateInstance<GearItemCollection>();
             collection.items.AddRange(items);
+            new GameObject("UIMap").AddComponent<UIMap>();
             return Make<EquipmentManager>("EquipmentManager", m => Set(m, "allGearsCollection", collection));
         }
 
@@ -154,6 +155,69 @@ namespace Gun.Tests
             PiggyBank.EmptyPiggyBank();
             Assert.Equal((0, 0, 0), (PiggyBank.SoftCurrencyGathered, PiggyBank.HardCurrencyGathered, PiggyBank.GrenadesGathered));
             Assert.Equal((301f, 16f, 3), (UserPreferences.SoftCurrency, UserPreferences.HardCurrency, UserPreferences.Grenades));
+        }
+    }
+
+    public class BoostTests : ShopTest
+    {
+        [Fact]
+        public void TheBoostShopSellsMedkitsForHardCurrencyUpToTheMaximum()
+        {
+            MedikitItem medkit = Item<MedikitItem>(UserPreferences.MEDKIT_KEY, 2);
+            Equipment(medkit, Item<SpotterItem>(UserPreferences.SPOTTER_KEY, 2));
+            ConfirmationPopup popup = Confirmation();
+            var bought = Record<GearItem>("itemHasBeenPurchased", i => i.itemKey);
+            UserPreferences.HardCurrency = 5;
+            BoostItem shop = Make<BoostItem>("MedkitShop", b => { b.itemType = medkit; b.maxQuantity = 2; });
+            EngineLoop.Tick();
+            Assert.Equal(("2", "0"), (shop.priceLabel.text, shop.currentQuantity.text));
+
+            Click(shop.buyButton.gameObject);
+            Confirm(popup);
+            Click(shop.buyButton.gameObject);
+            Confirm(popup);
+
+            Assert.Equal(new[] { "medkit", "medkit" }, bought);
+            Assert.Equal((2, 1f, "2"), (UserPreferences.Medkits, UserPreferences.HardCurrency, shop.currentQuantity.text));
+            Assert.False(shop.buyButton.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void WithTooFewEaglesTheShopBuysNothing()
+        {
+            MedikitItem medkit = Item<MedikitItem>(UserPreferences.MEDKIT_KEY, 2);
+            Equipment(medkit);
+            ConfirmationPopup popup = Confirmation();
+            UserPreferences.HardCurrency = 1;
+            BoostItem shop = Make<BoostItem>("MedkitShop", b => b.itemType = medkit);
+            EngineLoop.Tick();
+
+            Click(shop.buyButton.gameObject);
+            Confirm(popup);
+
+            Assert.Equal((0, 1f), (UserPreferences.Medkits, UserPreferences.HardCurrency));
+        }
+
+        [Fact]
+        public void ASpotterUsedInTheBoostBarShowsHealthBarsForTenSeconds()
+        {
+            SceneManager.LoadScene("MainMenu");
+            EngineLoop.Tick();
+            SpotterItem spotter = Item<SpotterItem>(UserPreferences.SPOTTER_KEY, 2);
+            Equipment(spotter);
+            UserPreferences.Spotters = 2;
+            var bars = new List<string>();
+            Evt.Register("EnemyHealthBar.ShowAllHealthbars", () => bars.Add("show"));
+            Evt.Register("EnemyHealthBar.HideAllHealthbars", () => bars.Add("hide"));
+            BoostItemDisplay bar = Make<BoostItemDisplay>("Boosts", b => b.spotterItem = spotter);
+            EngineLoop.Tick();
+
+            Click(bar.spotterDelegate.gameObject);
+            Assert.Equal((1, "1", "show"), (UserPreferences.Spotters, bar.spotters.text, string.Join(",", bars)));
+            EngineLoop.RunFor(10.1f);
+
+            Assert.Equal(new[] { "show", "hide" }, bars);
+            Assert.Equal(1, UserPreferences.LifetimeSpotters);
         }
     }
 }
