@@ -1,5 +1,6 @@
 // Stand-in for Unity's AssetBundleManager sample: there is no bundle server, so every bundle counts as cached,
-// nothing is ever downloading (progress -1, no queue, no errors) and assets come back as blank placeholders.
+// nothing is ever downloading (progress -1, no queue, no errors) and assets come back as blank placeholders,
+// save those a test put in TestAssets.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -11,6 +12,9 @@ namespace AssetBundles
     {
         static readonly List<string> loadedBundles = new List<string>();
         static string sourceUrl;
+
+        /// Assets by name that a test puts in the bundles (a popup's prefab, say), as the built bundles would hold them.
+        public static readonly Dictionary<string, Object> TestAssets = new Dictionary<string, Object>();
 
         /// The manifest, made by Initialize: it lists no bundles.
         public static AssetBundleManifest AssetBundleManifestObject { get; private set; }
@@ -59,7 +63,7 @@ namespace AssetBundles
         public static AssetBundleLoadAssetOperation LoadAssetAsync(string assetBundleName, string assetName, Type type)
         {
             MarkLoaded(assetBundleName);
-            return new AssetBundleLoadAssetOperation(Placeholder(type, assetName));
+            return new AssetBundleLoadAssetOperation(TestAssets.TryGetValue(assetName, out Object asset) ? asset : Placeholder(type, assetName));
         }
 
         public static AssetBundleLoadOperation LoadLevelAsync(string assetBundleName, string levelName, bool isAdditive, bool allowSceneActivation = true)

@@ -30,7 +30,7 @@ namespace Gun.Tests
         }
 
         /// A component on an object of its own, its empty widget fields (GameObjects, labels, buttons) given child
-        /// objects, as the scene would hold them; setup runs before Awake.
+        /// objects, as the scene would hold them, its arrays empty as Unity loads them; setup runs before Awake.
         protected static T Make<T>(string name, Action<T> setup = null, Transform parent = null) where T : Component
         {
             var go = new GameObject(name);
@@ -42,6 +42,7 @@ namespace Gun.Tests
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (f.FieldType.IsArray && f.GetValue(c) == null) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
                     if (f.GetValue(c) is Object o && o != null) continue;
                     if (f.FieldType != typeof(GameObject) && f.FieldType != typeof(UIText) && Array.IndexOf(Widgets, f.FieldType) < 0) continue;
                     var child = new GameObject(f.Name);
@@ -218,6 +219,81 @@ namespace Gun.Tests
 
             Assert.Equal(new[] { "show", "hide" }, bars);
             Assert.Equal(1, UserPreferences.LifetimeSpotters);
+        }
+    }
+
+    public class CrateTests : ShopTest
+    {
+        ConfirmationPopup popup;
+
+        /// The crate scene: the boosts, the popups and the rewards popup in the popup bundle.
+        BuyCrateButton Crate(BonusCrateType type)
+        {
+            popup = Confirmation();
+            Equipment(Item<GrenadeItem>(UserPreferences.GRENADE_KEY, 2), Item<MedikitItem>(UserPreferences.MEDKIT_KEY, 2),
+                Item<BulletTimeItem>(UserPreferences.ADRENALINE_KEY, 2));
+            RewardsController rewards = Make<RewardsController>("RewardsController-Prefab", r =>
+            {
+                r.gameObject.AddComponent<Animator>();
+                r.crateTextures = new Texture[] { new Texture2D(1, 1) };
+                r.crateRenderer = new GameObject("crate").AddComponent<MeshRenderer>();
+                r.crateRenderer.material = new Material(Shader.Find("Standard"));
+            });
+            rewards.gameObject.SetActive(false);
+            AssetBundles.AssetBundleManager.TestAssets["RewardsController-Prefab"] = rewards.gameObject;
+            return Make<BuyCrateButton>("Crate", c => c.crateType = type);
+        }
+
+        public override void Dispose()
+        {
+            AssetBundles.AssetBundleManager.TestAssets.Clear();
+            base.Dispose();
+        }
+
+        [Fact]
+        public void TheFreeBasicCrateGivesGoodsThenWaitsFourHours()
+        {
+            BuyCrateButton crate = Crate(BonusCrateType.basic);
+            // The menu's notification markers (their start-up checks left out): the free crate's marker.
+            NotificationMarkerView marker = Make<NotificationMarkerView>("CrateMarker", v => Set(v, "notificationType", NotificationType.DailyCrateFreeBonus));
+            Make<NotificationMarkersController>("Markers", c => { c.enabled = false; Set(c, "notificationViews", new List<NotificationMarkerView> { marker }); });
+            var freeCollected = 0;
+            Evt.Register(BuyCrateButton.Events.FREE_BONUS_COLLECTED, () => freeCollected++);
+            EngineLoop.Tick();
+            Assert.True(crate.FreeLabel.activeSelf);
+            Assert.Equal("0", crate.priceLabel.text);
+
+            Click(crate.buyButton.gameObject);
+            EngineLoop.Tick(2);
+
+            Assert.Equal(1, freeCollected);
+            Assert.InRange(UserPreferences.SoftCurrency, 600, 900);
+            Assert.InRange(UserPreferences.HardCurrency, 1, 10);
+            Assert.InRange(UserPreferences.Grenades + UserPreferences.Medkits + UserPreferences.Adrenalines, 1, 3);
+            Assert.False(crate.FreeLabel.activeSelf);
+            Assert.Equal(UserPreferences.BasicCratePrice.ToString(), crate.priceLabel.text);
+            Assert.Matches(@"^FreeIn 0(4:00:00|3:59:5\d)$", crate.timer.text);
+        }
+
+        [Fact]
+        public void ASpecialCrateCostsFiftyEaglesAndIsRefusedWithFewer()
+        {
+            BuyCrateButton crate = Crate(BonusCrateType.special);
+            var spent = Record<int>("SpendHardCurrency", n => n.ToString());
+            UserPreferences.HardCurrency = 49;
+            EngineLoop.Tick();
+
+            Click(crate.buyButton.gameObject);
+            EngineLoop.Tick(2);
+            Assert.Equal((49f, 0f), (UserPreferences.HardCurrency, UserPreferences.SoftCurrency));
+
+            UserPreferences.HardCurrency = 60;
+            Click(crate.buyButton.gameObject);
+            Confirm(popup);
+
+            Assert.Equal(new[] { "50" }, spent);
+            Assert.InRange(UserPreferences.SoftCurrency, 3000, 10000);
+            Assert.InRange(UserPreferences.HardCurrency, 11, 70);
         }
     }
 }
