@@ -68,6 +68,26 @@ namespace Gun.Tests
             return item;
         }
 
+        /// A weapon with three levels of each stat; the upgrades cost 100 and 200 coins.
+        protected static WeaponItem Weapon(string key, int price, bool soft)
+        {
+            WeaponItem weapon = Item<WeaponItem>(key, price, soft);
+            weapon.availableSkins = new WeaponSkin[0];
+            foreach (string stat in new[] { "upgradesAccuracy", "upgradesFireRate", "upgradesClipCapacity", "upgradesCooldown" })
+            {
+                var levels = new GearItemUpgrade[3];
+                for (int i = 0; i < levels.Length; i++)
+                {
+                    levels[i] = ScriptableObject.CreateInstance<GearItemUpgrade>();
+                    levels[i].Price = 100 * i;
+                    levels[i].theValue = 10 + i;
+                    levels[i].powerIncrease = 5 * i;
+                }
+                Set(weapon, stat, levels);
+            }
+            return weapon;
+        }
+
         protected static EquipmentManager Equipment(params GearItem[] items)
         {
             var collection = ScriptableObject.CreateInstance<GearItemCollection>();
@@ -294,6 +314,96 @@ namespace Gun.Tests
             Assert.Equal(new[] { "50" }, spent);
             Assert.InRange(UserPreferences.SoftCurrency, 3000, 10000);
             Assert.InRange(UserPreferences.HardCurrency, 11, 70);
+        }
+    }
+
+    public class SkinTests : ShopTest
+    {
+        static WeaponSkin Skin(string key, int price, bool soft)
+        {
+            WeaponSkin skin = ScriptableObject.CreateInstance<WeaponSkin>();
+            skin.uniqueKey = skin.displayName = key;
+            skin.Price = price;
+            skin.CurrencyTypeIsSoft = soft;
+            return skin;
+        }
+
+        /// The arsenal's skins panel for a weapon shown in the carousel: ten skin buttons in a scroll view.
+        static SkinsUI SkinsPanel(WeaponItem weapon)
+        {
+            Make<UUI>("UUI");
+            Make<GearPreviewMeister>("GearPreviewMeister");
+            SwitchNavigatorClass carousel = Make<SwitchNavigatorClass>("Carousel", n =>
+            {
+                foreach (string point in new[] { "pointCenter", "pointLeftBorder", "pointRightBorder", "pointLeftHidden", "pointRightHidden" })
+                    new GameObject(point).transform.SetParent(n.navigatePoints.transform, false);
+            });
+            var icons = new GameObject("2D");
+            icons.AddComponent<UITexture>();
+            icons.AddComponent<UITexture>();
+            GearPreview preview = Make<GearPreview>("Preview", p => Set(p, "_Preview2D_GO", icons));
+            EngineLoop.Tick();
+            preview.SetCurrentGear(weapon);
+            carousel.itemsGraphicsHolderList[0].itemsGraphics = new List<GameObject> { preview.gameObject };
+
+            var scroll = new GameObject("Scroll");
+            scroll.transform.SetParent(carousel.transform, false);
+            scroll.AddComponent<UnityEngine.UI.ScrollRect>();
+            var buttons = new GameObject("Buttons");
+            buttons.AddComponent<RectTransform>();
+            buttons.transform.SetParent(scroll.transform, false);
+            for (int i = 0; i < 10; i++)
+            {
+                var button = new GameObject("Skin" + i);
+                button.transform.SetParent(buttons.transform, false);
+                button.AddComponent<UnityEngine.UI.Button>();
+                foreach (string part in new[] { "Name", "BackgroundBorder", "PlaceForWeapon", "SkinStatus" })
+                {
+                    var child = new GameObject(part);
+                    child.transform.SetParent(button.transform, false);
+                    if (part == "Name") child.AddComponent<UnityEngine.UI.Text>();
+                    else if (part == "SkinStatus") child.AddComponent<UUIExtendedLocalize>();
+                    else child.AddComponent<UnityEngine.UI.Image>();
+                }
+            }
+            return Make<SkinsUI>("Skins", u => Set(u, "_SkinsButtonsParent", buttons), scroll.transform);
+        }
+
+        [Fact]
+        public void AnOwnedWeaponsSkinIsBoughtThenEquipped()
+        {
+            WeaponSkin standard = Skin("standard", 0, true), desert = Skin("desert", 300, true), gold = Skin("gold", 20, false);
+            WeaponItem rifle = Weapon("rifle", 0, true);
+            rifle.availableSkins = new[] { standard, desert, gold };
+            Equipment(rifle);
+            ConfirmationPopup popup = Confirmation();
+            PersistentDataAccessors.EquipItemToPrimarySlot("rifle");
+            var bought = Record<WeaponSkin>("itemHasBeenPurchased", k => k.uniqueKey);
+            UserPreferences.SoftCurrency = 500;
+            SkinsUI skins = SkinsPanel(rifle);
+            EngineLoop.Tick(2);
+            Assert.Equal(3, skins._CurrentButtonsCount);
+
+            skins.ButtonPressed(1);
+            skins.OnBuyButtonPressed();
+            Confirm(popup);
+
+            Assert.Equal(new[] { "desert" }, bought);
+            Assert.Equal(200f, UserPreferences.SoftCurrency);
+            Assert.Same(desert, PersistentDataAccessors.GetEquippedSkinItem(rifle));
+
+            skins.ButtonPressed(2);
+            skins.OnBuyButtonPressed();
+            Confirm(popup);
+            Assert.Equal(new[] { "desert" }, bought);
+            Assert.True(PersistentDataAccessors.IsSkinLocked("gold"));
+
+            skins.ButtonPressed(0);
+            var equipButton = (UnityEngine.UI.Button)skins.GetType().GetField("EquipSkinButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(skins);
+            Assert.True(equipButton.gameObject.activeSelf);
+            skins.OnEquipeButtonPressed();
+            Assert.Same(standard, PersistentDataAccessors.GetEquippedSkinItem(rifle));
+            Assert.Equal(200f, UserPreferences.SoftCurrency);
         }
     }
 }
