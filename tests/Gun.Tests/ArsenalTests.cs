@@ -31,7 +31,7 @@ namespace Gun.Tests
 
         /// A component on an object of its own, its empty widget fields (GameObjects, labels, buttons) given child
         /// objects, as the scene would hold them, its arrays empty as Unity loads them; setup runs before Awake.
-        protected static T Make<T>(string name, Action<T> setup = null, Transform parent = null) where T : Component
+        protected static T Make<T>(string name, Action<T> setup = null, Transform parent = null, bool active = true) where T : Component
         {
             var go = new GameObject(name);
             go.SetActive(false);
@@ -53,8 +53,35 @@ namespace Gun.Tests
                 }
             }
             setup?.Invoke(c);
-            go.SetActive(true);
+            go.SetActive(active);
             return c;
+        }
+
+        /// A weapon preview (icon and glow textures, 3D model place).
+        protected static GearPreview Preview()
+        {
+            return Make<GearPreview>("GearPreview", p =>
+            {
+                var icons = Path(p.transform, "2D", typeof(UITexture), typeof(UITexture));
+                Set(p, "_Preview2D_GO", icons);
+            });
+        }
+
+        protected static GameObject Path(Transform root, string path, params Type[] components)
+        {
+            Transform at = root;
+            foreach (string name in path.Split('/'))
+            {
+                Transform next = at.Find(name);
+                if (next == null)
+                {
+                    next = new GameObject(name).transform;
+                    next.SetParent(at, false);
+                }
+                at = next;
+            }
+            foreach (Type c in components) at.gameObject.AddComponent(c);
+            return at.gameObject;
         }
 
         protected static void Click(GameObject button) { button.SendMessage("OnClick"); }
@@ -72,7 +99,10 @@ namespace Gun.Tests
         protected static WeaponItem Weapon(string key, int price, bool soft)
         {
             WeaponItem weapon = Item<WeaponItem>(key, price, soft);
-            weapon.availableSkins = new WeaponSkin[0];
+            WeaponSkin skin = ScriptableObject.CreateInstance<WeaponSkin>();
+            skin.uniqueKey = key + "_standard";
+            weapon.availableSkins = new[] { skin };
+            weapon.recoilParameters = new RecoilParameters();
             foreach (string stat in new[] { "upgradesAccuracy", "upgradesFireRate", "upgradesClipCapacity", "upgradesCooldown" })
             {
                 var levels = new GearItemUpgrade[3];
@@ -338,10 +368,7 @@ namespace Gun.Tests
                 foreach (string point in new[] { "pointCenter", "pointLeftBorder", "pointRightBorder", "pointLeftHidden", "pointRightHidden" })
                     new GameObject(point).transform.SetParent(n.navigatePoints.transform, false);
             });
-            var icons = new GameObject("2D");
-            icons.AddComponent<UITexture>();
-            icons.AddComponent<UITexture>();
-            GearPreview preview = Make<GearPreview>("Preview", p => Set(p, "_Preview2D_GO", icons));
+            GearPreview preview = Preview();
             EngineLoop.Tick();
             preview.SetCurrentGear(weapon);
             carousel.itemsGraphicsHolderList[0].itemsGraphics = new List<GameObject> { preview.gameObject };
@@ -404,6 +431,123 @@ namespace Gun.Tests
             skins.OnEquipeButtonPressed();
             Assert.Same(standard, PersistentDataAccessors.GetEquippedSkinItem(rifle));
             Assert.Equal(200f, UserPreferences.SoftCurrency);
+        }
+    }
+
+    public class ArsenalTests : ShopTest
+    {
+        /// One stat stripe of the arsenal as its prefab is laid out.
+        static ArsenalWeaponParameters Stripe(int type)
+        {
+            var go = new GameObject("Stripe" + type);
+            go.SetActive(false);
+            go.AddComponent<UnityEngine.UI.Image>();
+            Type text = typeof(UnityEngine.UI.Text), image = typeof(UnityEngine.UI.Image);
+            Path(go.transform, "Child/small_stripe", image);
+            Path(go.transform, "Child/main_icon", image);
+            Path(go.transform, "Child/Show_state/parameters_Text", text);
+            Path(go.transform, "Child/Show_state/ParameterStripeName_Text", text);
+            for (int i = 0; i < 3; i++) Path(go.transform, "Child/Upgrade_state/Upgrade_stripes/Step" + i, image);
+            Path(go.transform, "Child/Upgrade_state/UpgradeCost_Text", text);
+            Path(go.transform, "Child/Upgrade_state/UpgradeCost_Text/money_icon");
+            Path(go.transform, "Child/Upgrade_state/UpgradeValues_Text", text);
+            Path(go.transform, "Child/Upgrade_state/ParameterStripeName_Text", text);
+            var stripe = go.AddComponent<ArsenalWeaponParameters>();
+            stripe.typeNumber = type;
+            go.SetActive(true);
+            return stripe;
+        }
+
+        /// The arsenal screen: its stripes, the slot choice, the menu camera, the weapon carousel (hidden) and previews.
+        ArsenalUI Arsenal()
+        {
+            GearPreview previewPrefab = Preview();
+            Make<GearPreviewMeister>("GearPreviewMeister", m => Set(m, "_GearPreviewPrefab", previewPrefab.gameObject));
+            var carousel = new GameObject("ArsenalPanel");
+            carousel.SetActive(false);
+            foreach (string point in new[] { "pointCenter", "pointLeftBorder", "pointRightBorder", "pointLeftHidden", "pointRightHidden" })
+                Path(carousel.transform, "Points/" + point);
+            carousel.AddComponent<SwitchNavigatorClass>().navigatePoints = Path(carousel.transform, "Points");
+            foreach (string category in new[] { "PISTOL", "SMG", "ASSAULT", "SHOTGUN", "HEAVY", "SNIPER" })
+                Path(carousel.transform, "Weapons/" + category);
+            Set(carousel.AddComponent<ArsenalWeaponController>(), "parentForAllCategories", Path(carousel.transform, "Weapons"));
+            Make<UUI>("UUI", u => u._ArsenalPanel = carousel);
+            Make<CameraMenuZoom>("MenuCamera", c => Set(c, "pointCenterWeapons", new GameObject("Center").transform));
+            Make<WeaponRotatingController>("WeaponRotation");
+            Make<PersistentAssets>("PersistentAssets", a => a.graphics = new GraphicsList());
+            new GameObject("RestoreUpgradesDelivery").AddComponent<RestoreUpgradesDelivery>();
+            var stripes = new[] { Stripe(0), Stripe(1), Stripe(2), Stripe(3) };
+            SlotSelection slots = Make<SlotSelection>("SlotSelection", p =>
+            {
+                Set(p, "_primarySlotButton", Make<WeaponSlotButton>("Primary", null, p.transform));
+                Set(p, "_secondarySlotButton", Make<WeaponSlotButton>("Secondary", null, p.transform));
+            });
+            ArsenalUI arsenal = Make<ArsenalUI>("Arsenal", a =>
+            {
+                Set(a, "_StripesWithParameters", stripes);
+                a.slotSelectionPopup = slots;
+                var main = (UnityEngine.UI.Button)a.GetType().GetField("MainButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(a);
+                main.targetGraphic = main.gameObject.AddComponent<UnityEngine.UI.Image>();
+                var power = new RectTransform[4];
+                for (int i = 0; i < 4; i++) power[i] = Path(a.transform, "Power/" + i, typeof(RectTransform)).GetComponent<RectTransform>();
+                Set(a, "UpgradeTotalPowerStripes", power);
+                foreach (string label in new[] { "WeaponStatusText", "MainButtonPriceText" })
+                    ((Component)a.GetType().GetField(label, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(a)).gameObject.AddComponent<UUIExtendedLocalize>();
+                Path(a.transform, "CategoryButtonsParent/Pistols", typeof(UnityEngine.UI.Button));
+                Set(a, "CategoryButtonsParent", a.transform.Find("CategoryButtonsParent").gameObject);
+                var delivery = Make<UpgradeDeliveryElement>("DeliveryElement", null, a.transform, false);
+                Set(a, "DeliveryElement", delivery.gameObject);
+            });
+            EngineLoop.Tick();
+            return arsenal;
+        }
+
+        static string Price(ArsenalUI arsenal) { return Field<UnityEngine.UI.Text>(arsenal, "MainButtonPriceText").text; }
+
+        static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o); }
+
+        [Fact]
+        public void AWeaponIsBoughtEquippedAndUpgradedToItsLastLevel()
+        {
+            WeaponItem rifle = Weapon("rifle", 500, true), smg = Weapon("smg", 30, false);
+            Equipment(rifle, smg);
+            ConfirmationPopup popup = Confirmation();
+            var bought = new List<string>();
+            Evt<GearItem, string>.Register("UserBuyItem", (i, view) => bought.Add(i.itemKey));
+            var upgraded = new List<string>();
+            Evt<GearItem, string, GearItemUpgrade, int>.Register("UserUpgradeItem", (i, stat, u, level) => upgraded.Add(stat + level));
+            UserPreferences.SoftCurrency = 1000;
+            UserPreferences.HardCurrency = 3;
+            ArsenalUI arsenal = Arsenal();
+
+            arsenal.Show(rifle);
+            Assert.Equal((ArsenalExtendedStates.buy, "500"), (arsenal._currentArsenalState, Price(arsenal)));
+            arsenal.MainButtonPressed();
+            Confirm(popup);
+            Assert.Equal(new[] { "rifle" }, bought);
+            Assert.Equal(500f, UserPreferences.SoftCurrency);
+            Click(Field<WeaponSlotButton>(arsenal.slotSelectionPopup, "_primarySlotButton").gameObject);
+
+            Assert.Equal("rifle", PersistentDataAccessors.GetEquippedItemInSlot("pistol"));
+            Assert.Equal((ArsenalMainStates.equipped, "100"), (arsenal._currentMainArsenalState, Price(arsenal)));
+
+            arsenal.MainButtonPressed();
+            Assert.Equal((ArsenalExtendedStates.delivery, 400f), (arsenal._currentArsenalState, UserPreferences.SoftCurrency));
+            EngineLoop.RunFor(31f);
+            Assert.Equal(new[] { "accuracy1" }, upgraded);
+            Assert.Equal("100", Price(arsenal));
+            arsenal.ParameterStripeButtonPressed(0);
+            Assert.Equal("200", Price(arsenal));
+
+            arsenal.MainButtonPressed();
+            Assert.Equal((ArsenalExtendedStates.delivery, 200f), (arsenal._currentArsenalState, UserPreferences.SoftCurrency));
+            arsenal.InstantDeliveryButtonPressed();
+
+            Assert.Equal(new[] { "accuracy1", "accuracy2" }, upgraded);
+            Assert.Equal(2f, UserPreferences.HardCurrency);
+            arsenal.ParameterStripeButtonPressed(0);
+            Assert.Equal("MAX", Price(arsenal));
+            Assert.False(Field<UnityEngine.UI.Button>(arsenal, "MainButton").interactable);
         }
     }
 }
