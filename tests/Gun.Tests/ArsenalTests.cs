@@ -549,5 +549,46 @@ namespace Gun.Tests
             Assert.Equal("MAX", Price(arsenal));
             Assert.False(Field<UnityEngine.UI.Button>(arsenal, "MainButton").interactable);
         }
+
+        [Fact]
+        public void AWeaponTooDearIsNotBought()
+        {
+            WeaponItem smg = Weapon("smg", 30, false);
+            Equipment(Weapon("rifle", 500, true), smg);
+            ConfirmationPopup popup = Confirmation();
+            UserPreferences.HardCurrency = 29;
+            ArsenalUI arsenal = Arsenal();
+
+            arsenal.Show(smg);
+            arsenal.MainButtonPressed();
+            Confirm(popup);
+
+            Assert.False(PersistentDataAccessors.ItemIsBought(smg));
+            Assert.Equal(29f, UserPreferences.HardCurrency);
+            Assert.Equal(ArsenalExtendedStates.buy, arsenal._currentArsenalState);
+        }
+
+        [Fact]
+        public void AWeaponOnPromotionIsSoldAtItsPromoPriceWhichIsRestoredWhenTheArsenalCloses()
+        {
+            WeaponItem rifle = Weapon("promoRifle", 500, true);
+            Equipment(rifle, Weapon("smg", 30, false));
+            ConfirmationPopup popup = Confirmation();
+            UserPreferences.SoftCurrency = 1000;
+            ArsenalUI arsenal = Arsenal();
+            WeaponArsenalPromoManager.ClearAllPromos();
+            WeaponArsenalPromoManager.SetWeaponPromo(rifle, 80);
+
+            arsenal.Show(rifle);
+            Assert.Equal((ArsenalExtendedStates.promo, "400"), (arsenal._currentArsenalState, Field<UnityEngine.UI.Text>(arsenal, "SaleElementCurrentPriceText").text));
+            arsenal.MainButtonPressed();
+            Confirm(popup);
+
+            Assert.True(PersistentDataAccessors.ItemIsBought(rifle));
+            Assert.Equal(600f, UserPreferences.SoftCurrency);
+            Assert.False(WeaponArsenalPromoManager.IsPromoFor(rifle));
+            arsenal.gameObject.SetActive(false);
+            Assert.Equal(500, rifle.Price);
+        }
     }
 }
