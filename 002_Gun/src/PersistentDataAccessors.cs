@@ -151,12 +151,8 @@ public class PersistentDataAccessors {
 		return false;
 	}
 
-	/// <summary>
-	/// Affordability is checked against boostUsePrice but powerup.Price is charged, so the two must
-	/// match.
-	/// </summary>
 	public static bool BuyPowerup(PowerupItem powerup) {
-		if (UserPreferences.HardCurrency >= PowerupButton.boostUsePrice) {
+		if (UserPreferences.HardCurrency >= powerup.Price) {
 			UserPreferences.HardCurrency -= powerup.Price;
 			Evt<GearItem>.Dispatch("itemHasBeenPurchased", powerup);
 

@@ -234,6 +234,33 @@ namespace Gun.Tests
         }
 
         [Fact]
+        public void BoostsUsedInAMissionRaiseTheirUsePriceButNotTheShopsPrice()
+        {
+            PowerupButton.boostUsePrice = PowerupButton.boostStaringPrice;
+            PowerupButton.boostCooldownLeft = 0;
+            SpotterItem spotter = Item<SpotterItem>(UserPreferences.SPOTTER_KEY, 2);
+            MedikitItem medkit = Item<MedikitItem>(UserPreferences.MEDKIT_KEY, 2);
+            Equipment(spotter, medkit);
+            ConfirmationPopup popup = Confirmation();
+            UserPreferences.Spotters = 3;
+            UserPreferences.HardCurrency = 10;
+            PowerupButton button = Make<PowerupButton>("PowerupButton", b => b.powerupPopup.SetActive(false));
+            EngineLoop.Tick();
+
+            Click(button.gameObject);
+            Assert.True(button.powerupPopup.activeSelf);
+            for (int i = 0; i < 3; i++) button.UsePowerup(spotter);
+            Assert.Equal((0, PowerupButton.maxBoostUsePrice), (UserPreferences.Spotters, PowerupButton.boostUsePrice));
+
+            BoostItem shop = Make<BoostItem>("MedkitShop", b => b.itemType = medkit);
+            Click(shop.buyButton.gameObject);
+            Confirm(popup);
+            Assert.Equal((1, 8f), (UserPreferences.Medkits, UserPreferences.HardCurrency));
+            PowerupButton.boostUsePrice = PowerupButton.boostStaringPrice;
+            PowerupButton.boostCooldownLeft = 0;
+        }
+
+        [Fact]
         public void WithTooFewEaglesTheShopBuysNothing()
         {
             MedikitItem medkit = Item<MedikitItem>(UserPreferences.MEDKIT_KEY, 2);
