@@ -1,0 +1,175 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Galnovia.IAPs;
+using UnityEngine;
+using Xunit;
+
+namespace Gun.Tests
+{
+    /// Job 14: the shop list buys real-money packs through PMPurchaseController and the IAPs manager on the billing stand-in.
+    public class ShopTests : GameTest
+    {
+        const string PiggyId = "mobi.galnovia.gunreloaded.piggybank";
+        const string CoinsId = "mobi.galnovia.gunreloaded.coins500";
+
+        readonly List<string> failures = new List<string>();
+        readonly List<string> bought = new List<string>();
+
+        public ShopTests()
+        {
+            Evt<string, string, IAPTransactionData>.Register(PMPurchaseController.Events.PURCHASE_FAILED, OnFailed);
+            Evt<PMProductInfo, IAPTransactionData>.Register(PMPurchaseController.Events.PURCHASE_SUCCESS, OnBought);
+        }
+
+        public override void Dispose()
+        {
+            Evt<string, string, IAPTransactionData>.Unregister(PMPurchaseController.Events.PURCHASE_FAILED, OnFailed);
+            Evt<PMProductInfo, IAPTransactionData>.Unregister(PMPurchaseController.Events.PURCHASE_SUCCESS, OnBought);
+            base.Dispose();
+        }
+
+        void OnFailed(string message, string id, IAPTransactionData data) { failures.Add(id + ": " + message); }
+
+        void OnBought(PMProductInfo product, IAPTransactionData data) { bought.Add(product.productID); }
+
+        internal static void Set(object target, string field, object value)
+        {
+            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+
+        /// A scene component whose serialized fields are set before its Awake runs.
+        internal static T Make<T>(string name, Transform parent = null, params object[] fields) where T : Component
+        {
+            return Make<T>(new GameObject(name), parent, fields);
+        }
+
+        internal static T Make<T>(GameObject go, Transform parent, params object[] fields) where T : Component
+        {
+            go.SetActive(false);
+            if (parent != null) go.transform.SetParent(parent, false);
+            T c = go.AddComponent<T>();
+            for (int i = 0; i < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            go.SetActive(true);
+            return c;
+        }
+
+        internal static UILabel Label(Transform parent) { return Make<UILabel>("label", parent); }
+
+        internal static PMProductInfo Product(string id, PMPurchaseController.TabType tab, GameObject prefab, float soft, Price price)
+        {
+            var p = new PMProductInfo { tabType = tab, buttonPrefab = prefab };
+            Set(p, "productIDForAndroid", id);
+            Set(p, "_name", id);
+            Set(p, "_TradableGoods", new TradableGoods(new VirtualGoodsPack { SoftCurrency = soft }, price));
+            return p;
+        }
+
+        /// The menu scene's part: popups, the store with its packs, and the coins tab of the shop list.
+        internal PMProductsList Shop(params PMProductInfo[] extra)
+        {
+            Make<PopupLoader>("Popups", null, "Camera2D", new GameObject("2D").AddComponent<Camera>(),
+                "Camera3D", new GameObject("3D").AddComponent<Camera>());
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var button = new GameObject("PiggyButton");
+            button.transform.SetParent(prefabs.transform, false);
+            var piggyButton = button.AddComponent<PurchaseButtonPiggyBank>();
+            foreach (string label in new[] { "stashedCoins", "stashedEagles", "stashedBoosts", "price" }) Set(piggyButton, label, Label(button.transform));
+            Set(piggyButton, "infoButton", Make<UIButtonDelegate>("info", button.transform));
+
+            var products = new List<PMProductInfo>
+            {
+                Product(PiggyId, PMPurchaseController.TabType.All, button, 0f, new Price(Currency.real, 4.99f)),
+                Product(CoinsId, PMPurchaseController.TabType.Coins, button, 500f, new Price(Currency.real, 0.99f)),
+            };
+            products.AddRange(extra);
+            Make<PMPurchaseController>("Store", null, "_products", products);
+
+            var scroll = new GameObject("Scroll");
+            scroll.AddComponent<UIPanel>();
+            scroll.AddComponent<UIScrollView>();
+            var grid = new GameObject("List");
+            grid.AddComponent<UIGridVariableSize>();
+            var list = Make<PMProductsList>(grid, scroll.transform, "extraItems", new GameObject[0], "currentTabType", PMPurchaseController.TabType.Coins);
+            EngineLoop.Tick(2);
+            return list;
+        }
+
+        static PurchaseButtonBase Button(PMProductsList list, int id)
+        {
+            return list.GetComponentsInChildren<PurchaseButtonBase>().Single(b => b.ButtonID == id);
+        }
+
+        [Fact]
+        public void BuyingPacks_PaidBillingHandsOutEachPackOnceAndEmptiesThePiggyBank()
+        {
+            UnityEngine.Purchasing.StandardPurchasingModule.TestAnswersPaid = true;
+            UserPreferences.AreIAPsValidated = false;
+            UserPreferences.PiggyBankVisible = true;
+            PMProductsList list = Shop();
+
+            Button(list, 1).OnClick();
+            EngineLoop.Tick(2);
+            Assert.Equal(500f, UserPreferences.SoftCurrency);
+            Assert.Equal(500, PiggyBank.SoftCurrencyGathered);
+
+            Button(list, 0).OnClick();
+            EngineLoop.Tick(2);
+            Assert.Equal(new[] { CoinsId, PiggyId }, bought);
+            Assert.Equal(1000f, UserPreferences.SoftCurrency);
+            Assert.Equal(0, PiggyBank.SoftCurrencyGathered);
+            Assert.Empty(failures);
+        }
+
+        [Fact]
+        public void UnpaidBilling_FailsEveryTimeAndGrantsNothing()
+        {
+            PMProductsList list = Shop();
+
+            Button(list, 0).OnClick();
+            EngineLoop.Tick(2);
+            Button(list, 0).OnClick();
+            EngineLoop.Tick(2);
+
+            Assert.Equal(new[] { CoinsId + ": " + IAPsManager.Error.PURCHASING_UNAVAILABLE, CoinsId + ": " + IAPsManager.Error.PURCHASING_UNAVAILABLE }, failures);
+            Assert.Empty(bought);
+            Assert.Equal(0f, UserPreferences.SoftCurrency);
+        }
+
+        [Fact]
+        public void ValidationOn_RefusedReceiptIsNotGranted()
+        {
+            UnityEngine.Purchasing.StandardPurchasingModule.TestAnswersPaid = true;
+            PMProductsList list = Shop();
+
+            Button(list, 0).OnClick();
+            EngineLoop.Tick(2);
+
+            Assert.Equal(new[] { CoinsId + ": " + IAPsManager.Error.IAP_VERIFICATION_ERROR }, failures);
+            Assert.Empty(bought);
+            Assert.Equal(0f, UserPreferences.SoftCurrency);
+        }
+
+        [Fact]
+        public void RestoreWithNothingToRestore_ReportsFailureAndGrantsNothing()
+        {
+            Shop();
+            var restored = new List<string>();
+            EvtDelegate<string> onFailed = m => restored.Add(m);
+            Evt<string>.Register(PMPurchaseController.Events.RESTORE_FAILED, onFailed);
+
+            new GameObject("Restore").AddComponent<ButtonRestorePurchases>().SendMessage("OnClick");
+            EngineLoop.Tick(2);
+            Evt<string>.Unregister(PMPurchaseController.Events.RESTORE_FAILED, onFailed);
+
+            Assert.Single(restored);
+            Assert.Equal(0f, UserPreferences.SoftCurrency);
+        }
+    }
+}
