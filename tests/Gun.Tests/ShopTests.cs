@@ -18,6 +18,7 @@ namespace Gun.Tests
 
         public ShopTests()
         {
+            ResetStatic(typeof(PeriodicalPromotions), "_currentPromotions", null);
             Evt<string, string, IAPTransactionData>.Register(PMPurchaseController.Events.PURCHASE_FAILED, OnFailed);
             Evt<PMProductInfo, IAPTransactionData>.Register(PMPurchaseController.Events.PURCHASE_SUCCESS, OnBought);
         }
@@ -32,6 +33,11 @@ namespace Gun.Tests
         void OnFailed(string message, string id, IAPTransactionData data) { failures.Add(id + ": " + message); }
 
         void OnBought(PMProductInfo product, IAPTransactionData data) { bought.Add(product.productID); }
+
+        internal static void ResetStatic(System.Type type, string field, object value)
+        {
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+        }
 
         internal static void Set(object target, string field, object value)
         {
@@ -170,6 +176,52 @@ namespace Gun.Tests
 
             Assert.Single(restored);
             Assert.Equal(0f, UserPreferences.SoftCurrency);
+        }
+    }
+
+    /// Job 17: energy is spent, refilled over time by the persistent object's clock, and bought for eagles.
+    public class EnergyTests : GameTest
+    {
+        public EnergyTests()
+        {
+            ShopTests.ResetStatic(typeof(DailyChallengeController), "_cachedCurrentEnergy", -1);
+            DailyChallengeController.CanSavePrefs = true;
+        }
+
+        [Fact]
+        public void SpentEnergy_RefillsOneUnitPerIntervalPassed()
+        {
+            new GameObject("Persistent").AddComponent<PersistentObject>();
+            EngineLoop.Tick(2);
+
+            DailyChallengeController.UseEnergy(3);
+            DailyChallengeController.UseEnergy(6);
+            Assert.Equal(5, DailyChallengeController.GetCurrentEnergy());
+            Assert.InRange(DailyChallengeController.GetTimeUntilNextEnergy(), 298, 300);
+
+            // Six and a half minutes pass: the saved deadline lies 400 s back on the game's clock.
+            Galnovia.PersistentData.SetString("nextEnergyTimeLocal", (DailyChallengeController.localTime - 400).ToString(), false);
+            EngineLoop.RunFor(0.6f);
+
+            Assert.Equal(7, DailyChallengeController.GetCurrentEnergy());
+            Assert.InRange(DailyChallengeController.GetTimeUntilNextEnergy(), 298, 300);
+        }
+
+        [Fact]
+        public void BuyEnergy_RefillsForEaglesOnlyWhenTheyAreEnough()
+        {
+            ShopTests.Make<PopupLoader>("Popups", null, "Camera2D", new GameObject("2D").AddComponent<Camera>(),
+                "Camera3D", new GameObject("3D").AddComponent<Camera>());
+            DailyChallengeController.UseEnergy(8);
+
+            DailyChallengeController.BuyEnergy();
+            EngineLoop.Tick(2);
+            Assert.Equal(0, DailyChallengeController.GetCurrentEnergy());
+
+            UserPreferences.HardCurrency = 25;
+            DailyChallengeController.BuyEnergy();
+            Assert.Equal(8, DailyChallengeController.GetCurrentEnergy());
+            Assert.Equal(15f, UserPreferences.HardCurrency);
         }
     }
 }
