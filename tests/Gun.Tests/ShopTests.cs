@@ -19,6 +19,7 @@ namespace Gun.Tests
         public ShopTests()
         {
             ResetStatic(typeof(PeriodicalPromotions), "_currentPromotions", null);
+            ResetStatic(typeof(IAPsManager), "instance", null);
             Evt<string, string, IAPTransactionData>.Register(PMPurchaseController.Events.PURCHASE_FAILED, OnFailed);
             Evt<PMProductInfo, IAPTransactionData>.Register(PMPurchaseController.Events.PURCHASE_SUCCESS, OnBought);
         }
@@ -102,7 +103,8 @@ namespace Gun.Tests
             scroll.AddComponent<UIScrollView>();
             var grid = new GameObject("List");
             grid.AddComponent<UIGridVariableSize>();
-            var list = Make<PMProductsList>(grid, scroll.transform, "extraItems", new GameObject[0], "currentTabType", PMPurchaseController.TabType.Coins);
+            var list = Make<PMProductsList>(grid, scroll.transform, "extraItems", new GameObject[0], "currentTabType", PMPurchaseController.TabType.Coins,
+                "promoButtonPrefab", button);
             EngineLoop.Tick(2);
             return list;
         }
@@ -160,6 +162,53 @@ namespace Gun.Tests
             Assert.Equal(new[] { CoinsId + ": " + IAPsManager.Error.IAP_VERIFICATION_ERROR }, failures);
             Assert.Empty(bought);
             Assert.Equal(0f, UserPreferences.SoftCurrency);
+        }
+
+        [Fact]
+        public void IAPPromotion_ReplacesItsBaseUntilItEnds()
+        {
+            var cleared = new List<string>();
+            EvtDelegate<TimePromotionData> onCleared = p => cleared.Add(p.ID);
+            Evt<TimePromotionData>.Register(PeriodicalPromotions.Events.PROMO_CLEARED, onCleared);
+            PMProductInfo promo = Product(CoinsId + "promo", PMPurchaseController.TabType.Coins, null, 800f, new Price(Currency.real, 0.99f));
+            Set(promo, "visible", false);
+            Shop(promo);
+            PMProductInfo coins = PMPurchaseController.Instance.GetProductInfoForID(CoinsId);
+
+            TimePromotionData data = PeriodicalPromotions.SetPromotion(promo, coins, 3600);
+            Assert.Same(data, PeriodicalPromotions.SetPromotion(promo, coins, 3600));
+            Assert.False(coins.visibleInStore);
+            Assert.True(promo.visibleInStore);
+
+            // Read back from the saved data after its hour is over.
+            ResetStatic(typeof(PeriodicalPromotions), "_currentPromotions", null);
+            Galnovia.PersistentData.SetLong(data.ID + "_start", DailyChallengeController.localTime - 3600, true);
+            Assert.Empty(PeriodicalPromotions.GetCurrPromos());
+            Evt<TimePromotionData>.Unregister(PeriodicalPromotions.Events.PROMO_CLEARED, onCleared);
+
+            Assert.Equal(new[] { data.ID }, cleared);
+            Assert.True(coins.visibleInStore);
+            Assert.False(promo.visibleInStore);
+        }
+
+        [Fact]
+        public void BuyingAPromotionInTheShop_GrantsItsGoodsAndEndsIt()
+        {
+            UnityEngine.Purchasing.StandardPurchasingModule.TestAnswersPaid = true;
+            UserPreferences.AreIAPsValidated = false;
+            PMProductInfo promo = Product(CoinsId + "promo", PMPurchaseController.TabType.Coins, null, 800f, new Price(Currency.real, 0.99f));
+            Set(promo, "visible", false);
+            PMProductsList list = Shop(promo);
+            PeriodicalPromotions.SetPromotion(promo, PMPurchaseController.Instance.GetProductInfoForID(CoinsId), 3600);
+            EngineLoop.Tick(2);
+
+            Button(list, 0).OnClick();
+            EngineLoop.Tick(2);
+
+            Assert.Equal(new[] { promo.productID }, bought);
+            Assert.Equal(800f, UserPreferences.SoftCurrency);
+            Assert.Empty(PeriodicalPromotions.GetCurrPromos());
+            Assert.True(PMPurchaseController.Instance.GetProductInfoForID(CoinsId).visibleInStore);
         }
 
         [Fact]
