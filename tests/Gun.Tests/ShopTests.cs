@@ -273,4 +273,21 @@ namespace Gun.Tests
             Assert.Equal(15f, UserPreferences.HardCurrency);
         }
     }
+
+    /// Job 16: the ad bridge's video icon sets a reward that a rewarded result pays once.
+    public class AdvertTests : GameTest
+    {
+        [Fact]
+        public void RewardedResult_PaysTheIconsRewardAndAnUnfinishedOneNothing()
+        {
+            var bridge = new GameObject("AdVedioCallBack").AddComponent<AdVedioCallBack>();
+            bridge.ShowDelayIcon(AdVedioCallBack.IconType.freeCoins);
+            EngineLoop.Tick(2);
+
+            bridge.handleResult("0");
+            Assert.Equal(0f, UserPreferences.SoftCurrency);
+            bridge.handleResult("1");
+            Assert.Equal(5000f, UserPreferences.SoftCurrency);
+        }
+    }
 }
