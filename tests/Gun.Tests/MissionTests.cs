@@ -1,0 +1,153 @@
+using System.Reflection;
+using UnityEngine;
+using UnityHelpers;
+using Xunit;
+
+namespace Gun.Tests
+{
+    /// Missions started at the loaded mission scene: the test builds what the mission scene and SharedScene hold
+    /// (challenge balance, score, the player's weapon emitter, enemies with body-part colliders) and loads the
+    /// mission's data through ChallengeBalance.LoadChallenge, as MissionView.PlayMission does before the load.
+    public class MissionTests : GameTest
+    {
+        static void SetField(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .SetValue(target, value);
+        }
+
+        protected ChallengeMissionSet Set;
+        protected ChallengeMission Mission;
+        protected TaskKill KillTask;
+        protected BulletEmitter Emitter;
+        protected WeaponItem Rifle;
+
+        protected void BuildMissionScene(ChallengeMission.Type type = ChallengeMission.Type.primary, int kills = 2)
+        {
+            Set = ScriptableObject.CreateInstance<ChallengeMissionSet>();
+            Set.uniqueKey = "harbor";
+            Set.rewardForStar = 10;
+            Set.rewardForKillsInMissions = 5;
+            Set.survivalRewardForKills = 7;
+            Mission = ScriptableObject.CreateInstance<ChallengeMission>();
+            Mission.missionType = type;
+            Mission.missionSet = Set;
+            Mission.mainReward = 100;
+            Mission.energyRequired = 2;
+            SetField(Mission, "enemiesBalance", ScriptableObject.CreateInstance<BalanceEnemy>());
+            SetField(Mission, "throwersBalance", ScriptableObject.CreateInstance<BalanceEnemy>());
+            Mission.missionScene = ScriptableObject.CreateInstance<MissionScene>();
+            Mission.missionScene.sceneName = "Harbor";
+            Mission.missionScene.checkpointName = "A";
+            KillTask = ScriptableObject.CreateInstance<TaskKill>();
+            KillTask.increaseAmount = kills;
+            KillTask.challengeTask = true;
+            KillTask.finishImmediately = true;
+            Mission.missionScene.mainTask = KillTask;
+            Set.missions.Add(Mission);
+
+            new GameObject("ChallengeBalance").AddComponent<ChallengeBalance>();
+            new GameObject("ScoreManager").AddComponent<ScoreManager>();
+            GameObject pool = new GameObject("BulletsPool");
+            pool.SetActive(false);
+            BulletsPool bullets = pool.AddComponent<BulletsPool>();
+            bullets._PlayerBulletPrefab = bullets._EnemyBulletPrefab = new GameObject("bullet");
+            pool.SetActive(true);
+            // The weapon as PlayerWeapon.SetEquippedWeapons leaves it; Awake's scene references are not built here.
+            Rifle = ScriptableObject.CreateInstance<WeaponItem>();
+            Rifle.name = "rifle";
+            SetField(Rifle, "upgradesClipCapacity", new GearItemUpgrade[0]);
+            SetField(Rifle, "upgradesFireRate", new GearItemUpgrade[0]);
+            GameObject player = new GameObject("Player");
+            player.tag = "Player";
+            player.AddComponent<PlayerHealth>();
+            player.AddComponent<CameraAnimations>().finalKillCamEnabled = false;
+            EnemyHitHelpers.playerWeapon = player.AddComponent<PlayerWeapon>();
+            EnemyHitHelpers.playerWeapon.enabled = false;
+            PlayerSoundSet voice = ScriptableObject.CreateInstance<PlayerSoundSet>();
+            SetField(voice, "headshotTauntChance", 0f);
+            SetField(voice, "killTauntChance", 0f);
+            SetField(EnemyHitHelpers.playerWeapon, "playerSoundSet", voice);
+            EnemyHitHelpers.playerCamera = new GameObject("Camera").AddComponent<Camera>();
+            // The player stands at a point of the path, as PlayerManager.Start leaves him.
+            SetField(new GameObject("PlayerManager").AddComponent<PlayerManager>(), "currentPlayerPoint", ScriptableObject.CreateInstance<PlayerPoint>());
+            SetField(EnemyHitHelpers.playerWeapon, "_weaponry", System.Activator.CreateInstance(typeof(PlayerWeapon).Assembly.GetType("Weaponry"),
+                new System.Collections.Generic.List<WeaponItem> { Rifle }, 0));
+            GameObject shooter = new GameObject("Emitter");
+            shooter.AddComponent<ProjectileHitResolver>();
+            Emitter = shooter.AddComponent<BulletEmitter>();
+            ChallengeBalance.instance.LoadChallenge(Mission, Set);
+            EngineLoop.Tick();
+        }
+
+        // An enemy 10 units ahead: a head box above a body box, each with the pointer to the enemy.
+        protected Enemy MakeEnemy(string name, float x, float hp)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.position = new Vector3(x, 0f, 10f);
+            go.AddComponent<SimpleHitController>();
+            go.AddComponent<AnimationStateController>();
+            Enemy enemy = go.AddComponent<Enemy>();
+            SetField(enemy, "hp", hp);
+            enemy.customBalance = true;
+            enemy.removeBodyAfterDeath = false;
+            Part(go, "EnemyHead", new Vector3(x, 1.8f, 10f), enemy);
+            Part(go, "Enemy", new Vector3(x, 1f, 10f), enemy);
+            enemy.Spawn(null);
+            return enemy;
+        }
+
+        static void Part(GameObject enemy, string tag, Vector3 at, Enemy pointer)
+        {
+            GameObject part = new GameObject(tag);
+            part.transform.parent = enemy.transform;
+            part.transform.position = at;
+            part.tag = tag;
+            part.layer = LayerMask.NameToLayer("Enemies");
+            BoxCollider box = part.AddComponent<BoxCollider>();
+            box.size = new Vector3(0.5f, 0.5f, 0.5f);
+            part.AddComponent<EnemyPointer>().enemyPointer = pointer;
+        }
+
+        protected GameObject Shoot(float x, float y)
+        {
+            Vector3 hit;
+            GameObject obj = Emitter.Emit(new GameObject("bullet").transform, new Ray(new Vector3(x, y, 0f), Vector3.forward), 50f, out hit);
+            EngineLoop.Tick(3);
+            return obj;
+        }
+
+        [Fact]
+        public void HeadShotDealsTheWeaponsHeadMultiplier_BodyShotTheBaseDamage()
+        {
+            BuildMissionScene();
+            Enemy a = MakeEnemy("a", 0f, 200f), b = MakeEnemy("b", 5f, 200f);
+
+            Assert.Equal("EnemyHead", Shoot(0f, 1.8f).tag);
+            Assert.Equal(100f, a.currentHp);
+            Assert.Equal("Enemy", Shoot(5f, 1f).tag);
+
+            Assert.Equal(100f, a.currentHp);
+            Assert.Equal(150f, b.currentHp);
+            Assert.Null(Shoot(10f, 1f));
+        }
+    
+        [Fact]
+        public void KillTaskCompletesAtItsCount_AndFinishesTheChallenge()
+        {
+            BuildMissionScene(kills: 2);
+            MakeEnemy("a", 0f, 100f);
+            MakeEnemy("b", 5f, 100f);
+            int finished = 0;
+            Evt.Register("ChallengeFinished", () => finished++);
+
+            Shoot(0f, 1.8f);
+            Assert.False(KillTask.IsDone());
+            Shoot(5f, 1.8f);
+            Assert.True(KillTask.IsDone());
+            Assert.False(ChallengeBalance.instance.HasMissionFailed());
+            Assert.Equal(1, finished);
+
+        }
+    }
+}
