@@ -456,6 +456,28 @@ public static class AchievementManager
 
     public static void IncrementAchievementFromCache(AchievementKeys achievement)
     {
+        Achievement data = GetAchievement(achievement);
+        int value = data.GetCachedIncrement();
+        if (value <= 0)
+            return;
+
+        // Steps already reported are kept locally; the platform gets the total as a percentage.
+        string stepsKey = "achievementSteps_" + data.prefsKey;
+        int steps = ObscuredPrefs.GetInt(stepsKey, 0) + value;
+        bool failure = true;
+        if (SocialManager.IsSignedIn)
+        {
+            Social.ReportProgress(data.id, Math.Min(unlockProgressValue, unlockProgressValue * steps / data.stepsRequired), success =>
+            {
+                if (success)
+                    failure = false;
+            });
+        }
+
+        if (failure)
+            OnAchievementReportFailure(achievement, value);
+        else
+            ObscuredPrefs.SetInt(stepsKey, steps);
     }
 
     private static void OnAchievementsDataDownloaded(IAchievement[] downloadedAchievements)

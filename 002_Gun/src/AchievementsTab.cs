@@ -271,6 +271,8 @@ public class AchievementsTab : MonoBehaviour
         SignInWidget.SetActive(false);
 
         LoadingCircle.SetActive(false);
+
+        StartCoroutine(LoadAchievements());
     }
 
     /// <summary>

@@ -56,10 +56,13 @@ namespace AssetBundles
 
         public static void UnloadAssetBundle(string assetBundleName) { loadedBundles.Remove(assetBundleName); }
 
+        /// Hook: assets the Player or a test supplies by name (a popup's prefab); null gives the blank placeholder.
+        public static Func<string, Object> AssetSource;
+
         public static AssetBundleLoadAssetOperation LoadAssetAsync(string assetBundleName, string assetName, Type type)
         {
             MarkLoaded(assetBundleName);
-            return new AssetBundleLoadAssetOperation(Placeholder(type, assetName));
+            return new AssetBundleLoadAssetOperation((AssetSource != null ? AssetSource(assetName) : null) ?? Placeholder(type, assetName));
         }
 
         public static AssetBundleLoadOperation LoadLevelAsync(string assetBundleName, string levelName, bool isAdditive, bool allowSceneActivation = true)

@@ -58,10 +58,13 @@ namespace UnityEngine
             callback(list);
         }
 
-        // No platform defines achievements here, so there are no descriptions to load.
+        // No platform defines achievements here: a signed-in player's achievements with progress are described by their id.
         public static void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback)
         {
-            callback(new IAchievementDescription[0]);
+            var list = user.authenticated
+                ? progress.Keys.Select(id => (IAchievementDescription)new Description { id = id }).ToArray()
+                : new IAchievementDescription[0];
+            callback(list);
         }
 
         private class LocalUser : ILocalUser
@@ -78,6 +81,14 @@ namespace UnityEngine
                     callback(authenticated);
                 }
             }
+        }
+
+        private class Description : IAchievementDescription
+        {
+            public string id { get; set; }
+            public string title { get { return id; } }
+            public string achievedDescription { get { return id + " achieved"; } }
+            public string unachievedDescription { get { return id + " not achieved"; } }
         }
 
         private class Achievement : IAchievement
