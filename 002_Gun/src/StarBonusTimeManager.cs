@@ -70,16 +70,11 @@ public class StarBonusTimeManager : MonoBehaviour
                 return LocalTimestamp;
             }
 
-            // When no timestamp exists, this writes a fresh one as a side effect of reading. It
-            // still returns a computed value rather than the stored one.
+            // When no timestamp exists, this writes a fresh one as a side effect of reading, and
+            // returns it.
             ResetTimer();
 
-            if (DailyChallengeController.isSync)
-            {
-                return DailyChallengeController.serverTime + UserPreferences.TimeToNextStarBonus;
-            }
-            
-            return DailyChallengeController.localTime + UserPreferences.TimeToNextStarBonus;
+            return UseServerTimeStamp ? ServerTimestamp : LocalTimestamp;
         }
     }
 

@@ -22,6 +22,18 @@ namespace Gun.Tests
             return go.AddComponent<T>();
         }
 
+        // The menu's notification markers, which the claim and open handlers tell to switch off.
+        static void Markers(NotificationType type)
+        {
+            var markers = new GameObject("markers");
+            markers.SetActive(false);
+            var marker = Child<UISprite>(markers, "marker").gameObject.AddComponent<NotificationMarkerView>();
+            SetField(marker, "notificationType", type);
+            foreach (var f in new[] { "children", "mirrors", "summedMirrors" }) SetField(marker, f, Array.CreateInstance(marker.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).FieldType.GetElementType(), 0));
+            SetField(markers.AddComponent<NotificationMarkersController>(), "notificationViews", new System.Collections.Generic.List<NotificationMarkerView> { marker });
+            markers.SetActive(true);
+        }
+
         public override void Dispose()
         {
             AssetBundleManager.AssetSource = null;
@@ -48,13 +60,7 @@ namespace Gun.Tests
             Assert.Equal(21.0, Progress(AchievementManager.AchievementKeys.stars100), 3);
             Assert.Equal(21, UserPreferences.LifetimeStarsGathered);
 
-            var markers = new GameObject("markers");
-            markers.SetActive(false);
-            var marker = Child<UISprite>(markers, "profileMarker").gameObject.AddComponent<NotificationMarkerView>();
-            SetField(marker, "notificationType", NotificationType.ProfileMenuButton);
-            foreach (var f in new[] { "children", "mirrors", "summedMirrors" }) SetField(marker, f, Array.CreateInstance(marker.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).FieldType.GetElementType(), 0));
-            SetField(markers.AddComponent<NotificationMarkersController>(), "notificationViews", new System.Collections.Generic.List<NotificationMarkerView> { marker });
-            markers.SetActive(true);
+            Markers(NotificationType.ProfileMenuButton);
 
             var tabGo = new GameObject("AchievementsTab");
             tabGo.SetActive(false);
@@ -103,6 +109,72 @@ namespace Gun.Tests
             StarBonusManager.StarsGathered += 8;
             Assert.Equal(100.0, Progress(AchievementManager.AchievementKeys.stars20));
             Assert.Equal(0, ObscuredPrefs.GetInt(AchievementManager.GetAchievementPrefsKey(AchievementManager.AchievementKeys.stars20)));
+        }
+            TutorialManager MakeTutorial()
+        {
+            var manager = new GameObject("TutorialManager").AddComponent<TutorialManager>();
+            foreach (var f in new[] { "_firstMission", "_beforeUpgradeMission", "_afterUpgradeMission", "_primaryMission", "_sniperMission", "_survivalMission", "_lastPrimaryMission", "_challengeMission" })
+                SetField(manager, f, ScriptableObject.CreateInstance<ChallengeMission>());
+            foreach (var f in new[] { "_primaryWeapon", "_secondaryWeapon", "_sniperWeapon", "_secondWeaponToUpgrade", "_weaponToOffer" })
+                SetField(manager, f, ScriptableObject.CreateInstance<WeaponItem>());
+            return manager;
+        }
+
+        // Job 24: ForcePassTutorial ends the tutorial from the state it is in: passed, saved, announced once.
+        [Fact]
+        public void Tutorial_ForcePass_EndsTheTutorialOnce()
+        {
+            int finished = 0;
+            EvtDelegate onFinished = () => finished++;
+            Evt.Register(TutorialManager.Events.TUTORIAL_FINISHED, onFinished);
+            var manager = MakeTutorial();
+            manager.Initialize();
+            Assert.False(TutorialManager.TutorialPassed());
+
+            manager.ForcePassTutorial();
+            manager.ForcePassTutorial();
+            Evt.Unregister(TutorialManager.Events.TUTORIAL_FINISHED, onFinished);
+            Assert.True(TutorialManager.TutorialPassed());
+            Assert.Equal(1, finished);
+        }
+            // Job 20: stars fill the box up to 12; a click on the full box opens it, pays the star bonus and restarts the timer.
+        [Fact]
+        public void StarBonus_FullBoxOpensAndPays_ThenTimerRuns()
+        {
+            var loader = new GameObject("PopupLoader");
+            loader.SetActive(false);
+            var popups = loader.AddComponent<PopupLoader>();
+            popups.Camera2D = new GameObject("2D").AddComponent<Camera>();
+            popups.Camera3D = new GameObject("3D").AddComponent<Camera>();
+            loader.SetActive(true);
+            var prefab = new GameObject("RewardsController-Prefab");
+            prefab.SetActive(false);
+            prefab.AddComponent<Animator>();
+            prefab.AddComponent<AudioSource>();
+            var rewards = prefab.AddComponent<RewardsController>();
+            rewards.RewardsButton = Child<UIButtonDelegate>(prefab, "open");
+            rewards.CollectButton = Child<UIButtonDelegate>(prefab, "collect");
+            rewards.crateTextures = new Texture[] { new Texture2D(1, 1) };
+            rewards.crateRenderer = Child<MeshRenderer>(prefab, "crate");
+            AssetBundleManager.AssetSource = name => name == "RewardsController-Prefab" ? prefab : null;
+
+            Markers(NotificationType.StarBonus);
+            var box = new GameObject("StarBonus").AddComponent<StarBonusManager>();
+            EngineLoop.Tick();
+            Assert.True(StarBonusManager.HasStarBonusCooldownEnded());
+            for (int i = 0; i < 13; i++) StarBonusManager.AddStarInBox();
+            Assert.Equal(StarBonusManager.starsRequiredToGetBonus, StarBonusManager.starsInBox);
+
+            int coins = (int)UserPreferences.SoftCurrency, eagles = (int)UserPreferences.HardCurrency;
+            box.SendMessage("OnClick");
+            EngineLoop.Tick(3);
+            Assert.InRange((int)UserPreferences.SoftCurrency - coins, 2800, 3100);
+            Assert.InRange((int)UserPreferences.HardCurrency - eagles, 1, 3);
+            Assert.Equal(0, StarBonusManager.starsInBox);
+            Assert.False(StarBonusManager.HasStarBonusCooldownEnded());
+
+            StarBonusManager.AddStarInBox();
+            Assert.Equal(0, StarBonusManager.starsInBox);
         }
     }
 }
