@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DeltaDNA;
+using Galnovia;
+using UnityEngine;
+using Xunit;
+
+namespace Gun.Tests
+{
+    /// Saving and loading (job 29), analytics (30), the ad and pay bridge (31), daily tasks (18), login rewards (19).
+    public class DataAndRewardsTests : GameTest
+    {
+        const BindingFlags AnyStatic = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+
+        public DataAndRewardsTests()
+        {
+            Restart();
+            SetStatic(typeof(Adunion4Unity), "mInstance", null);
+            DDNA.RecordedEvents.Clear();
+            AppsFlyer.RecordedEvents.Clear();
+            Fabric.Answers.Answers.RecordedEvents.Clear();
+        }
+
+        static void SetStatic(Type type, string name, object value)
+        {
+            type.GetField(name, AnyStatic).SetValue(null, value);
+        }
+
+        /// What a restarted game holds: the prefs read from disk, PersistentData's key index and caches read anew.
+        static void Restart()
+        {
+            PlayerPrefs.Reload();
+            SetStatic(typeof(PersistentData).Assembly.GetType("Galnovia.AllKeysData"), "_initialized", false);
+            ((List<string>)typeof(PersistentData).GetField("_keysNeverSaved", AnyStatic).GetValue(null)).Clear();
+            SetStatic(typeof(PersistentData), "_cachedData", null);
+        }
+
+        // Job 29: saving and loading the player's data.
+        [Fact]
+        public void PlayerDataWrittenThroughComesBackAfterARestart()
+        {
+            UserPreferences.SoftCurrency = 1500;
+            UserPreferences.HardCurrency = 30;
+            UserPreferences.XpCount = 250;
+            UserPreferences.QualitySetting = 2;
+            UserPreferences.UserCountry = "DE";
+            PlayerPrefs.Save();
+
+            Restart();
+
+            Assert.Equal((1500f, 30f, 250, 2, "DE"), (UserPreferences.SoftCurrency, UserPreferences.HardCurrency,
+                UserPreferences.XpCount, UserPreferences.QualitySetting, UserPreferences.UserCountry));
+            string index = PlayerPrefs.GetString("PersistentDataAllKeys");
+            Assert.Contains("xpCountKey_ie", index.Split(';'));
+            Assert.Contains("countryIsoCode_s", index.Split(';'));
+        }
+
+        [Fact]
+        public void OnlyWhatWasSavedSurvivesARestart()
+        {
+            UserPreferences.SoftCurrency = 700;
+            UserPreferences.UserCountry = "FR";
+
+            Restart();
+
+            Assert.Equal(700f, UserPreferences.SoftCurrency);
+            Assert.False(PersistentData.HasKey("countryIsoCode"));
+        }
+
+        [Fact]
+        public void AnUntrackedKeyIsAdoptedIntoTheStoreItsReaderAsksFor()
+        {
+            PlayerPrefs.SetInt("oldPlain", 7);
+            PlayerPrefs.SetString("oldName", "Ann");
+
+            Assert.Equal(7, PersistentData.GetInt("oldPlain"));
+            Assert.Equal("Ann", PersistentData.GetString("oldName", "", PersistentData.StartTrackMode.notEncrypted));
+            Assert.Equal(3, PersistentData.GetInt("neverSaved", 3));
+            PersistentData.Save();
+            Restart();
+
+            Assert.Equal(new[] { "oldPlain_ie", "oldName_s" }, PlayerPrefs.GetString("PersistentDataAllKeys").Split(';'));
+            Assert.Equal((7, "Ann"), (PersistentData.GetInt("oldPlain"), PersistentData.GetString("oldName")));
+            Assert.False(PersistentData.IsTracked("neverSaved"));
+        }
+
+        [Fact]
+        public void DeleteKeyAndDeleteAllRemoveTrackedValuesOnly()
+        {
+            PersistentData.SetInt("a", 1);
+            PersistentData.SetString("b", "two", false);
+            PersistentData.SetLong("c", 3L);
+            PlayerPrefs.SetInt("untracked", 4);
+
+            PersistentData.DeleteKey("a");
+            Assert.False(PersistentData.HasKey("a"));
+            Assert.Equal(new[] { "c_le", "b_s" }, PlayerPrefs.GetString("PersistentDataAllKeys").Split(';'));
+
+            PersistentData.DeleteAll();
+            Assert.Equal(0, AllKeysCount());
+            Assert.False(PlayerPrefs.HasKey("b") || PlayerPrefs.HasKey("c"));
+            Assert.Equal(4, PlayerPrefs.GetInt("untracked"));
+        }
+
+        static int AllKeysCount()
+        {
+            return (int)typeof(PersistentData).Assembly.GetType("Galnovia.AllKeysData").GetMethod("GetNumKeys").Invoke(null, null);
+        }
+
+        [Fact]
+        public void AWholeDataImageRestoresEveryTypeAndStoreOnFreshPrefs()
+        {
+            PersistentData.CacheAllData = true;
+            try
+            {
+                PersistentData.SetFloat("coins", 12.5f);
+                PersistentData.SetBool("music", true, false);
+                PersistentData.SetLong("stamp", 1L << 40);
+                PersistentData.SetString("a.b", "dot");
+                Assert.True(PersistentData.FlushCachedData());
+                Assert.False(PersistentData.FlushCachedData());
+            }
+            finally
+            {
+                PersistentData.CacheAllData = false;
+            }
+            Dictionary<string, object> image = PersistentData.GetWholeSavedData();
+            Assert.Equal(new[] { "coins_fe", "music_b", "stamp_le", "a%_db_se" }, image.Keys);
+
+            PersistentData.DeleteAll();
+            PlayerPrefs.Save();
+            Restart();
+            PersistentData.SetDataImage(image);
+
+            Assert.Equal((12.5f, true, 1L << 40, "dot"), (PersistentData.GetFloat("coins"), PersistentData.GetBool("music"),
+                PersistentData.GetLong("stamp"), PersistentData.GetString("a.b")));
+            Assert.True(PlayerPrefs.HasKey("music"));
+        }
+
+        [Fact]
+        public void ABadEntryInADataImageStopsTheRestWithoutThrowing()
+        {
+            PersistentData.SetDataImage(new Dictionary<string, object> { { "first_ie", 5 }, { "bad_le", 5 }, { "late_ie", 6 } });
+
+            Assert.Equal(5, PersistentData.GetInt("first"));
+            Assert.False(PersistentData.HasKey("late"));
+            Assert.Contains(Log, l => l.StartsWith("ERROR SAVING DATA IMAGE"));
+        }
+
+        // Job 31: the ad and pay bridge of 001_part.
+        [Fact]
+        public void TheBridgeMakesItsCallbacksAndAWatchedVideoPaysItsReward()
+        {
+            Adunion4Unity bridge = Adunion4Unity.Instance;
+            Assert.Contains(Log, l => l.Contains("UnityCallAsideOnline.CallStatic(setHandleName") && l.EndsWith("AdVedioCallBack)"));
+            Assert.Contains(Log, l => l.Contains("PayCallAsideOnline.CallStatic(setHandleName, PayCallback)"));
+            Assert.Equal("AdVedioCallBack", AdVedioCallBack.Instance.gameObject.name);
+            Assert.Equal("PayCallback", AdPayCallback.Instance.gameObject.name);
+
+            AdVedioCallBack.Instance.ShowDelayIcon(AdVedioCallBack.IconType.freeCoins);
+            EngineLoop.Tick(2);
+            Assert.Equal("freeCoins_icon", bridge.curIconName);
+            AdVedioCallBack.Instance.handleResult("0");
+            Assert.Equal(0f, UserPreferences.SoftCurrency);
+            AdVedioCallBack.Instance.handleResult("1");
+            AdVedioCallBack.Instance.handleResult("1");
+
+            Assert.Equal(10000f, UserPreferences.SoftCurrency);
+            Assert.Contains(Log, l => l.Contains("showAlertDialog, Get 5000 Coins!"));
+        }
+
+        [Fact]
+        public void AFreeGunNeedsItsCountOfVideos()
+        {
+            Assert.NotNull(Adunion4Unity.Instance);
+            AdVedioCallBack.Instance.ShowGetGunIcon();
+            AdVedioCallBack.Instance.handleResult("1");
+            Assert.Equal(1, PersistentData.GetInt("fnFal"));
+            Assert.Equal("FREEGUN_AWP_pop0", Adunion4Unity.Instance.curIconName);
+
+            AdVedioCallBack.Instance.handleResult("1");
+            AdVedioCallBack.Instance.handleResult("1");
+            Assert.Equal(0, PersistentData.GetInt("awp"));
+            AdVedioCallBack.Instance.handleResult("1");
+            Assert.Equal(1, PersistentData.GetInt("awp"));
+            Assert.Equal("FREEGUN_PKM_pop0", Adunion4Unity.Instance.curIconName);
+        }
+
+        [Fact]
+        public void AMalformedVideoResultThrowsAndPaysNothing()
+        {
+            Assert.NotNull(Adunion4Unity.Instance);
+            AdVedioCallBack.Instance.ShowDelayIcon(AdVedioCallBack.IconType.freeEagles);
+            EngineLoop.Tick(2);
+
+            Assert.Throws<FormatException>(() => AdVedioCallBack.Instance.handleResult("ok"));
+            AdVedioCallBack.Instance.handleResult("");
+            Assert.Equal(0f, UserPreferences.HardCurrency);
+        }
+
+        [Fact]
+        public void APaymentResultCallsBackOnceWithItsInfoAndFailuresAreIgnored()
+        {
+            Adunion4Unity.Instance.Pay("mobi.galnovia.gunreloaded.pileofcoins");
+            Assert.Contains(Log, l => l.Contains("doCharge, 6, mobi.galnovia.gunreloaded.pileofcoins"));
+            var paid = new List<string>();
+            AdPayCallback.Instance.SetCallback(paid.Add);
+
+            AdPayCallback.Instance.handleResult("0,6,declined");
+            AdPayCallback.Instance.handleResult(null);
+            AdPayCallback.Instance.handleResult("1,6,receipt-6");
+            AdPayCallback.Instance.handleResult("1,6,receipt-again");
+            Assert.Throws<IndexOutOfRangeException>(() => AdPayCallback.Instance.handleResult("1"));
+
+            Assert.Equal(new[] { "receipt-6" }, paid);
+        }
+
+        // Job 30: analytics events.
+        static Dictionary<string, object> Params(GameEvent e)
+        {
+            return (Dictionary<string, object>)e.AsDictionary()["eventParams"];
+        }
+
+        [Fact]
+        public void GameEventsReachTheAnalyticsStandIns()
+        {
+            new GameObject("GameAnalytics").AddComponent<GameAnalytics>();
+            EngineLoop.Tick();
+
+            Evt<string>.Dispatch(GameAnalytics.EVT_APP_LOADING, "mainMenu");
+            Evt<string>.Dispatch(GameAnalytics.EVT_DAILY_TASK_COMPLETED, "killTenEnemies");
+            Evt.Dispatch(GameAnalytics.EVT_REWARDED_DISPLAYED);
+
+            Assert.True(DDNA.Instance.HasStarted);
+            Assert.Contains(DDNA.RecordedEvents, e => e.Name == "appLoading" && (string)Params(e)["loadingStage"] == "mainMenu");
+            Assert.Contains(DDNA.RecordedEvents, e => e.Name == "taskCompleted" && (string)Params(e)["taskName"] == "killTenEnemies");
+            Assert.Equal("AD_Displayed", AppsFlyer.RecordedEvents.Last().Key);
+            Assert.Equal("Rewarded Ad Displayed", Fabric.Answers.Answers.RecordedEvents.Last().Key);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void SpendingReachesFirebaseOnlyAfterTheTutorial()
+        {
+            new GameObject("GameAnalytics").AddComponent<GameAnalytics>();
+            EngineLoop.Tick();
+
+            UserPreferences.SoftCurrency = 500;
+            UserPreferences.SoftCurrency = 400;
+            Assert.DoesNotContain(Log, l => l.StartsWith("FirebaseAnalytics event: spend_virtual_currency"));
+            PersistentData.SetBool("TutorialManager.TutorialPassed", true);
+            UserPreferences.SoftCurrency = 250;
+            Assert.Contains("FirebaseAnalytics event: spend_virtual_currency {item_name=unknown, virtual_currency_name=soft, value=150}", Log);
+        }
+    }
+}
