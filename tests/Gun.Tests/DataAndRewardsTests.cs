@@ -254,5 +254,59 @@ namespace Gun.Tests
             UserPreferences.SoftCurrency = 250;
             Assert.Contains("FirebaseAnalytics event: spend_virtual_currency {item_name=unknown, virtual_currency_name=soft, value=150}", Log);
         }
+
+        // Job 18: daily tasks.
+        static DailyTaskManager MakeDailyTaskManager()
+        {
+            foreach (var f in new[] { "generated" }) SetStatic(typeof(DailyTaskManager), f, false);
+            foreach (var f in new[] { "_currentDay", "_tasksPrefsKeys" }) SetStatic(typeof(DailyTaskManager), f, string.Empty);
+            var assets = new GameObject("PersistentAssets").AddComponent<PersistentAssets>();
+            assets.ranks = ScriptableObject.CreateInstance<RanksDefinition>();
+            assets.ranks.ranks = Enumerable.Range(0, 5).Select(n => new RanksDefinition.Rank { valueRequired = n * 100 }).ToList();
+            var popups = new GameObject("PopupLoader");
+            popups.SetActive(false);
+            var loader = popups.AddComponent<PopupLoader>();
+            loader.Camera2D = new GameObject("Camera2D").AddComponent<Camera>();
+            loader.Camera3D = new GameObject("Camera3D").AddComponent<Camera>();
+            popups.SetActive(true);
+            var manager = new GameObject("DailyTaskManager").AddComponent<DailyTaskManager>();
+            Type week = typeof(DailyTaskManager).GetNestedType("WholeWeekRewards", BindingFlags.NonPublic);
+            typeof(DailyTaskManager).GetField("_WeeklyRewards", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, Array.CreateInstance(week, 0));
+            var template = Array.CreateInstance(week, 1);
+            template.SetValue(Activator.CreateInstance(week), 0);
+            typeof(DailyTaskManager).GetField("_WeeklyRewardsDefaultTemplate", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, template);
+            EngineLoop.Tick();
+            return manager;
+        }
+
+        [Fact]
+        public void TheDaysTasksAdvanceWithGameEventsAndPayOnce()
+        {
+            PersistentData.SetBool("TutorialManager.TutorialPassed", true);
+            string today = DateTime.Now.ToString(DailyTaskManager.dateFormat);
+            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetString("NoSyncDailyTaskManager.SkippedTasks_" + today, ";1^BarrelDestroyedDailyTask^2;;2^HeadshotsDailyTask^5;");
+            DailyTaskManager manager = MakeDailyTaskManager();
+            manager.Initialize();
+
+            Assert.Equal(6, manager.CurrentTasks.Count);
+            DailyTask barrels = manager.CurrentTasks[0];
+            Assert.IsType<BarrelDestroyedDailyTask>(barrels);
+            Assert.IsType<HeadshotsDailyTask>(manager.CurrentTasks[1]);
+            Evt.Dispatch("BarrelExploded");
+            Evt.Dispatch("EnemyHeadshotKill");
+            Assert.Equal((1, 1), (barrels.CurrentStep, manager.CurrentTasks[1].CurrentStep));
+            barrels.ClaimReward();
+            Assert.Equal(0f, UserPreferences.SoftCurrency);
+            Evt.Dispatch("BarrelExploded");
+            Evt.Dispatch("BarrelExploded");
+            Assert.True(barrels.IsCompleted);
+            Assert.Equal(2, barrels.CurrentStep);
+
+            barrels.ClaimReward();
+            barrels.ClaimReward();
+            Assert.Equal(UserPreferences.defaultSingleTaskReward, UserPreferences.SoftCurrency);
+            Assert.True(barrels.IsClaimed);
+            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+        }
     }
 }
