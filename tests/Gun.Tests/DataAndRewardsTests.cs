@@ -23,6 +23,15 @@ namespace Gun.Tests
             Fabric.Answers.Answers.RecordedEvents.Clear();
         }
 
+        public override void Dispose()
+        {
+            // What the scene's end would do: the game's objects take their handlers off the events.
+            foreach (var manager in UnityEngine.Object.FindObjectsOfType<DailyTaskManager>()) UnityEngine.Object.Destroy(manager.gameObject);
+            foreach (var tracker in UnityEngine.Object.FindObjectsOfType<GameAnalytics>()) UnityEngine.Object.Destroy(tracker.gameObject);
+            EngineLoop.Tick();
+            base.Dispose();
+        }
+
         static void SetStatic(Type type, string name, object value)
         {
             type.GetField(name, AnyStatic).SetValue(null, value);
@@ -307,6 +316,31 @@ namespace Gun.Tests
             Assert.Equal(UserPreferences.defaultSingleTaskReward, UserPreferences.SoftCurrency);
             Assert.True(barrels.IsClaimed);
             Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+        }
+
+        [Fact]
+        public void ANewDayBringsNewTasksAndForgetsYesterdaysProgress()
+        {
+            SetStatic(typeof(TutorialTaskState), "s_tutorialTasks", null);
+            DailyTaskManager manager = MakeDailyTaskManager();
+            manager.Initialize();
+            Assert.IsType<BuyUpgradeDailyTask>(manager.CurrentTasks[0]);
+            manager.CurrentTasks[0].CurrentStep = 1;
+            string yesterdaysKey = manager.CurrentTasks[0].CurrentStepPrefsKey;
+            // The game reads DateTime.Now: the day turns by dating what was stored a day back.
+            string yesterday = DateTime.Now.AddDays(-1).ToString(DailyTaskManager.dateFormat);
+            PersistentData.SetString("NoSyncDailyTaskManager.CurrentDay", yesterday);
+            PersistentData.SetString("NoSyncDailyTaskManager.TutorialDay", yesterday);
+            SetStatic(typeof(DailyTaskManager), "_currentDay", string.Empty);
+            PersistentData.SetBool("TutorialManager.TutorialPassed", true);
+
+            manager.Refresh();
+
+            Assert.Equal(6, manager.CurrentTasks.Count);
+            Assert.DoesNotContain(manager.CurrentTasks, t => t is BuyUpgradeDailyTask);
+            Assert.False(PlayerPrefs.HasKey(yesterdaysKey));
+            Assert.True(DailyTaskManager.HaveNotSeenNewTasks);
+            Assert.Equal(DateTime.Now.ToString(DailyTaskManager.dateFormat), PersistentData.GetString("NoSyncDailyTaskManager.CurrentDay"));
         }
     }
 }
