@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using DeltaDNA;
 using Galnovia;
+using Gun.Features.DailyRewards;
 using UnityEngine;
 using Xunit;
 
@@ -341,6 +342,35 @@ namespace Gun.Tests
             Assert.False(PlayerPrefs.HasKey(yesterdaysKey));
             Assert.True(DailyTaskManager.HaveNotSeenNewTasks);
             Assert.Equal(DateTime.Now.ToString(DailyTaskManager.dateFormat), PersistentData.GetString("NoSyncDailyTaskManager.CurrentDay"));
+        }
+
+        // Job 19: daily and weekly login rewards.
+        static void ServerTimeIs(GetTimeStamp clock, DateTime time)
+        {
+            typeof(GetTimeStamp).GetMethod("HandleServerTimeStamp", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(clock, new object[] { time, new DateTimeOffset(time).ToUnixTimeSeconds() });
+        }
+
+        [Fact]
+        public void TheDailyRewardIsTakenUntilTheServerClockReachesTheNextDay()
+        {
+            var clock = new GameObject("GetTimeStamp").AddComponent<GetTimeStamp>();
+            var taken = new DateTime(2026, 3, 9, 18, 30, 0);
+            Assert.False(WeeklyRewardsController.DailyRewardHasBeenTaken);
+
+            ServerTimeIs(clock, taken);
+            WeeklyRewardsController.DaysCompletedForWeeklyReward = 3;
+            WeeklyRewardsController.CurrentDay = taken.Date;
+            Restart();
+            Assert.True(WeeklyRewardsController.DailyRewardHasBeenTaken);
+            ServerTimeIs(clock, taken.AddHours(5));
+            Assert.True(WeeklyRewardsController.DailyRewardHasBeenTaken);
+            ServerTimeIs(clock, taken.AddHours(6));
+            Assert.False(WeeklyRewardsController.DailyRewardHasBeenTaken);
+            ServerTimeIs(clock, taken.AddDays(3));
+            Assert.False(WeeklyRewardsController.DailyRewardHasBeenTaken);
+            Assert.Equal(3, WeeklyRewardsController.DaysCompletedForWeeklyReward);
+            Assert.True(WeeklyRewardsController.IsFirstWeek);
         }
     }
 }
