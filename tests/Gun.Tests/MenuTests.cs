@@ -168,5 +168,91 @@ namespace Gun.Tests
             Assert.True(Visible(nodes, "arsenalUI"));
             Assert.False(Visible(nodes, "packs"));
         }
+
+        [Fact]
+        public void TheHubMenuOpensAndItsButtonsCloseIt()
+        {
+            var blocker = new GameObject("Blocker").AddComponent<PopupCanvasBlocker>();
+            var hub = new GameObject("Hub");
+            hub.SetActive(false);
+            var animator = hub.AddComponent<Animator>();
+            var controller = hub.AddComponent<MenuHubController>();
+            var menuButton = Child("Menu", hub.transform).AddComponent<UIButtonDelegate>();
+            var closeButton = Child("Close", hub.transform).AddComponent<UIButtonDelegate>();
+            var widget = Child("Buttons", hub.transform).AddComponent<UIWidget>();
+            widget.gameObject.SetActive(false);
+            var buttons = new[] { Child("Arsenal", widget.transform).AddComponent<UIButtonDelegate>(), Child("Pvp", widget.transform).AddComponent<UIButtonDelegate>() };
+            Set(controller, "menuButton", menuButton);
+            Set(controller, "closeButton", closeButton);
+            Set(controller, "buttonsWidget", widget);
+            Set(controller, "buttons", buttons);
+            hub.SetActive(true);
+
+            menuButton.SendMessage("OnClick");
+            EngineLoop.Tick();
+            Assert.True(animator.GetBool("Shown"));
+            Assert.True(widget.gameObject.activeSelf);
+            Assert.True(blocker.gameObject.activeSelf);
+
+            buttons[1].SendMessage("OnClick");
+            EngineLoop.Tick(2);
+            Assert.False(animator.GetBool("Shown"));
+            Assert.False(widget.gameObject.activeSelf);
+            Assert.False(blocker.gameObject.activeSelf);
+
+            menuButton.SendMessage("OnClick");
+            EngineLoop.Tick();
+            Evt.Dispatch(MenuHubController.CLOSE_HUB_EVENT_NAME);
+            EngineLoop.Tick(2);
+            Assert.False(widget.gameObject.activeSelf);
+        }
+
+        // The popup loader with the confirmation popup already loaded, as the menu holds them.
+        static ConfirmRejectMonit QuitPopup()
+        {
+            var loaderObject = new GameObject("PopupLoader");
+            loaderObject.SetActive(false);
+            var loader = loaderObject.AddComponent<PopupLoader>();
+            loader.Camera2D = Child("Camera2D", loaderObject.transform).AddComponent<Camera>();
+            loader.Camera3D = Child("Camera3D", loaderObject.transform).AddComponent<Camera>();
+            loaderObject.SetActive(true);
+            var popupObject = new GameObject("ConfirmRejectMonit");
+            popupObject.SetActive(false);
+            var popup = popupObject.AddComponent<ConfirmRejectMonit>();
+            popup.confirmButton = Child("Confirm", popupObject.transform);
+            popup.cancelButton = Child("Cancel", popupObject.transform);
+            popupObject.SetActive(true);
+            loader.CurrentPopups.Add(typeof(ConfirmRejectMonit).ToString(), popup);
+            return popup;
+        }
+
+        [Fact]
+        public void QuitAsksConfirmationThenQuitsAfterTheSynchroResult()
+        {
+            var popup = QuitPopup();
+            var quit = new GameObject("QuitButton").AddComponent<ApplicationQuit>();
+            EngineLoop.Tick();
+
+            quit.OnClick();
+            EngineLoop.Tick();
+            Assert.NotNull(popup.onConfirmClick);
+            Assert.Contains(Errors, e => e.Contains("synchro result"));
+            popup.cancelButton.SendMessage("OnClick");
+            EngineLoop.Tick();
+            Assert.False(EngineLoop.QuitRequested);
+
+            quit.OnClick();
+            EngineLoop.Tick();
+            var confirm = popup.onConfirmClick;
+            popup.onConfirmClick = null;
+            quit.OnClick();
+            EngineLoop.Tick();
+            Assert.Null(popup.onConfirmClick);
+            Assert.False(EngineLoop.QuitRequested);
+
+            popup.onConfirmClick = confirm;
+            popup.confirmButton.SendMessage("OnClick");
+            Assert.True(EngineLoop.QuitRequested);
+        }
     }
 }
