@@ -254,5 +254,122 @@ namespace Gun.Tests
             popup.confirmButton.SendMessage("OnClick");
             Assert.True(EngineLoop.QuitRequested);
         }
+
+        [Fact]
+        public void ControlsSwitchBetweenGyroAndSwipeAndAreSaved()
+        {
+            CameraController._cameraBehavior = CameraBehavior.AndroidGyro;
+            var settings = new GameObject("Settings");
+            settings.SetActive(false);
+            var switcher = settings.AddComponent<ControlsSwitcher>();
+            switcher.gyroBtnOn = Child("gyroOn", settings.transform);
+            switcher.gyroBtnOff = Child("gyroOff", settings.transform);
+            switcher.swipeBtnOn = Child("swipeOn", settings.transform);
+            switcher.swipeBtnOff = Child("swipeOff", settings.transform);
+            switcher.sensivityGroup = Child("sensitivity", settings.transform);
+            var group = switcher.sensivityGroup.AddComponent<UIWidget>();
+            var groupCollider = switcher.sensivityGroup.AddComponent<BoxCollider>();
+            settings.SetActive(true);
+            EngineLoop.Tick();
+            Assert.True(switcher.swipeBtnOn.activeSelf);
+            Assert.True(switcher.gyroBtnOff.activeSelf);
+
+            switcher.gyroBtnOff.SendMessage("OnClick");
+            Assert.Equal(ControlsType.GYRO, UserPreferences.currentControlsType);
+            Assert.True(switcher.gyroBtnOn.activeSelf && switcher.swipeBtnOff.activeSelf);
+            Assert.False(switcher.gyroBtnOff.activeSelf || switcher.swipeBtnOn.activeSelf);
+            Assert.Equal(0.1f, group.alpha);
+            Assert.False(groupCollider.enabled);
+            Assert.Contains("controls:GYRO", events);
+            Assert.Contains("gameControls:user_change", events);
+
+            switcher.swipeBtnOff.SendMessage("OnClick");
+            Assert.Equal(ControlsType.SWIPE, UserPreferences.currentControlsType);
+            Assert.True(switcher.swipeBtnOn.activeSelf);
+            Assert.Equal(1f, group.alpha);
+            Assert.True(groupCollider.enabled);
+            CameraController._cameraBehavior = CameraBehavior.NotSet;
+        }
+
+        [Fact]
+        public void WithoutAGyroTheToggleStaysOnSwipeControls()
+        {
+            CameraController._cameraBehavior = CameraBehavior.RequirementsNotMet;
+            var go = new GameObject("ControlsToggle");
+            go.SetActive(false);
+            var toggle = go.AddComponent<Toggle>();
+            toggle.iconOn = Child("gyroIconOn", go.transform);
+            toggle.iconOff = Child("gyroIconOff", go.transform);
+            var button = go.AddComponent<ControlsSwitchButton>();
+            var gyroOnly = Child("gyroAim", go.transform);
+            var swipeOnly = Child("swipeAim", go.transform);
+            var gyroCollider = Child("gyroIcon", go.transform).AddComponent<BoxCollider>();
+            button.gyroSpecificObjects.Add(gyroOnly);
+            button.swipeSpecificObjects.Add(swipeOnly);
+            button.disableOnGyroUnavailable.Add(gyroCollider);
+            go.SetActive(true);
+            Assert.False(gyroOnly.activeSelf);
+            Assert.True(swipeOnly.activeSelf);
+            Assert.False(gyroCollider.enabled);
+
+            go.SendMessage("OnClick");
+            Assert.Equal(ControlsType.GYRO, UserPreferences.currentControlsType);
+            Assert.True(gyroOnly.activeSelf);
+            Assert.False(swipeOnly.activeSelf);
+            Assert.True(toggle.On);
+            Assert.True(toggle.iconOn.activeSelf);
+            Assert.Empty(Errors);
+            CameraController._cameraBehavior = CameraBehavior.NotSet;
+        }
+
+        [Fact]
+        public void SwipeSensitivityPresetsAndStepsAreSavedAndSent()
+        {
+            var settings = new GameObject("Sensitivity");
+            settings.SetActive(false);
+            var switcher = settings.AddComponent<SwipeSensivitySwitcher>();
+            switcher.lowBtnOn = Child("lowOn", settings.transform);
+            switcher.lowBtnOff = Child("lowOff", settings.transform);
+            switcher.normalBtnOn = Child("normalOn", settings.transform);
+            switcher.normalBtnOff = Child("normalOff", settings.transform);
+            switcher.highBtnOn = Child("highOn", settings.transform);
+            switcher.highBtnOff = Child("highOff", settings.transform);
+            settings.SetActive(true);
+            EngineLoop.Tick();
+            Assert.True(switcher.lowBtnOn.activeSelf);
+
+            switcher.highBtnOff.SendMessage("OnClick");
+            Assert.Equal(0.3f, UserPreferences.SwipeSensitivity);
+            Assert.True(switcher.highBtnOn.activeSelf);
+            Assert.False(switcher.lowBtnOn.activeSelf);
+            Assert.Equal(new[] { "sensitivity:0.3", "sensitivity:user_change" }, events);
+
+            var stepper = new GameObject("More").AddComponent<ChangeSwipeSensitivity>();
+            stepper.textToChange = Child("Percent", stepper.transform).AddComponent<UIText>();
+            stepper.changeValue = 0.03f;
+            EngineLoop.Tick();
+            Assert.Equal("80%", stepper.textToChange.text);
+            stepper.SendMessage("OnClick");
+            Assert.Equal("92%", stepper.textToChange.text);
+            stepper.SendMessage("OnClick");
+            stepper.SendMessage("OnClick");
+            Assert.Equal("100%", stepper.textToChange.text);
+            Assert.Equal(0.35f, UserPreferences.SwipeSensitivity, 4);
+        }
+
+        [Fact]
+        public void QualityIsSavedAndRestored()
+        {
+            Assert.True(QualityController.QualityWasNeverSet());
+            QualityController.RestoreSavedQuality(false);
+            Assert.Equal(QualityController.QualityLevel.HIGH, QualityController.GetQuality());
+            Assert.True(QualityController.QualityWasNeverSet());
+
+            QualityController.SetQuality(QualityController.QualityLevel.LOW, true);
+            QualityController.SetQuality(QualityController.QualityLevel.NORMAL, false);
+            Assert.Equal(1, UserPreferences.QualitySetting);
+            QualityController.RestoreSavedQuality(true);
+            Assert.Equal(QualityController.QualityLevel.LOW, QualityController.GetQuality());
+        }
     }
 }
