@@ -371,5 +371,47 @@ namespace Gun.Tests
             QualityController.RestoreSavedQuality(true);
             Assert.Equal(QualityController.QualityLevel.LOW, QualityController.GetQuality());
         }
+
+        [Fact]
+        public void LanguageButtonsSwitchTheLabelsText()
+        {
+            Localization.language = "English";
+            Application.systemLanguage = SystemLanguage.Polish;
+            new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
+            Assert.Equal("Polish", Localization.language);
+            var header = new GameObject("Header");
+            header.AddComponent<UILabel>();
+            header.AddComponent<UUIExtendedLocalize>().key = "quitHeader";
+            var yes = new GameObject("Yes");
+            yes.AddComponent<UILabel>().text = "confirmationConfirm";
+            yes.AddComponent<UUIExtendedLocalize>();
+            var german = new GameObject("German").AddComponent<SetLanguage>();
+            german.language = "German";
+            var klingon = new GameObject("Klingon").AddComponent<SetLanguage>();
+            klingon.language = "Klingon";
+            EngineLoop.Tick();
+            Assert.Equal("Wyjście", header.GetComponent<UILabel>().text);
+            Assert.Equal("TAK", yes.GetComponent<UILabel>().text);
+
+            german.SendMessage("OnClick");
+            Assert.Equal("Beenden", header.GetComponent<UILabel>().text);
+            Assert.Equal("JA", yes.GetComponent<UILabel>().text);
+            klingon.SendMessage("OnClick");
+            Assert.Equal("Beenden", header.GetComponent<UILabel>().text);
+            Assert.Equal("unknownKey", Localization.Get("unknownKey"));
+            Application.systemLanguage = SystemLanguage.English;
+        }
+
+        [Fact]
+        public void ASystemLanguageWithoutTextFallsBackToEnglish()
+        {
+            Application.systemLanguage = SystemLanguage.Japanese;
+            var manager = new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
+            Assert.Equal("English", Localization.language);
+            Assert.Equal("Quit", Localization.Get("quitHeader"));
+            manager.SetFrench();
+            Assert.Equal("Quitter", Localization.Get("quitHeader"));
+            Application.systemLanguage = SystemLanguage.English;
+        }
     }
 }
