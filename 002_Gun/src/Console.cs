@@ -56,6 +56,16 @@ public class Console : MonoBehaviour
     const string pattern = @"\[.+?\]";
 
 
+    void OnEnable()
+    {
+        Application.logMessageReceived += HandleLog;
+    }
+
+    void OnDisable()
+    {
+        Application.logMessageReceived -= HandleLog;
+    }
+
     void Update()
     {
         if (Input.GetKeyDown(toggleKey))

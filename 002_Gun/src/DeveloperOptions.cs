@@ -72,6 +72,9 @@ public class DeveloperOptions : MonoBehaviour
     {
         // Clears the stored flag every time this component starts.
         DevelopersOptionsUnlocked = false;
+        galnoviaButton.onClickHandler = () => OnComboButtonClicked(CreditButtons.GALNOVIA);
+        diveButton.onClickHandler = () => OnComboButtonClicked(CreditButtons.DIVE);
+        factoryButton.onClickHandler = () => OnComboButtonClicked(CreditButtons.FACTORY);
     }
 
     private void OnComboButtonClicked(CreditButtons button)

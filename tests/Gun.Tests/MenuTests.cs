@@ -413,5 +413,93 @@ namespace Gun.Tests
             Assert.Equal("Quitter", Localization.Get("quitHeader"));
             Application.systemLanguage = SystemLanguage.English;
         }
+
+        static List<string> ConsoleLines(Console console)
+        {
+            var lines = new List<string>();
+            foreach (object entry in Get<System.Collections.IList>(console, "entries"))
+                lines.Add((string)entry.GetType().GetField("message").GetValue(entry));
+            return lines;
+        }
+
+        [Fact]
+        public void TheConsoleTogglesOnItsKeyAndListsTheLog()
+        {
+            var console = new GameObject("Console").AddComponent<Console>();
+            Debug.Log("[Net] connection lost");
+            Debug.Log("[Net] connection lost");
+            Debug.LogWarning("low memory");
+            Debug.LogError("[Save] failed");
+            Assert.Equal(new[] { "[Net] connection lost", "low memory", "[Save] failed" }, ConsoleLines(console));
+            Assert.Equal(new[] { "Net", "default", "Save" }, Get<Dictionary<string, bool>>(console, "categoriesFilter").Keys);
+
+            Input.SetKeyDown(KeyCode.BackQuote);
+            EngineLoop.Tick();
+            Assert.True(Get<bool>(console, "show"));
+            console.SendMessage("OnGUI");
+            Input.SetKeyUp(KeyCode.BackQuote);
+            EngineLoop.Tick();
+            Assert.True(Get<bool>(console, "show"));
+            Input.SetKeyDown(KeyCode.BackQuote);
+            EngineLoop.Tick();
+            Assert.False(Get<bool>(console, "show"));
+
+            Object.Destroy(console.gameObject);
+            EngineLoop.Tick();
+            Debug.Log("after the console");
+            Assert.Equal(3, ConsoleLines(console).Count);
+            Assert.Single(Errors);
+        }
+
+        [Fact]
+        public void TheCreditsComboTogglesDeveloperOptions()
+        {
+            var credits = new GameObject("Credits");
+            var options = credits.AddComponent<DeveloperOptions>();
+            options.galnoviaButton = Child("Galnovia", credits.transform).AddComponent<UIButtonDelegate>();
+            options.diveButton = Child("Dive", credits.transform).AddComponent<UIButtonDelegate>();
+            options.factoryButton = Child("Factory", credits.transform).AddComponent<UIButtonDelegate>();
+            PlayerPrefs.SetInt("DeveloperOptionsUnlocked", 1);
+            EngineLoop.Tick();
+            Assert.Equal(0, PlayerPrefs.GetInt("DeveloperOptionsUnlocked"));
+
+            var presses = new[] { options.galnoviaButton, options.galnoviaButton, options.diveButton, options.factoryButton,
+                options.galnoviaButton, options.galnoviaButton, options.diveButton, options.diveButton, options.factoryButton, options.factoryButton };
+            foreach (var press in presses)
+                press.SendMessage("OnClick");
+            Assert.Equal(0, PlayerPrefs.GetInt("DeveloperOptionsUnlocked"));
+            options.galnoviaButton.SendMessage("OnClick");
+            Assert.Equal(1, PlayerPrefs.GetInt("DeveloperOptionsUnlocked"));
+        }
+
+        [Fact]
+        public void DeveloperActionsChangeThePlayersData()
+        {
+            var panel = new GameObject("DeveloperPanel");
+            var logic = panel.AddComponent<MainMenuLogic>();
+            UIButton Button(string action)
+            {
+                var button = Child(action, panel.transform).AddComponent<UIButton>();
+                button.onClick.Add(new EventDelegate(logic, action));
+                return button;
+            }
+            var soft = Button("AddSoftCurrency");
+            var hard = Button("AddHardCurrency");
+            var fps = Button("FpsCounterToggle");
+            var reset = Button("ResetMoney");
+
+            soft.SendMessage("OnClick");
+            soft.SendMessage("OnClick");
+            hard.SendMessage("OnClick");
+            fps.SendMessage("OnClick");
+            Assert.Equal(50000f, UserPreferences.SoftCurrency);
+            Assert.Equal(100f, UserPreferences.HardCurrency);
+            Assert.True(DeveloperOptions.ShowFpsCounter);
+            reset.SendMessage("OnClick");
+            fps.SendMessage("OnClick");
+            Assert.Equal(0f, UserPreferences.SoftCurrency);
+            Assert.Equal(0f, UserPreferences.HardCurrency);
+            Assert.False(DeveloperOptions.ShowFpsCounter);
+        }
     }
 }
