@@ -2,12 +2,14 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using Gun.Features.DailyRewards;
 using System;
 using System.Collections.Generic;
+using Unity.Notifications.Android;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
 public class NotificationsManager : MonoBehaviour {
 	private const int TWENTY_FOUR_HOURS = 86400;
 	private const string scheduledNotificationsIds = "scheduledNotificationsIds";
+	private const string channelId = "reminders";
 
 	//SOUNDS
 	public string notificationSoundName = "notificationReloadSound.wav";
@@ -143,14 +145,16 @@ public class NotificationsManager : MonoBehaviour {
 	}
 
 	private void InitGcm () {
-
+		AndroidNotificationCenter.RegisterNotificationChannel(new AndroidNotificationChannel(channelId, "Major GUN", "Reminders", Importance.Default));
 	}
 
 	private void SendLocalNotification(string title, string msg,int delayInSecounds, string soundName = "") {
-
+		int id = AndroidNotificationCenter.SendNotification(new AndroidNotification(title, msg, DateTime.Now.AddSeconds(delayInSecounds)), channelId);
+		ObscuredPrefs.SetString(scheduledNotificationsIds, ObscuredPrefs.GetString(scheduledNotificationsIds, string.Empty) + id + ";");
 	}
 
 	private void CancelNotification(string id) {
+		AndroidNotificationCenter.CancelScheduledNotification(int.Parse(id));
 	}
 
 	void SetDailyRewardReminder() {

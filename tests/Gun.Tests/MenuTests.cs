@@ -501,5 +501,30 @@ namespace Gun.Tests
             Assert.Equal(0f, UserPreferences.HardCurrency);
             Assert.False(DeveloperOptions.ShowFpsCounter);
         }
+
+        [Fact]
+        public void LeavingTheGameSchedulesRemindersAndComingBackCancelsThem()
+        {
+            var device = Unity.Notifications.Android.AndroidNotificationCenter.Scheduled;
+            device.Clear();
+            Localization.language = "English";
+            var manager = new GameObject("Notifications").AddComponent<NotificationsManager>();
+            manager.SendMessage("OnApplicationPause", true);
+            Assert.Empty(device);
+
+            Galnovia.PersistentData.SetBool("TutorialManager.TutorialPassed", true);
+            var retention = new List<string>();
+            for (int i = 0; i < 5; i++) retention.Add(Localization.Get("retentionNotification" + i));
+            manager.SendMessage("OnApplicationPause", true);
+            var first = new List<int>(device.Keys);
+            Assert.Equal(7, new List<Unity.Notifications.Android.AndroidNotification>(device.Values).FindAll(n => retention.Contains(n.Text)).Count);
+            Assert.All(device.Values, n => Assert.Equal("Major GUN", n.Title));
+
+            manager.SendMessage("OnApplicationPause", true);
+            Assert.DoesNotContain(device.Keys, first.Contains);
+            Assert.Equal(7, new List<Unity.Notifications.Android.AndroidNotification>(device.Values).FindAll(n => retention.Contains(n.Text)).Count);
+            manager.SendMessage("OnApplicationPause", false);
+            Assert.Empty(device);
+        }
     }
 }
