@@ -526,5 +526,68 @@ namespace Gun.Tests
             manager.SendMessage("OnApplicationPause", false);
             Assert.Empty(device);
         }
+
+        static NotificationMarkerView Marker(NotificationType type, Transform parent, params NotificationMarkerView[] children)
+        {
+            var go = Child(type + "Badge", parent);
+            var view = go.AddComponent<NotificationMarkerView>();
+            go.AddComponent<UISprite>();
+            Set(view, "counterLabel", Child("Count", go.transform).AddComponent<UILabel>());
+            Set(view, "notificationType", type);
+            Set(view, "children", children);
+            Set(view, "mirrors", new MarkerMirror[0]);
+            Set(view, "summedMirrors", new MarkerMirror[0]);
+            return view;
+        }
+
+        [Fact]
+        public void MenuBadgesFollowTheirConditions()
+        {
+            var menu = new GameObject("Menu");
+            menu.SetActive(false);
+            var views = new List<NotificationMarkerView>();
+            foreach (NotificationType type in System.Enum.GetValues(typeof(NotificationType)))
+                if (type != NotificationType.All) views.Add(Marker(type, menu.transform));
+            var specops = views.Find(v => v.NotificationType == NotificationType.NewSpecops);
+            var leagues = views.Find(v => v.NotificationType == NotificationType.PvpLeagues);
+            var hub = Marker(NotificationType.All, menu.transform, specops, leagues);
+            views.Add(hub);
+            Set(menu.AddComponent<NotificationMarkersController>(), "notificationViews", views);
+            menu.SetActive(true);
+            EngineLoop.RunFor(1f);
+            Assert.Equal(0f, specops.GetComponent<UISprite>().alpha);
+            Assert.Equal(0f, hub.GetComponent<UISprite>().alpha);
+
+            Evt<bool>.Dispatch("ChallengeMissionSetSlot.specOpNotificationLabelChange", true);
+            Assert.Equal(1f, specops.GetComponent<UISprite>().alpha);
+            Assert.Equal(1f, hub.GetComponent<UISprite>().alpha);
+            Assert.Equal("1", Get<UILabel>(hub, "counterLabel").text);
+
+            Evt.Dispatch(NotificationMarkersController.GetNotificationDeavtivationEventName(NotificationType.NewSpecops));
+            Assert.Equal(0f, specops.GetComponent<UISprite>().alpha);
+            Assert.Equal(0f, hub.GetComponent<UISprite>().alpha);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void BatchStartsWithTheLiveKeysAndTheAnalyticsUser()
+        {
+            var go = new GameObject("Batch");
+            go.SetActive(false);
+            var plugin = go.AddComponent<Batch.BatchPlugin>();
+            var init = go.AddComponent<BatchInitializer>();
+            Set(init, "_GCMSenderID", "sender");
+            Set(init, "_AndroidAPIDevKey", "android-dev");
+            Set(init, "_AndroidAPILiveKey", "android-live");
+            Set(init, "_IOSAPIDevKey", "ios-dev");
+            Set(init, "_IOSAPILiveKey", "ios-live");
+            Set(init, "_BatchPlugin", plugin);
+            go.SetActive(true);
+            EngineLoop.Tick();
+            Assert.Equal("android-live", plugin.Config.AndroidAPIKey);
+            Assert.Equal("ios-live", plugin.Config.IOSAPIKey);
+            Assert.Equal("sender", plugin.Push.GCMSenderID);
+            Assert.Equal(DeltaDNA.DDNA.Instance.UserID, plugin.DefaultUserProfile.CustomUserID);
+        }
     }
 }
