@@ -582,11 +582,13 @@ namespace Gun.Tests
             Set(init, "_IOSAPIDevKey", "ios-dev");
             Set(init, "_IOSAPILiveKey", "ios-live");
             Set(init, "_BatchPlugin", plugin);
+            DeltaDNA.DDNA.Instance.StartSDK("env", "collect", "engage");
             go.SetActive(true);
             EngineLoop.Tick();
             Assert.Equal("android-live", plugin.Config.AndroidAPIKey);
             Assert.Equal("ios-live", plugin.Config.IOSAPIKey);
             Assert.Equal("sender", plugin.Push.GCMSenderID);
+            Assert.NotNull(plugin.DefaultUserProfile.CustomUserID);
             Assert.Equal(DeltaDNA.DDNA.Instance.UserID, plugin.DefaultUserProfile.CustomUserID);
         }
     }
