@@ -3410,6 +3410,11 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
 		Evt<string, string>.Unregister(EVT_FACEBOOK_CONNECT, OnFacebookConnect);
 		Evt.Unregister(EVT_FACEBOOK_LINK_ERROR, OnFacebookLinkError);
 		Evt<string>.Unregister(EVT_INVITES_SENT, OnInvitesSent);
+		Evt<string>.Unregister("UIMapShowNode", OnUIMapShowNodeEvent);
+		Evt<string>.Unregister("UIMapShowNodeAfterIntro", OnUIMapShowNodeAfterIntroEvent);
+		Evt<string>.Unregister(EVT_NEW_SCREEN, OnNewScreen);
+		Evt<string>.Unregister(EVT_NEW_POPUP, OnNewPopup);
+		Evt<string>.Unregister(EVT_POPUP_CLOSED, OnPopupClosed);
 		base.OnDestroy();
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for Unity's AssetBundleManager sample: there is no bundle server, so every bundle counts as cached,
-// nothing is ever downloading (progress -1, no queue, no errors) and assets come back as blank placeholders,
-// save those a test put in TestAssets.
+// nothing is ever downloading (progress -1, no queue, no errors) and assets come back as blank placeholders.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,9 +11,6 @@ namespace AssetBundles
     {
         static readonly List<string> loadedBundles = new List<string>();
         static string sourceUrl;
-
-        /// Assets by name that a test puts in the bundles (a popup's prefab, say), as the built bundles would hold them.
-        public static readonly Dictionary<string, Object> TestAssets = new Dictionary<string, Object>();
 
         /// The manifest, made by Initialize: it lists no bundles.
         public static AssetBundleManifest AssetBundleManifestObject { get; private set; }
@@ -60,10 +56,13 @@ namespace AssetBundles
 
         public static void UnloadAssetBundle(string assetBundleName) { loadedBundles.Remove(assetBundleName); }
 
+        /// Hook: assets the Player or a test supplies by name (a popup's prefab); null gives the blank placeholder.
+        public static Func<string, Object> AssetSource;
+
         public static AssetBundleLoadAssetOperation LoadAssetAsync(string assetBundleName, string assetName, Type type)
         {
             MarkLoaded(assetBundleName);
-            return new AssetBundleLoadAssetOperation(TestAssets.TryGetValue(assetName, out Object asset) ? asset : Placeholder(type, assetName));
+            return new AssetBundleLoadAssetOperation((AssetSource != null ? AssetSource(assetName) : null) ?? Placeholder(type, assetName));
         }
 
         public static AssetBundleLoadOperation LoadLevelAsync(string assetBundleName, string levelName, bool isAdditive, bool allowSceneActivation = true)

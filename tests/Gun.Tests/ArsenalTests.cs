@@ -317,13 +317,13 @@ namespace Gun.Tests
                 r.crateRenderer.material = new Material(Shader.Find("Standard"));
             });
             rewards.gameObject.SetActive(false);
-            AssetBundles.AssetBundleManager.TestAssets["RewardsController-Prefab"] = rewards.gameObject;
+            AssetBundles.AssetBundleManager.AssetSource = name => name == "RewardsController-Prefab" ? rewards.gameObject : null;
             return Make<BuyCrateButton>("Crate", c => c.crateType = type);
         }
 
         public override void Dispose()
         {
-            AssetBundles.AssetBundleManager.TestAssets.Clear();
+            AssetBundles.AssetBundleManager.AssetSource = null;
             base.Dispose();
         }
 
