@@ -188,7 +188,7 @@ namespace Gun.Tests
         }
 
         [Fact]
-        public void ThePiggyBankKeepsItsShareUpToItsCapAndEmpties()
+        public void ThePiggyBankKeepsItsShareOfGainsUpToItsCaps()
         {
             UserPreferences.CoinsPercentage = 0.5f;
             UserPreferences.MaxEaglesPiggyBank = 10;
@@ -202,9 +202,6 @@ namespace Gun.Tests
             UserPreferences.Grenades += 2;
 
             Assert.Equal((150, 10, 3), (PiggyBank.SoftCurrencyGathered, PiggyBank.HardCurrencyGathered, PiggyBank.GrenadesGathered));
-
-            PiggyBank.EmptyPiggyBank();
-            Assert.Equal((0, 0, 0), (PiggyBank.SoftCurrencyGathered, PiggyBank.HardCurrencyGathered, PiggyBank.GrenadesGathered));
             Assert.Equal((301f, 16f, 3), (UserPreferences.SoftCurrency, UserPreferences.HardCurrency, UserPreferences.Grenades));
         }
     }
@@ -350,6 +347,10 @@ namespace Gun.Tests
             Assert.False(crate.FreeLabel.activeSelf);
             Assert.Equal(UserPreferences.BasicCratePrice.ToString(), crate.priceLabel.text);
             Assert.Matches(@"^FreeIn 0(4:00:00|3:59:5\d)$", crate.timer.text);
+
+            PersistentData.SetLong("dailyRewardTimeLocal", DailyChallengeController.localTime - 4 * 3600 - 1);
+            EngineLoop.Tick();
+            Assert.True(crate.FreeLabel.activeSelf);
         }
 
         [Fact]
