@@ -9,10 +9,47 @@ using Object = UnityEngine.Object;
 
 namespace Gun.Tests
 {
-    /// The scene's part for the arsenal and shop jobs: the gear catalogue (assets), the equipment manager,
-    /// the popup loader holding a confirmation popup (as its bundle would give it), UI objects with their fields.
+    /// The scene's part for the arsenal and shop jobs: the gear catalogue (assets), the equipment manager, the popup
+    /// loader and the popups in its bundle, UI objects with their fields; the listeners a test adds come off at its end.
     public abstract class ShopTest : GameTest
     {
+        readonly List<Action> unregister = new List<Action>();
+        /// Prefabs in the asset bundles by asset name, under an inactive root as assets outside the scene.
+        readonly Transform bundle;
+
+        protected ShopTest()
+        {
+            var root = new GameObject("Bundles");
+            root.SetActive(false);
+            bundle = root.transform;
+            AssetBundles.AssetBundleManager.AssetSource = name => bundle.Find(name)?.gameObject;
+        }
+
+        public override void Dispose()
+        {
+            foreach (Action u in unregister) u();
+            AssetBundles.AssetBundleManager.AssetSource = null;
+            base.Dispose();
+        }
+
+        /// A prefab in the bundles: T with its fields, as the built bundle holds it.
+        protected T BundlePrefab<T>(Action<T> setup = null) where T : Component
+        {
+            return Make(typeof(T) + "-Prefab", setup, bundle);
+        }
+
+        protected void On(string evt, EvtDelegate h) { Evt.Register(evt, h); unregister.Add(() => Evt.Unregister(evt, h)); }
+        protected void On<T>(string evt, EvtDelegate<T> h) { Evt<T>.Register(evt, h); unregister.Add(() => Evt<T>.Unregister(evt, h)); }
+        protected void On<T1, T2>(string evt, EvtDelegate<T1, T2> h) { Evt<T1, T2>.Register(evt, h); unregister.Add(() => Evt<T1, T2>.Unregister(evt, h)); }
+        protected void On<T1, T2, T3, T4>(string evt, EvtDelegate<T1, T2, T3, T4> h) { Evt<T1, T2, T3, T4>.Register(evt, h); unregister.Add(() => Evt<T1, T2, T3, T4>.Unregister(evt, h)); }
+
+        protected List<string> Record<T>(string evt, Func<T, string> show)
+        {
+            var seen = new List<string>();
+            On<T>(evt, v => seen.Add(show(v)));
+            return seen;
+        }
+
         protected static readonly Type[] Widgets =
         {
             typeof(UILabel), typeof(UISprite), typeof(UIButtonDelegate), typeof(UnityEngine.UI.Text),
@@ -126,37 +163,28 @@ namespace Gun.Tests
             return Make<EquipmentManager>("EquipmentManager", m => Set(m, "allGearsCollection", collection));
         }
 
-        /// The popup loader with a confirmation popup already loaded.
-        protected static ConfirmationPopup Confirmation()
+        /// The popup loader, the confirmation popup in its bundle.
+        protected void Popups()
         {
             Make<PopupLoader>("PopupLoader", l =>
             {
                 l.Camera2D = new GameObject("Camera2D").AddComponent<Camera>();
                 l.Camera3D = new GameObject("Camera3D").AddComponent<Camera>();
             });
-            ConfirmationPopup popup = Make<ConfirmationPopup>("ConfirmationPopup", p =>
+            BundlePrefab<ConfirmationPopup>(p =>
             {
                 p.confirmButton.AddComponent<UISprite>();
                 p.cancelButton.AddComponent<UISprite>();
             });
-            popup.transform.SetParent(PopupLoader.Instance.Camera2D.transform, false);
-            PopupLoader.Instance.CurrentPopups.Add(typeof(ConfirmationPopup).ToString(), popup);
-            return popup;
         }
 
-        /// The player taps the popup's confirm button; its blink plays, then the purchase runs.
-        protected static void Confirm(ConfirmationPopup popup)
+        /// The player taps the confirmation popup's confirm button; its blink plays, then the purchase runs.
+        protected static void Confirm()
         {
             EngineLoop.Tick();
-            Click(popup.confirmButton);
+            if (!PopupLoader.Instance.CurrentPopups.TryGetValue(typeof(ConfirmationPopup).ToString(), out AbstractPopup popup)) return;
+            Click(((ConfirmationPopup)popup).confirmButton);
             EngineLoop.RunFor(0.5f);
-        }
-
-        protected List<string> Record<T>(string evt, Func<T, string> show)
-        {
-            var seen = new List<string>();
-            Evt<T>.Register(evt, v => seen.Add(show(v)));
-            return seen;
         }
     }
 
@@ -168,8 +196,8 @@ namespace Gun.Tests
             var earnedSoft = Record<int>("EarnSoftCurrency", n => "+" + n);
             var spentSoft = Record<int>("SpendSoftCurrency", n => "-" + n);
             var hard = new List<int>();
-            Evt<int>.Register("EarnHardCurrency", n => hard.Add(n));
-            Evt<int>.Register("SpendHardCurrency", n => hard.Add(-n));
+            On<int>("EarnHardCurrency", n => hard.Add(n));
+            On<int>("SpendHardCurrency", n => hard.Add(-n));
 
             UserPreferences.SoftCurrency += 300;
             UserPreferences.SoftCurrency -= 120;
@@ -213,7 +241,7 @@ namespace Gun.Tests
         {
             MedikitItem medkit = Item<MedikitItem>(UserPreferences.MEDKIT_KEY, 2);
             Equipment(medkit, Item<SpotterItem>(UserPreferences.SPOTTER_KEY, 2));
-            ConfirmationPopup popup = Confirmation();
+            Popups();
             var bought = Record<GearItem>("itemHasBeenPurchased", i => i.itemKey);
             UserPreferences.HardCurrency = 5;
             BoostItem shop = Make<BoostItem>("MedkitShop", b => { b.itemType = medkit; b.maxQuantity = 2; });
@@ -221,9 +249,9 @@ namespace Gun.Tests
             Assert.Equal(("2", "0"), (shop.priceLabel.text, shop.currentQuantity.text));
 
             Click(shop.buyButton.gameObject);
-            Confirm(popup);
+            Confirm();
             Click(shop.buyButton.gameObject);
-            Confirm(popup);
+            Confirm();
 
             Assert.Equal(new[] { "medkit", "medkit" }, bought);
             Assert.Equal((2, 1f, "2"), (UserPreferences.Medkits, UserPreferences.HardCurrency, shop.currentQuantity.text));
@@ -238,7 +266,7 @@ namespace Gun.Tests
             SpotterItem spotter = Item<SpotterItem>(UserPreferences.SPOTTER_KEY, 2);
             MedikitItem medkit = Item<MedikitItem>(UserPreferences.MEDKIT_KEY, 2);
             Equipment(spotter, medkit);
-            ConfirmationPopup popup = Confirmation();
+            Popups();
             UserPreferences.Spotters = 3;
             UserPreferences.HardCurrency = 10;
             PowerupButton button = Make<PowerupButton>("PowerupButton", b => b.powerupPopup.SetActive(false));
@@ -251,7 +279,7 @@ namespace Gun.Tests
 
             BoostItem shop = Make<BoostItem>("MedkitShop", b => b.itemType = medkit);
             Click(shop.buyButton.gameObject);
-            Confirm(popup);
+            Confirm();
             Assert.Equal((1, 8f), (UserPreferences.Medkits, UserPreferences.HardCurrency));
             PowerupButton.boostUsePrice = PowerupButton.boostStaringPrice;
             PowerupButton.boostCooldownLeft = 0;
@@ -262,13 +290,13 @@ namespace Gun.Tests
         {
             MedikitItem medkit = Item<MedikitItem>(UserPreferences.MEDKIT_KEY, 2);
             Equipment(medkit);
-            ConfirmationPopup popup = Confirmation();
+            Popups();
             UserPreferences.HardCurrency = 1;
             BoostItem shop = Make<BoostItem>("MedkitShop", b => b.itemType = medkit);
             EngineLoop.Tick();
 
             Click(shop.buyButton.gameObject);
-            Confirm(popup);
+            Confirm();
 
             Assert.Equal((0, 1f), (UserPreferences.Medkits, UserPreferences.HardCurrency));
         }
@@ -282,8 +310,8 @@ namespace Gun.Tests
             Equipment(spotter);
             UserPreferences.Spotters = 2;
             var bars = new List<string>();
-            Evt.Register("EnemyHealthBar.ShowAllHealthbars", () => bars.Add("show"));
-            Evt.Register("EnemyHealthBar.HideAllHealthbars", () => bars.Add("hide"));
+            On("EnemyHealthBar.ShowAllHealthbars", () => bars.Add("show"));
+            On("EnemyHealthBar.HideAllHealthbars", () => bars.Add("hide"));
             BoostItemDisplay bar = Make<BoostItemDisplay>("Boosts", b => b.spotterItem = spotter);
             EngineLoop.Tick();
 
@@ -298,30 +326,20 @@ namespace Gun.Tests
 
     public class CrateTests : ShopTest
     {
-        ConfirmationPopup popup;
-
         /// The crate scene: the boosts, the popups and the rewards popup in the popup bundle.
         BuyCrateButton Crate(BonusCrateType type)
         {
-            popup = Confirmation();
+            Popups();
             Equipment(Item<GrenadeItem>(UserPreferences.GRENADE_KEY, 2), Item<MedikitItem>(UserPreferences.MEDKIT_KEY, 2),
                 Item<BulletTimeItem>(UserPreferences.ADRENALINE_KEY, 2));
-            RewardsController rewards = Make<RewardsController>("RewardsController-Prefab", r =>
+            BundlePrefab<RewardsController>(r =>
             {
                 r.gameObject.AddComponent<Animator>();
                 r.crateTextures = new Texture[] { new Texture2D(1, 1) };
                 r.crateRenderer = new GameObject("crate").AddComponent<MeshRenderer>();
                 r.crateRenderer.material = new Material(Shader.Find("Standard"));
             });
-            rewards.gameObject.SetActive(false);
-            AssetBundles.AssetBundleManager.AssetSource = name => name == "RewardsController-Prefab" ? rewards.gameObject : null;
             return Make<BuyCrateButton>("Crate", c => c.crateType = type);
-        }
-
-        public override void Dispose()
-        {
-            AssetBundles.AssetBundleManager.AssetSource = null;
-            base.Dispose();
         }
 
         [Fact]
@@ -332,7 +350,7 @@ namespace Gun.Tests
             NotificationMarkerView marker = Make<NotificationMarkerView>("CrateMarker", v => Set(v, "notificationType", NotificationType.DailyCrateFreeBonus));
             Make<NotificationMarkersController>("Markers", c => { c.enabled = false; Set(c, "notificationViews", new List<NotificationMarkerView> { marker }); });
             var freeCollected = 0;
-            Evt.Register(BuyCrateButton.Events.FREE_BONUS_COLLECTED, () => freeCollected++);
+            On(BuyCrateButton.Events.FREE_BONUS_COLLECTED, () => freeCollected++);
             EngineLoop.Tick();
             Assert.True(crate.FreeLabel.activeSelf);
             Assert.Equal("0", crate.priceLabel.text);
@@ -367,7 +385,7 @@ namespace Gun.Tests
 
             UserPreferences.HardCurrency = 60;
             Click(crate.buyButton.gameObject);
-            Confirm(popup);
+            Confirm();
 
             Assert.Equal(new[] { "50" }, spent);
             Assert.InRange(UserPreferences.SoftCurrency, 3000, 10000);
@@ -431,7 +449,7 @@ namespace Gun.Tests
             WeaponItem rifle = Weapon("rifle", 0, true);
             rifle.availableSkins = new[] { standard, desert, gold };
             Equipment(rifle);
-            ConfirmationPopup popup = Confirmation();
+            Popups();
             PersistentDataAccessors.EquipItemToPrimarySlot("rifle");
             var bought = Record<WeaponSkin>("itemHasBeenPurchased", k => k.uniqueKey);
             UserPreferences.SoftCurrency = 500;
@@ -441,7 +459,7 @@ namespace Gun.Tests
 
             skins.ButtonPressed(1);
             skins.OnBuyButtonPressed();
-            Confirm(popup);
+            Confirm();
 
             Assert.Equal(new[] { "desert" }, bought);
             Assert.Equal(200f, UserPreferences.SoftCurrency);
@@ -449,7 +467,7 @@ namespace Gun.Tests
 
             skins.ButtonPressed(2);
             skins.OnBuyButtonPressed();
-            Confirm(popup);
+            Confirm();
             Assert.Equal(new[] { "desert" }, bought);
             Assert.True(PersistentDataAccessors.IsSkinLocked("gold"));
 
@@ -539,11 +557,11 @@ namespace Gun.Tests
         {
             WeaponItem rifle = Weapon("rifle", 500, true), smg = Weapon("smg", 30, false);
             Equipment(rifle, smg);
-            ConfirmationPopup popup = Confirmation();
+            Popups();
             var bought = new List<string>();
-            Evt<GearItem, string>.Register("UserBuyItem", (i, view) => bought.Add(i.itemKey));
+            On<GearItem, string>("UserBuyItem", (i, view) => bought.Add(i.itemKey));
             var upgraded = new List<string>();
-            Evt<GearItem, string, GearItemUpgrade, int>.Register("UserUpgradeItem", (i, stat, u, level) => upgraded.Add(stat + level));
+            On<GearItem, string, GearItemUpgrade, int>("UserUpgradeItem", (i, stat, u, level) => upgraded.Add(stat + level));
             UserPreferences.SoftCurrency = 1000;
             UserPreferences.HardCurrency = 3;
             ArsenalUI arsenal = Arsenal();
@@ -551,7 +569,7 @@ namespace Gun.Tests
             arsenal.Show(rifle);
             Assert.Equal((ArsenalExtendedStates.buy, "500"), (arsenal._currentArsenalState, Price(arsenal)));
             arsenal.MainButtonPressed();
-            Confirm(popup);
+            Confirm();
             Assert.Equal(new[] { "rifle" }, bought);
             Assert.Equal(500f, UserPreferences.SoftCurrency);
             Click(Field<WeaponSlotButton>(arsenal.slotSelectionPopup, "_primarySlotButton").gameObject);
@@ -583,13 +601,13 @@ namespace Gun.Tests
         {
             WeaponItem smg = Weapon("smg", 30, false);
             Equipment(Weapon("rifle", 500, true), smg);
-            ConfirmationPopup popup = Confirmation();
+            Popups();
             UserPreferences.HardCurrency = 29;
             ArsenalUI arsenal = Arsenal();
 
             arsenal.Show(smg);
             arsenal.MainButtonPressed();
-            Confirm(popup);
+            Confirm();
 
             Assert.False(PersistentDataAccessors.ItemIsBought(smg));
             Assert.Equal(29f, UserPreferences.HardCurrency);
@@ -601,7 +619,7 @@ namespace Gun.Tests
         {
             WeaponItem rifle = Weapon("promoRifle", 500, true);
             Equipment(rifle, Weapon("smg", 30, false));
-            ConfirmationPopup popup = Confirmation();
+            Popups();
             UserPreferences.SoftCurrency = 1000;
             ArsenalUI arsenal = Arsenal();
             WeaponArsenalPromoManager.ClearAllPromos();
@@ -610,7 +628,7 @@ namespace Gun.Tests
             arsenal.Show(rifle);
             Assert.Equal((ArsenalExtendedStates.promo, "400"), (arsenal._currentArsenalState, Field<UnityEngine.UI.Text>(arsenal, "SaleElementCurrentPriceText").text));
             arsenal.MainButtonPressed();
-            Confirm(popup);
+            Confirm();
 
             Assert.True(PersistentDataAccessors.ItemIsBought(rifle));
             Assert.Equal(600f, UserPreferences.SoftCurrency);
