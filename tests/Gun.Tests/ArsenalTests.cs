@@ -597,7 +597,7 @@ namespace Gun.Tests
         }
 
         [Fact]
-        public void AWeaponTooDearIsNotBought()
+        public void AWeaponForEaglesIsRefusedWithTooFewThenBoughtForTheSecondSlot()
         {
             WeaponItem smg = Weapon("smg", 30, false);
             Equipment(Weapon("rifle", 500, true), smg);
@@ -608,10 +608,18 @@ namespace Gun.Tests
             arsenal.Show(smg);
             arsenal.MainButtonPressed();
             Confirm();
-
             Assert.False(PersistentDataAccessors.ItemIsBought(smg));
             Assert.Equal(29f, UserPreferences.HardCurrency);
             Assert.Equal(ArsenalExtendedStates.buy, arsenal._currentArsenalState);
+
+            UserPreferences.HardCurrency = 31;
+            arsenal.MainButtonPressed();
+            Confirm();
+            Click(Field<WeaponSlotButton>(arsenal.slotSelectionPopup, "_secondarySlotButton").gameObject);
+
+            Assert.Equal(1f, UserPreferences.HardCurrency);
+            Assert.Equal(("smg", ""), (PersistentDataAccessors.GetEquippedItemInSlot("weapon"), PersistentDataAccessors.GetEquippedItemInSlot("pistol")));
+            Assert.Equal(ArsenalMainStates.equipped, arsenal._currentMainArsenalState);
         }
 
         [Fact]
