@@ -68,6 +68,17 @@ namespace Gun.Tests
             }
         }
 
+        /// Ticks until cond holds, waiting a little between frames: the Firebase stand-in's ContinueWith runs on the pool.
+        protected static bool Await(Func<bool> cond)
+        {
+            for (int i = 0; i < 200 && !cond(); i++)
+            {
+                System.Threading.Thread.Sleep(5);
+                EngineLoop.Tick();
+            }
+            return cond();
+        }
+
         protected static void Click(Component button)
         {
             button.gameObject.SendMessage("OnClick");
@@ -189,6 +200,123 @@ namespace Gun.Tests
 
             Assert.Equal(0, UserPreferences.ShootingRangeTriesLeftDaily);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
+
+namespace Gun.Tests
+{
+    public class SocialSignInTests : OnlineTest
+    {
+        public SocialSignInTests() { Firebase.Auth.FirebaseAuth.DefaultInstance.SignOut(); }
+
+        public override void Dispose()
+        {
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignOut();
+            base.Dispose();
+        }
+
+        static Gun.FirebaseManagment.FirebaseManager MakeFirebase()
+        {
+            new GameObject("coroutines").AddComponent<CoroutineRunner>();
+            var firebase = new GameObject("firebase").AddComponent<Gun.FirebaseManagment.FirebaseManager>();
+            EngineLoop.Tick();
+            return firebase;
+        }
+
+        [Fact]
+        public void FirebaseSignIn_AnonymousFailsWithoutAServer_ASignedInUserIsWrittenToTheTree()
+        {
+            var firebase = MakeFirebase();
+            bool? anonymous = null;
+            firebase.SignIn(Gun.FirebaseManagment.FirebaseManager.SignInMode.anonymous, resultHandler: ok => anonymous = ok);
+            firebase.SignIn(Gun.FirebaseManagment.FirebaseManager.SignInMode.facebook, "", ok => Assert.False(ok)); // no token
+            Assert.True(Await(() => anonymous.HasValue));
+            Assert.False(anonymous.Value);
+            Assert.False(firebase.IsSignedIn);
+
+            string signedInId = null;
+            EvtDelegate<string> onSignIn = id => signedInId = id;
+            Evt<string>.Register(Gun.FirebaseManagment.FirebaseManager.SIGN_IN_EVENT, onSignIn);
+            Social.TestSignIn("Marksman");
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("uid-1");
+            Await(() => firebase.IsSignedIn);
+            Evt<string>.Unregister(Gun.FirebaseManagment.FirebaseManager.SIGN_IN_EVENT, onSignIn);
+
+            Assert.True(firebase.IsSignedIn);
+            Assert.Equal("uid-1", signedInId);
+            Assert.Equal("Marksman", firebase.Username);
+            var stored = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("users/uid-1/name").GetValueAsync().Result;
+            Assert.Equal("Marksman", stored.Value);
+        }
+    }
+}
+
+namespace Gun.Tests
+{
+    /// Job 8 from PvPRankProgressPopup.SetData, the call the deathmatch's DisplaySummary makes with the match's medals:
+    /// the photon lobby and match scene are not built here.
+    public class PvPResultTests : OnlineTest
+    {
+        PvPRankProgressPopup MakePopup()
+        {
+            new GameObject("popups").AddComponent<PopupLoader>();
+            var gears = ScriptableObject.CreateInstance<GearItemCollection>(); // the rank rewards name the medkit and spotter
+            foreach (var item in new GearItem[] { ScriptableObject.CreateInstance<GearItem>(), ScriptableObject.CreateInstance<SpotterItem>() })
+            {
+                item.itemKey = item.gearName = item.name = item is SpotterItem ? "spotter" : "medkit";
+                gears.items.Add(item);
+            }
+            new GameObject("UIMap").AddComponent<UIMap>();
+            var equipment = new GameObject("equipment");
+            equipment.SetActive(false);
+            Set(equipment.AddComponent<EquipmentManager>(), "allGearsCollection", gears);
+            equipment.SetActive(true);
+            var popup = Make<PvPRankProgressPopup>();
+            Set(popup, "rankRewards", new List<Gun.PvP.PvPRankReward> { Make<Gun.PvP.PvPRankReward>(), Make<Gun.PvP.PvPRankReward>(), Make<Gun.PvP.PvPRankReward>() });
+            return popup;
+        }
+
+        [Fact]
+        public void MatchResult_WinAddsMedalsAndGold_LossTakesMedals()
+        {
+            UserPreferences.PvPScore = 60; // Bronze IV: 50 to 120
+            UserPreferences.SoftCurrency = 0;
+            var popup = MakePopup();
+
+            popup.SetData(25, 525, 0);
+            EngineLoop.RunFor(3f);
+            Assert.Equal(85, UserPreferences.PvPScore);
+            Assert.Equal(525, UserPreferences.SoftCurrency);
+            Assert.Equal(85, UserPreferences.PvPMaxScore);
+            Assert.Equal("", UserPreferences.PvPRewardsTaken);
+
+            popup.SetData(-5, 525, 0);
+            EngineLoop.RunFor(3f);
+            Assert.Equal(80, UserPreferences.PvPScore);
+            Assert.Equal(85, UserPreferences.PvPMaxScore);
+            Assert.Equal(1, Gun.PvP.PvPRankManager.Instance.GetCurrentRankNum());
+        }
+
+        [Fact]
+        public void Promotion_CapsAtTheNextLeague_AndItsRewardIsClaimedOnce()
+        {
+            UserPreferences.PvPScore = 100;
+            var popup = MakePopup();
+
+            popup.SetData(40, 525, 0);
+            EngineLoop.RunFor(3f);
+            Assert.Equal(120, UserPreferences.PvPScore); // capped at Bronze III's 120
+            Assert.Equal(2, Gun.PvP.PvPRankManager.Instance.GetCurrentRankNum());
+            Assert.Equal("1;", UserPreferences.PvPRewardsTaken);
+            Assert.Equal("RANK UP!", Get<UILabel>(popup, "rankProgressLabelTop").text);
+
+            UserPreferences.PvPScore = 110; // demoted, then promoted again
+            popup.SetData(15, 525, 0);
+            EngineLoop.RunFor(3f);
+            Assert.Equal(120, UserPreferences.PvPScore);
+            Assert.Equal("1;", UserPreferences.PvPRewardsTaken);
+            Assert.True(Get<GameObject>(popup, "rewardsAlreadyClaimed").activeSelf);
         }
     }
 }
