@@ -249,6 +249,53 @@ namespace Gun.Tests
             var stored = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("users/uid-1/name").GetValueAsync().Result;
             Assert.Equal("Marksman", stored.Value);
         }
+
+        [Fact]
+        public void CloudSave_NeedsAFirebaseUser_ThenFindsNothingStored_AndCannotPushWithoutServerTime()
+        {
+            var go = new GameObject("synchro");
+            go.SetActive(false);
+            go.AddComponent<Galnovia.dataSynchro.FirebaseSynchroBridge>();
+            var synchro = go.AddComponent<Galnovia.dataSynchro.PersistentDataSynchro>();
+            go.SetActive(true);
+            var firebase = MakeFirebase();
+            var results = new List<Galnovia.dataSynchro.PersistentDataSynchro.SynchroResult>();
+
+            synchro.SynchronizeData(results.Add, 7f);
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("uid-2");
+            Assert.True(Await(() => firebase.IsSignedIn));
+            synchro.SynchronizeData(results.Add, 7f);
+            Assert.True(Await(() => results.Count == 2));
+            UserPreferences.SoftCurrency = 1234;
+            synchro.PushAppDataToExternalDataStore(results.Add, 7f);
+
+            Assert.Equal(new[] {
+                Galnovia.dataSynchro.PersistentDataSynchro.SynchroResult.failedExternalStorageNotAvailable,
+                Galnovia.dataSynchro.PersistentDataSynchro.SynchroResult.neverPlayedBefore,
+                Galnovia.dataSynchro.PersistentDataSynchro.SynchroResult.failedNoTimestamp }, results);
+            Assert.False(Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("profiles/uid-2").GetValueAsync().Result.Exists);
+        }
+
+        [Fact]
+        public void ConnectButton_ShownWhileSignedOut_ClickSignsNobodyIn_HiddenOnceSignedIn()
+        {
+            var go = new GameObject("connect");
+            go.SetActive(false);
+            var widget = go.AddComponent<UIWidget>();
+            var button = go.AddComponent<SocialConnectButton>();
+            Set(button, "icon", new GameObject("icon").AddComponent<UISprite>());
+            go.SetActive(true);
+            Assert.Equal(1f, widget.alpha);
+
+            Click(button);
+            EngineLoop.Tick(5);
+            Assert.False(SocialManager.IsSignedIn);
+
+            Social.TestSignIn("Marksman");
+            go.SetActive(false);
+            go.SetActive(true);
+            Assert.Equal(0f, widget.alpha);
+        }
     }
 }
 
@@ -317,6 +364,34 @@ namespace Gun.Tests
             Assert.Equal(120, UserPreferences.PvPScore);
             Assert.Equal("1;", UserPreferences.PvPRewardsTaken);
             Assert.True(Get<GameObject>(popup, "rewardsAlreadyClaimed").activeSelf);
+        }
+    }
+}
+
+namespace Gun.Tests
+{
+    public class PlatformLeaderboardTests : OnlineTest
+    {
+        /// The first commit's download and post bodies are empty: the view asks once, then waits with its circle shown.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void LeaderboardView_AsksOnceAndKeepsItsLoadingCircle_SignedInOrNot(bool signedIn)
+        {
+            if (signedIn) Social.TestSignIn("Marksman");
+            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, 12);
+            var view = Make<LeaderboardView>();
+            view.scoreBatchSize = 10;
+            view.loadingCircle.transform.parent = view.content.transform;
+            Assert.False(view.loadingCircle.activeSelf);
+
+            view.ResetView();
+            EngineLoop.Tick(10);
+
+            Assert.True(view.loadingCircle.activeSelf);
+            Assert.Equal(1, view.content.transform.childCount);
+            Assert.Equal("LEADERBOARD_ID_LIFETIME_KILLS", LeaderboardManager.GetLeaderboardId(view.leaderboard));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
 }
