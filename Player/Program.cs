@@ -12,8 +12,11 @@ static class Program
     static int Main(string[] args)
     {
         int maxFrames = args.Length > 0 ? int.Parse(args[0]) : 900;
-        Assembly game = Assembly.Load("Game");
-        Scenes.Game = game;
+        Assembly game = typeof(MiniSplashSceneController).Assembly;
+        Application.logMessageReceived += (text, stackTrace, type) =>
+        {
+            if (type == LogType.Exception && !Debug.Quiet) System.Console.WriteLine(stackTrace);
+        };
         SceneManager.SceneBuilder = Scenes.Build;
         EngineLoop.RunInitializeOnLoadMethods(game, RuntimeInitializeLoadType.BeforeSceneLoad);
         SceneManager.LoadScene(Scenes.First);

@@ -28,7 +28,8 @@ namespace UnityEngine
 
         public static string persistentDataPath
         {
-            get { return dataFolder ?? Environment.GetEnvironmentVariable("GUN_DATA_DIR") ?? Path.Combine(Path.GetTempPath(), "gun-data"); }
+            // The folder exists, as on a device.
+            get { return Directory.CreateDirectory(dataFolder ?? Environment.GetEnvironmentVariable("GUN_DATA_DIR") ?? Path.Combine(Path.GetTempPath(), "gun-data")).FullName; }
             set { dataFolder = value; }
         }
 
