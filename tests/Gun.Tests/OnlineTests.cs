@@ -1,0 +1,397 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Gun.GameModes.ShootingRange;
+using UnityEngine;
+using Xunit;
+
+namespace Gun.Tests
+{
+    /// Scene helpers for the online jobs: a component made as a scene holds it, its object references filled.
+    public abstract class OnlineTest : GameTest
+    {
+        protected const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        protected static void Set(object target, string field, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(field, Fields | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new ArgumentException(field);
+        }
+
+        protected static T Get<T>(object target, string field)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(field, Fields | BindingFlags.DeclaredOnly);
+                if (f != null) return (T)f.GetValue(target);
+            }
+            throw new ArgumentException(field);
+        }
+
+        /// Makes T on an inactive object, gives each serialized GameObject/component field an object of its own
+        /// (nested ones too, to the given depth), then activates it, as a loaded scene would.
+        protected static T Make<T>(int depth = 1) where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            T c = go.AddComponent<T>();
+            Wire(c, depth);
+            go.SetActive(true);
+            return c;
+        }
+
+        static void Wire(Component c, int depth)
+        {
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Fields | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (f.GetValue(c) is UnityEngine.Object o && o != null) continue;
+                    if (f.FieldType == typeof(GameObject))
+                        f.SetValue(c, new GameObject(f.Name));
+                    else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.FieldType != typeof(Transform))
+                    {
+                        var child = new GameObject(f.Name);
+                        child.SetActive(false);
+                        if (f.FieldType == typeof(AlphaIntro)) child.AddComponent<UIWidget>(); // the panel it fades
+                        var part = child.AddComponent(f.FieldType);
+                        if (depth > 0) Wire(part, depth - 1);
+                        f.SetValue(c, part);
+                        child.SetActive(true);
+                    }
+                }
+            }
+        }
+
+        /// Ticks until cond holds, waiting a little between frames: the Firebase stand-in's ContinueWith runs on the pool.
+        protected static bool Await(Func<bool> cond)
+        {
+            for (int i = 0; i < 200 && !cond(); i++)
+            {
+                System.Threading.Thread.Sleep(5);
+                EngineLoop.Tick();
+            }
+            return cond();
+        }
+
+        protected static void Click(Component button)
+        {
+            button.gameObject.SendMessage("OnClick");
+        }
+    }
+
+    public class ShootingRangeTests : OnlineTest
+    {
+        ShootingRangeMissionBehaviour MakeRange(out ShootingRangeScore score)
+        {
+            score = Make<ShootingRangeScore>();
+            var go = new GameObject("range");
+            go.SetActive(false);
+            var range = go.AddComponent<ShootingRangeMissionBehaviour>();
+            range.startEvent = "Range.start";
+            range.type = ShootingRangeMissionBehaviour.Type.highScore;
+            range.countdownDuration = 30f;
+            Set(range, "_AllWaves", new ShootingRangeWave[0]);
+            new GameObject("targets").transform.parent = go.transform;
+            go.SetActive(true);
+            return range;
+        }
+
+        static void MakeDecalPool()
+        {
+            var go = new GameObject("decals");
+            go.SetActive(false);
+            go.AddComponent<DynamicDecalPool>()._DecalPrefab = new GameObject("decal");
+            go.SetActive(true);
+        }
+
+        static AnimatedTargetBoard MakeBoard(float points, out Collider hitZone)
+        {
+            var go = new GameObject("board");
+            go.SetActive(false);
+            var board = go.AddComponent<AnimatedTargetBoard>();
+            board.animator = go.AddComponent<Animator>();
+            board.showOnStart = true;
+            hitZone = go.AddComponent<BoxCollider>();
+            board.colliders = new List<AnimatedTargetBoard.TargetBoardCollider> { new AnimatedTargetBoard.TargetBoardCollider { collider = hitZone, score = points } };
+            go.SetActive(true);
+            return board;
+        }
+
+        [Fact]
+        public void Run_TargetsHitAfterTheCountdownAddUpInTheScore()
+        {
+            var range = MakeRange(out var score);
+            MakeDecalPool();
+            Assert.False(range.transform.GetChild(0).gameObject.activeSelf);
+
+            Evt.Dispatch("Range.start");
+            Assert.True(range.transform.GetChild(0).gameObject.activeSelf);
+            Evt.Dispatch("HUDCountdown.COUNTDOWN_FINISHED");
+
+            var ten = MakeBoard(10f, out var tenZone);
+            var twentyFive = MakeBoard(25f, out var twentyFiveZone);
+            EngineLoop.Tick();
+            ten.MakeHit(1f, new Ray(), tenZone, Vector3.zero, "player");
+            twentyFive.MakeHit(1f, new Ray(), twentyFiveZone, Vector3.zero, "player");
+            ten.MakeHit(1f, new Ray(), tenZone, Vector3.zero, "player"); // a board already down scores nothing
+
+            Assert.Equal(35f, score.Score);
+            Assert.Equal("35", score.scoreLabel.text);
+            Assert.Equal(2, range.RecordedHits.Count);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        PlayShootingRangeScreen MakeScreen()
+        {
+            UserPreferences.ShootingRangeMaxTries = 3;
+            UserPreferences.ShootingRangeMoreTriesPrice = 20;
+            UserPreferences.ShootingRangeTriesLeftDaily = 0;
+            return Make<PlayShootingRangeScreen>();
+        }
+
+        [Fact]
+        public void BuyMoreTries_SpendsHardCurrencyAndRefillsTheDailyTries()
+        {
+            UserPreferences.HardCurrency = 50;
+            var screen = MakeScreen();
+            EngineLoop.Tick();
+
+            Click(screen.buyMoreTriesButton);
+
+            Assert.Equal(30, UserPreferences.HardCurrency);
+            Assert.Equal(3, UserPreferences.ShootingRangeTriesLeftDaily);
+            Assert.Equal("3 / 3", screen.triesLabel.text);
+            Assert.Equal("20", screen.moreTriesPriceLabel.text);
+
+            Click(screen.buyMoreTriesButton); // tries left: the button sells nothing
+            Assert.Equal(30, UserPreferences.HardCurrency);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void BuyMoreTries_WithoutEnoughHardCurrency_ChangesNothing()
+        {
+            UserPreferences.HardCurrency = 19;
+            new GameObject("popups").AddComponent<PopupLoader>();
+            var screen = MakeScreen();
+            EngineLoop.Tick();
+
+            Click(screen.buyMoreTriesButton);
+            EngineLoop.Tick(3);
+
+            Assert.Equal(19, UserPreferences.HardCurrency);
+            Assert.Equal(0, UserPreferences.ShootingRangeTriesLeftDaily);
+        }
+
+        [Fact]
+        public void Play_WithNoTriesLeft_StartsNothing()
+        {
+            var screen = MakeScreen();
+            EngineLoop.Tick();
+
+            Click(screen.playButton);
+            EngineLoop.Tick(3);
+
+            Assert.Equal(0, UserPreferences.ShootingRangeTriesLeftDaily);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
+
+namespace Gun.Tests
+{
+    public class SocialSignInTests : OnlineTest
+    {
+        public SocialSignInTests() { Firebase.Auth.FirebaseAuth.DefaultInstance.SignOut(); }
+
+        public override void Dispose()
+        {
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignOut();
+            base.Dispose();
+        }
+
+        static Gun.FirebaseManagment.FirebaseManager MakeFirebase()
+        {
+            new GameObject("coroutines").AddComponent<CoroutineRunner>();
+            var firebase = new GameObject("firebase").AddComponent<Gun.FirebaseManagment.FirebaseManager>();
+            EngineLoop.Tick();
+            return firebase;
+        }
+
+        [Fact]
+        public void FirebaseSignIn_AnonymousFailsWithoutAServer_ASignedInUserIsWrittenToTheTree()
+        {
+            var firebase = MakeFirebase();
+            bool? anonymous = null;
+            firebase.SignIn(Gun.FirebaseManagment.FirebaseManager.SignInMode.anonymous, resultHandler: ok => anonymous = ok);
+            firebase.SignIn(Gun.FirebaseManagment.FirebaseManager.SignInMode.facebook, "", ok => Assert.False(ok)); // no token
+            Assert.True(Await(() => anonymous.HasValue));
+            Assert.False(anonymous.Value);
+            Assert.False(firebase.IsSignedIn);
+
+            string signedInId = null;
+            EvtDelegate<string> onSignIn = id => signedInId = id;
+            Evt<string>.Register(Gun.FirebaseManagment.FirebaseManager.SIGN_IN_EVENT, onSignIn);
+            Social.TestSignIn("Marksman");
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("uid-1");
+            Await(() => firebase.IsSignedIn);
+            Evt<string>.Unregister(Gun.FirebaseManagment.FirebaseManager.SIGN_IN_EVENT, onSignIn);
+
+            Assert.True(firebase.IsSignedIn);
+            Assert.Equal("uid-1", signedInId);
+            Assert.Equal("Marksman", firebase.Username);
+            var stored = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("users/uid-1/name").GetValueAsync().Result;
+            Assert.Equal("Marksman", stored.Value);
+        }
+
+        [Fact]
+        public void CloudSave_NeedsAFirebaseUser_ThenFindsNothingStored_AndCannotPushWithoutServerTime()
+        {
+            var go = new GameObject("synchro");
+            go.SetActive(false);
+            go.AddComponent<Galnovia.dataSynchro.FirebaseSynchroBridge>();
+            var synchro = go.AddComponent<Galnovia.dataSynchro.PersistentDataSynchro>();
+            go.SetActive(true);
+            var firebase = MakeFirebase();
+            var results = new List<Galnovia.dataSynchro.PersistentDataSynchro.SynchroResult>();
+
+            synchro.SynchronizeData(results.Add, 7f);
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("uid-2");
+            Assert.True(Await(() => firebase.IsSignedIn));
+            synchro.SynchronizeData(results.Add, 7f);
+            Assert.True(Await(() => results.Count == 2));
+            UserPreferences.SoftCurrency = 1234;
+            synchro.PushAppDataToExternalDataStore(results.Add, 7f);
+
+            Assert.Equal(new[] {
+                Galnovia.dataSynchro.PersistentDataSynchro.SynchroResult.failedExternalStorageNotAvailable,
+                Galnovia.dataSynchro.PersistentDataSynchro.SynchroResult.neverPlayedBefore,
+                Galnovia.dataSynchro.PersistentDataSynchro.SynchroResult.failedNoTimestamp }, results);
+            Assert.False(Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("profiles/uid-2").GetValueAsync().Result.Exists);
+        }
+
+        [Fact]
+        public void ConnectButton_ShownWhileSignedOut_ClickSignsNobodyIn_HiddenOnceSignedIn()
+        {
+            var go = new GameObject("connect");
+            go.SetActive(false);
+            var widget = go.AddComponent<UIWidget>();
+            var button = go.AddComponent<SocialConnectButton>();
+            Set(button, "icon", new GameObject("icon").AddComponent<UISprite>());
+            go.SetActive(true);
+            Assert.Equal(1f, widget.alpha);
+
+            Click(button);
+            EngineLoop.Tick(5);
+            Assert.False(SocialManager.IsSignedIn);
+
+            Social.TestSignIn("Marksman");
+            go.SetActive(false);
+            go.SetActive(true);
+            Assert.Equal(0f, widget.alpha);
+        }
+    }
+}
+
+namespace Gun.Tests
+{
+    /// Job 8 from PvPRankProgressPopup.SetData, the call the deathmatch's DisplaySummary makes with the match's medals:
+    /// the photon lobby and match scene are not built here.
+    public class PvPResultTests : OnlineTest
+    {
+        PvPRankProgressPopup MakePopup()
+        {
+            new GameObject("popups").AddComponent<PopupLoader>();
+            var gears = ScriptableObject.CreateInstance<GearItemCollection>(); // the rank rewards name the medkit and spotter
+            foreach (var item in new GearItem[] { ScriptableObject.CreateInstance<GearItem>(), ScriptableObject.CreateInstance<SpotterItem>() })
+            {
+                item.itemKey = item.gearName = item.name = item is SpotterItem ? "spotter" : "medkit";
+                gears.items.Add(item);
+            }
+            new GameObject("UIMap").AddComponent<UIMap>();
+            var equipment = new GameObject("equipment");
+            equipment.SetActive(false);
+            Set(equipment.AddComponent<EquipmentManager>(), "allGearsCollection", gears);
+            equipment.SetActive(true);
+            var popup = Make<PvPRankProgressPopup>();
+            Set(popup, "rankRewards", new List<Gun.PvP.PvPRankReward> { Make<Gun.PvP.PvPRankReward>(), Make<Gun.PvP.PvPRankReward>(), Make<Gun.PvP.PvPRankReward>() });
+            return popup;
+        }
+
+        [Fact]
+        public void MatchResult_WinAddsMedalsAndGold_LossTakesMedals()
+        {
+            UserPreferences.PvPScore = 60; // Bronze IV: 50 to 120
+            UserPreferences.SoftCurrency = 0;
+            var popup = MakePopup();
+
+            popup.SetData(25, 525, 0);
+            EngineLoop.RunFor(3f);
+            Assert.Equal(85, UserPreferences.PvPScore);
+            Assert.Equal(525, UserPreferences.SoftCurrency);
+            Assert.Equal(85, UserPreferences.PvPMaxScore);
+            Assert.Equal("", UserPreferences.PvPRewardsTaken);
+
+            popup.SetData(-5, 525, 0);
+            EngineLoop.RunFor(3f);
+            Assert.Equal(80, UserPreferences.PvPScore);
+            Assert.Equal(85, UserPreferences.PvPMaxScore);
+            Assert.Equal(1, Gun.PvP.PvPRankManager.Instance.GetCurrentRankNum());
+        }
+
+        [Fact]
+        public void Promotion_CapsAtTheNextLeague_AndItsRewardIsClaimedOnce()
+        {
+            UserPreferences.PvPScore = 100;
+            var popup = MakePopup();
+
+            popup.SetData(40, 525, 0);
+            EngineLoop.RunFor(3f);
+            Assert.Equal(120, UserPreferences.PvPScore); // capped at Bronze III's 120
+            Assert.Equal(2, Gun.PvP.PvPRankManager.Instance.GetCurrentRankNum());
+            Assert.Equal("1;", UserPreferences.PvPRewardsTaken);
+            Assert.Equal("RANK UP!", Get<UILabel>(popup, "rankProgressLabelTop").text);
+
+            UserPreferences.PvPScore = 110; // demoted, then promoted again
+            popup.SetData(15, 525, 0);
+            EngineLoop.RunFor(3f);
+            Assert.Equal(120, UserPreferences.PvPScore);
+            Assert.Equal("1;", UserPreferences.PvPRewardsTaken);
+            Assert.True(Get<GameObject>(popup, "rewardsAlreadyClaimed").activeSelf);
+        }
+    }
+}
+
+namespace Gun.Tests
+{
+    public class PlatformLeaderboardTests : OnlineTest
+    {
+        /// The first commit's download and post bodies are empty: the view asks once, then waits with its circle shown.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void LeaderboardView_AsksOnceAndKeepsItsLoadingCircle_SignedInOrNot(bool signedIn)
+        {
+            if (signedIn) Social.TestSignIn("Marksman");
+            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, 12);
+            var view = Make<LeaderboardView>();
+            view.scoreBatchSize = 10;
+            view.loadingCircle.transform.parent = view.content.transform;
+            Assert.False(view.loadingCircle.activeSelf);
+
+            view.ResetView();
+            EngineLoop.Tick(10);
+
+            Assert.True(view.loadingCircle.activeSelf);
+            Assert.Equal(1, view.content.transform.childCount);
+            Assert.Equal("LEADERBOARD_ID_LIFETIME_KILLS", LeaderboardManager.GetLeaderboardId(view.leaderboard));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
