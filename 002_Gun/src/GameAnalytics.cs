@@ -3401,7 +3401,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
 		Evt<string>.Unregister(EVT_GENUINE, OnApplicationGenuine);
 		Evt<string>.Unregister(EVT_MISSION_PROGRESS, OnMissionProgress);
 		Evt<string, int, int>.Unregister(EVT_BONUS, OnBonus);
-		Evt<string, VirtualGoodsPack>.Unregister(EVT_BONUS, OnVirtualGoodsBonus);
+		Evt<string, VirtualGoodsPack>.Unregister(EVT_VIRTUAL_GOODS_BONUS, OnVirtualGoodsBonus);
 		Evt<string, TradableGoods>.Unregister(EVT_CRATE_BOUGHT, OnCrateBought);
 		Evt<string, int>.Unregister(EVT_FACEBOOK_SHARE, OnFacebookShare);
 		Evt<string>.Unregister(EVT_DAILY_TASK_COMPLETED, OnDailyTaskCompleted);
@@ -3415,6 +3415,25 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
 		Evt<string>.Unregister(EVT_NEW_SCREEN, OnNewScreen);
 		Evt<string>.Unregister(EVT_NEW_POPUP, OnNewPopup);
 		Evt<string>.Unregister(EVT_POPUP_CLOSED, OnPopupClosed);
+		Evt<WeaponSkin, string>.Unregister("UserBuyItem", OnUserBoughtSkin);
+		Evt<ChallengeMission>.Unregister(EVT_MISSION_SELECTED, OnMissionSelected);
+		Evt<PMProductInfo, IAPTransactionData>.Unregister("PMPurchaseController.PRODUCT_RESTORED", OnProductRestored);
+		Evt<bool, int, string>.Unregister(EVT_SHORT_ON_CURRENCY, OnShortOnCurrency);
+		Evt<bool, int>.Unregister(EVT_INSTANT_UPGRADE_DELIVERY, OnInstantUpgradeDeliveryBought);
+		Evt<string>.Unregister(EVT_PLAYER_STATS, OnAndroidPlayerStats);
+		Evt<string>.Unregister("FirebaseManager_ON_SIGN_IN", OnFirebaseConnect);
+		Evt<string, string>.Unregister(EVT_SOCIAL_ACTIVITY, OnSocialActivity);
+		Evt<string>.Unregister(EVT_APP_LOADING, OnAppLoading);
+		Evt<BundleEvent, string>.Unregister(EVT_BUNDLE, OnBundle);
+		Evt<int>.Unregister("SpendHardCurrency", OnHardCurrencySpent);
+		Evt<int>.Unregister("SpendSoftCurrency", OnSoftCurrencySpent);
+		Evt.Unregister(EVT_SHORT_ON_RAM, OnShortOnRam);
+		Evt.Unregister(EVT_REWARDED_REQUEST, OnRewardedAdRequest);
+		Evt.Unregister(EVT_REWARDED_LOADED, OnRewardedAdLoaded);
+		Evt<string>.Unregister(EVT_REWARDED_FAILED, OnRewardedAdFailedToLoad);
+		Evt.Unregister(EVT_REWARDED_DISPLAYED, OnRewardedAdDisplayed);
+		Evt.Unregister(EVT_REWARDED_BONUS, OnRewardedAdBonus);
+		Evt.Unregister(EVT_REWARDED_CLICKED, OnRewardedAdClicked);
 		base.OnDestroy();
 	}
 }

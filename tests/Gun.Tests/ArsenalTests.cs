@@ -19,6 +19,7 @@ namespace Gun.Tests
 
         protected ShopTest()
         {
+            DailyChallengeController.serverTimestamp = 0; // no server time known yet in this run
             var root = new GameObject("Bundles");
             root.SetActive(false);
             bundle = root.transform;
