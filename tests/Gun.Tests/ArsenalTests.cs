@@ -19,7 +19,10 @@ namespace Gun.Tests
 
         protected ShopTest()
         {
-            DailyChallengeController.serverTimestamp = 0; // no server time known yet in this run
+            // As at a run's start: no server time known yet, the in-mission boost price and cooldown at their start.
+            DailyChallengeController.serverTimestamp = 0;
+            PowerupButton.boostUsePrice = PowerupButton.boostStaringPrice;
+            PowerupButton.boostCooldownLeft = 0;
             var root = new GameObject("Bundles");
             root.SetActive(false);
             bundle = root.transform;
@@ -262,8 +265,6 @@ namespace Gun.Tests
         [Fact]
         public void BoostsUsedInAMissionRaiseTheirUsePriceButNotTheShopsPrice()
         {
-            PowerupButton.boostUsePrice = PowerupButton.boostStaringPrice;
-            PowerupButton.boostCooldownLeft = 0;
             SpotterItem spotter = Item<SpotterItem>(UserPreferences.SPOTTER_KEY, 2);
             MedikitItem medkit = Item<MedikitItem>(UserPreferences.MEDKIT_KEY, 2);
             Equipment(spotter, medkit);
@@ -282,8 +283,6 @@ namespace Gun.Tests
             Click(shop.buyButton.gameObject);
             Confirm();
             Assert.Equal((1, 8f), (UserPreferences.Medkits, UserPreferences.HardCurrency));
-            PowerupButton.boostUsePrice = PowerupButton.boostStaringPrice;
-            PowerupButton.boostCooldownLeft = 0;
         }
 
         [Fact]
