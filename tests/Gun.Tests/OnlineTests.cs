@@ -219,6 +219,7 @@ namespace Gun.Tests
         static Gun.FirebaseManagment.FirebaseManager MakeFirebase()
         {
             new GameObject("coroutines").AddComponent<CoroutineRunner>();
+            new GameObject("timestamp").AddComponent<GetTimeStamp>();
             var firebase = new GameObject("firebase").AddComponent<Gun.FirebaseManagment.FirebaseManager>();
             EngineLoop.Tick();
             return firebase;

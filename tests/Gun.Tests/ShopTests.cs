@@ -241,6 +241,7 @@ namespace Gun.Tests
         public void SpentEnergy_RefillsOneUnitPerIntervalPassed()
         {
             new GameObject("Persistent").AddComponent<PersistentObject>();
+            new GameObject("Timestamp").AddComponent<GetTimeStamp>();
             EngineLoop.Tick(2);
 
             DailyChallengeController.UseEnergy(3);
