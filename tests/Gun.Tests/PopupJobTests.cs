@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Gun.Tests
+{
+    /// The popup paths of the promotion, advert, daily task and login reward jobs, through the popup loader and its bundle.
+    public class PopupJobTests : ShopTest
+    {
+        public PopupJobTests()
+        {
+            const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
+            typeof(PeriodicalPromotions).GetField("_currentPromotions", statics).SetValue(null, null);
+            typeof(Adunion4Unity).GetField("mInstance", statics).SetValue(null, null);
+            Popups();
+        }
+
+        /// The menu's promotion tile with its groups, labels and timer.
+        PromotionController PromotionTile()
+        {
+            return Make<PromotionController>("PromotionTile", p =>
+            {
+                foreach (string label in new[] { "promotionName", "promotionTimeLeft", "_BadgeLabel" })
+                    Set(p, label, Path(p.transform, label, typeof(UILabelExt)).GetComponent<UILabelExt>());
+                Set(p, "promoTimer", Path(p.transform, "timer", typeof(PromoTimer)).GetComponent<PromoTimer>());
+                Path(p.transform, "_PromoMainIcon", typeof(UISprite), typeof(UITexture));
+                Set(p, "_PromoMainIcon", p.transform.Find("_PromoMainIcon").gameObject);
+            });
+        }
+
+        T Shown<T>() where T : AbstractPopup
+        {
+            return PopupLoader.Instance.CurrentPopups.TryGetValue(typeof(T).ToString(), out AbstractPopup p) ? (T)p : null;
+        }
+
+        static string Text(Component c, string field)
+        {
+            return ((UILabel)c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(c)).text;
+        }
+
+        // Job 16: the tile's free eagles ask AdvertPopup for a rewarded video; no video comes, so nothing is paid.
+        [Fact]
+        public void FreeEaglesForAVideo_PayNothingWhenNoVideoPlays()
+        {
+            BundlePrefab<AdvertPopup>();
+            new GameObject("Adverts").AddComponent<Adverts>();
+            PromotionController tile = PromotionTile();
+            var bonuses = new List<string>();
+            EvtDelegate<string, int, int> onBonus = (name, soft, hard) => bonuses.Add(name + " " + hard);
+            Evt<string, int, int>.Register("GameAnalytics.Bonus", onBonus);
+            EngineLoop.Tick();
+
+            Click(tile.gameObject);
+            EngineLoop.Tick(30);
+
+            AdvertPopup advert = Shown<AdvertPopup>();
+            Assert.NotNull(advert);
+            Assert.Contains("+++ ShowVideoAd: 18", Log);
+            Assert.Equal(0f, UserPreferences.HardCurrency);
+            Assert.Null(Shown<ConfirmMonit>());
+            // An unfinished video pays nothing either; a finished one pays its eagle.
+            AdVedioCallBack.Instance.handleResult("0");
+            Assert.Equal(0f, UserPreferences.HardCurrency);
+            AdVedioCallBack.Instance.handleResult("1");
+            Assert.Equal(1f, UserPreferences.HardCurrency);
+            Evt<string, int, int>.Unregister("GameAnalytics.Bonus", onBonus);
+            Assert.Equal(new[] { "eaglesForVideoBonus 1" }, bonuses);
+            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+        }
+
+        // Job 15: a promotion set by PeriodicalPromotions takes the tile over; tapped it opens the packs; cleared, the free eagles come back.
+        [Fact]
+        public void APromotionSetByPeriodicalPromotions_ShowsOnTheTileUntilCleared()
+        {
+            PromotionController tile = PromotionTile();
+            var map = new GameObject("UIMap");
+            UINode packs = Path(map.transform, "packs", typeof(UINode)).GetComponent<UINode>();
+            packs.view = Path(packs.transform, "packsView");
+            packs.view.SetActive(false);
+            map.AddComponent<UIMap>();
+            EngineLoop.Tick();
+            Assert.True(((GameObject)Get(tile, "_FreeCurrencyGroup")).activeSelf);
+
+            var promo = new TradableGoods(new VirtualGoodsPack { SoftCurrency = 1000, PackName = "Coin rain" }, new Price(Currency.hard, 5));
+            var normal = new TradableGoods(new VirtualGoodsPack { SoftCurrency = 1000 }, new Price(Currency.hard, 10));
+            TimePromotionData data = PeriodicalPromotions.SetPromotion(promo, normal, 3600);
+            EngineLoop.Tick();
+
+            Assert.True(((GameObject)Get(tile, "_PromoGroup")).activeSelf);
+            Assert.False(((GameObject)Get(tile, "_FreeCurrencyGroup")).activeSelf);
+            Assert.Equal("COIN RAIN", Text(tile, "promotionName"));
+            Assert.Equal("200%", Text(tile, "_BadgeLabel"));
+            Click(tile.gameObject);
+            Assert.Equal("packs", UIMap.instance.CurrentView);
+
+            PeriodicalPromotions.ClearPromo(data);
+            Assert.True(((GameObject)Get(tile, "_FreeCurrencyGroup")).activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+        }
+
+        static object Get(object target, string field)
+        {
+            return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+        }
+    }
+}
