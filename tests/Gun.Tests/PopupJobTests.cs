@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Galnovia;
 using UnityEngine;
 using Xunit;
 
@@ -98,6 +99,73 @@ namespace Gun.Tests
             PeriodicalPromotions.ClearPromo(data);
             Assert.True(((GameObject)Get(tile, "_FreeCurrencyGroup")).activeSelf);
             Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+        }
+
+        /// The day's task manager as the menu scene holds it: ranks, a weekly rewards template, no tasks generated yet.
+        static DailyTaskManager TaskManager()
+        {
+            const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
+            typeof(DailyTaskManager).GetField("generated", statics).SetValue(null, false);
+            foreach (string f in new[] { "_currentDay", "_tasksPrefsKeys" }) typeof(DailyTaskManager).GetField(f, statics).SetValue(null, string.Empty);
+            var assets = new GameObject("PersistentAssets").AddComponent<PersistentAssets>();
+            assets.ranks = ScriptableObject.CreateInstance<RanksDefinition>();
+            assets.ranks.ranks = new List<RanksDefinition.Rank> { new RanksDefinition.Rank(), new RanksDefinition.Rank { valueRequired = 100 } };
+            return Make<DailyTaskManager>("DailyTaskManager", m =>
+            {
+                Type week = typeof(DailyTaskManager).GetNestedType("WholeWeekRewards", BindingFlags.NonPublic);
+                var template = Array.CreateInstance(week, 1);
+                template.SetValue(Activator.CreateInstance(week), 0);
+                Set(m, "_WeeklyRewards", Array.CreateInstance(week, 0));
+                Set(m, "_WeeklyRewardsDefaultTemplate", template);
+            });
+        }
+
+        // Job 18: the player changes a task on the daily tasks screen; confirmed, it costs one eagle and a new task takes its place.
+        [Fact]
+        public void ChangingADailyTask_CostsOneEagleAndReplacesIt()
+        {
+            PersistentData.SetBool("TutorialManager.TutorialPassed", true);
+            DailyTaskManager manager = TaskManager();
+            EngineLoop.Tick();
+            manager.Initialize();
+            var cards = new List<DailyTasksScreenCard>();
+            DailyTasksScreen screen = Make<DailyTasksScreen>("DailyTasksScreen", s =>
+            {
+                for (int i = 0; i < 2; i++)
+                    cards.Add(Make<DailyTasksScreenCard>("Card", c => c.gameObject.AddComponent<Animator>(), Path(s.transform, "Slot" + i).transform));
+                Set(s, "_WeekReward", Make<DailyTasksScreenWeekIndicator>("Week", d => Icon(d.rewardIcon), s.transform));
+                Set(s, "_WholeDayReward", Make<DailyTasksScreenCurrentDayIndicator>("Day", d => Icon(d.rewardIcon), s.transform));
+            });
+            EngineLoop.Tick();
+            DailyTask first = manager.CurrentTasks[0], second = manager.CurrentTasks[1];
+            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+            Assert.Equal(first.Description, cards[0].taskName.text);
+            UserPreferences.HardCurrency = 2;
+            // Cancelled, the change costs nothing.
+            Click(cards[1].changeTaskButton.gameObject);
+            EngineLoop.Tick();
+            Click(Shown<ConfirmationPopup>().cancelButton);
+            EngineLoop.RunFor(0.5f);
+            Assert.Same(second, manager.CurrentTasks[1]);
+            Assert.Equal(2f, UserPreferences.HardCurrency);
+
+            Click(cards[1].changeTaskButton.gameObject);
+            Confirm();
+
+            Assert.Equal(1f, UserPreferences.HardCurrency);
+            Assert.Same(first, manager.CurrentTasks[0]);
+            Assert.NotSame(second, manager.CurrentTasks[1]);
+            Assert.NotEqual(second.GetType(), manager.CurrentTasks[1].GetType());
+            Assert.Equal(manager.CurrentTasks[1].Description, cards[1].taskName.text);
+            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+        }
+
+        static void Icon(GameObject icon)
+        {
+            icon.SetActive(false);
+            icon.AddComponent<UISprite>();
+            icon.AddComponent<AutoAtlas>().atlases = new UIAtlas[0];
+            icon.SetActive(true);
         }
 
         static object Get(object target, string field)
