@@ -18,6 +18,14 @@ namespace Gun.Tests
             Popups();
         }
 
+        public override void Dispose()
+        {
+            // What the scene's end would do: the task manager takes its tasks' handlers off the events.
+            foreach (var manager in UnityEngine.Object.FindObjectsOfType<DailyTaskManager>()) UnityEngine.Object.Destroy(manager.gameObject);
+            EngineLoop.Tick();
+            base.Dispose();
+        }
+
         /// The menu's promotion tile with its groups, labels and timer.
         PromotionController PromotionTile()
         {
