@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Galnovia;
+using Gun.Features.DailyRewards;
 using UnityEngine;
 using Xunit;
 
@@ -20,9 +21,11 @@ namespace Gun.Tests
 
         public override void Dispose()
         {
-            // What the scene's end would do: the task manager takes its tasks' handlers off the events.
+            // What the scene's end would do: the task manager and the weekly rewards take their handlers off the events.
             foreach (var manager in UnityEngine.Object.FindObjectsOfType<DailyTaskManager>()) UnityEngine.Object.Destroy(manager.gameObject);
+            foreach (var rewards in UnityEngine.Object.FindObjectsOfType<WeeklyRewardsController>()) UnityEngine.Object.Destroy(rewards.gameObject);
             EngineLoop.Tick();
+            Resources.Register(GetTimeStamp.configPath, null);
             base.Dispose();
         }
 
@@ -165,6 +168,83 @@ namespace Gun.Tests
             Assert.NotSame(second, manager.CurrentTasks[1]);
             Assert.NotEqual(second.GetType(), manager.CurrentTasks[1].GetType());
             Assert.Equal(manager.CurrentTasks[1].Description, cards[1].taskName.text);
+            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+        }
+
+        // Job 19: today's card of the weekly rewards popup pays its reward once, then shows as tomorrow's.
+        [Fact]
+        public void TodaysLoginReward_IsPaidOnceThenWaitsForTomorrow()
+        {
+            // The project's time server config: no server answers here, so the clock runs on local time.
+            Resources.Register(GetTimeStamp.configPath, ScriptableObject.CreateInstance<GetTimeStampConfig>());
+            new GameObject("GetTimeStamp").AddComponent<GetTimeStamp>();
+            Equipment();
+            Make<GearPreviewMeister>("GearPreviewMeister", m => Set(m, "_GearPreviewPrefab", Preview().gameObject));
+            Make<GearLoader>("GearLoader");
+            Make<GearIconsStore>("GearIconsStore");
+            Make<WeeklyRewardsController>("WeeklyRewards", c => c.firstWeekDailyRewards = new[]
+            {
+                new VirtualGoodsPack { SoftCurrency = 500 }, new VirtualGoodsPack { HardCurrency = 5 }, new VirtualGoodsPack { SoftCurrency = 900 }
+            });
+            BundlePrefab<RewardsController>(r =>
+            {
+                r.gameObject.AddComponent<Animator>();
+                r.gameObject.AddComponent<AudioSource>();
+                r.RewardLabel = Path(r.transform, "RewardLabel", typeof(UILabelExt)).GetComponent<UILabelExt>();
+                r.crateTextures = new Texture[] { new Texture2D(1, 1) };
+                r.crateRenderer = new GameObject("crate").AddComponent<MeshRenderer>();
+                r.crateRenderer.material = new Material(Shader.Find("Standard"));
+            });
+            BundlePrefab<WeeklyRewardsPopup>(p =>
+            {
+                p.gameObject.AddComponent<Animator>();
+                Set(p, "_SpeechBubble", Make<MenuSpeechBubble>("Bubble", b =>
+                {
+                    Set(b, "uiLabel", Path(b.transform, "label", typeof(UILabelExt)).GetComponent<UILabelExt>());
+                    Set(b, "_Animation", b.gameObject.AddComponent<UnityEngine.Animation>());
+                }, p.transform, false));
+                var cards = new WeeklyRewardCardContainer[3];
+                for (int i = 0; i < cards.Length; i++)
+                    cards[i] = Make<WeeklyRewardCardContainer>("Day" + i, c =>
+                    {
+                        Set(c, "completedCard", Make<WeeklyRewardClaimedCard>("Claimed", null, c.transform));
+                        Set(c, "claimableCard", Make<WeeklyRewardCurrentCard>("Current", null, c.transform));
+                        Set(c, "futureCard", Make<WeeklyRewardFutureCard>("Future", null, c.transform));
+                    }, p.transform);
+                Set(p, "cards", cards);
+            });
+            var rewards = new List<string>();
+            EvtDelegate<string, VirtualGoodsPack> onReward = (name, pack) => rewards.Add(name);
+            Evt<string, VirtualGoodsPack>.Register("GameAnalytics.VirtualGoodsBonus", onReward);
+            EngineLoop.Tick();
+
+            WeeklyRewardsController.DisplayWeeklyRewardsPopup(null);
+            EngineLoop.Tick(3);
+            WeeklyRewardsPopup popup = Shown<WeeklyRewardsPopup>();
+            Assert.False(popup.closeBtn.gameObject.activeSelf);
+            var today = (WeeklyRewardCardContainer[])Get(popup, "cards");
+            var claim = (UIButtonDelegate)Get(Get(today[0], "claimableCard"), "_btn");
+            // A tap on a later day only tells when it comes.
+            Click(((Component)Get(today[1], "futureCard")).gameObject);
+            Assert.Equal(0f, UserPreferences.SoftCurrency);
+
+            Click(claim.gameObject);
+            EngineLoop.RunFor(1f);
+            Evt<string, VirtualGoodsPack>.Unregister("GameAnalytics.VirtualGoodsBonus", onReward);
+
+            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+            Assert.Equal(new[] { "dailyBonus_day1" }, rewards);
+            Assert.Equal(500f, UserPreferences.SoftCurrency);
+            Assert.Equal(1, WeeklyRewardsController.DaysCompletedForWeeklyReward);
+            Assert.True(WeeklyRewardsController.DailyRewardHasBeenTaken);
+            Assert.True(popup.closeBtn.gameObject.activeSelf);
+            Assert.True(((Component)Get(today[0], "completedCard")).gameObject.activeSelf);
+            Assert.True(((Component)Get(today[1], "futureCard")).gameObject.activeSelf);
+
+            // Now the player may close it.
+            Click(popup.closeBtn.gameObject);
+            EngineLoop.Tick();
+            Assert.Null(Shown<WeeklyRewardsPopup>());
             Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
         }
 
