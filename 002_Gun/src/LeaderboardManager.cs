@@ -33,6 +33,11 @@ public static class LeaderboardManager
 
     public static void PostLeaderboardScore(Leaderboards leaderboard, int score)
     {
+        // Only a signed-in player has a platform leaderboard to post to.
+        if (SocialManager.IsSignedIn)
+        {
+            Social.ReportScore(score, GetLeaderboardId(leaderboard), success => DDebug.Log("Leaderboard " + leaderboard + " score " + score + " posted: " + success));
+        }
     }
 
     /// <summary>

@@ -51,8 +51,54 @@ public class LeaderboardScoresDownloader
         status = Status.idle;
     }
 
+    /// <summary>
+    /// Loads the next count scores after those already downloaded; the local user's score comes with each batch.
+    /// </summary>
     public void DownloadMoreScores(string id, TimeScope timeScope, UserScope userScope, int count)
     {
+        if (isDownloading)
+        {
+            return;
+        }
+
+        if (leaderboard == null || leaderboard.id != id)
+        {
+            leaderboard = Social.CreateLeaderboard();
+            leaderboard.id = id;
+            downloadedScores = 0;
+        }
+        leaderboard.timeScope = timeScope;
+        leaderboard.userScope = userScope;
+        leaderboard.range = new Range(downloadedScores + 1, count);
+
+        isDownloading = true;
+        status = Status.inProgress;
+        leaderboard.LoadScores(success =>
+        {
+            isDownloading = false;
+            if (!success)
+            {
+                status = Status.failed;
+                return;
+            }
+
+            DownloadedScores = new List<Score>();
+            foreach (IScore score in leaderboard.scores)
+            {
+                DownloadedScores.Add(ToScore(score));
+            }
+            downloadedScores += DownloadedScores.Count;
+            LocalUserScore = leaderboard.localUserScore != null
+                ? ToScore(leaderboard.localUserScore)
+                : new Score { name = Social.localUser.userName, isLocalUser = true };
+            status = Status.succeeded;
+        });
+    }
+
+    private static Score ToScore(IScore score)
+    {
+        bool isLocalUser = score.userID == Social.localUser.id;
+        return new Score { place = score.rank, name = isLocalUser ? Social.localUser.userName : score.userID, score = score.formattedValue, isLocalUser = isLocalUser };
     }
 
     private void GetNextPage(LeaderboardScoreData data, int rows)

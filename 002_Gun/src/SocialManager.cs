@@ -88,22 +88,56 @@ public static class SocialManager
 
 	public static bool CanSaveTrackableData;
 
+	/// <summary>
+	/// Signs in to the platform, then to Firebase: with the platform id when signed in, anonymously otherwise.
+	/// Silent mode does not ask a player who turned the service down.
+	/// </summary>
 	public static void SignIn(Action<bool> onSocialSignIn = null, Action<bool> onSocialFirebaseSignIn = null, bool silentMode = false)
 	{
+		if (onSocialSignIn == null) onSocialSignIn = delegate { };
+		if (onSocialFirebaseSignIn == null) onSocialFirebaseSignIn = delegate { };
+
+		if (silentMode && !isUsingService)
+		{
+			onSocialSignIn(false);
+			onSocialFirebaseSignIn(false);
+			return;
+		}
+
+		Social.localUser.Authenticate(signed =>
+		{
+			OnSignIn(signed);
+			onSocialSignIn(signed);
+
+			var firebase = Gun.FirebaseManagment.FirebaseManager.Instance;
+			if (firebase == null || !firebase.IsInitialized)
+			{
+				onSocialFirebaseSignIn(false);
+			}
+			else if (signed)
+			{
+				firebase.SignIn(Gun.FirebaseManagment.FirebaseManager.SignInMode.custom, Social.localUser.id, onSocialFirebaseSignIn);
+			}
+			else
+			{
+				firebase.SignIn(Gun.FirebaseManagment.FirebaseManager.SignInMode.anonymous, resultHandler: onSocialFirebaseSignIn);
+			}
+		});
 	}
 
 	public static void ShowAchievements()
 	{
-
+		Social.ShowAchievementsUI();
 	}
 
 	public static void ShowLeaderboards()
 	{
-
+		Social.ShowLeaderboardUI();
 	}
 
 	public static void IncrementEvent(Events gameEvent, int value = 1)
 	{
+		GooglePlayGames.PlayGamesPlatform.Instance.Events.IncrementEvent(GetEventId(gameEvent), (uint)value);
 	}
 
 	#endregion
@@ -145,7 +179,7 @@ public static class SocialManager
 			Evt.Register("SpendSoftCurrency", (EvtDelegate<int>)(amount => IncrementEvent(Events.softSpent, amount)));
 			Evt.Register("SpendHardCurrency", (EvtDelegate<int>)(amount => IncrementEvent(Events.hardSpent, amount)));
 			Evt.Register("EarnSoftCurrency",  (EvtDelegate<int>)(amount => IncrementEvent(Events.softEarned, amount)));
-			Evt.Register("EarndHardCurrency", (EvtDelegate<int>)(amount => IncrementEvent(Events.hardEarned, amount)));
+			Evt.Register("EarnHardCurrency", (EvtDelegate<int>)(amount => IncrementEvent(Events.hardEarned, amount)));
 
 			// Achievements are restored only while trackable data may be saved.
 			if (CanSaveTrackableData)

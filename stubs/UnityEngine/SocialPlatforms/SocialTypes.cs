@@ -37,6 +37,18 @@ namespace UnityEngine.SocialPlatforms
         UserScope userScope { get; set; }
         Range range { get; set; }
         TimeScope timeScope { get; set; }
+        IScore localUserScore { get; }
+        IScore[] scores { get; }
+        void LoadScores(Action<bool> callback);
+    }
+
+    public interface IScore
+    {
+        string leaderboardID { get; set; }
+        long value { get; set; }
+        string formattedValue { get; }
+        string userID { get; }
+        int rank { get; }
     }
 
     public enum UserScope
