@@ -210,19 +210,22 @@ namespace Gun.Tests
     {
         public SocialSignInTests() { Firebase.Auth.FirebaseAuth.DefaultInstance.SignOut(); }
 
+        Gun.FirebaseManagment.FirebaseManager made;
+
         public override void Dispose()
         {
             Firebase.Auth.FirebaseAuth.DefaultInstance.SignOut();
+            if (made != null) UnityEngine.Object.DestroyImmediate(made.gameObject); // its OnDestroy leaves the auth's StateChanged
             base.Dispose();
         }
 
-        static Gun.FirebaseManagment.FirebaseManager MakeFirebase()
+        Gun.FirebaseManagment.FirebaseManager MakeFirebase()
         {
             new GameObject("coroutines").AddComponent<CoroutineRunner>();
             new GameObject("timestamp").AddComponent<GetTimeStamp>();
-            var firebase = new GameObject("firebase").AddComponent<Gun.FirebaseManagment.FirebaseManager>();
+            made = new GameObject("firebase").AddComponent<Gun.FirebaseManagment.FirebaseManager>();
             EngineLoop.Tick();
-            return firebase;
+            return made;
         }
 
         [Fact]
@@ -278,8 +281,9 @@ namespace Gun.Tests
         }
 
         [Fact]
-        public void ConnectButton_ShownWhileSignedOut_ClickSignsNobodyIn_HiddenOnceSignedIn()
+        public void ConnectButton_ShownWhileSignedOut_FailedClickHidesIt_HiddenOnceSignedIn()
         {
+            new GameObject("popups").AddComponent<PopupLoader>();
             var go = new GameObject("connect");
             go.SetActive(false);
             var widget = go.AddComponent<UIWidget>();
@@ -291,11 +295,52 @@ namespace Gun.Tests
             Click(button);
             EngineLoop.Tick(5);
             Assert.False(SocialManager.IsSignedIn);
+            Assert.Equal(0f, widget.alpha);
 
             Social.TestSignIn("Marksman");
             go.SetActive(false);
             go.SetActive(true);
             Assert.Equal(0f, widget.alpha);
+        }
+
+        [Fact]
+        public void SocialSignIn_SignedOut_BothFail_AndASilentRetryAsksNoMore()
+        {
+            MakeFirebase();
+            bool? social = null, firebase = null;
+            SocialManager.SignIn(ok => social = ok, ok => firebase = ok);
+            Assert.True(Await(() => firebase.HasValue)); // anonymous Firebase sign-in: no server
+            Assert.False(social.Value);
+            Assert.False(firebase.Value);
+            Assert.False(SocialManager.isUsingService);
+
+            Social.TestSignIn("Marksman"); // the player turned the service down: silent mode leaves it alone
+            SocialManager.SignIn(ok => social = ok, ok => firebase = ok, true);
+            Assert.False(social.Value);
+            Assert.False(SocialManager.isUsingService);
+        }
+
+        [Fact]
+        public void SocialSignIn_SignedInByTest_ReportsTrue_FirebaseNeedsTheCredentialServer_EventsCount()
+        {
+            var events = GooglePlayGames.PlayGamesPlatform.Instance.Events;
+            string spent = SocialManager.GetEventId(SocialManager.Events.softSpent), earned = SocialManager.GetEventId(SocialManager.Events.hardEarned);
+            ulong spentBefore = events.GetCount(spent), earnedBefore = events.GetCount(earned);
+            MakeFirebase();
+            UserPreferences.SoftCurrency = 100;
+            Social.TestSignIn("Marksman", "p-7");
+            bool? social = null, firebase = null;
+
+            SocialManager.SignIn(ok => social = ok, ok => firebase = ok);
+            Assert.True(social.Value);
+            Assert.True(SocialManager.isUsingService);
+            Assert.True(Await(() => firebase.HasValue));
+            Assert.False(firebase.Value); // the custom credential is asked of a server there is none of
+
+            UserPreferences.SoftCurrency = 60;
+            UserPreferences.HardCurrency += 3;
+            Assert.True(events.GetCount(spent) >= spentBefore + 40);
+            Assert.True(events.GetCount(earned) >= earnedBefore + 3);
         }
     }
 }
@@ -373,25 +418,68 @@ namespace Gun.Tests
 {
     public class PlatformLeaderboardTests : OnlineTest
     {
-        /// The first commit's download and post bodies are empty: the view asks once, then waits with its circle shown.
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void LeaderboardView_AsksOnceAndKeepsItsLoadingCircle_SignedInOrNot(bool signedIn)
+        LeaderboardView MakeView()
         {
-            if (signedIn) Social.TestSignIn("Marksman");
-            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, 12);
+            var prefab = new GameObject("scoreView");
+            prefab.SetActive(false);
+            var row = prefab.AddComponent<LeaderboardScoreView>();
+            foreach (string label in new[] { "placeLabel", "nameLabel", "scoreLabel", "rankLevelLabel" })
+            {
+                var child = new GameObject(label);
+                child.transform.parent = prefab.transform;
+                Set(row, label, child.AddComponent<UILabel>());
+            }
+            var icon = new GameObject("rankIcon");
+            icon.transform.parent = prefab.transform;
+            row.rankIcon = icon.AddComponent<UITexture>();
             var view = Make<LeaderboardView>();
+            view.scoreViewPrefab = prefab;
             view.scoreBatchSize = 10;
             view.loadingCircle.transform.parent = view.content.transform;
+            return view;
+        }
+
+        static LeaderboardScoreView Row(LeaderboardView view, int i) // child 0 is the circle
+        {
+            return view.content.transform.GetChild(i).GetComponent<LeaderboardScoreView>();
+        }
+
+        [Fact]
+        public void SignedOut_NothingIsPosted_TheViewKeepsItsCircle_SignedInLaterOnlyThePlayersEmptyRow()
+        {
+            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, 12);
+            var view = MakeView();
+            view.ResetView();
+            EngineLoop.Tick(10);
+            Assert.True(view.loadingCircle.activeSelf);
+            Assert.Equal(1, view.content.transform.childCount);
+
+            Social.TestSignIn("Marksman");
+            view.ResetView();
+            EngineLoop.Tick(10);
             Assert.False(view.loadingCircle.activeSelf);
+            Assert.Equal(2, view.content.transform.childCount);
+            Assert.Equal("", Row(view, 1).scoreLabel.text);
+        }
+
+        [Fact]
+        public void SignedIn_TheBestPostedScoreComesBackInItsBoardsView()
+        {
+            Social.TestSignIn("Marksman");
+            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, 12);
+            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, 5);
+            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeHeadshots, 3);
+            var view = MakeView();
 
             view.ResetView();
             EngineLoop.Tick(10);
 
-            Assert.True(view.loadingCircle.activeSelf);
-            Assert.Equal(1, view.content.transform.childCount);
-            Assert.Equal("LEADERBOARD_ID_LIFETIME_KILLS", LeaderboardManager.GetLeaderboardId(view.leaderboard));
+            Assert.False(view.loadingCircle.activeSelf);
+            Assert.Equal(2, view.content.transform.childCount); // the circle and the player's row
+            var row = Row(view, 1);
+            Assert.Equal("1.", row.placeLabel.text);
+            Assert.Equal("12", row.scoreLabel.text);
+            Assert.Equal(Localization.Get("leaderboardLocalUser"), row.nameLabel.text);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

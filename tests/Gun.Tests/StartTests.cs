@@ -69,8 +69,8 @@ namespace Gun.Tests
             Assert.Equal(QualityController.QualityLevel.HIGH, QualityController.GetQuality());
             Assert.Equal(CurrentBundleVersion.bundleVersionCode, PersistentData.GetInt("PrefsUpdater.UPDATED_FOR_VERSION", 0));
             Assert.Equal(CurrentBundleVersion.bundleVersionCode, ObscuredPrefs.GetInt(Initialization.BUNDLE_VERSION_CODE_KEY, 0));
-            // No sign-in answers: the timeout moves the start on, and that is the only error.
-            Assert.Equal(new[] { "defaultTag: Splash scene Firebase login timeout" }, Errors.Select(e => e.Split('\n')[0]));
+            // Nobody signed in and no Firebase server: the failed sign-in moves the start on, and its log is the only error.
+            Assert.Equal(new[] { "defaultTag: ----------- logged in to Firebase False " }, Errors.Select(e => e.Split('\n')[0]));
         }
 
         [Fact]
@@ -86,7 +86,7 @@ namespace Gun.Tests
 
             Assert.Equal(new[] { "startLevelLoadingFirstHalf", "leavingMiniSplashScene", "startLevelLoadingSecondHalf", "leavingSplashScene" }, stages);
             Assert.NotNull(Object.FindObjectOfType<UIMap>());
-            Assert.Equal(new[] { "defaultTag: Splash scene Firebase login timeout" }, Errors.Select(e => e.Split('\n')[0]));
+            Assert.Equal(new[] { "defaultTag: ----------- logged in to Firebase False " }, Errors.Select(e => e.Split('\n')[0]));
         }
 
         /// Only the splash scene, up to its Start: the quality it picks from the reported memory.
