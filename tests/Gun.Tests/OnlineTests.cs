@@ -463,12 +463,17 @@ namespace Gun.Tests
         }
 
         [Fact]
-        public void SignedIn_TheBestPostedScoreComesBackInItsBoardsView()
+        public void SignedIn_EachMissionsLifetimeKillsArePosted_AndComeBackInTheKillsView()
         {
             Social.TestSignIn("Marksman");
-            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, 12);
-            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, 5);
-            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeHeadshots, 3);
+            var score = new GameObject("score").AddComponent<ScoreManager>();
+            foreach (int kills in new[] { 5, 7 }) // two missions' results
+            {
+                Set(score, "killCount", kills);
+                score.headshotKillCount = 1;
+                score.RefreshLastResults();
+            }
+            LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, 3); // a lower score keeps the best
             var view = MakeView();
 
             view.ResetView();
@@ -479,6 +484,10 @@ namespace Gun.Tests
             var row = Row(view, 1);
             Assert.Equal("1.", row.placeLabel.text);
             Assert.Equal("12", row.scoreLabel.text);
+            view.leaderboard = LeaderboardManager.Leaderboards.lifetimeHeadshots;
+            view.ResetView();
+            EngineLoop.Tick(10);
+            Assert.Equal("2", Row(view, 1).scoreLabel.text);
             Assert.Equal(Localization.Get("leaderboardLocalUser"), row.nameLabel.text);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
