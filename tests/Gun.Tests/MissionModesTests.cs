@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Gun.Map;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using Xunit;
+
+namespace Gun.Tests
+{
+    /// Jobs 4 (start and rewards), 5 (survival), 6 (weapon trial): the persistent managers as the shared scene holds
+    /// them, with the Player's gear catalogue and world (Scenes.cs).
+    public class MissionModesTests : GameTest
+    {
+        const BindingFlags All = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        protected ChallengeMissionSet World;
+        protected GearItemCollection Gears;
+
+        public MissionModesTests()
+        {
+            ShopTests.ResetStatic(typeof(DailyChallengeController), "_cachedCurrentEnergy", -1);
+            ShopTests.ResetStatic(typeof(SceneLoader), "isSceneAlreadyLoading", false);
+            ShopTests.ResetStatic(typeof(MissionView), "missionLoading", false);
+            DailyChallengeController.CanSavePrefs = true;
+            Gears = (GearItemCollection)typeof(Scenes).GetMethod("Gears", All).Invoke(null, null);
+            World = (ChallengeMissionSet)typeof(Scenes).GetMethod("World", All).Invoke(null, null);
+            GameObject equipment = new GameObject("EquipmentManager");
+            equipment.SetActive(false);
+            Scenes.Set(equipment.AddComponent<EquipmentManager>(), "allGearsCollection", Gears);
+            equipment.SetActive(true);
+            new GameObject("ChallengeBalance").AddComponent<ChallengeBalance>();
+            new GameObject("GameAnalytics").AddComponent<GameAnalytics>().gameObject.AddComponent<GoogleAnalyticsV4>();
+            new GameObject("ScoreManager").AddComponent<ScoreManager>();
+            PersistentDataAccessors.EquipItemToSlot("weapon", "ak-47");
+            PersistentDataAccessors.EquipItemToSlot("pistol", "m1911");
+        }
+
+        public override void Dispose()
+        {
+            // The managers take their handlers off the static events when destroyed, as at the scene's end.
+            foreach (GameObject go in Object.FindObjectsOfType<GameObject>()) if (go.transform.parent == null) Object.Destroy(go);
+            EngineLoop.Tick();
+            base.Dispose();
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
+        /// The map screen's part: the scene loader, the popup loader with the energy popup loaded, the map.
+        protected NotEnoughEnergyPopup BuildMap()
+        {
+            GameObject loader = new GameObject("SceneLoader");
+            loader.AddComponent<UIPanel>();
+            SceneLoader sceneLoader = loader.AddComponent<SceneLoader>();
+            sceneLoader.cameraMain = Child<Camera>(loader, "CameraMain");
+            sceneLoader.cameraClear = Child<Camera>(loader, "CameraClear");
+            Advisor advisor = sceneLoader.advisor = Child<Advisor>(loader, "Advisor");
+            advisor.hintsList = new[] { "hint1" };
+            advisor.tutorialHintsList = new[] { "tutorialHint1" };
+            advisor.textField = Child<UILabel>(advisor.gameObject, "Hint");
+            advisor.background = Child<UITexture>(advisor.gameObject, "Background");
+            advisor.customText = Child<UILabelExt>(advisor.gameObject, "CustomText");
+            GameObject popupLoader = new GameObject("PopupLoader");
+            popupLoader.SetActive(false);
+            PopupLoader popups = popupLoader.AddComponent<PopupLoader>();
+            popups.Camera2D = Child<Camera>(popupLoader, "Camera2D");
+            popups.Camera3D = Child<Camera>(popupLoader, "Camera3D");
+            popupLoader.SetActive(true);
+            GameObject go = new GameObject("NotEnoughEnergyPopup");
+            go.SetActive(false);
+            go.AddComponent<UIPanel>();
+            NotEnoughEnergyPopup energy = go.AddComponent<NotEnoughEnergyPopup>();
+            energy.backButton = Child<UIButtonDelegate>(go, "Back");
+            energy.requiredEagles = Child<UILabel>(go, "Eagles");
+            energy.timerAndDescription = Child<UILabel>(go, "Timer");
+            energy.buyEnergyTitle = Child<UILabel>(go, "BuyTitle").gameObject;
+            energy.notEnoughTitle = Child<UILabel>(go, "NotEnoughTitle").gameObject;
+            energy.refillForEaglesButton = Child<UIButtonDelegate>(go, "Refill").gameObject;
+            energy.watchAdButton = Child<UIButtonDelegate>(go, "WatchAd").gameObject;
+            go.SetActive(true);
+            popups.CurrentPopups.Add(typeof(NotEnoughEnergyPopup).ToString(), energy);
+            // The map screen's view, as its Awake leaves the static (its many scene references are not built here).
+            GameObject map = new GameObject("MapView");
+            map.SetActive(false);
+            MapView.Instance = map.AddComponent<MapView>();
+            EngineLoop.Tick();
+            return energy;
+        }
+
+        [Fact]
+        public void PlayMission_WithoutEnoughEnergyShowsThePopup_WithEnoughSpendsItAndLoadsTheScene()
+        {
+            NotEnoughEnergyPopup popup = BuildMap();
+            ChallengeMission mission = World.missions[1];
+            mission.energyRequired = 3;
+            DailyChallengeController.UseEnergy(DailyChallengeController.GetCurrentEnergy() - 2);
+            string before = SceneLoader.LastLoadedScene;
+
+            Assert.False(MissionView.PlayMission(mission, World));
+            EngineLoop.RunFor(1.2f);
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.True(UserPreferences.NoEnergyAtLeastOnce);
+            Assert.Equal(2, DailyChallengeController.GetCurrentEnergy());
+            Assert.Equal(before, SceneLoader.LastLoadedScene);
+
+            mission.energyRequired = 2;
+            Assert.True(MissionView.PlayMission(mission, World));
+            Assert.Equal(0, DailyChallengeController.GetCurrentEnergy());
+            EngineLoop.RunFor(1.2f);
+            Assert.Equal("City_Mission2", SceneLoader.LastLoadedScene);
+            Assert.Same(mission, ChallengeBalance.instance.currentMission);
+            Assert.Same(mission, MissionView.LastMissionPlayed);
+            Assert.True(Errors.Count == 0, string.Join("\n====\n", Errors));
+        }
+    }
+}
