@@ -115,5 +115,52 @@ namespace Gun.Tests
             Assert.Same(mission, MissionView.LastMissionPlayed);
             Assert.True(Errors.Count == 0, string.Join("\n====\n", Errors));
         }
+
+        /// The mission scene's part for the end of a mission: the player with his health, the loaded mission with a
+        /// kill task, and the kills the score counted (the first a headshot).
+        protected ChallengeMission LoadMission(ChallengeMission mission, int kills)
+        {
+            World.rewardForKillsInMissions = 5;
+            World.rewardForStar = 10;
+            World.survivalRewardForKills = 7;
+            mission.mainReward = 100;
+            TaskKill task = ScriptableObject.CreateInstance<TaskKill>();
+            task.increaseAmount = kills;
+            task.challengeTask = true;
+            mission.missionScene.mainTask = task;
+            ChallengeBalance.instance.LoadChallenge(mission, World);
+            GameObject player = new GameObject("Player");
+            player.tag = "Player";
+            player.AddComponent<PlayerHealth>();
+            new GameObject("PlayerManager").AddComponent<PlayerManager>().enabled = false;
+            EngineLoop.Tick();
+            for (int i = 0; i < kills; i++)
+            {
+                Enemy enemy = new GameObject("enemy" + i).AddComponent<Enemy>();
+                if (i == 0) ScoreManager.Instance.EnemyHeadshotKill(enemy);
+                else ScoreManager.Instance.EnemyNormalKill(enemy);
+            }
+            return mission;
+        }
+
+        [Fact]
+        public void MissionFinished_PaysTheStoryRewardOnce_ThenATenth()
+        {
+            ChallengeMission mission = LoadMission(World.missions[2], 3);
+            ScoreManager.Instance.PlayerDie();
+            ChallengeBalance.instance.MissionFinished();
+            // 100 main, 3 kills x 5, 10 for the health star (one headshot in three earns no headshot star).
+            Assert.Equal(125f, UserPreferences.SoftCurrency);
+            Assert.Equal(ChallengeMission.Type.primary, mission.missionType);
+            Assert.False(mission.HasStarHeadshots);
+
+            // Won again (the success popup marked it finished): a tenth of the main reward, the kills, no star twice.
+            mission.Finished = true;
+            ChallengeBalance.instance.LoadChallenge(mission, World);
+            ChallengeBalance.instance.MissionFinished();
+            Assert.Equal(150f, UserPreferences.SoftCurrency);
+            // Nobody is signed in to the play services: their stats answer with an error.
+            Assert.DoesNotContain(Errors, e => !e.Contains("SignInRequired"));
+        }
     }
 }
