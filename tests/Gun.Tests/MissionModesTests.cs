@@ -127,6 +127,7 @@ namespace Gun.Tests
             TaskKill task = ScriptableObject.CreateInstance<TaskKill>();
             task.increaseAmount = kills;
             task.challengeTask = true;
+            task.finishImmediately = mission.IsSurvivalOrWeaponTrial;
             mission.missionScene.mainTask = task;
             ChallengeBalance.instance.LoadChallenge(mission, World);
             GameObject player = new GameObject("Player");
@@ -160,6 +161,46 @@ namespace Gun.Tests
             ChallengeBalance.instance.MissionFinished();
             Assert.Equal(150f, UserPreferences.SoftCurrency);
             // Nobody is signed in to the play services: their stats answer with an error.
+            Assert.DoesNotContain(Errors, e => !e.Contains("SignInRequired"));
+        }
+
+        [Fact]
+        public void Survival_CountsKillsInItsTaskLabel_StopwatchHitsDropCoins_AndDeathPaysTheKills()
+        {
+            // A survival's difficulty is capped by the world's boss, which every world of the game has.
+            ChallengeMission boss = (ChallengeMission)typeof(Scenes).GetMethod("Mission", All).Invoke(null, new object[] { "City_Boss" });
+            boss.missionType = ChallengeMission.Type.boss;
+            boss.missionSet = World;
+            World.boss.Add(boss);
+            ChallengeMission survival = LoadMission(World.survival[0], 5);
+            GameObject hud = new GameObject("HUD");
+            SurvivalTaskProgress progress = Child<SurvivalTaskProgress>(hud, "Progress");
+            progress.taskProgress = Child<UILabel>(progress.gameObject, "Label").gameObject.AddComponent<UIText>();
+            SurvivalCoinEmitter coins = Child<SurvivalCoinEmitter>(hud, "Coins");
+            coins.coinEmitterPrefab = new GameObject("CoinBurst");
+            EngineLoop.Tick();
+
+            Enemy stopwatch = new GameObject("stopwatch").AddComponent<Enemy>();
+            stopwatch.type = Enemy.Type.stopwatch;
+            Enemy soldier = new GameObject("soldier").AddComponent<Enemy>();
+            foreach (Enemy e in new[] { stopwatch, soldier, stopwatch, soldier })
+            {
+                Evt<WeaponItem, Enemy, bool, bool>.Dispatch("EnemyGotHit", null, e, false, false);
+                Evt<WeaponItem, Enemy, bool, bool>.Dispatch("TaskKillEvent", null, e, false, false);
+            }
+            EngineLoop.Tick();
+
+            Assert.Equal(2, System.Linq.Enumerable.Count(Object.FindObjectsOfType<GameObject>(), go => go.name == "CoinBurst(Clone)"));
+            // Only the soldiers count for the task: two at 7 each, and the one headshot the score counted.
+            Assert.Equal((2 * 7 + DailyChallengeController.headshotBonus).ToString(), progress.taskProgress.text);
+            Assert.False(ChallengeBalance.instance.mainTask.IsDone());
+
+            // The player dies: the survival ends with the score's kills paid (5 kills, 1 headshot), no kill reward.
+            ScoreManager.Instance.PlayerDie();
+            ChallengeBalance.instance.MissionFinished();
+            Assert.Equal(5 * 7f + DailyChallengeController.headshotBonus, UserPreferences.SoftCurrency);
+            Assert.Equal(1, UserPreferences.LifeTimeSurvivals);
+            Assert.False(survival.HasStarComplete);
             Assert.DoesNotContain(Errors, e => !e.Contains("SignInRequired"));
         }
     }
