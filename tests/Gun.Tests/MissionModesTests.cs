@@ -20,6 +20,8 @@ namespace Gun.Tests
             ShopTests.ResetStatic(typeof(DailyChallengeController), "_cachedCurrentEnergy", -1);
             ShopTests.ResetStatic(typeof(SceneLoader), "isSceneAlreadyLoading", false);
             ShopTests.ResetStatic(typeof(MissionView), "missionLoading", false);
+            ShopTests.ResetStatic(typeof(WeaponTrialMissionTimer), "_cachedServerTimestamp", -1L);
+            ShopTests.ResetStatic(typeof(UserPreferences), "_cachedWeaponTrialTimeToNextMission", -1);
             DailyChallengeController.CanSavePrefs = true;
             Gears = (GearItemCollection)typeof(Scenes).GetMethod("Gears", All).Invoke(null, null);
             World = (ChallengeMissionSet)typeof(Scenes).GetMethod("World", All).Invoke(null, null);
@@ -202,6 +204,31 @@ namespace Gun.Tests
             Assert.Equal(1, UserPreferences.LifeTimeSurvivals);
             Assert.False(survival.HasStarComplete);
             Assert.DoesNotContain(Errors, e => !e.Contains("SignInRequired"));
+        }
+
+        [Fact]
+        public void WeaponTrial_CostsNoEnergy_AndItsCooldownRefusesTheNextUntilItEnds()
+        {
+            BuildMap();
+            ChallengeMission trial = World.survival[0];
+            trial.missionType = ChallengeMission.Type.weaponTrial;
+            trial.energyRequired = 2;
+            DailyChallengeController.UseEnergy(DailyChallengeController.GetCurrentEnergy());
+            WeaponTrialMissionTimer.ResetTimerFirstTime();
+            Assert.Equal(0, WeaponTrialMissionTimer.TimeUntilNextMission);
+
+            Assert.True(MissionView.PlayMission(trial, World));
+            EngineLoop.RunFor(1.2f);
+            Assert.Equal("City_Survival1", SceneLoader.LastLoadedScene);
+            Assert.Equal(0, DailyChallengeController.GetCurrentEnergy());
+            Assert.Equal(12 * 3600, WeaponTrialMissionTimer.TimeUntilNextMission);
+
+            Assert.False(MissionView.PlayMission(trial, World));
+            // The cooldown has run out: the saved end lies a second back on the game's clock.
+            Galnovia.PersistentData.SetLong(WeaponTrialMissionTimer.LOCAL_TIMESTAMP_KEY, DailyChallengeController.localTime - 1);
+            Assert.True(MissionView.PlayMission(trial, World));
+            Assert.Equal(12 * 3600, WeaponTrialMissionTimer.TimeUntilNextMission);
+            Assert.Empty(Errors);
         }
     }
 }
