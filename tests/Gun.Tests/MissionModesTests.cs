@@ -115,7 +115,7 @@ namespace Gun.Tests
             Assert.Equal("City_Mission2", SceneLoader.LastLoadedScene);
             Assert.Same(mission, ChallengeBalance.instance.currentMission);
             Assert.Same(mission, MissionView.LastMissionPlayed);
-            Assert.True(Errors.Count == 0, string.Join("\n====\n", Errors));
+            Assert.Empty(Errors);
         }
 
         /// The mission scene's part for the end of a mission: the player with his health, the loaded mission with a
