@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Gun;
+using Gun.FirebaseManagment;
 using Gun.GameModes.ShootingRange;
 using UnityEngine;
 using UnityHelpers;
@@ -131,12 +132,49 @@ public class ShootingRangeLeaderboardView : MonoBehaviour
         return loadingCircle.transform.position.y > -1.1f;
     }
 
+    /// <summary>
+    /// Reads the selected mode's board, the friends' or the global one as the toggle chose.
+    /// </summary>
     private void DownloadScores()
     {
+        loadingCircle.SetActive(true);
+        FirebaseDbHandler db = FirebaseManager.Instance.Db;
+        if (PlayShootingRangeScreen.SelectedMode == PlayShootingRangeScreen.Modes.dailyChallenge)
+        {
+            if (ShowFriends) db.GetShootingRangeDailySocialLeaderboard(OnScoresDownloaded);
+            else db.GetShootingRangeDailyGlobalLeaderboard(OnScoresDownloaded);
+        }
+        else
+        {
+            if (ShowFriends) db.GetShootingRangeWeeklySocialLeaderboard(OnScoresDownloaded);
+            else db.GetShootingRangeWeeklyGlobalLeaderboard(OnScoresDownloaded);
+        }
     }
 
+    /// <summary>
+    /// Best first: most points, or shortest time (a friend's placeholder 0 has no time and goes
+    /// last). A null board (not read yet) keeps the loading circle.
+    /// </summary>
     private void OnScoresDownloaded(FirebaseDbNodes.Leaderboard leaderboard)
     {
+        if (leaderboard == null)
+            return;
+
+        loadingCircle.SetActive(false);
+        if (scoreFormatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.points)
+            leaderboard.scores.Sort((a, b) => b.score.CompareTo(a.score));
+        else
+            leaderboard.scores.Sort((a, b) => (a.score == 0 ? int.MaxValue : a.score).CompareTo(b.score == 0 ? int.MaxValue : b.score));
+
+        for (int i = 0; i < leaderboard.scores.Count && i < LEADERBOARD_MAX_SIZE; i++)
+        {
+            ShootingRangeLeaderboardScoreView.Score score = CreateScore(leaderboard, i);
+            score.isLocalUser = leaderboard.scores[i].userId == FirebaseManager.Instance.UserId;
+            AddScore(score, scoreFormatting);
+        }
+
+        content.Reposition();
+        scrollview.ResetPosition();
     }
 
     private ShootingRangeLeaderboardScoreView.Score CreateScore(FirebaseDbNodes.Leaderboard leaderboard, int i)

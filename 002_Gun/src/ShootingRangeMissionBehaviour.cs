@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Gun.FirebaseManagment;
+using Gun.GameModes.ShootingRange;
 using UnityEngine;
 
 /// <summary>
@@ -203,8 +205,33 @@ public class ShootingRangeMissionBehaviour : CustomMissionBehaviour
       this.RecordedHits.Add(targetBoard.hit);
   }
 
+  /// <summary>
+  /// Saves the run to the selected mode's boards, the friends' and the global one; a playtest posts
+  /// nothing. The score is the success popup's: points, or milliseconds in time missions.
+  /// </summary>
   private void PostLeaderboardScore()
   {
+    FirebaseManager firebase = FirebaseManager.Instance;
+    if (PlayShootingRangeScreen.Playtest || firebase == null || firebase.Db == null)
+      return;
+
+    bool time = PlayShootingRangeScreen.SelectedMission.missionType == ShootingRangeMissionScene.Type.time;
+    int score = time ? (int)(MissionTimer.ActiveInstance.Time * 1000) : Mathf.FloorToInt(ShootingRangeScore.ActiveInstance.Score);
+    WeaponItem weapon = UnityHelpers.MonoSingleton<PlayerManager>.instance.playerWeapon.CurrentWeapon;
+    FirebaseDbNodes.LeaderboardScore entry = new FirebaseDbNodes.LeaderboardScore(firebase.UserId, score, firebase.Username, weapon.gearName,
+      PersistentDataAccessors.GetEquippedSkin(weapon.itemKey), PersistentAssets.instance.ranks.GetRank(UserPreferences.XpCount),
+      time ? FirebaseDbNodes.LeaderboardScore.timeScore : FirebaseDbNodes.LeaderboardScore.pointsScore);
+
+    if (PlayShootingRangeScreen.SelectedMode == PlayShootingRangeScreen.Modes.dailyChallenge)
+    {
+      firebase.Db.SaveShootingRangeDailyLeadeboardScore(entry, firebase.Db.GetServerDay());
+      firebase.Db.SaveShootingRangeGlobalDailyLeadeboardScore(entry, firebase.Db.GetServerDay());
+    }
+    else
+    {
+      firebase.Db.SaveShootingRangeWeeklyLeadeboardScore(entry, firebase.Db.GetServerWeek());
+      firebase.Db.SaveShootingRangeGlobalWeeklyLeadeboardScore(entry, firebase.Db.GetServerWeek());
+    }
   }
 
   private IEnumerator OnCountdownEnded()

@@ -5,6 +5,7 @@ using UnityEngine;
 using Facebook.Unity;
 using Firebase.Database;
 using Galnovia;
+using Gun.FirebaseManagment;
 using Gun.Map;
 using Gun.SimpleComponents;
 
@@ -369,7 +370,24 @@ namespace Gun.GameModes.ShootingRange
 
         private void StartMission(ShootingRangeMissionScene shootingRange, Modes selectedMode)
         {
-                
+            // Set before the load, as StartPlaytest does, so the mission reads its mode and scene.
+            Playtest = false;
+            SelectedMode = selectedMode;
+            SelectedMission = shootingRange;
+
+            // A try is spent only when the mission load really starts.
+            if (MissionView.PlayMission(shootingRange.mission, shootingRange.set, false, true))
+            {
+                if (selectedMode == Modes.dailyChallenge)
+                {
+                    UserPreferences.ShootingRangeTriesLeftDaily--;
+                }
+                else
+                {
+                    UserPreferences.ShootingRangeTriesLeftWeekly--;
+                }
+                RefreshTriesPanel();
+            }
         }
 
         /// <summary>
@@ -641,7 +659,23 @@ namespace Gun.GameModes.ShootingRange
 
         IEnumerator GetMissionsFromDBb()
         {
-            yield break;
+            // One fetch at a time; OnEnable clears the flag with the missions.
+            if (isGettingMissionsFromDb)
+            {
+                yield break;
+            }
+            isGettingMissionsFromDb = true;
+
+            // The map keys are the server day and week, and the db needs a signed-in user.
+            yield return new WaitUntil(() => FirebaseManager.Instance != null && FirebaseManager.Instance.IsSignedIn && DailyChallengeController.isSync);
+            yield return StartCoroutine(GetDailyMissionFromDb());
+            yield return StartCoroutine(GetWeeklyMissionFromDb());
+
+            isGettingMissionsFromDb = false;
+            if (dailyMission != null && weeklyMission != null)
+            {
+                Refresh();
+            }
         }
 
         IEnumerator RefreshAtTheEndOfTheDay()
@@ -649,14 +683,29 @@ namespace Gun.GameModes.ShootingRange
             yield break;
         }
 
+        /// <summary>
+        /// The db holds the mission's UniqueKey (scene_checkpoint) under the server day.
+        /// </summary>
         IEnumerator GetDailyMissionFromDb()
         {
-            yield break;
+            bool received = false;
+            FirebaseManager.Instance.Db.GetDailyMap(missionId =>
+            {
+                dailyMission = availableMissions.Find(m => m.UniqueKey == missionId);
+                received = true;
+            });
+            yield return new WaitUntil(() => received);
         }
 
         IEnumerator GetWeeklyMissionFromDb()
         {
-            yield break;
+            bool received = false;
+            FirebaseManager.Instance.Db.GetWeeklyMap(missionId =>
+            {
+                weeklyMission = availableMissions.Find(m => m.UniqueKey == missionId);
+                received = true;
+            });
+            yield return new WaitUntil(() => received);
         }
 
         private ShootingRangeMissionScene GetSelectedMission()
