@@ -189,6 +189,94 @@ namespace Gun.Tests
             Assert.Equal(0, UserPreferences.ShootingRangeTriesLeftDaily);
         }
 
+        public override void Dispose()
+        {
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignOut();
+            base.Dispose();
+        }
+
+        // The menu's managers, a signed-in Firebase user, the server clock at the day, and the server's day and week maps.
+        static Gun.FirebaseManagment.FirebaseDbHandler Online(DateTime day, string uid, string dailyKey, string weeklyKey)
+        {
+            new GameObject("coroutines").AddComponent<CoroutineRunner>();
+            Resources.Register(GetTimeStamp.configPath, ScriptableObject.CreateInstance<GetTimeStampConfig>());
+            var clock = new GameObject("timestamp").AddComponent<GetTimeStamp>();
+            var firebase = new GameObject("firebase").AddComponent<Gun.FirebaseManagment.FirebaseManager>();
+            EngineLoop.Tick();
+            typeof(GetTimeStamp).GetMethod("HandleServerTimeStamp", Fields).Invoke(clock, new object[] { day, new DateTimeOffset(day, TimeSpan.Zero).ToUnixTimeSeconds() });
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest(uid);
+            Assert.True(Await(() => firebase.IsSignedIn));
+            var root = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference;
+            root.Child("dailyShootingRanges/" + firebase.Db.GetServerDay()).SetValueAsync(dailyKey);
+            root.Child("weeklyShootingRanges/" + firebase.Db.GetServerWeek()).SetValueAsync(weeklyKey);
+            return firebase.Db;
+        }
+
+        static ShootingRangeMissionScene Range(string scene, ShootingRangeMissionScene.Type type)
+        {
+            var range = ScriptableObject.CreateInstance<ShootingRangeMissionScene>();
+            range.sceneName = range.missionName = scene;
+            range.checkpointName = "A";
+            range.missionType = type;
+            range.mission = ScriptableObject.CreateInstance<ChallengeMission>();
+            range.mission.missionScene = range;
+            range.mission.missionSet = ScriptableObject.CreateInstance<ChallengeMissionSet>();
+            Set(range.mission, "enemiesBalance", ScriptableObject.CreateInstance<BalanceEnemy>());
+            Set(range.mission, "throwersBalance", ScriptableObject.CreateInstance<BalanceEnemy>());
+            return range;
+        }
+
+        static void Assets(params ShootingRangeMissionScene[] ranges)
+        {
+            var assets = new GameObject("PersistentAssets").AddComponent<PersistentAssets>();
+            assets.ranks = ScriptableObject.CreateInstance<RanksDefinition>();
+            assets.ranks.ranks = new List<RanksDefinition.Rank> { new RanksDefinition.Rank(), new RanksDefinition.Rank { valueRequired = 100 } };
+            assets.allWorldsMissions = ScriptableObject.CreateInstance<AllChallengeMissions>();
+            assets.allWorldsMissions.ShootingRangeMissions.AddRange(ranges);
+            var gears = ScriptableObject.CreateInstance<GearItemCollection>();
+            foreach (string key in new[] { "m24", "m1911" })
+            {
+                var weapon = ScriptableObject.CreateInstance<WeaponItem>();
+                weapon.itemKey = weapon.gearName = weapon.name = key;
+                foreach (string stat in new[] { "upgradesAccuracy", "upgradesFireRate", "upgradesClipCapacity", "upgradesCooldown" })
+                    Set(weapon, stat, new GearItemUpgrade[0]);
+                gears.items.Add(weapon);
+            }
+            var equipment = new GameObject("equipment");
+            equipment.SetActive(false);
+            Set(equipment.AddComponent<EquipmentManager>(), "allGearsCollection", gears);
+            equipment.SetActive(true);
+            PersistentDataAccessors.EquipItemToSlot("pistol", "m1911");
+        }
+
+        [Fact]
+        public void Play_LoadsTheDaysMissionFromTheServer_AndSpendsATry()
+        {
+            var daily = Range("RangeDaily", ShootingRangeMissionScene.Type.points);
+            Assets(Range("RangeOther", ShootingRangeMissionScene.Type.points), daily, Range("RangeWeekly", ShootingRangeMissionScene.Type.time));
+            Online(new DateTime(2031, 5, 6, 12, 0, 0), "range-uid-1", "RangeDaily_A", "RangeWeekly_A");
+            new GameObject("ChallengeBalance").AddComponent<ChallengeBalance>();
+            new GameObject("MapView").AddComponent<Gun.Map.MapView>();
+            var loader = new GameObject("SceneLoader");
+            loader.SetActive(false);
+            loader.AddComponent<UIPanel>();
+            loader.AddComponent<SceneLoader>().advisor = new GameObject("advisor").AddComponent<Advisor>();
+            loader.SetActive(true);
+            UserPreferences.WasLastSeenGlobalLeaderboard = true;
+            var screen = MakeScreen();
+            UserPreferences.ShootingRangeTriesLeftDaily = 2;
+
+            Assert.True(Await(() => Get<ShootingRangeMissionScene>(screen, "weeklyMission") != null));
+            Assert.Same(daily, PlayShootingRangeScreen.SelectedMission);
+            Click(screen.playButton);
+            EngineLoop.RunFor(1.1f);
+
+            Assert.Equal(1, UserPreferences.ShootingRangeTriesLeftDaily);
+            Assert.Equal("1 / 3", screen.triesLabel.text);
+            Assert.Same(daily.mission, ChallengeBalance.instance.currentMission);
+            Assert.Equal("RangeDaily", SceneLoader.LastLoadedScene);
+        }
+
         [Fact]
         public void Play_WithNoTriesLeft_StartsNothing()
         {
