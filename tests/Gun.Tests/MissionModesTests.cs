@@ -221,13 +221,13 @@ namespace Gun.Tests
             EngineLoop.RunFor(1.2f);
             Assert.Equal("City_Survival1", SceneLoader.LastLoadedScene);
             Assert.Equal(0, DailyChallengeController.GetCurrentEnergy());
-            Assert.Equal(12 * 3600, WeaponTrialMissionTimer.TimeUntilNextMission);
+            Assert.InRange(WeaponTrialMissionTimer.TimeUntilNextMission, 12 * 3600 - 1, 12 * 3600); // the wall clock may pass a second
 
             Assert.False(MissionView.PlayMission(trial, World));
             // The cooldown has run out: the saved end lies a second back on the game's clock.
             Galnovia.PersistentData.SetLong(WeaponTrialMissionTimer.LOCAL_TIMESTAMP_KEY, DailyChallengeController.localTime - 1);
             Assert.True(MissionView.PlayMission(trial, World));
-            Assert.Equal(12 * 3600, WeaponTrialMissionTimer.TimeUntilNextMission);
+            Assert.InRange(WeaponTrialMissionTimer.TimeUntilNextMission, 12 * 3600 - 1, 12 * 3600); // the wall clock may pass a second
             Assert.Empty(Errors);
         }
     }
