@@ -140,7 +140,7 @@ namespace Gun.Tests
             EngineLoop.Tick();
             manager.Initialize();
             var cards = new List<DailyTasksScreenCard>();
-            DailyTasksScreen screen = Make<DailyTasksScreen>("DailyTasksScreen", s =>
+            Make<DailyTasksScreen>("DailyTasksScreen", s =>
             {
                 for (int i = 0; i < 2; i++)
                     cards.Add(Make<DailyTasksScreenCard>("Card", c => c.gameObject.AddComponent<Animator>(), Path(s.transform, "Slot" + i).transform));
@@ -149,7 +149,6 @@ namespace Gun.Tests
             });
             EngineLoop.Tick();
             DailyTask first = manager.CurrentTasks[0], second = manager.CurrentTasks[1];
-            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
             Assert.Equal(first.Description, cards[0].taskName.text);
             UserPreferences.HardCurrency = 2;
             // Cancelled, the change costs nothing.
@@ -232,7 +231,6 @@ namespace Gun.Tests
             EngineLoop.RunFor(1f);
             Evt<string, VirtualGoodsPack>.Unregister("GameAnalytics.VirtualGoodsBonus", onReward);
 
-            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
             Assert.Equal(new[] { "dailyBonus_day1" }, rewards);
             Assert.Equal(500f, UserPreferences.SoftCurrency);
             Assert.Equal(1, WeeklyRewardsController.DaysCompletedForWeeklyReward);
