@@ -42,11 +42,11 @@ public class BundleDownloader : MonoBehaviour
     private void StartDownload()
     {
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
-        BundleDownloadManager.Instance.PreloadWorld(currentSet, OnDownloadFinished);
-        DownloadProgressBar.StartDownload();
-
         buttonLabel.text = Localization.Get("confirmationcancel", true);
         downloadStarted = true;
+
+        BundleDownloadManager.Instance.PreloadWorld(currentSet, OnDownloadFinished);
+        DownloadProgressBar.StartDownload();
     }
 
     private void OnDownloadFinished()
