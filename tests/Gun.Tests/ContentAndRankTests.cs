@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using Galnovia;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Gun.Tests
@@ -68,6 +72,54 @@ namespace Gun.Tests
             File.WriteAllText(Path.Combine(shared, "desertMission97089-folder", "desertMission97089"), "x");
             Make<BundleDownloadManager>("BundleDownloadManager");
             Assert.Equal(2, Directory.GetDirectories(shared).Length);
+        }
+    }
+
+    /// Job 24: the whole start, as StartTests launches it, after a restart from an earlier session's saved tutorial.
+    public class TutorialResumeTests : GameTest
+    {
+        const BindingFlags AnyStatic = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+
+        public TutorialResumeTests() { SceneManager.SceneBuilder = Scenes.Build; }
+
+        public override void Dispose()
+        {
+            SceneManager.SceneBuilder = null;
+            var all = (List<GameObject>)typeof(EngineLoop).GetField("GameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (GameObject go in all.Where(g => g.transform.parent == null).ToList()) UnityEngine.Object.Destroy(go);
+            EngineLoop.Tick();
+            base.Dispose();
+        }
+
+        /// What a restarted game holds: the prefs read from disk, PersistentData's key index and caches read anew.
+        static void Restart()
+        {
+            PlayerPrefs.Reload();
+            typeof(PersistentData).Assembly.GetType("Galnovia.AllKeysData").GetField("_initialized", AnyStatic).SetValue(null, false);
+            ((List<string>)typeof(PersistentData).GetField("_keysNeverSaved", AnyStatic).GetValue(null)).Clear();
+            typeof(PersistentData).GetField("_cachedData", AnyStatic).SetValue(null, null);
+        }
+
+        [Fact]
+        public void Restart_ResumesAtTheFirstUnfinishedState()
+        {
+            // Saved by the earlier session as each state finished; one later state finished out of turn.
+            foreach (string id in new[] { "FirstMission", "DailyBonus" })
+                PersistentData.SetBool("TutorialState.Complete." + id, true);
+            PersistentData.Save();
+            Restart();
+
+            EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
+            SceneManager.LoadScene(Scenes.First);
+            EngineLoop.Tick();
+            EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
+
+            Assert.True(EngineLoop.TickUntil(() => SceneManager.GetActiveScene().name == "City_Mission2", 1500));
+            EngineLoop.RunFor(1f);
+            Assert.False(TutorialManager.TutorialPassed());
+            Assert.True(PersistentData.GetBool("TutorialState.Complete.FirstMission", false));
+            Assert.Equal("City_Mission2", ChallengeBalance.instance.currentMission.name);
+            Assert.Equal(new[] { "defaultTag: Splash scene Firebase login timeout" }, Errors.Select(e => e.Split('\n')[0]));
         }
     }
 }
