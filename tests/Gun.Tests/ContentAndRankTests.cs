@@ -12,6 +12,15 @@ namespace Gun.Tests
 {
     public class ContentAndRankTests : GameTest
     {
+        public override void Dispose()
+        {
+            AssetBundles.AssetBundleManager.AssetSource = null;
+            var all = (List<GameObject>)typeof(EngineLoop).GetField("GameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (GameObject go in all.Where(g => g.transform.parent == null).ToList()) UnityEngine.Object.Destroy(go);
+            EngineLoop.Tick();
+            base.Dispose();
+        }
+
         static T Make<T>(string name, Action<T> fields = null) where T : Component
         {
             var go = new GameObject(name);
@@ -72,6 +81,89 @@ namespace Gun.Tests
             File.WriteAllText(Path.Combine(shared, "desertMission97089-folder", "desertMission97089"), "x");
             Make<BundleDownloadManager>("BundleDownloadManager");
             Assert.Equal(2, Directory.GetDirectories(shared).Length);
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent.transform;
+            return go.AddComponent<T>();
+        }
+
+        // Job 28: a won mission's XP crosses a rank threshold: the success popup's rank check animates the bar, then the
+        // rewards popup (from the popup bundle) pays the new rank's reward and the XP is added.
+        [Fact]
+        public void MissionXp_CrossingAThreshold_RanksUpAndPaysTheReward()
+        {
+            // A fresh start makes the ad bridge anew (its instance is static).
+            typeof(Adunion4Unity).GetField("mInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            // The lasting managers of the first scene, without its loading bar (the mission scene stays).
+            Scenes.Build("MiniSplashScene");
+            UnityEngine.Object.Destroy(UnityEngine.Object.FindObjectOfType<MiniSplashSceneController>().gameObject);
+            new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
+            new GameObject("GearLoader").AddComponent<GearLoader>();
+            EngineLoop.Tick();
+            var bundle = new GameObject("popup-bundle");
+            bundle.SetActive(false);
+            AssetBundles.AssetBundleManager.AssetSource = name =>
+            {
+                GameObject prefab = name == "RewardsController-Prefab" ? RewardsPrefab() : name == "MissionSuccessPopup-Prefab" ? SuccessPrefab() : null;
+                prefab?.transform.SetParent(bundle.transform, false);
+                prefab?.SetActive(true);
+                return prefab;
+            };
+            ChallengeMission mission = PersistentAssets.instance.allWorldsMissions.missionSets[0].missions[1];
+            mission.XPReward = 30;
+            ChallengeBalance.instance.currentMission = mission;
+            UserPreferences.XpCount = 90;
+            float eagles = UserPreferences.HardCurrency;
+            int grenades = UserPreferences.Grenades;
+
+            MissionSuccessPopup popup = null;
+            PopupLoader.Instance.GetPopup<MissionSuccessPopup>(p => popup = p);
+            EngineLoop.Tick(2);
+            // The player taps "next" while the stars still animate: the rank check runs at once.
+            popup.transform.Find("nextButton").gameObject.SendMessage("OnClick");
+            Assert.Equal(90, UserPreferences.XpCount);
+            EngineLoop.RunFor(3f);
+
+            Assert.Equal(120, UserPreferences.XpCount);
+            Assert.Equal(1, UserPreferences.UserRank);
+            Assert.Equal(eagles + 2, UserPreferences.HardCurrency);
+            Assert.Equal(grenades + 1, UserPreferences.Grenades);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        static GameObject SuccessPrefab()
+        {
+            var prefab = new GameObject("MissionSuccessPopup-Prefab");
+            prefab.SetActive(false);
+            prefab.AddComponent<Animator>();
+            var p = prefab.AddComponent<MissionSuccessPopup>();
+            foreach (string f in new[] { "nextButton", "retryButton", "doubleRewardButton" }) Scenes.Set(p, f, Child<UIButtonDelegate>(prefab, f));
+            foreach (string f in new[] { "headshots", "health", "completion" }) Scenes.Set(p, f, Child<UILabel>(Child<UIWidget>(prefab, f + "Row").gameObject, f));
+            var view = Child<MissionSuccessExperienceView>(prefab, "Experience");
+            var bar = Child<UIProgressBar>(view.gameObject, "Bar");
+            bar.foregroundWidget = Child<UISprite>(bar.gameObject, "Fill");
+            Scenes.Set(view, "_ProgressBar", bar);
+            foreach (string f in new[] { "_ExpBeforeSlashAfter", "_RankNameAndNumber" }) Scenes.Set(view, f, Child<UILabel>(view.gameObject, f));
+            Scenes.Set(p, "experienceView", view);
+            return prefab;
+        }
+
+        static GameObject RewardsPrefab()
+        {
+            var prefab = new GameObject("RewardsController-Prefab");
+            prefab.SetActive(false);
+            prefab.AddComponent<Animator>();
+            prefab.AddComponent<AudioSource>();
+            var rewards = prefab.AddComponent<RewardsController>();
+            rewards.RewardsButton = Child<UIButtonDelegate>(prefab, "open");
+            rewards.CollectButton = Child<UIButtonDelegate>(prefab, "collect");
+            rewards.RankIcon = Child<UITexture>(prefab, "rank");
+            rewards.RankUpMessage = Child<UILabelExt>(prefab, "message");
+            rewards.RankUpDescription = Child<UILabelExt>(prefab, "description");
+            return prefab;
         }
     }
 
