@@ -92,8 +92,8 @@ namespace Gun.Tests
 
         // Job 28: a won mission's XP crosses a rank threshold: the success popup's rank check animates the bar, then the
         // rewards popup (from the popup bundle) pays the new rank's reward and the XP is added.
-        [Fact]
-        public void MissionXp_CrossingAThreshold_RanksUpAndPaysTheReward()
+        /// The mission scene at its win: the lasting managers, the mission played, the success popup from the popup bundle.
+        MissionSuccessPopup WinMission(int missionXp, int playerXp, bool finishedBefore)
         {
             // A fresh start makes the ad bridge anew (its instance is static).
             typeof(Adunion4Unity).GetField("mInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -113,15 +113,25 @@ namespace Gun.Tests
                 return prefab;
             };
             ChallengeMission mission = PersistentAssets.instance.allWorldsMissions.missionSets[0].missions[1];
-            mission.XPReward = 30;
+            mission.XPReward = missionXp;
+            if (finishedBefore) mission.Finished = true;
             ChallengeBalance.instance.currentMission = mission;
-            UserPreferences.XpCount = 90;
-            float eagles = UserPreferences.HardCurrency;
-            int grenades = UserPreferences.Grenades;
-
+            UserPreferences.XpCount = playerXp;
             MissionSuccessPopup popup = null;
             PopupLoader.Instance.GetPopup<MissionSuccessPopup>(p => popup = p);
             EngineLoop.Tick(2);
+            return popup;
+        }
+
+        // Job 28: a won mission's XP crosses a rank threshold: the success popup's rank check animates the bar, then the
+        // rewards popup (from the popup bundle) pays the new rank's reward and the XP is added.
+        [Fact]
+        public void MissionXp_CrossingAThreshold_RanksUpAndPaysTheReward()
+        {
+            MissionSuccessPopup popup = WinMission(30, 90, false);
+            float eagles = UserPreferences.HardCurrency;
+            int grenades = UserPreferences.Grenades;
+
             // The player taps "next" while the stars still animate: the rank check runs at once.
             popup.transform.Find("nextButton").gameObject.SendMessage("OnClick");
             Assert.Equal(90, UserPreferences.XpCount);
@@ -132,6 +142,20 @@ namespace Gun.Tests
             Assert.Equal(eagles + 2, UserPreferences.HardCurrency);
             Assert.Equal(grenades + 1, UserPreferences.Grenades);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // A story mission won again gives no XP (no grinding), so nothing ranks up.
+        [Fact]
+        public void MissionXp_ReplayedMission_GivesNoXp()
+        {
+            MissionSuccessPopup popup = WinMission(30, 90, true);
+            float eagles = UserPreferences.HardCurrency;
+
+            popup.transform.Find("nextButton").gameObject.SendMessage("OnClick");
+            EngineLoop.RunFor(3f);
+
+            Assert.Equal((90, 0, eagles), (UserPreferences.XpCount, UserPreferences.UserRank, UserPreferences.HardCurrency));
+            Assert.Null(UnityEngine.Object.FindObjectOfType<RewardsController>());
         }
 
         static GameObject SuccessPrefab()
