@@ -235,7 +235,7 @@ namespace Gun.Tests
             Assert.False(TutorialManager.TutorialPassed());
             Assert.True(PersistentData.GetBool("TutorialState.Complete.FirstMission", false));
             Assert.Equal("City_Mission2", ChallengeBalance.instance.currentMission.name);
-            Assert.Equal(new[] { "defaultTag: Splash scene Firebase login timeout" }, Errors.Select(e => e.Split('\n')[0]));
+            Assert.Equal(new[] { "defaultTag: ----------- logged in to Firebase False " }, Errors.Select(e => e.Split('\n')[0]));
         }
     }
 }
