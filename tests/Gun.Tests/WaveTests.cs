@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityHelpers;
+using Xunit;
+
+namespace Gun.Tests
+{
+    /// Job 5: a survival wave on the mission scene of MissionTests. The test does PlayerManager.StartCurrentWave's part
+    /// (wave.Start) and reads the wave's end as ProcessCurrentPlayerPoint does (IsWaveDone).
+    public class WaveTests : MissionTests
+    {
+        // An inactive enemy prefab with a head and a body box; a path with one point at x.
+        static GameObject Prefab()
+        {
+            GameObject prefab = new GameObject("Soldier");
+            prefab.SetActive(false);
+            prefab.AddComponent<SimpleHitController>();
+            Enemy enemy = prefab.AddComponent<Enemy>();
+            typeof(Enemy).GetField("hp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(enemy, 100f);
+            enemy.customBalance = true;
+            foreach (var part in new[] { ("EnemyHead", 1.8f), ("Enemy", 1f) })
+            {
+                GameObject go = new GameObject(part.Item1);
+                go.transform.parent = prefab.transform;
+                go.transform.localPosition = new Vector3(0f, part.Item2, 0f);
+                go.tag = part.Item1;
+                go.layer = LayerMask.NameToLayer("Enemies");
+                go.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+                go.AddComponent<EnemyPointer>().enemyPointer = enemy;
+            }
+            return prefab;
+        }
+
+        static Spawn SpawnOn(GameObject prefab, SpawnType type, float x, float delay)
+        {
+            EnemyPath path = new GameObject("path" + x).AddComponent<EnemyPath>();
+            WayPoint point = ScriptableObject.CreateInstance<WayPoint>();
+            point.position = new Vector3(x, 0f, 10f);
+            path.Points.Add(point);
+            Spawn spawn = Spawn.InstantiateNew();
+            spawn.prefab = prefab;
+            spawn.spawnType = type;
+            spawn.path = path.gameObject;
+            spawn.spawnDelay = delay;
+            return spawn;
+        }
+
+        [Fact]
+        public void SurvivalWave_SpawnsOnItsPaths_QueuesOverItsLimit_AndEndsWhenAllAreKilled()
+        {
+            BuildMissionScene(ChallengeMission.Type.survival, kills: 10);
+            MonoSingleton<PlayerManager>.instance.enabled = false;
+            Errors.Clear(); // the scene's player parts are not all built
+            BalanceGlobal global = ScriptableObject.CreateInstance<BalanceGlobal>();
+            global.CreateInit();
+            MonoSingleton<PlayerManager>.instance.balance = global;
+            new GameObject("EnemiesPool").AddComponent<EnemiesPool>();
+            new GameObject("Player container").AddComponent<EnemySwapPrefabs>();
+            GameObject soldier = Prefab();
+            GameObject set = new GameObject("Set");
+            set.AddComponent<SpawnSet>().Add(soldier, 100f);
+            EnemyWave wave = ScriptableObject.CreateInstance<EnemyWave>();
+            wave.maxUnitsLimit = 1;
+            wave.minDieTime = wave.maxDieTIme = 1;
+            wave.delayTime = 0.5f;
+            wave.spawns = new List<Spawn> { SpawnOn(soldier, SpawnType.Enemy, 0f, 0f), SpawnOn(set, SpawnType.SpawnSet, 5f, 0.5f), SpawnOn(soldier, SpawnType.Enemy, 9f, 0f) };
+            wave.spawns[2].path = null; // a spawn without a path is dropped
+            int spawned = 0;
+            Evt.Register("EnemySpawned", () => spawned++);
+
+            wave.Start();
+            EngineLoop.RunFor(0.3f);
+            Assert.Equal(0, spawned);
+            EngineLoop.RunFor(1f);
+            // One enemy at a time: the second spawn waits for the first path to be freed.
+            Assert.Equal(1, spawned);
+            Assert.Equal(2, wave.spawns.Count);
+            Assert.Equal("EnemyHead", Shoot(0f, 1.8f).tag);
+            Assert.False(wave.IsWaveDone());
+            EngineLoop.RunFor(1.2f);
+            Assert.Equal(2, spawned);
+            Assert.False(wave.IsWaveDone());
+            Assert.Equal("EnemyHead", Shoot(5f, 1.8f).tag);
+            Assert.True(wave.IsWaveDone());
+            Assert.Empty(Errors);
+        }
+    }
+}
