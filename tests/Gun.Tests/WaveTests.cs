@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityHelpers;
 using Xunit;
@@ -83,6 +84,84 @@ namespace Gun.Tests
             Assert.Equal("EnemyHead", Shoot(5f, 1.8f).tag);
             Assert.True(wave.IsWaveDone());
             Assert.Empty(Errors);
+        }
+    }
+
+    /// Job 6: the weapon trial's briefing lends a weapon for the mission: gameplay gets it, the saved slots don't.
+    public class WeaponTrialLendingTests : GameTest
+    {
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
+        [Fact]
+        public void TrialBriefing_LendsAStrongerUnboughtWeaponToGameplay_AndLeavesTheSavedSlots()
+        {
+            const BindingFlags All = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+            EquipmentManager.TrialWeapon = null;
+            GearItemCollection gears = (GearItemCollection)typeof(Scenes).GetMethod("Gears", All).Invoke(null, null);
+            ChallengeMissionSet world = (ChallengeMissionSet)typeof(Scenes).GetMethod("World", All).Invoke(null, null);
+            GameObject equipment = new GameObject("EquipmentManager");
+            equipment.SetActive(false);
+            Scenes.Set(equipment.AddComponent<EquipmentManager>(), "allGearsCollection", gears);
+            equipment.SetActive(true);
+            new GameObject("ChallengeBalance").AddComponent<ChallengeBalance>();
+            new GameObject("GearPreviewMeister").AddComponent<GearPreviewMeister>();
+            PersistentDataAccessors.EquipItemToSlot("weapon", "ak-47");
+            PersistentDataAccessors.EquipItemToSlot("pistol", "m1911");
+            Galnovia.PersistentData.SetBool("TutorialManager.TutorialPassed", true);
+            ChallengeMission trial = world.sniper[0];
+            trial.missionType = ChallengeMission.Type.weaponTrial;
+            ChallengeBalance.instance.LoadChallenge(trial, world);
+            // The mission scene's player and manager (the player's body and levels are not built).
+            GameObject player = new GameObject("Player");
+            player.tag = "Player";
+            PlayerWeapon weapon = player.AddComponent<PlayerWeapon>();
+            weapon.enabled = false;
+            new GameObject("PlayerManager").AddComponent<PlayerManager>().enabled = false;
+
+            GameObject go = new GameObject("WeaponTrialBriefing");
+            go.SetActive(false);
+            InGameWeaponTrialBriefing briefing = go.AddComponent<InGameWeaponTrialBriefing>();
+            // ak-47 (power 100) and m1911 are equipped: only the m60 is stronger.
+            briefing.survivalWeapons = new List<WeaponItem>();
+            foreach (string key in new[] { "ak-47", "m60", "m1911" }) briefing.survivalWeapons.Add((WeaponItem)gears.items.Find(i => i.itemKey == key));
+            foreach (WeaponItem w in briefing.survivalWeapons)
+            {
+                w.availableSkins = new WeaponSkin[0];
+                w.recoilParameters = new RecoilParameters();
+            }
+            briefing.weaponChanceMultiplier = new List<int> { 5, 1, 5 };
+            briefing.playButton = Child<UIButtonDelegate>(go, "Play");
+            briefing.changeWeaponButton = Child<UIButtonDelegate>(go, "Change");
+            briefing.weaponIcon = Child<UITexture>(go, "Icon");
+            GameObject icons = new GameObject("2D");
+            icons.AddComponent<UITexture>();
+            icons.AddComponent<UITexture>();
+            GameObject preview = new GameObject("Preview");
+            preview.SetActive(false);
+            preview.transform.SetParent(briefing.weaponIcon.transform, false);
+            Scenes.Set(preview.AddComponent<GearPreview>(), "_Preview2D_GO", icons);
+            preview.SetActive(true);
+            foreach (string label in new[] { "headerLabel", "weaponNameLabel", "weaponTierLabel", "firepowerLabel", "accuracyLabel",
+                         "firerateLabel", "clipSizeLabel", "reloadLabel", "changePriceLabel" })
+                Scenes.Set(briefing, label, Child<UILabelExt>(go, label));
+            go.SetActive(true);
+            EngineLoop.Tick();
+            Assert.Equal(new[] { "m60" }, briefing.survivalWeapons.ConvertAll(w => w.itemKey));
+
+            briefing.playButton.gameObject.SendMessage("OnClick");
+            EngineLoop.Tick(3);
+
+            Assert.Equal("m60", EquipmentManager.TrialWeapon.itemKey);
+            Assert.Equal("m60", weapon.CurrentWeapon.itemKey);
+            Assert.Equal("ak-47", PersistentDataAccessors.GetEquippedItemInSlot("weapon"));
+            Assert.Equal("m60", briefing.weaponNameLabel.text);
+            Assert.Equal("m1911", PersistentDataAccessors.GetEquippedItemInSlot("pistol"));
+            Assert.False(PersistentDataAccessors.ItemIsBought(EquipmentManager.TrialWeapon));
         }
     }
 }
