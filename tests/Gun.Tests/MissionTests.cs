@@ -8,7 +8,7 @@ namespace Gun.Tests
     /// Missions started at the loaded mission scene: the test builds what the mission scene and SharedScene hold
     /// (challenge balance, score, the player's weapon emitter, enemies with body-part colliders) and loads the
     /// mission's data through ChallengeBalance.LoadChallenge, as MissionView.PlayMission does before the load.
-    public class MissionTests : GameTest
+    public abstract class MissionSceneTest : GameTest
     {
         static void SetField(object target, string field, object value)
         {
@@ -117,6 +117,10 @@ namespace Gun.Tests
             return obj;
         }
 
+    }
+
+    public class MissionTests : MissionSceneTest
+    {
         [Fact]
         public void HeadShotDealsTheWeaponsHeadMultiplier_BodyShotTheBaseDamage()
         {

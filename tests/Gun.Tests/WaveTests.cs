@@ -8,7 +8,7 @@ namespace Gun.Tests
 {
     /// Job 5: a survival wave on the mission scene of MissionTests. The test does PlayerManager.StartCurrentWave's part
     /// (wave.Start) and reads the wave's end as ProcessCurrentPlayerPoint does (IsWaveDone).
-    public class WaveTests : MissionTests
+    public class WaveTests : MissionSceneTest
     {
         // An inactive enemy prefab with a head and a body box; a path with one point at x.
         static GameObject Prefab()
