@@ -64,14 +64,12 @@ namespace UnityEngine
             return condition();
         }
 
-        /// Forgets every object, coroutine and timer, and resets the clocks and scenes: a fresh start for a test.
+        /// Destroys every object (OnDisable and OnDestroy run, as when a scene is unloaded), forgets every coroutine and timer,
+        /// and resets the clocks and scenes: a fresh start for a test.
         public static void Reset()
         {
-            foreach (GameObject go in GameObjects.ToList())
-            {
-                foreach (Component c in go.components) c.destroyed = true;
-                go.destroyed = true;
-            }
+            foreach (GameObject go in GameObjects.Where(g => g.transform.parent == null).ToList())
+                if (!go.destroyed) DestroyNow(go);
             GameObjects.Clear();
             ScriptableObjects.Clear();
             Behaviours.Clear();
