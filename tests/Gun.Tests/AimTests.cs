@@ -97,6 +97,8 @@ namespace Gun.Tests
             controller.playerWeaponComponent = weapon;
             SwipeAreaButton swipe = new GameObject("SwipeArea").AddComponent<SwipeAreaButton>();
             swipe.CameraControllerOwner = player;
+            SwitchZoomButton zoomButton = new GameObject("ZoomButton").AddComponent<SwitchZoomButton>();
+            zoomButton.sprite = zoomButton.gameObject.AddComponent<UISprite>();
             scene.SetActive(true);
             Set(manager, "pause", 0); // as PlayerManager.Launch leaves it
             weapon.SetEquippedWeapons(new System.Collections.Generic.List<WeaponItem> { Rifle });
@@ -116,8 +118,9 @@ namespace Gun.Tests
             Assert.True(targeting);
             Assert.InRange(player.transform.eulerAngles.y, 15f, 19f);
 
-            Assert.True(weapon.SetZoomMode(true));
-            Assert.False(weapon.SetZoomMode(true)); // already zooming in
+            zoomButton.SendMessage("OnClick");
+            Assert.True(weapon.IsInZoomMode);
+            Assert.False(weapon.SetZoomMode(true)); // already zoomed in
             EngineLoop.RunFor(1f);
             Assert.Equal(20f, camera.fieldOfView);
 
