@@ -60,16 +60,6 @@ namespace Gun.Tests
             typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(Animator)
         };
 
-        protected static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new ArgumentException(field);
-        }
-
         /// A component on an object of its own, its empty widget fields (GameObjects, labels, buttons) given child
         /// objects, as the scene would hold them, its arrays empty as Unity loads them; setup runs before Awake.
         protected static T Make<T>(string name, Action<T> setup = null, Transform parent = null, bool active = true) where T : Component

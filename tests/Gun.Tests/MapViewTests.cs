@@ -30,7 +30,6 @@ namespace Gun.Tests
             base.Dispose();
         }
 
-        static T Get<T>(object target, string field) { return (T)target.GetType().GetField(field, All).GetValue(target); }
 
         /// The scene's part under a component: each reference field left empty gets a child holding what it points at.
         static T Fill<T>(T c, int depth, params string[] skip) where T : Component

@@ -35,16 +35,6 @@ namespace Gun.Tests
         void OnSensitivity(float value) { events.Add("sensitivity:" + value); }
         void OnControls() { events.Add("controls:" + UserPreferences.currentControlsType); }
 
-        static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-        }
-
-        static T Get<T>(object target, string field)
-        {
-            return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-        }
-
         static GameObject Child(string name, Transform parent)
         {
             var go = new GameObject(name);

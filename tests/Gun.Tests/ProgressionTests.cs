@@ -10,11 +10,6 @@ namespace Gun.Tests
 {
     public class ProgressionTests : GameTest
     {
-        static void SetField(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         static T Child<T>(GameObject parent, string name) where T : Component
         {
             var go = new GameObject(name);
@@ -28,9 +23,9 @@ namespace Gun.Tests
             var markers = new GameObject("markers");
             markers.SetActive(false);
             var marker = Child<UISprite>(markers, "marker").gameObject.AddComponent<NotificationMarkerView>();
-            SetField(marker, "notificationType", type);
-            foreach (var f in new[] { "children", "mirrors", "summedMirrors" }) SetField(marker, f, Array.CreateInstance(marker.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).FieldType.GetElementType(), 0));
-            SetField(markers.AddComponent<NotificationMarkersController>(), "notificationViews", new System.Collections.Generic.List<NotificationMarkerView> { marker });
+            Set(marker, "notificationType", type);
+            foreach (var f in new[] { "children", "mirrors", "summedMirrors" }) Set(marker, f, Array.CreateInstance(marker.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).FieldType.GetElementType(), 0));
+            Set(markers.AddComponent<NotificationMarkersController>(), "notificationViews", new System.Collections.Generic.List<NotificationMarkerView> { marker });
             markers.SetActive(true);
         }
 
@@ -65,18 +60,18 @@ namespace Gun.Tests
             var tabGo = new GameObject("AchievementsTab");
             tabGo.SetActive(false);
             var tab = tabGo.AddComponent<AchievementsTab>();
-            SetField(tab, "SignInWidget", new GameObject("SignIn"));
+            Set(tab, "SignInWidget", new GameObject("SignIn"));
             tab.LoadingCircle = new GameObject("Loading");
             var view = Child<AchievementView>(tabGo, "stars");
             view.achievementLevels = new System.Collections.Generic.List<AchievementManager.AchievementKeys> { AchievementManager.AchievementKeys.stars20 };
             view.alphaIntro = Child<AlphaIntro>(view.gameObject, "intro");
             view.claimRewardButton = Child<UIButtonDelegate>(view.gameObject, "claim");
-            foreach (var f in new[] { "singleMedalPanel", "multipleMedalPanel", "hiddenPanel", "goldMedalSingle" }) SetField(view, f, new GameObject(f));
-            foreach (var f in new[] { "achievementName", "achievementDescription", "achievementLevel", "achievementProgressLabel", "achievementRewardAmount" }) SetField(view, f, Child<UILabel>(view.gameObject, f));
+            foreach (var f in new[] { "singleMedalPanel", "multipleMedalPanel", "hiddenPanel", "goldMedalSingle" }) Set(view, f, new GameObject(f));
+            foreach (var f in new[] { "achievementName", "achievementDescription", "achievementLevel", "achievementProgressLabel", "achievementRewardAmount" }) Set(view, f, Child<UILabel>(view.gameObject, f));
             view.achievementProgressBar = Child<UISprite>(view.gameObject, "bar");
             view.achievementRewardIcon = Child<UISprite>(view.gameObject, "icon");
             view.coinParticles = Child<CurrencyParticles>(view.gameObject, "coins");
-            SetField(view.coinParticles, "currencyParticleSystem", view.coinParticles.gameObject.AddComponent<ParticleSystem>());
+            Set(view.coinParticles, "currencyParticleSystem", view.coinParticles.gameObject.AddComponent<ParticleSystem>());
             view.eagleParticles = view.coinParticles;
             tabGo.SetActive(true);
             Assert.False(tabGo.activeSelf);
@@ -114,9 +109,9 @@ namespace Gun.Tests
         {
             var manager = new GameObject("TutorialManager").AddComponent<TutorialManager>();
             foreach (var f in new[] { "_firstMission", "_beforeUpgradeMission", "_afterUpgradeMission", "_primaryMission", "_sniperMission", "_survivalMission", "_lastPrimaryMission", "_challengeMission" })
-                SetField(manager, f, ScriptableObject.CreateInstance<ChallengeMission>());
+                Set(manager, f, ScriptableObject.CreateInstance<ChallengeMission>());
             foreach (var f in new[] { "_primaryWeapon", "_secondaryWeapon", "_sniperWeapon", "_secondWeaponToUpgrade", "_weaponToOffer" })
-                SetField(manager, f, ScriptableObject.CreateInstance<WeaponItem>());
+                Set(manager, f, ScriptableObject.CreateInstance<WeaponItem>());
             return manager;
         }
 

@@ -40,16 +40,6 @@ namespace Gun.Tests
             type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
         }
 
-        internal static void Set(object target, string field, object value)
-        {
-            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
-
         /// A scene component whose serialized fields are set before its Awake runs.
         internal static T Make<T>(string name, Transform parent = null, params object[] fields) where T : Component
         {
