@@ -155,7 +155,7 @@ public static class PhotonNetwork
             connectedState = isOffline = false;
             room = null;
             masterPlayer = null;
-            player = new PhotonPlayer(true, -1, "");
+            player = new PhotonPlayer(true, -1, player.NickName); // keeps the nickname the game set before connecting
         }
         var go = new GameObject("PhotonMono");
         go.hideFlags = HideFlags.HideAndDontSave;
