@@ -8,13 +8,14 @@ using Xunit;
 
 namespace Gun.Tests
 {
-    /// Job 8, PvP deathmatch: the PvP screen's start button connects, the lobby fills with bots and the map loads.
+    /// Job 8, PvP deathmatch: the PvP screen's start button connects, the lobby fills with bots and the map loads; on the map
+    /// (built by the test, as are the lobby's ready list and the bundles' popups) the round runs to its clock and the result.
     public class PvPMatchTests : OnlineTest
     {
         readonly List<string> scenes = new List<string>();
 
-        bool withMap;
-        BulletEmitter emitter; // the lobby's and the map's objects are built (the match test), or no objects (the start test)
+        bool withMap; // the lobby's and the map's objects are built (the match tests), or none (the start test)
+        BulletEmitter emitter;
 
         public PvPMatchTests()
         {
@@ -162,7 +163,7 @@ namespace Gun.Tests
             return prefab;
         }
 
-        /// The map scene: the player's post with his rifle, the PvP wave of rival snipers on four posts across the yard,
+        /// The map scene: the player's post with his rifle, the PvP wave of rival snipers on ten posts across the yard,
         /// their health bars, the match clock, the HUD and the deathmatch rules with their PhotonView.
         void Map()
         {
@@ -180,7 +181,14 @@ namespace Gun.Tests
             // The player's rig, as far as the match reads it: his camera, body, sight and the rifle's projectiles.
             var map = new GameObject("Map");
             map.SetActive(false);
-            var manager = Child(map, "PlayerManager").AddComponent<PlayerManager>();
+            GameObject managers = Child(map, "PlayerManager");
+            AmbientSoundManager sounds = managers.AddComponent<AmbientSoundManager>(); // its music, quiet here
+            sounds.enabled = false;
+            foreach (FieldInfo f in typeof(AmbientSoundManager).GetFields().Where(f => f.FieldType == typeof(AudioSource)))
+                f.SetValue(sounds, Child(managers, f.Name).AddComponent<AudioSource>());
+            sounds.gameAmbient.Add(new AudioClip());
+            sounds.metroAmbient.Add(new AudioClip());
+            var manager = managers.AddComponent<PlayerManager>();
             manager.balance = ScriptableObject.CreateInstance<BalanceGlobal>();
             manager.balance.CreateInit();
             var player = Child(map, "Player");
@@ -261,7 +269,6 @@ namespace Gun.Tests
             waves.Init();
             waves._waves.Add(wave);
 
-
             var bars = new GameObject("HealthBars");
             bars.SetActive(false);
             var barManager = bars.AddComponent<EnemyHealthBarManager>();
@@ -313,6 +320,16 @@ namespace Gun.Tests
                 Set(results, "_container", results.transform);
                 results.transform.SetParent(bundle.transform, false);
                 return results.gameObject;
+            }
+            if (name == "PvPPlayerIsDeadDeathmatchPopup-Prefab")
+            {
+                var dead = Adopt(Make<PvPPlayerIsDeadDeathmatchPopup>());
+                var row = Adopt(Make<PvPScoreEntry>(), dead);
+                Set(row, "_medals", null); // its rows show no medals
+                Set(dead, "_entryPrefab", row.gameObject);
+                Set(dead, "_container", dead.transform);
+                dead.transform.SetParent(bundle.transform, false);
+                return dead.gameObject;
             }
             if (name == "PvPRankProgressPopup-Prefab")
             {
@@ -371,6 +388,7 @@ namespace Gun.Tests
             }
             Assert.NotNull(results);
             Assert.Equal(0, PvPSyncedTimeCounter.Instance.GetTimeLeft());
+            Assert.False(UIManager.Instance.IsHUDEnabled());
             Assert.True(ScoreManager.Instance.PvPKillCount >= 3, Trace());
             List<PvPSniperMission.PlayerState> ranking = PvPSniperMission.holder.states.OrderByDescending(p => (int)p.Score).ToList();
             Assert.Equal("Sniper42", ranking[0].userID);
@@ -382,7 +400,35 @@ namespace Gun.Tests
             EngineLoop.RunFor(3f);
             Assert.Equal(60 + medals, UserPreferences.PvPScore);
             Assert.Equal(525, UserPreferences.SoftCurrency);
+            Assert.NotNull(Object.FindObjectOfType<PvPRankProgressPopup>());
             Assert.False(PhotonNetwork.connected);
+            Assert.True(Errors.Count == 0, Trace());
+        }
+
+        // A bot's kill of the player counts: the player's death and the killer are recorded, the popup names the killer, and
+        // when its countdown ends the player is back with full health, immune for a moment.
+        [Fact]
+        public void RivalsKillThePlayer_HeIsBackAfterTheCountdown()
+        {
+            PlayMatch();
+            Assert.True(EngineLoop.TickUntil(() => ScoreManager.Instance.PvPDeathCount == 1, 1500), Trace());
+            Assert.False(Player.IsAlive);
+            PvPSniperMission.PlayerState killer = PvPSniperMission.holder.GetPlayerState(Player.lastKilledBy);
+            Assert.True(killer.isAI && killer.Score > 0);
+            EngineLoop.RunFor(1f);
+            var popup = Object.FindObjectOfType<PvPPlayerIsDeadDeathmatchPopup>();
+            Assert.NotNull(popup);
+            Assert.Equal(killer.nickName, Get<string>(popup, "_killedBy"));
+
+            EngineLoop.RunFor(9f);
+            Assert.False(Player.IsAlive); // the popup counts down from ten
+            Assert.True(EngineLoop.TickUntil(() => Player.IsAlive, 30), Trace());
+            Assert.True(Player.Immortal);
+            Assert.Equal(10f, Player.HP);
+            Assert.Null(Object.FindObjectOfType<PvPPlayerIsDeadDeathmatchPopup>());
+            EngineLoop.RunFor(2.5f);
+            Assert.True(Player.Immortal);
+            Assert.True(EngineLoop.TickUntil(() => !Player.Immortal, 20), Trace()); // three seconds after his return
             Assert.True(Errors.Count == 0, Trace());
         }
 
