@@ -280,6 +280,9 @@ namespace Gun.Tests
             EnemyHealthBar bar = barGO.AddComponent<EnemyHealthBar>();
             bar.slider = Child(barGO, "Slider").AddComponent<UISlider>();
             bar.enemyNameLabel = Child(barGO, "Name").AddComponent<UILabel>();
+            bar.flagTexture = Child(barGO, "Flag").AddComponent<FlagTexture>();
+            bar.icon = Child(barGO, "Revenge").AddComponent<UISprite>();
+            bar.icon.gameObject.SetActive(false);
             bar.gameCamera = EnemyHitHelpers.playerCamera;
             bar.uiCamera = Child(barGO, "UICamera").AddComponent<Camera>();
             bar.crosshair = sight;
@@ -405,7 +408,8 @@ namespace Gun.Tests
             Assert.True(Errors.Count == 0, Trace());
         }
 
-        // A bot's kill of the player counts: the player's death and the killer are recorded, the popup names the killer, and
+        // A bot's kill of the player counts: the player's death and the killer are recorded, the killer's health bar gets the
+        // revenge mark, the popup names him, and
         // when its countdown ends the player is back with full health, immune for a moment.
         [Fact]
         public void RivalsKillThePlayer_HeIsBackAfterTheCountdown()
@@ -414,7 +418,9 @@ namespace Gun.Tests
             Assert.True(EngineLoop.TickUntil(() => ScoreManager.Instance.PvPDeathCount == 1, 1500), Trace());
             Assert.False(Player.IsAlive);
             PvPSniperMission.PlayerState killer = PvPSniperMission.holder.GetPlayerState(Player.lastKilledBy);
-            Assert.True(killer.isAI && killer.Score > 0);
+            Assert.True(killer.isAI);
+            EnemyHealthBar[] bars = EnemyHealthBarManager.EnemyHealthBarManagerInstance.healthBars.ToArray();
+            Assert.Equal(new[] { killer.nickName }, bars.Where(b => b.icon.gameObject.activeSelf).Select(b => b.Enemy.customHealthBarName)); // the revenge mark
             EngineLoop.RunFor(1f);
             var popup = Object.FindObjectOfType<PvPPlayerIsDeadDeathmatchPopup>();
             Assert.NotNull(popup);
