@@ -2029,7 +2029,7 @@ public class PlayerWeapon : MonoBehaviour
 
 	public void ZoomCameraWithoutAiming(bool zoom = false, bool setInstantly = false)
 	{
-		CameraZoom(_zoomMode, setInstantly);
+		CameraZoom(zoom, setInstantly);
 	}
 
 	public bool WalkWithWeapon()
