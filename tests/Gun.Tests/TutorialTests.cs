@@ -18,6 +18,7 @@ namespace Gun.Tests
         PlayerWeapon weapon;
         CameraController controller;
         CameraZoomController zoom;
+        Animator tapHint, aimHint;
 
         public TutorialTests()
         {
@@ -148,7 +149,16 @@ namespace Gun.Tests
             ui.killedReason = Child<UILabel>(ui.revivePanel, "Killed").gameObject;
             ui.missionFailedReason = Child<UILabel>(ui.revivePanel, "TaskFailed").gameObject;
             ui.revivePanel.SetActive(false);
+            tapHint = Hint(uiRoot, TutorialUiEventListener.EventsToRegister.firstMissionTapToShoot);
+            aimHint = Hint(uiRoot, TutorialUiEventListener.EventsToRegister.firstMissionAimingTutorialSwipe);
             uiRoot.SetActive(true);
+        }
+
+        static Animator Hint(GameObject ui, TutorialUiEventListener.EventsToRegister hints)
+        {
+            TutorialUiEventListener listener = Child<TutorialUiEventListener>(ui, hints.ToString());
+            listener.eventsToRegister = hints;
+            return listener.gameObject.AddComponent<Animator>();
         }
 
         /// The scene's references: each empty serialized field holding an object or an engine/NGUI component gets a child of its own.
@@ -225,19 +235,24 @@ namespace Gun.Tests
             Assert.True(weapon.ShootingEnabled);
             Assert.True(zoom.ZoomEnabled);
             Assert.Same(head, Get<Transform>(controller, "lockOnTarget"));
+            Assert.True(tapHint.IsTriggerSet("ShowTapToShoot"));
 
             Shoot(0f, 1.8f);
             Assert.False(zoom.ZoomEnabled);
             Assert.Null(Get<Transform>(controller, "lockOnTarget"));
+            Assert.True(tapHint.IsTriggerSet("HideTapToShoot"));
 
             // Two waves as PlayerManager starts and ends them: one of the first's two enemies is shot, both of the second's.
             for (int wave = 1; wave <= 2; wave++)
             {
                 Evt.Dispatch("SpawningNormalWave");
                 Enemy(wave + "a", 10f * wave); Enemy(wave + "b", 10f * wave + 5f);
+                EngineLoop.RunFor(0.3f);
+                Assert.True(aimHint.GetBool("ShowAimingTutorialSwipe")); // the hint to aim, shown until the wave ends
                 Shoot(10f * wave, 1.8f);
                 if (wave == 2) Shoot(10f * wave + 5f, 1.8f);
                 Evt.Dispatch("EndWaveEvent");
+                Assert.False(aimHint.GetBool("ShowAimingTutorialSwipe"));
             }
             // The fourth kill ends the mission: after the victory delay the success popup; its first click skips the count
             // and grants the rewards, which completes the state; the second goes on.
