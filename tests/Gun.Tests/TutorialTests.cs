@@ -32,15 +32,23 @@ namespace Gun.Tests
         /// and the game stops neither but by finishing it): their listeners go, as with a fresh start of the game.
         static void DropWaitingSteps()
         {
-            foreach (System.Type evt in new[] { typeof(Evt), typeof(Evt<bool>), typeof(Evt<string>), typeof(Evt<WeaponItem, Enemy, bool, bool>) })
+            // The kinds of event that the tutorial's states listen to.
+            foreach (System.Type evt in new[] { typeof(Evt), typeof(Evt<bool>), typeof(Evt<string>), typeof(Evt<WeaponItem, Enemy, bool, bool>),
+                typeof(Evt<TutorialUiEventListener.EventsToRegister>), typeof(Evt<string, VirtualGoodsPack>), typeof(Evt<MissionWarningPopup>),
+                typeof(Evt<GearItem, GearItemUpgrade, int>), typeof(Evt<GearItem, string, GearItemUpgrade, int>) })
                 foreach (System.Collections.IList list in ((System.Collections.IDictionary)evt.BaseType.GetField("listeners", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Values)
                     for (int i = list.Count - 1; i >= 0; i--)
-                    {
-                        System.Delegate listener = (System.Delegate)list[i];
-                        System.Type owner = listener.Method.DeclaringType;
-                        while (owner.DeclaringType != null) owner = owner.DeclaringType;
-                        if (typeof(TutorialState).IsAssignableFrom(owner) || typeof(TutorialStateStep).IsAssignableFrom(owner) || listener.Target is Task) list.RemoveAt(i);
-                    }
+                        if (Stale((System.Delegate)list[i])) list.RemoveAt(i);
+            FieldInfo loaded = typeof(SceneManager).GetField("sceneLoaded", BindingFlags.Static | BindingFlags.NonPublic);
+            System.Delegate handlers = (System.Delegate)loaded.GetValue(null);
+            if (handlers != null) loaded.SetValue(null, System.Delegate.Combine(handlers.GetInvocationList().Where(d => !Stale(d)).ToArray()));
+        }
+
+        static bool Stale(System.Delegate listener)
+        {
+            System.Type owner = listener.Method.DeclaringType;
+            while (owner.DeclaringType != null) owner = owner.DeclaringType;
+            return typeof(TutorialState).IsAssignableFrom(owner) || typeof(TutorialStateStep).IsAssignableFrom(owner) || listener.Target is Task;
         }
 
         public override void Dispose()
