@@ -80,6 +80,99 @@ namespace Gun.Tests
             EngineLoop.Tick();
         }
 
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        /// The mission scene's whole player rig in place of the base scene's player: camera controller, zoom camera,
+        /// the weapon with its gear under the body, the sight, the swipe area and zoom button; the weapon equipped.
+        protected PlayerWeapon BuildPlayerRig()
+        {
+            Object.Destroy(GameObject.Find("Player"));
+            Object.Destroy(GameObject.Find("PlayerManager"));
+            Object.Destroy(GameObject.Find("Emitter"));
+            EngineLoop.Tick();
+            Errors.Clear(); // the base scene's player, replaced here by a whole one
+            // The player's bullets, unlike the emitter's, draw a trail: the pool is filled again from a prefab with one.
+            BulletsPool.instance._PlayerBulletPrefab.AddComponent<TrailRenderer>();
+            ((System.Collections.IList)typeof(BulletsPool).GetField("_playerBullets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(BulletsPool.instance)).Clear();
+            BulletsPool.instance.Init();
+            Rifle.itemKey = "rifle";
+            SetField(Rifle, "upgradesAccuracy", new[] { new GearItemUpgrade { theValue = 100f, powerIncrease = 60 } });
+            Mission.RecommendedWeaponPower = 50; // a stronger weapon deals twice the recommended power
+            SetField(Rifle, "upgradesCooldown", new GearItemUpgrade[0]);
+            SetField(Rifle, "upgradesZoom", new GearItemUpgrade[0]);
+            var none = new AnimationCurve();
+            Rifle.recoilParameters = new RecoilParameters { accuracyMin = 100f, accuracyMax = 100f, recoilCurveX = none, recoilCurveY = none,
+                positionOffsetCurve = none, zoomShakeCurveX = none, zoomShakeCurveY = none };
+            Rifle.zoomFovMin = 20f;
+            WeaponSkin skin = ScriptableObject.CreateInstance<WeaponSkin>();
+            skin.inGameMaterialName = "rifle_black";
+            Rifle.availableSkins = new[] { skin };
+
+            var scene = new GameObject("Scene");
+            scene.SetActive(false);
+            PlayerManager manager = Child(scene, "PlayerManager").AddComponent<PlayerManager>();
+            manager.enabled = false;
+            manager.SensitivityCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(10f, 1f));
+            GameObject player = Child(scene, "Player");
+            player.tag = "Player";
+            GameObject body = Child(player, "Player_model");
+            body.AddComponent<AnimationStateController>().stateSet = ScriptableObject.CreateInstance<AnimationStateSet>();
+            Child(body, "hand");
+            WeaponObject gun = Child(body, "rifle").AddComponent<WeaponObject>();
+            gun.bulletSource = Child(gun.gameObject, "bulletSource");
+            gun.muzzleFX = Child(gun.gameObject, "muzzle");
+            gun.meshObject = Child(gun.gameObject, "mesh");
+            gun.meshObject.AddComponent<SkinnedMeshRenderer>();
+            gun.animations = ScriptableObject.CreateInstance<AnimationStateSet>();
+            gun.sounds = ScriptableObject.CreateInstance<WeaponSoundsSet>();
+            gun.sounds.startShootingSounds = gun.sounds.stopShootingSounds = gun.sounds.betweenShotsSounds = gun.sounds.ricochetSound = new AudioClip[0];
+            gun.sounds.shootSounds = gun.sounds.echoSounds = new[] { new AudioClip() };
+            GameObject eye = Child(player, "Camera");
+            eye.transform.localPosition = Vector3.up; // at the enemy's body height
+            Camera camera = eye.AddComponent<Camera>();
+            CameraZoomController zoom = eye.AddComponent<CameraZoomController>();
+            SetField(zoom, "cameraSet", new[] { camera });
+            player.AddComponent<CameraRecoil>();
+            player.AddComponent<CameraShaker>();
+            player.AddComponent<Fx_MuzzleFlash>();
+            player.AddComponent<OpenDiveController>();
+            player.AddComponent<ProjectileHitResolver>();
+            player.AddComponent<BulletEmitter>();
+            PlayerWeapon weapon = player.AddComponent<PlayerWeapon>();
+            SetField(weapon, "cameraZoomController", zoom);
+            SetField(weapon, "playerBody", body);
+            SetField(weapon, "playerCamera", camera);
+            AimingUpgradeSet sight = Child(player, "aimSign").AddComponent<AimingUpgradeSet>();
+            sight.sightSizeCurve = sight.movementSightSizeCurve = new AnimationCurve();
+            sight.left = Child(sight.gameObject, "left"); sight.right = Child(sight.gameObject, "right");
+            sight.top = Child(sight.gameObject, "top"); sight.down = Child(sight.gameObject, "down");
+            foreach (GameObject arm in new[] { sight.left, sight.right, sight.top, sight.down }) arm.AddComponent<UISprite>();
+            sight.enemyHealthBars = Child(sight.gameObject, "bars").AddComponent<EnemyHealthBarManager>();
+            SetField(weapon, "aimSign", sight.gameObject);
+            player.GetComponent<CameraRecoil>().AimingUpgradeSet = sight;
+            player.GetComponent<CameraRecoil>().cameraZoomController = zoom;
+            SetField(weapon, "bakedInGears", new GearItem[0]);
+            foreach (string f in new[] { "adrenalineRenderer", "knifeRenderer", "knifeCollider" }) SetField(weapon, f, Child(player, f));
+            CameraController controller = player.AddComponent<CameraController>();
+            controller.baseRotation = Vector3.zero;
+            controller.playerWeapon = player;
+            controller.playerWeaponComponent = weapon;
+            SwipeAreaButton swipe = new GameObject("SwipeArea").AddComponent<SwipeAreaButton>();
+            swipe.CameraControllerOwner = player;
+            SwitchZoomButton zoomButton = new GameObject("ZoomButton").AddComponent<SwitchZoomButton>();
+            zoomButton.sprite = zoomButton.gameObject.AddComponent<UISprite>();
+            scene.SetActive(true);
+            SetField(manager, "pause", 0); // as PlayerManager.Launch leaves it
+            weapon.SetEquippedWeapons(new System.Collections.Generic.List<WeaponItem> { Rifle });
+            EngineLoop.Tick(3);
+            return weapon;
+        }
+
         // An enemy 10 units ahead: a head box above a body box, each with the pointer to the enemy.
         protected Enemy MakeEnemy(string name, float x, float hp)
         {
