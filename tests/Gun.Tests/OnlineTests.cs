@@ -14,7 +14,7 @@ namespace Gun.Tests
 
         /// Makes T on an inactive object, gives each serialized GameObject/component field an object of its own
         /// (nested ones too, to the given depth), then activates it, as a loaded scene would.
-        protected static T Make<T>(int depth = 1) where T : Component
+        protected internal static T Make<T>(int depth = 1) where T : Component
         {
             var go = new GameObject(typeof(T).Name);
             go.SetActive(false);
@@ -49,7 +49,7 @@ namespace Gun.Tests
         }
 
         /// Ticks until cond holds, waiting a little between frames: the Firebase stand-in's ContinueWith runs on the pool.
-        protected static bool Await(Func<bool> cond)
+        protected internal static bool Await(Func<bool> cond)
         {
             for (int i = 0; i < 200 && !cond(); i++)
             {
@@ -67,7 +67,7 @@ namespace Gun.Tests
 
     public class ShootingRangeTests : OnlineTest
     {
-        ShootingRangeMissionBehaviour MakeRange(out ShootingRangeScore score)
+        internal static ShootingRangeMissionBehaviour MakeRange(out ShootingRangeScore score)
         {
             score = Make<ShootingRangeScore>();
             var go = new GameObject("range");
@@ -76,13 +76,15 @@ namespace Gun.Tests
             range.startEvent = "Range.start";
             range.type = ShootingRangeMissionBehaviour.Type.highScore;
             range.countdownDuration = 30f;
+            range.sendEventsOnBegin = new List<string>();
+            range.sendEventsOnEnd = new List<string>();
             Set(range, "_AllWaves", new ShootingRangeWave[0]);
             new GameObject("targets").transform.parent = go.transform;
             go.SetActive(true);
             return range;
         }
 
-        static void MakeDecalPool()
+        internal static void MakeDecalPool()
         {
             var go = new GameObject("decals");
             go.SetActive(false);
@@ -90,7 +92,7 @@ namespace Gun.Tests
             go.SetActive(true);
         }
 
-        static AnimatedTargetBoard MakeBoard(float points, out Collider hitZone)
+        internal static AnimatedTargetBoard MakeBoard(float points, out Collider hitZone)
         {
             var go = new GameObject("board");
             go.SetActive(false);

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Gun.Tests
 {
-    public class RangeBoardTests : OnlineTest
+    public class RangeBoardTests : MissionSceneTest
     {
         public override void Dispose()
         {
@@ -23,8 +23,10 @@ namespace Gun.Tests
             return go.AddComponent<T>();
         }
 
+        // A day's run ends with its countdown: the points go to the player's and friends' board and to the global one,
+        // which comes back best first among the rivals' saves.
         [Fact]
-        public void GlobalDailyBoard_ShowsTheSavedScoresBestFirst()
+        public void RunEnd_PostsThePointsToTheDaysBoards_TheGlobalOneShownBestFirst()
         {
             new GameObject("coroutines").AddComponent<CoroutineRunner>();
             Resources.Register(GetTimeStamp.configPath, ScriptableObject.CreateInstance<GetTimeStampConfig>());
@@ -32,15 +34,16 @@ namespace Gun.Tests
             var firebase = new GameObject("firebase").AddComponent<FirebaseManager>();
             EngineLoop.Tick();
             Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("board-uid");
-            Assert.True(Await(() => firebase.IsSignedIn));
+            Assert.True(OnlineTest.Await(() => firebase.IsSignedIn));
             var day = new DateTime(2031, 5, 6, 12, 0, 0);
-            typeof(GetTimeStamp).GetMethod("HandleServerTimeStamp", Fields).Invoke(clock, new object[] { day, new DateTimeOffset(day, TimeSpan.Zero).ToUnixTimeSeconds() });
-            firebase.Db.SaveShootingRangeGlobalDailyLeadeboardScore(new FirebaseDbNodes.LeaderboardScore("board-uid", 75, "Me"), firebase.Db.GetServerDay());
+            clock.StopAllCoroutines(); // its pending request is the one the time server answers, with no retry after it
+            typeof(GetTimeStamp).GetMethod("HandleServerTimeStamp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(clock, new object[] { day, new DateTimeOffset(day, TimeSpan.Zero).ToUnixTimeSeconds() });
             var board = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("leaderboardGlobalDaily/" + firebase.Db.MakeDailyGlobalShootingRangeLeaderboardId());
             foreach (var s in new[] { new FirebaseDbNodes.LeaderboardScore("rival-1", 40, "Ann"), new FirebaseDbNodes.LeaderboardScore("rival-2", 120, "Bob") })
                 board.Child(s.userId).UpdateChildrenAsync(s.ToDictionary()); // the rivals' own saves
-            Assert.True(Await(() => board.Child("board-uid").GetValueAsync().Result.Exists)); // the save lands a tick later, through Loom
             typeof(PlayShootingRangeScreen).GetProperty("SelectedMode").SetValue(null, PlayShootingRangeScreen.Modes.dailyChallenge);
+            typeof(PlayShootingRangeScreen).GetProperty("SelectedMission").SetValue(null, ScriptableObject.CreateInstance<ShootingRangeMissionScene>());
+            typeof(PlayShootingRangeScreen).GetProperty("Playtest").SetValue(null, false);
 
             var assets = new GameObject("PersistentAssets").AddComponent<PersistentAssets>();
             assets.ranks = ScriptableObject.CreateInstance<RanksDefinition>();
@@ -49,16 +52,40 @@ namespace Gun.Tests
             equipment.SetActive(false);
             Set(equipment.AddComponent<EquipmentManager>(), "allGearsCollection", ScriptableObject.CreateInstance<GearItemCollection>());
             equipment.SetActive(true);
+            // The range scene: the player with his weapon, the mission's timer and score, a board worth 75 points.
+            BuildMissionScene();
+            PlayerManager.instance.playerWeapon = BuildPlayerRig();
+            var clockFace = new GameObject("MissionTimer");
+            clockFace.SetActive(false);
+            clockFace.AddComponent<Animator>();
+            var timer = clockFace.AddComponent<MissionTimer>();
+            timer.content = new GameObject("content");
+            timer.secondsLabel = Part<UILabel>(clockFace, "seconds");
+            clockFace.SetActive(true);
+            var range = ShootingRangeTests.MakeRange(out var score);
+            range.countdownDuration = 2f;
+            ShootingRangeTests.MakeDecalPool();
+            Evt.Dispatch("Range.start");
+            Evt.Dispatch("HUDCountdown.COUNTDOWN_FINISHED");
+            var target = ShootingRangeTests.MakeBoard(75f, out var hitZone);
+            EngineLoop.Tick();
+            target.MakeHit(1f, new Ray(), hitZone, Vector3.zero, "player");
+            EngineLoop.RunFor(3f);
+            Assert.True(OnlineTest.Await(() => board.Child("board-uid").GetValueAsync().Result.Exists)); // the save lands a tick later, through Loom
+            var own = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference
+                .Child("leaderboardSocialDaily/" + firebase.Db.MakeDailyShootingRangeLeaderboardId("board-uid") + "/board-uid/score");
+            Assert.Equal(75L, Convert.ToInt64(own.GetValueAsync().Result.Value));
+
             var prefab = new GameObject("row");
             var row = prefab.AddComponent<ShootingRangeLeaderboardScoreView>();
             foreach (string label in new[] { "placeLabel", "nameLabel", "scoreLabel", "rankLevelLabel" })
                 Set(row, label, Part<UILabel>(prefab, label));
             row.rankIcon = Part<UITexture>(prefab, "rankIcon");
-            var view = Make<ShootingRangeLeaderboardView>();
+            var view = OnlineTest.Make<ShootingRangeLeaderboardView>();
             view.scoreViewPrefab = prefab;
             view.ResetView(ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.points);
 
-            Assert.True(Await(() => !view.loadingCircle.activeSelf));
+            Assert.True(OnlineTest.Await(() => !view.loadingCircle.activeSelf));
             var rows = view.content.GetComponentsInChildren<ShootingRangeLeaderboardScoreView>().OrderBy(r => r.name).ToList();
             Assert.Equal(new[] { "120", "75", "40" }, rows.Select(r => r.scoreLabel.text));
             Assert.Equal("75", ShootingRangeLeaderboardView.LastLocalUserScore);
