@@ -44,7 +44,8 @@ namespace Gun.Tests
         }
 
         /// The splash scene's objects: the synchro with its bridge, the clock, Firebase signed in, the world list.
-        /// With serverTime > 0 the clock gets the time server's answer as GetTimeStamp takes it (there is no network).
+        /// With serverTime > 0 the test plays the time server's part (there is no network): GetTimeStamp handles its
+        /// answer, unix seconds, as on a reply, and the synchro takes that time at its Start.
         void StartGame(long serverTime)
         {
             new GameObject("coroutines").AddComponent<CoroutineRunner>();
