@@ -167,7 +167,7 @@ namespace Gun.Tests
             SwitchZoomButton zoomButton = new GameObject("ZoomButton").AddComponent<SwitchZoomButton>();
             zoomButton.sprite = zoomButton.gameObject.AddComponent<UISprite>();
             scene.SetActive(true);
-            SetField(manager, "pause", 0); // as PlayerManager.Launch leaves it
+            manager.Launch(); // the loaded mission scene launches the level
             weapon.SetEquippedWeapons(new System.Collections.Generic.List<WeaponItem> { Rifle });
             EngineLoop.Tick(3);
             return weapon;
