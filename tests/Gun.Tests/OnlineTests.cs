@@ -156,6 +156,31 @@ namespace Gun.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // Friend invites go through Facebook, where nobody is signed in: the first invite's dialog ends cancelled and
+        // rewards nothing, the prompt stays; the board's add-friend button asks for a sign-in first, which is refused, and
+        // invites nobody; "no, thanks" puts the prompt away for good.
+        [Fact]
+        public void Invites_ACancelledDialogRewardsNothing_ARefusedSignInInvitesNobody_NoThanksPutsThePromptAway()
+        {
+            new GameObject("popups").AddComponent<PopupLoader>();
+            var screen = MakeScreen();
+            int sent = 0;
+            EvtDelegate<string> onSent = via => sent++;
+            Evt<string>.Register("GameAnalytics.InvitesSent", onSent);
+            EngineLoop.Tick();
+
+            Click(screen.inviteFriendsButton);
+            Click(screen.addFriendButtonDelegate);
+            EngineLoop.Tick(3);
+            Evt<string>.Unregister("GameAnalytics.InvitesSent", onSent);
+            Assert.False(screen.HasInvitedFriends);
+            Assert.Equal(0, sent);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<CurrencyBonusPopup>());
+
+            Click(screen.noInviteButton);
+            Assert.True(screen.HasInvitedFriends);
+        }
+
         [Fact]
         public void BuyMoreTries_WithoutEnoughHardCurrency_ChangesNothing()
         {
