@@ -33,7 +33,7 @@ namespace Gun.Tests
         }
 
         /// The scene's references: each empty serialized field holding an object or an engine/NGUI component gets a child of its own.
-        static void Fill(Component c)
+        internal static void Fill(Component c)
         {
             foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(c) == null && !f.FieldType.IsAbstract && f.FieldType.Assembly == typeof(GameObject).Assembly
@@ -106,7 +106,7 @@ namespace Gun.Tests
             Errors.Clear(); // the weapon's scene parts, not built here, log on waking
         }
 
-        static GameObject SuccessPrefab(GameObject bundle)
+        internal static GameObject SuccessPrefab(GameObject bundle)
         {
             var prefab = new GameObject("MissionSuccessPopup-Prefab");
             prefab.SetActive(false);

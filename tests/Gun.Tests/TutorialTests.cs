@@ -88,7 +88,7 @@ namespace Gun.Tests
             new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
             var bundle = new GameObject("popup-bundle");
             bundle.SetActive(false);
-            AssetBundles.AssetBundleManager.AssetSource = name => name == "MissionSuccessPopup-Prefab" ? SuccessPrefab(bundle) : null;
+            AssetBundles.AssetBundleManager.AssetSource = name => name == "MissionSuccessPopup-Prefab" ? MissionEndTests.SuccessPrefab(bundle) : null;
             new GameObject("ScoreManager").AddComponent<ScoreManager>();
             GameObject pool = new GameObject("BulletsPool");
             pool.SetActive(false);
@@ -118,7 +118,7 @@ namespace Gun.Tests
             managers.SetActive(false);
             AmbientSoundManager sounds = managers.AddComponent<AmbientSoundManager>();
             sounds.missionComplete = new List<AudioClip> { new AudioClip() };
-            Fill(sounds);
+            MissionEndTests.Fill(sounds);
             sounds.enabled = false;
             PlayerManager manager = managers.AddComponent<PlayerManager>();
             manager.enabled = false; // its paths and waves are the test's part
@@ -167,39 +167,6 @@ namespace Gun.Tests
             TutorialUiEventListener listener = Child<TutorialUiEventListener>(ui, hints.ToString());
             listener.eventsToRegister = hints;
             return listener.gameObject.AddComponent<Animator>();
-        }
-
-        /// The scene's references: each empty serialized field holding an object or an engine/NGUI component gets a child of its own.
-        static void Fill(Component c)
-        {
-            foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(c) == null && !f.FieldType.IsAbstract && f.FieldType.Assembly == typeof(GameObject).Assembly
-                    && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
-                {
-                    var go = new GameObject(f.Name);
-                    go.transform.SetParent(c.transform, false);
-                    f.SetValue(c, f.FieldType == typeof(GameObject) ? (object)go : go.AddComponent(f.FieldType));
-                }
-        }
-
-        static GameObject SuccessPrefab(GameObject bundle)
-        {
-            var prefab = new GameObject("MissionSuccessPopup-Prefab");
-            prefab.SetActive(false);
-            prefab.transform.SetParent(bundle.transform, false);
-            prefab.AddComponent<Animator>();
-            var p = prefab.AddComponent<MissionSuccessPopup>();
-            foreach (string f in new[] { "nextButton", "retryButton", "doubleRewardButton" }) Scenes.Set(p, f, Child<UIButtonDelegate>(prefab, f));
-            foreach (string f in new[] { "headshots", "health", "completion" }) Scenes.Set(p, f, Child<UILabel>(Child<UIWidget>(prefab, f + "Row").gameObject, f));
-            var view = Child<MissionSuccessExperienceView>(prefab, "Experience");
-            var bar = Child<UIProgressBar>(view.gameObject, "Bar");
-            bar.foregroundWidget = Child<UISprite>(bar.gameObject, "Fill");
-            Scenes.Set(view, "_ProgressBar", bar);
-            Fill(view);
-            Scenes.Set(p, "experienceView", view);
-            Fill(p);
-            prefab.SetActive(true);
-            return prefab;
         }
 
         /// The engine's launch, up to the tutorial's first mission.
