@@ -48,11 +48,7 @@ namespace Gun.Tests
 
             new GameObject("ChallengeBalance").AddComponent<ChallengeBalance>();
             new GameObject("ScoreManager").AddComponent<ScoreManager>();
-            GameObject pool = new GameObject("BulletsPool");
-            pool.SetActive(false);
-            BulletsPool bullets = pool.AddComponent<BulletsPool>();
-            bullets._PlayerBulletPrefab = bullets._EnemyBulletPrefab = new GameObject("bullet");
-            pool.SetActive(true);
+            MakeBulletsPool();
             // The weapon as PlayerWeapon.SetEquippedWeapons leaves it; Awake's scene references are not built here.
             Rifle = ScriptableObject.CreateInstance<WeaponItem>();
             Rifle.name = "rifle";
@@ -78,6 +74,27 @@ namespace Gun.Tests
             Emitter = shooter.AddComponent<BulletEmitter>();
             ChallengeBalance.instance.LoadChallenge(Mission, Set);
             EngineLoop.Tick();
+        }
+
+        /// The shared scene's bullet pool, both of its prefabs a plain object.
+        internal static void MakeBulletsPool()
+        {
+            GameObject pool = new GameObject("BulletsPool");
+            pool.SetActive(false);
+            BulletsPool bullets = pool.AddComponent<BulletsPool>();
+            bullets._PlayerBulletPrefab = bullets._EnemyBulletPrefab = new GameObject("bullet");
+            pool.SetActive(true);
+        }
+
+        /// The player's crosshair: the sight with its curves and its four arms.
+        internal static AimingUpgradeSet MakeSight(GameObject player)
+        {
+            AimingUpgradeSet sight = Child(player, "aimSign").AddComponent<AimingUpgradeSet>();
+            sight.sightSizeCurve = sight.movementSightSizeCurve = new AnimationCurve();
+            sight.left = Child(sight.gameObject, "left"); sight.right = Child(sight.gameObject, "right");
+            sight.top = Child(sight.gameObject, "top"); sight.down = Child(sight.gameObject, "down");
+            foreach (GameObject arm in new[] { sight.left, sight.right, sight.top, sight.down }) arm.AddComponent<UISprite>();
+            return sight;
         }
 
         static GameObject Child(GameObject parent, string name)
@@ -147,11 +164,7 @@ namespace Gun.Tests
             SetField(weapon, "cameraZoomController", zoom);
             SetField(weapon, "playerBody", body);
             SetField(weapon, "playerCamera", camera);
-            AimingUpgradeSet sight = Child(player, "aimSign").AddComponent<AimingUpgradeSet>();
-            sight.sightSizeCurve = sight.movementSightSizeCurve = new AnimationCurve();
-            sight.left = Child(sight.gameObject, "left"); sight.right = Child(sight.gameObject, "right");
-            sight.top = Child(sight.gameObject, "top"); sight.down = Child(sight.gameObject, "down");
-            foreach (GameObject arm in new[] { sight.left, sight.right, sight.top, sight.down }) arm.AddComponent<UISprite>();
+            AimingUpgradeSet sight = MakeSight(player);
             sight.enemyHealthBars = Child(sight.gameObject, "bars").AddComponent<EnemyHealthBarManager>();
             SetField(weapon, "aimSign", sight.gameObject);
             player.GetComponent<CameraRecoil>().AimingUpgradeSet = sight;

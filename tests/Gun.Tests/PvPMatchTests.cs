@@ -169,11 +169,7 @@ namespace Gun.Tests
         {
             IconRig();
             new GameObject("ScoreManager").AddComponent<ScoreManager>();
-            GameObject pool = new GameObject("BulletsPool");
-            pool.SetActive(false);
-            BulletsPool bullets = pool.AddComponent<BulletsPool>();
-            bullets._PlayerBulletPrefab = bullets._EnemyBulletPrefab = new GameObject("bullet");
-            pool.SetActive(true);
+            MissionSceneTest.MakeBulletsPool();
             new GameObject("EnemiesPool").AddComponent<EnemiesPool>();
             new GameObject("Player container").AddComponent<EnemySwapPrefabs>();
             new GameObject("Dynamic");
@@ -211,11 +207,7 @@ namespace Gun.Tests
             CameraZoomController zoom = eye.AddComponent<CameraZoomController>();
             Set(zoom, "cameraSet", new[] { eye.GetComponent<Camera>() });
             Set(weapon, "cameraZoomController", zoom);
-            AimingUpgradeSet sight = Child(player, "aimSign").AddComponent<AimingUpgradeSet>();
-            sight.sightSizeCurve = sight.movementSightSizeCurve = new AnimationCurve();
-            sight.left = Child(sight.gameObject, "left"); sight.right = Child(sight.gameObject, "right");
-            sight.top = Child(sight.gameObject, "top"); sight.down = Child(sight.gameObject, "down");
-            foreach (GameObject arm in new[] { sight.left, sight.right, sight.top, sight.down }) arm.AddComponent<UISprite>();
+            AimingUpgradeSet sight = MissionSceneTest.MakeSight(player);
             Set(weapon, "aimSign", sight.gameObject);
             GameObject body = Child(player, "Player_model");
             body.AddComponent<AnimationStateController>().stateSet = ScriptableObject.CreateInstance<AnimationStateSet>();

@@ -90,11 +90,7 @@ namespace Gun.Tests
             bundle.SetActive(false);
             AssetBundles.AssetBundleManager.AssetSource = name => name == "MissionSuccessPopup-Prefab" ? MissionEndTests.SuccessPrefab(bundle) : null;
             new GameObject("ScoreManager").AddComponent<ScoreManager>();
-            GameObject pool = new GameObject("BulletsPool");
-            pool.SetActive(false);
-            BulletsPool bullets = pool.AddComponent<BulletsPool>();
-            bullets._PlayerBulletPrefab = bullets._EnemyBulletPrefab = new GameObject("bullet");
-            pool.SetActive(true);
+            MakeBulletsPool();
 
             var player = new GameObject("Player");
             player.tag = "Player";
