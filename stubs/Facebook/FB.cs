@@ -1,5 +1,6 @@
 // Stand-in for the Facebook SDK's Facebook.Unity.FB: initialises, but no one is ever logged in; login,
 // share and invite dialogs answer cancelled and Graph API calls answer an error. Nothing reaches a server.
+// As the SDK does, every callback comes on a later frame (through Loom), never inside the call.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -30,11 +31,14 @@ namespace Facebook.Unity
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
-            IsInitialized = true;
-            if (onInitComplete != null)
+            Loom.QueueOnMainThread(() =>
             {
-                onInitComplete();
-            }
+                IsInitialized = true;
+                if (onInitComplete != null)
+                {
+                    onInitComplete();
+                }
+            });
         }
 
         public static void ActivateApp()
@@ -75,7 +79,7 @@ namespace Facebook.Unity
             Debug.Log("[Facebook] " + what + ": " + (error ?? "cancelled"));
             if (callback != null)
             {
-                callback((T)(IResult)new FacebookResult(error));
+                Loom.QueueOnMainThread(() => callback((T)(IResult)new FacebookResult(error)));
             }
         }
     }
