@@ -199,10 +199,12 @@ namespace Gun.Tests
         public override void Dispose()
         {
             Firebase.Auth.FirebaseAuth.DefaultInstance.SignOut();
+            Application.internetReachability = NetworkReachability.NotReachable;
             base.Dispose();
         }
 
-        // The menu's managers, a signed-in Firebase user, the server clock at the day, and the server's day and week maps.
+        // The menu's managers, the server clock at the day, the server's version and day and week maps, and a signed-in
+        // Firebase user (none for a null uid).
         static Gun.FirebaseManagment.FirebaseDbHandler Online(DateTime day, string uid, string dailyKey, string weeklyKey)
         {
             new GameObject("coroutines").AddComponent<CoroutineRunner>();
@@ -211,11 +213,15 @@ namespace Gun.Tests
             var firebase = new GameObject("firebase").AddComponent<Gun.FirebaseManagment.FirebaseManager>();
             EngineLoop.Tick();
             typeof(GetTimeStamp).GetMethod("HandleServerTimeStamp", Fields).Invoke(clock, new object[] { day, new DateTimeOffset(day, TimeSpan.Zero).ToUnixTimeSeconds() });
-            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest(uid);
-            Assert.True(Await(() => firebase.IsSignedIn));
             var root = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference;
+            root.Child("androidVersion").SetValueAsync(CurrentBundleVersion.bundleVersionCode);
             root.Child("dailyShootingRanges/" + firebase.Db.GetServerDay()).SetValueAsync(dailyKey);
             root.Child("weeklyShootingRanges/" + firebase.Db.GetServerWeek()).SetValueAsync(weeklyKey);
+            if (uid != null)
+            {
+                Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest(uid);
+                Assert.True(Await(() => firebase.IsSignedIn));
+            }
             return firebase.Db;
         }
 
@@ -282,6 +288,37 @@ namespace Gun.Tests
             Assert.Equal("1 / 3", screen.triesLabel.text);
             Assert.Same(daily.mission, ChallengeBalance.instance.currentMission);
             Assert.Equal("RangeDaily", SceneLoader.LastLoadedScene);
+        }
+
+        // Signed out of Firebase the screen shows the not-signed-in panel, and the friends' board, signed out of Facebook,
+        // falls back to the global one once Facebook answers; signed in, it fetches the day's and week's missions and shows
+        // the main panel with timers down to the server's midnight (Tuesday noon: 12 h) and next Monday's (5 days 12 h).
+        [Fact]
+        public void Screen_SignedOutShowsItsPanel_FriendsFallBackToGlobal_SignedInShowsTheMissionsAndTimers()
+        {
+            var daily = Range("RangeDaily", ShootingRangeMissionScene.Type.points);
+            Assets(daily, Range("RangeWeekly", ShootingRangeMissionScene.Type.time));
+            Online(new DateTime(2031, 5, 6, 12, 0, 0), null, "RangeDaily_A", "RangeWeekly_A");
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            var screen = MakeScreen();
+            EngineLoop.Tick();
+            Assert.True(screen.notSignedInPanelEnabler.gameObject.activeSelf);
+            Assert.False(screen.mainPanelEnabler.gameObject.activeSelf);
+
+            Click(Get<UIButtonDelegate>(screen.globalFriendsToggle, "secondButton"));
+            EngineLoop.Tick(2);
+            Assert.True(screen.globalFriendsToggle.Value);
+            Assert.False(screen.dailyLeaderboard.ShowFriends);
+            Assert.True(UserPreferences.WasLastSeenGlobalLeaderboard);
+
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("range-uid-2");
+            Assert.True(Await(() => screen.mainPanelEnabler.gameObject.activeSelf));
+            Assert.False(screen.notSignedInPanelEnabler.gameObject.activeSelf || screen.initializingPanelEnabler.gameObject.activeSelf);
+            Assert.Same(daily, PlayShootingRangeScreen.SelectedMission);
+            Func<UILabel, int> secondsLeft = label => { int[] t = Array.ConvertAll(label.text.Split(':'), int.Parse); return t[0] * 3600 + t[1] * 60 + t[2]; };
+            Assert.InRange(secondsLeft(screen.dailyTimer), 12 * 3600 - 5, 12 * 3600);
+            Assert.InRange(secondsLeft(screen.weeklyTimer), 132 * 3600 - 5, 132 * 3600);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
         [Fact]

@@ -286,8 +286,66 @@ namespace Gun.GameModes.ShootingRange
             }
         }
 
+        /// <summary>
+        /// Shows the one panel that fits the state, in this order: no internet, not signed in to
+        /// Firebase, version not checked yet, not the latest version, missions not fetched yet; the
+        /// main panel otherwise. Each waiting state starts the coroutine that refreshes once it
+        /// changes; the missions' fetch refreshes by itself.
+        /// </summary>
         private void RefreshVisibilityOfPanels()
         {
+            FirebaseManager firebase = FirebaseManager.Instance;
+            AlphaIntro statePanel = null;
+            IEnumerator waitForChange = null;
+            if (Application.internetReachability == NetworkReachability.NotReachable)
+            {
+                statePanel = notConnectedPanelEnabler;
+                waitForChange = WaitForInternetConnection();
+            }
+            else if (firebase == null || !firebase.IsSignedIn)
+            {
+                statePanel = notSignedInPanelEnabler;
+                waitForChange = WaitForFirebaseConnection();
+            }
+            else if (!firebase.VersionChecked)
+            {
+                statePanel = initializingPanelEnabler;
+                waitForChange = WaitForVersionToBeChecked();
+            }
+            else if (!firebase.IsLatestVersion)
+            {
+                statePanel = updateRequiredPanelEnabler;
+                waitForChange = WaitForLastestVersionToBeInstalled();
+            }
+            else if (dailyMission == null || weeklyMission == null)
+            {
+                statePanel = initializingPanelEnabler;
+            }
+
+            if (statePanel == null)
+            {
+                notSignedInPanelEnabler.Hide();
+                notConnectedPanelEnabler.Hide();
+                initializingPanelEnabler.Hide();
+                updateRequiredPanelEnabler.Hide();
+                mainPanelEnabler.gameObject.SetActive(true);
+                leaderboardToggleEnabler.gameObject.SetActive(true);
+                (SelectedMode == Modes.dailyChallenge ? dailyLevelPanelEnabler : weeklyLevelPanelEnabler).gameObject.SetActive(true);
+                return;
+            }
+
+            // Everything else goes as on the not-signed-in panel, and the state's own panel takes
+            // its place.
+            ShowNotSignedInPanel();
+            if (statePanel != notSignedInPanelEnabler)
+            {
+                notSignedInPanelEnabler.Hide();
+                statePanel.gameObject.SetActive(true);
+            }
+            if (waitForChange != null)
+            {
+                StartCoroutine(waitForChange);
+            }
         }
 
         private void OnPlayButtonClicked()
@@ -554,21 +612,40 @@ namespace Gun.GameModes.ShootingRange
 
         }
 
+        /// <summary>
+        /// The day's mission is keyed by the server's UTC date, so its day ends at the next UTC
+        /// midnight of the server time.
+        /// </summary>
         private string TimeUntilEndOfDay()
         {
-            return "NO CONNECTION";
+            if (!DailyChallengeController.isSync)
+            {
+                return "NO CONNECTION";
+            }
+            DateTime now = FirebaseManager.Instance.Db.GetServerTime();
+            return FormatTime(now.Date.AddDays(1) - now);
         }
 
+        /// <summary>
+        /// The week's key is the year and the week starting on Monday, so it changes at the next
+        /// Monday's midnight, or at New Year's if that comes first.
+        /// </summary>
         private string TimeUntilEndOfWeek()
         {
-            return "";
+            if (!DailyChallengeController.isSync)
+            {
+                return "";
+            }
+            DateTime now = FirebaseManager.Instance.Db.GetServerTime();
+            DateTime endOfWeek = now.Date.AddDays(7 - ((int)now.DayOfWeek + 6) % 7);
+            DateTime newYear = new DateTime(now.Year + 1, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            return FormatTime((newYear < endOfWeek ? newYear : endOfWeek) - now);
         }
 
         private string FormatTime(TimeSpan time)
         {
-            // Only hours, minutes and seconds are shown; whole days are dropped, so 1 day 2 h
-            // shows as 02:00:00.
-            return time.Hours.ToString("D2") + ":" + time.Minutes.ToString("D2") + ":" + time.Seconds.ToString("D2");
+            // Whole days count in the hours, so the week's 1 day 2 h shows as 26:00:00.
+            return ((int)time.TotalHours).ToString("D2") + ":" + time.Minutes.ToString("D2") + ":" + time.Seconds.ToString("D2");
         }
 
         
@@ -621,17 +698,20 @@ namespace Gun.GameModes.ShootingRange
 
         IEnumerator WaitForInternetConnection()
         {
-            yield break;
+            yield return new WaitUntil(() => Application.internetReachability != NetworkReachability.NotReachable);
+            Refresh();
         }
 
         IEnumerator WaitForLastestVersionToBeInstalled()
         {
-            yield break;
+            yield return new WaitUntil(() => FirebaseManager.Instance == null || FirebaseManager.Instance.IsLatestVersion);
+            Refresh();
         }
 
         IEnumerator WaitForVersionToBeChecked()
         {
-            yield break;
+            yield return new WaitUntil(() => FirebaseManager.Instance == null || FirebaseManager.Instance.VersionChecked);
+            Refresh();
         }
 
         IEnumerator WaitForSigningDone()
@@ -654,7 +734,8 @@ namespace Gun.GameModes.ShootingRange
 
         IEnumerator WaitForFirebaseConnection()
         {
-            yield break;
+            yield return new WaitUntil(() => FirebaseManager.Instance != null && FirebaseManager.Instance.IsSignedIn);
+            Refresh();
         }
 
         IEnumerator GetMissionsFromDBb()
@@ -678,9 +759,16 @@ namespace Gun.GameModes.ShootingRange
             }
         }
 
+        /// <summary>
+        /// Once the server's day (whose key picks the missions) has changed, the missions are
+        /// fetched again, as on enabling.
+        /// </summary>
         IEnumerator RefreshAtTheEndOfTheDay()
         {
-            yield break;
+            string today = FirebaseManager.Instance.Db.GetServerDay();
+            yield return new WaitUntil(() => FirebaseManager.Instance.Db.GetServerDay() != today);
+            dailyMission = weeklyMission = null;
+            Refresh();
         }
 
         /// <summary>
