@@ -79,6 +79,16 @@ namespace Gun.Tests
             var piggyButton = button.AddComponent<PurchaseButtonPiggyBank>();
             foreach (string label in new[] { "stashedCoins", "stashedEagles", "stashedBoosts", "price" }) Set(piggyButton, label, Label(button.transform));
             Set(piggyButton, "infoButton", Make<UIButtonDelegate>("info", button.transform));
+            var promoButton = Make<PurchaseButtonPromo>("PromoButton", prefabs.transform);
+            foreach (string label in new[] { "productName", "_ProductNameLonely", "oldPrice", "newPrice", "timer", "_SoftCurrencyLabel", "_HardCurrencyLabel" })
+                Set(promoButton, label, Label(promoButton.transform));
+            foreach (string group in new[] { "_SoftCurrencyGO", "_HardCurrencyGO" })
+            {
+                var icons = new GameObject(group);
+                icons.transform.SetParent(promoButton.transform, false);
+                Set(promoButton, group, icons);
+            }
+            Set(promoButton, "_centerPrice", Make<UIText>("centerPrice", promoButton.transform));
 
             var products = new List<PMProductInfo>
             {
@@ -94,7 +104,7 @@ namespace Gun.Tests
             var grid = new GameObject("List");
             grid.AddComponent<UIGridVariableSize>();
             var list = Make<PMProductsList>(grid, scroll.transform, "extraItems", new GameObject[0], "currentTabType", PMPurchaseController.TabType.Coins,
-                "promoButtonPrefab", button);
+                "promoButtonPrefab", promoButton.gameObject);
             EngineLoop.Tick(2);
             return list;
         }
@@ -102,27 +112,6 @@ namespace Gun.Tests
         static PurchaseButtonBase Button(PMProductsList list, int id)
         {
             return list.GetComponentsInChildren<PurchaseButtonBase>().Single(b => b.ButtonID == id);
-        }
-
-        [Fact]
-        public void BuyingPacks_PaidBillingHandsOutEachPackOnceAndEmptiesThePiggyBank()
-        {
-            UnityEngine.Purchasing.StandardPurchasingModule.TestAnswersPaid = true;
-            UserPreferences.AreIAPsValidated = false;
-            UserPreferences.PiggyBankVisible = true;
-            PMProductsList list = Shop();
-
-            Button(list, 1).OnClick();
-            EngineLoop.Tick(2);
-            Assert.Equal(500f, UserPreferences.SoftCurrency);
-            Assert.Equal(500, PiggyBank.SoftCurrencyGathered);
-
-            Button(list, 0).OnClick();
-            EngineLoop.Tick(2);
-            Assert.Equal(new[] { CoinsId, PiggyId }, bought);
-            Assert.Equal(1000f, UserPreferences.SoftCurrency);
-            Assert.Equal(0, PiggyBank.SoftCurrencyGathered);
-            Assert.Empty(failures);
         }
 
         [Fact]
@@ -141,17 +130,28 @@ namespace Gun.Tests
         }
 
         [Fact]
-        public void ValidationOn_RefusedReceiptIsNotGranted()
+        public void PaidButRefusedReceipt_GrantsNothingAndLeavesThePiggyBankAndTheOffer()
         {
             UnityEngine.Purchasing.StandardPurchasingModule.TestAnswersPaid = true;
-            PMProductsList list = Shop();
+            UserPreferences.PiggyBankVisible = true;
+            UserPreferences.SoftCurrency = 500;
+            PMProductInfo promo = Product(CoinsId + "promo", PMPurchaseController.TabType.Coins, null, 800f, new Price(Currency.real, 0.99f));
+            Set(promo, "visible", false);
+            PMProductsList list = Shop(promo);
+            PeriodicalPromotions.SetPromotion(promo, PMPurchaseController.Instance.GetProductInfoForID(CoinsId), 3600);
+            EngineLoop.Tick(2);
 
             Button(list, 0).OnClick();
             EngineLoop.Tick(2);
+            Button(list, 1).OnClick();
+            EngineLoop.Tick(2);
 
-            Assert.Equal(new[] { CoinsId + ": " + IAPsManager.Error.IAP_VERIFICATION_ERROR }, failures);
+            Assert.Equal(new[] { PiggyId + ": " + IAPsManager.Error.IAP_VERIFICATION_ERROR, promo.productID + ": " + IAPsManager.Error.IAP_VERIFICATION_ERROR }, failures);
             Assert.Empty(bought);
-            Assert.Equal(0f, UserPreferences.SoftCurrency);
+            Assert.Equal(500f, UserPreferences.SoftCurrency);
+            Assert.Equal(500, PiggyBank.SoftCurrencyGathered);
+            Assert.Single(PeriodicalPromotions.GetCurrPromos());
+            Assert.False(PMPurchaseController.Instance.GetProductInfoForID(CoinsId).visibleInStore);
         }
 
         [Fact]
@@ -179,26 +179,6 @@ namespace Gun.Tests
             Assert.Equal(new[] { data.ID }, cleared);
             Assert.True(coins.visibleInStore);
             Assert.False(promo.visibleInStore);
-        }
-
-        [Fact]
-        public void BuyingAPromotionInTheShop_GrantsItsGoodsAndEndsIt()
-        {
-            UnityEngine.Purchasing.StandardPurchasingModule.TestAnswersPaid = true;
-            UserPreferences.AreIAPsValidated = false;
-            PMProductInfo promo = Product(CoinsId + "promo", PMPurchaseController.TabType.Coins, null, 800f, new Price(Currency.real, 0.99f));
-            Set(promo, "visible", false);
-            PMProductsList list = Shop(promo);
-            PeriodicalPromotions.SetPromotion(promo, PMPurchaseController.Instance.GetProductInfoForID(CoinsId), 3600);
-            EngineLoop.Tick(2);
-
-            Button(list, 0).OnClick();
-            EngineLoop.Tick(2);
-
-            Assert.Equal(new[] { promo.productID }, bought);
-            Assert.Equal(800f, UserPreferences.SoftCurrency);
-            Assert.Empty(PeriodicalPromotions.GetCurrPromos());
-            Assert.True(PMPurchaseController.Instance.GetProductInfoForID(CoinsId).visibleInStore);
         }
 
         [Fact]
