@@ -1,4 +1,5 @@
 // Stand-in for Unity IAP's UnityPurchasing, ConfigurationBuilder and StandardPurchasingModule: a billing stand-in that answers unpaid unless a test's own call makes it answer paid.
+// The store prices a product only with what a test's own call gives for its id; a product without one comes back with no price.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,6 +11,9 @@ namespace UnityEngine.Purchasing
 
         // Test hook: only a test sets this; then a purchase succeeds and ProcessPurchase gets a receipt.
         public static bool TestAnswersPaid { get; set; }
+
+        // Test hook: only a test fills this: the store's metadata (price text, currency) by product id.
+        public static readonly Dictionary<string, ProductMetadata> TestPrices = new Dictionary<string, ProductMetadata>();
 
         public static StandardPurchasingModule Instance()
         {
@@ -50,7 +54,7 @@ namespace UnityEngine.Purchasing
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             var products = builder.products
-                .Select(d => new Product(d, new ProductMetadata("$0.01", d.id, d.id, "USD", 0.01m), true))
+                .Select(d => new Product(d, StandardPurchasingModule.TestPrices.TryGetValue(d.id, out var priced) ? priced : new ProductMetadata("", d.id, d.id, "", 0m), true))
                 .ToArray();
             if (products.Length == 0)
             {
