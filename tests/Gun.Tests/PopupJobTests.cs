@@ -112,6 +112,26 @@ namespace Gun.Tests
             Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
         }
 
+        // Job 15: an offer of 4500 coins at $2.99 over 3000 coins at $4.99: the tile's badge compares the prices the store gives.
+        [Fact]
+        public void AnIAPOffer_BadgeComparesTheStorePrices()
+        {
+            const string BaseId = "mobi.galnovia.gunreloaded.coins3000", OfferId = BaseId + "promo";
+            UnityEngine.Purchasing.StandardPurchasingModule.TestPrices[BaseId] = new UnityEngine.Purchasing.ProductMetadata("$4.99", "3000 coins", "", "USD", 4.99m);
+            UnityEngine.Purchasing.StandardPurchasingModule.TestPrices[OfferId] = new UnityEngine.Purchasing.ProductMetadata("$2.99", "4500 coins", "", "USD", 2.99m);
+            // The packs' own prices are unset: only the store prices them.
+            PMProductInfo basePack = ShopTests.Product(BaseId, PMPurchaseController.TabType.Coins, null, 3000f, new Price { CurrencyType = Currency.real });
+            PMProductInfo offer = ShopTests.Product(OfferId, PMPurchaseController.TabType.Coins, null, 4500f, new Price { CurrencyType = Currency.real });
+            Make<PMPurchaseController>("Store", s => Set(s, "_products", new List<PMProductInfo> { basePack, offer }));
+            PromotionController tile = PromotionTile();
+            EngineLoop.Tick(2);
+
+            PeriodicalPromotions.SetPromotion(offer, basePack, 3600);
+
+            Assert.Equal("166%", Text(tile, "_BadgeLabel"));
+            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+        }
+
         /// The day's task manager as the menu scene holds it: ranks, a weekly rewards template, no tasks generated yet.
         static DailyTaskManager TaskManager()
         {
