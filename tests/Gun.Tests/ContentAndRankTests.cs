@@ -100,7 +100,6 @@ namespace Gun.Tests
             // The lasting managers of the first scene, without its loading bar (the mission scene stays).
             Scenes.Build("MiniSplashScene");
             UnityEngine.Object.Destroy(UnityEngine.Object.FindObjectOfType<MiniSplashSceneController>().gameObject);
-            new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
             new GameObject("GearLoader").AddComponent<GearLoader>();
             EngineLoop.Tick();
             var bundle = new GameObject("popup-bundle");

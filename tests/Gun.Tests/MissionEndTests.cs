@@ -51,7 +51,6 @@ namespace Gun.Tests
             PersistentData.SetBool("TutorialManager.TutorialPassed", true);
             Scenes.Build("MiniSplashScene");
             Object.Destroy(Object.FindObjectOfType<MiniSplashSceneController>().gameObject);
-            new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
             EngineLoop.Tick();
             var bundle = new GameObject("popup-bundle");
             bundle.SetActive(false);

@@ -23,6 +23,7 @@ namespace Gun.Tests
             SystemInfo.systemMemorySize = 4096;
             SystemInfo.graphicsMemorySize = 512;
             SceneManager.SceneBuilder = null;
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignOut();
             // The managers unregister their static event listeners when destroyed, as on quitting; a reset alone would
             // leave them listening in the next test.
             var all = (List<GameObject>)typeof(EngineLoop).GetField("GameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -87,6 +88,33 @@ namespace Gun.Tests
             Assert.Equal(new[] { "startLevelLoadingFirstHalf", "leavingMiniSplashScene", "startLevelLoadingSecondHalf", "leavingSplashScene" }, stages);
             Assert.NotNull(Object.FindObjectOfType<UIMap>());
             Assert.Equal(new[] { "defaultTag: ----------- logged in to Firebase False " }, Errors.Select(e => e.Split('\n')[0]));
+        }
+
+        // The first scene's lasting objects serve what follows it: a menu screen shown is logged to the analytics
+        // tracker, and a Firebase sign-in sets up the database on the coroutine runner.
+        [Fact]
+        public void AfterTheFirstScene_AMenuScreenAndAFirebaseSignInGoThrough()
+        {
+            Launch();
+            var map = new GameObject("UIMap"); // the menu's map with one screen
+            var node = new GameObject("worldView").AddComponent<UINode>();
+            node.transform.SetParent(map.transform, false);
+            node.view = new GameObject("worldViewView");
+            node.view.transform.SetParent(node.transform, false);
+            node.view.SetActive(false);
+            map.AddComponent<UIMap>();
+            EngineLoop.Tick();
+
+            UIMap.Show("worldView");
+            EngineLoop.Tick();
+            Assert.Equal("worldView", UIMap.instance.CurrentView);
+            Assert.True(node.view.activeSelf);
+            Assert.Equal("worldView", GoogleAnalyticsV4.RecordedHits.Last(h => h.Key == "screen").Value);
+
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("start-uid");
+            Assert.True(OnlineTest.Await(() => Gun.FirebaseManagment.FirebaseManager.Instance.IsSignedIn));
+            Assert.Equal("start-uid", Gun.FirebaseManagment.FirebaseManager.Instance.UserId);
+            Assert.Empty(Errors);
         }
 
         /// Only the splash scene, up to its Start: the quality it picks from the reported memory.

@@ -85,7 +85,6 @@ namespace Gun.Tests
 
         void BuildFirstMission()
         {
-            new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
             var bundle = new GameObject("popup-bundle");
             bundle.SetActive(false);
             AssetBundles.AssetBundleManager.AssetSource = name => name == "MissionSuccessPopup-Prefab" ? MissionEndTests.SuccessPrefab(bundle) : null;
