@@ -129,11 +129,6 @@ namespace Gun.Tests
             // ak-47 (power 100) and m1911 are equipped: only the m60 is stronger.
             briefing.survivalWeapons = new List<WeaponItem>();
             foreach (string key in new[] { "ak-47", "m60", "m1911" }) briefing.survivalWeapons.Add((WeaponItem)gears.items.Find(i => i.itemKey == key));
-            foreach (WeaponItem w in briefing.survivalWeapons)
-            {
-                w.availableSkins = new WeaponSkin[0];
-                w.recoilParameters = new RecoilParameters();
-            }
             briefing.weaponChanceMultiplier = new List<int> { 5, 1, 5 };
             briefing.playButton = Child<UIButtonDelegate>(go, "Play");
             briefing.changeWeaponButton = Child<UIButtonDelegate>(go, "Change");
