@@ -228,13 +228,14 @@ namespace Gun.Tests
             SceneManager.LoadScene(Scenes.First);
             EngineLoop.Tick();
             EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
+            AwaitSplashSignIn();
 
             Assert.True(EngineLoop.TickUntil(() => SceneManager.GetActiveScene().name == "City_Mission2", 1500));
             EngineLoop.RunFor(1f);
             Assert.False(TutorialManager.TutorialPassed());
             Assert.True(PersistentData.GetBool("TutorialState.Complete.FirstMission", false));
             Assert.Equal("City_Mission2", ChallengeBalance.instance.currentMission.name);
-            Assert.Equal(new[] { "defaultTag: ----------- logged in to Firebase False " }, Errors.Select(e => e.Split('\n')[0]));
+            Assert.Equal(new[] { "firebase: Failed to sign in anonymously", "defaultTag: ----------- logged in to Firebase False " }, Errors.Select(e => e.Split('\n')[0]));
         }
     }
 }

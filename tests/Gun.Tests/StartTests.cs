@@ -55,6 +55,7 @@ namespace Gun.Tests
         {
             List<string> stages = Loading();
             Launch();
+            AwaitSplashSignIn();
 
             Assert.True(EngineLoop.TickUntil(() => Scene == "City_Mission1", 1500));
             EngineLoop.RunFor(1f);
@@ -70,8 +71,9 @@ namespace Gun.Tests
             Assert.Equal(QualityController.QualityLevel.HIGH, QualityController.GetQuality());
             Assert.Equal(CurrentBundleVersion.bundleVersionCode, PersistentData.GetInt("PrefsUpdater.UPDATED_FOR_VERSION", 0));
             Assert.Equal(CurrentBundleVersion.bundleVersionCode, ObscuredPrefs.GetInt(Initialization.BUNDLE_VERSION_CODE_KEY, 0));
-            // Nobody signed in and no Firebase server: the failed sign-in moves the start on, and its log is the only error.
-            Assert.Equal(new[] { "defaultTag: ----------- logged in to Firebase False " }, Errors.Select(e => e.Split('\n')[0]));
+            // Nobody signed in: the platform refuses, Firebase's anonymous sign-in fails (no server) and moves the start on;
+            // its logs are the only errors.
+            Assert.Equal(new[] { "firebase: Failed to sign in anonymously", "defaultTag: ----------- logged in to Firebase False " }, Errors.Select(e => e.Split('\n')[0]));
         }
 
         [Fact]
@@ -81,13 +83,15 @@ namespace Gun.Tests
             PersistentDataAccessors.EquipItemToSlot("pistol", "m60");
             List<string> stages = Loading();
             Launch();
+            AwaitSplashSignIn();
 
             Assert.True(EngineLoop.TickUntil(() => Scene == "MainMenu", 1500));
             EngineLoop.Tick(5);
 
             Assert.Equal(new[] { "startLevelLoadingFirstHalf", "leavingMiniSplashScene", "startLevelLoadingSecondHalf", "leavingSplashScene" }, stages);
             Assert.NotNull(Object.FindObjectOfType<UIMap>());
-            Assert.Equal(new[] { "defaultTag: ----------- logged in to Firebase False " }, Errors.Select(e => e.Split('\n')[0]));
+            Assert.NotNull(Gun.FirebaseManagment.FirebaseManager.Instance); // kept from the first scene
+            Assert.Equal(new[] { "firebase: Failed to sign in anonymously", "defaultTag: ----------- logged in to Firebase False " }, Errors.Select(e => e.Split('\n')[0]));
         }
 
         // The first scene's lasting objects serve what follows it: a menu screen shown is logged to the analytics

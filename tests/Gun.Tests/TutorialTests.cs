@@ -165,12 +165,13 @@ namespace Gun.Tests
         }
 
         /// The engine's launch, up to the tutorial's first mission.
-        static void StartToFirstMission()
+        void StartToFirstMission()
         {
             EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
             SceneManager.LoadScene(Scenes.First);
             EngineLoop.Tick();
             EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
+            AwaitSplashSignIn();
             Assert.True(EngineLoop.TickUntil(() => SceneManager.GetActiveScene().name == "City_Mission1", 1500));
             EngineLoop.RunFor(1f);
         }
@@ -231,7 +232,7 @@ namespace Gun.Tests
             Assert.False(PersistentData.GetBool("TutorialState.Complete.FirstMission", false));
             next.SendMessage("OnClick");
             Assert.True(PersistentData.GetBool("TutorialState.Complete.FirstMission", false));
-            Assert.Equal(new[] { "defaultTag: ----------- logged in to Firebase False ", "defaultTag: GPG Player Stats error nr: SignInRequired" }, GameErrors());
+            Assert.Equal(new[] { "firebase: Failed to sign in anonymously", "defaultTag: ----------- logged in to Firebase False ", "defaultTag: GPG Player Stats error nr: SignInRequired" }, GameErrors());
 
             next.SendMessage("OnClick");
             Assert.True(EngineLoop.TickUntil(() => SceneManager.GetActiveScene().name == "City_Mission2", 300));
@@ -257,7 +258,7 @@ namespace Gun.Tests
             Shoot(0f, 1.8f);
             Assert.False(zoom.ZoomEnabled);
             Assert.False(PersistentData.GetBool("TutorialState.Complete.FirstMission", false));
-            Assert.Equal(new[] { "defaultTag: ----------- logged in to Firebase False " }, GameErrors());
+            Assert.Equal(new[] { "firebase: Failed to sign in anonymously", "defaultTag: ----------- logged in to Firebase False " }, GameErrors());
         }
     }
 }
