@@ -388,6 +388,12 @@ public class PlayerWeapon : MonoBehaviour
 		_projectileEmitter.SetSounds(playerSoundSet);
 		// Projectiles are tagged with the local social user's name as their owner.
 		_projectileEmitter.SetOwnerID(UnityEngine.Social.localUser.userName);
+		// The saved slots' weapons with their skins; a weapon trial's briefing equips its own.
+		if (ChallengeBalance.instance.currentMission.missionType != ChallengeMission.Type.weaponTrial)
+		{
+			List<WeaponItem> weapons = EquipmentManager.Instance.GetEquippedWeapons();
+			SetEquippedWeapons(weapons, weapons.ConvertAll(PersistentDataAccessors.GetEquippedSkinItem));
+		}
 	}
 
 	private void OnDestroy()

@@ -17,15 +17,9 @@ namespace Gun.Tests
             return item;
         }
 
-        /// The gear catalogue holding the items, and the HUD's boost panel (inactive until its items are set).
-        BoostItemDisplay Hud(params GearItem[] items)
+        /// The HUD's boost panel (inactive until its items are set).
+        BoostItemDisplay Hud()
         {
-            var gear = ScriptableObject.CreateInstance<GearItemCollection>();
-            gear.items.AddRange(items);
-            var em = new GameObject("EquipmentManager");
-            em.SetActive(false);
-            GameTest.Set(em.AddComponent<EquipmentManager>(), "allGearsCollection", gear);
-            em.SetActive(true);
             hud = new GameObject("Boosts");
             hud.SetActive(false);
             BoostItemDisplay boosts = hud.AddComponent<BoostItemDisplay>();
@@ -46,7 +40,7 @@ namespace Gun.Tests
             BuildMissionScene();
             MedikitItem medkit = Item<MedikitItem>(UserPreferences.MEDKIT_KEY);
             UserPreferences.Medkits = 3;
-            BoostItemDisplay boosts = Hud(medkit);
+            BoostItemDisplay boosts = Hud();
             boosts.medkitItem = medkit;
             hud.SetActive(true);
             EngineLoop.Tick();
@@ -83,7 +77,7 @@ namespace Gun.Tests
             BulletTimeItem adrenaline = Item<BulletTimeItem>(UserPreferences.ADRENALINE_KEY);
             UserPreferences.Grenades = 2;
             UserPreferences.Adrenalines = 1;
-            BoostItemDisplay boosts = Hud(grenade, adrenaline);
+            BoostItemDisplay boosts = Hud();
             boosts.grenadeItem = grenade;
             boosts.adrenilneItem = adrenaline;
             boosts.medkitItem = boosts.spotterItem = grenade; // the labels the panel fills for all its boosts

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Gun.Map;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 using Xunit;
 
@@ -38,6 +40,7 @@ namespace Gun.Tests
 
         public override void Dispose()
         {
+            SceneManager.SceneBuilder = null;
             // The managers take their handlers off the static events when destroyed, as at the scene's end.
             foreach (GameObject go in Object.FindObjectsOfType<GameObject>()) if (go.transform.parent == null) Object.Destroy(go);
             EngineLoop.Tick();
@@ -92,9 +95,29 @@ namespace Gun.Tests
             return energy;
         }
 
-        [Fact]
-        public void PlayMission_WithoutEnoughEnergyShowsThePopup_WithEnoughSpendsItAndLoadsTheScene()
+        /// A story mission's scene: the player with the models of the catalogue's rifle and pistol under his body.
+        static void StoryScene(string name)
         {
+            if (!name.StartsWith("City_Mission")) return;
+            MissionSceneTest.MakeBulletsPool();
+            var scene = new GameObject(name);
+            scene.SetActive(false);
+            MissionSceneTest.MakePlayer(scene, "ak-47", "m1911");
+            scene.SetActive(true);
+        }
+
+        [Fact]
+        public void PlayMission_WithoutEnoughEnergyShowsThePopup_WithEnoughSpendsItAndLoadsTheScene_WherePlayerShootsTheSavedWeapon()
+        {
+            SceneManager.SceneBuilder = StoryScene;
+            BundleDownloadManager bundles = new GameObject("BundleDownloadManager").AddComponent<BundleDownloadManager>();
+            bundles.StartCoroutine(bundles.Initialize()); // as the first scene does
+            foreach (WeaponItem w in Gears.items.OfType<WeaponItem>())
+            {
+                w.availableSkins = new[] { ScriptableObject.CreateInstance<WeaponSkin>() }; // each weapon's standard skin
+                var none = new AnimationCurve();
+                w.recoilParameters = new RecoilParameters { recoilCurveX = none, recoilCurveY = none, positionOffsetCurve = none, zoomShakeCurveX = none, zoomShakeCurveY = none };
+            }
             NotEnoughEnergyPopup popup = BuildMap();
             ChallengeMission mission = World.missions[1];
             mission.energyRequired = 3;
@@ -115,6 +138,17 @@ namespace Gun.Tests
             Assert.Equal("City_Mission2", SceneLoader.LastLoadedScene);
             Assert.Same(mission, ChallengeBalance.instance.currentMission);
             Assert.Same(mission, MissionView.LastMissionPlayed);
+
+            // The loaded scene's player is given the saved slots' weapons, the weapon slot's first, and shoots with it.
+            PlayerWeapon weapon = null;
+            Assert.True(EngineLoop.TickUntil(() => (weapon = Object.FindObjectOfType<PlayerWeapon>()) != null && weapon.Initialized, 300));
+            PlayerManager.instance.Launch(); // the scene's intro
+            int clip = weapon.CurrentWeaponBulletsLeft;
+            Assert.True(weapon.ShootStart());
+            EngineLoop.Tick(3);
+            Assert.Equal(new[] { "ak-47", "m1911" }, weapon.EquippedWeaponsInOrder.ConvertAll(w => w.itemKey));
+            Assert.Equal("ak-47", weapon.CurrentWeapon.itemKey);
+            Assert.True(weapon.CurrentWeaponBulletsLeft < clip);
             Assert.Empty(Errors);
         }
 

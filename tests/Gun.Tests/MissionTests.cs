@@ -6,7 +6,7 @@ using Xunit;
 namespace Gun.Tests
 {
     /// Missions started at the loaded mission scene: the test builds what the mission scene and SharedScene hold
-    /// (challenge balance, score, the player's weapon emitter, enemies with body-part colliders) and loads the
+    /// (challenge balance, score, the gear catalogue with the saved weapon, the player, enemies with body-part colliders) and loads the
     /// mission's data through ChallengeBalance.LoadChallenge, as MissionView.PlayMission does before the load.
     public abstract class MissionSceneTest : GameTest
     {
@@ -49,40 +49,46 @@ namespace Gun.Tests
             new GameObject("ChallengeBalance").AddComponent<ChallengeBalance>();
             new GameObject("ScoreManager").AddComponent<ScoreManager>();
             MakeBulletsPool();
-            // The weapon as PlayerWeapon.SetEquippedWeapons leaves it; Awake's scene references are not built here.
+            // The gear catalogue's one weapon, saved in the weapon slot.
             Rifle = ScriptableObject.CreateInstance<WeaponItem>();
-            Rifle.name = "rifle";
+            Rifle.name = Rifle.itemKey = Rifle.gearName = "rifle";
             SetField(Rifle, "upgradesClipCapacity", new GearItemUpgrade[0]);
             SetField(Rifle, "upgradesFireRate", new GearItemUpgrade[0]);
-            GameObject player = new GameObject("Player");
-            player.tag = "Player";
-            player.AddComponent<PlayerHealth>();
-            player.AddComponent<CameraAnimations>().finalKillCamEnabled = false;
-            EnemyHitHelpers.playerWeapon = player.AddComponent<PlayerWeapon>();
-            EnemyHitHelpers.playerWeapon.enabled = false;
-            PlayerSoundSet voice = ScriptableObject.CreateInstance<PlayerSoundSet>();
-            SetField(voice, "headshotTauntChance", 0f);
-            SetField(voice, "killTauntChance", 0f);
-            SetField(EnemyHitHelpers.playerWeapon, "playerSoundSet", voice);
-            EnemyHitHelpers.playerCamera = new GameObject("Camera").AddComponent<Camera>();
-            // The player stands at a point of the path, as PlayerManager.Start leaves him.
-            SetField(new GameObject("PlayerManager").AddComponent<PlayerManager>(), "currentPlayerPoint", ScriptableObject.CreateInstance<PlayerPoint>());
-            SetField(EnemyHitHelpers.playerWeapon, "_weaponry", System.Activator.CreateInstance(typeof(PlayerWeapon).Assembly.GetType("Weaponry"),
-                new System.Collections.Generic.List<WeaponItem> { Rifle }, 0));
-            GameObject shooter = new GameObject("Emitter");
-            shooter.AddComponent<ProjectileHitResolver>();
-            Emitter = shooter.AddComponent<BulletEmitter>();
+            SetField(Rifle, "upgradesAccuracy", new[] { new GearItemUpgrade { theValue = 100f, powerIncrease = 60 } });
+            Mission.RecommendedWeaponPower = 50; // a stronger weapon deals twice the recommended power
+            SetField(Rifle, "upgradesCooldown", new GearItemUpgrade[0]);
+            SetField(Rifle, "upgradesZoom", new GearItemUpgrade[0]);
+            var none = new AnimationCurve();
+            Rifle.recoilParameters = new RecoilParameters { accuracyMin = 100f, accuracyMax = 100f, recoilCurveX = none, recoilCurveY = none,
+                positionOffsetCurve = none, zoomShakeCurveX = none, zoomShakeCurveY = none };
+            Rifle.zoomFovMin = 20f;
+            WeaponSkin skin = ScriptableObject.CreateInstance<WeaponSkin>();
+            skin.inGameMaterialName = "rifle_black";
+            Rifle.availableSkins = new[] { skin };
+            var gears = ScriptableObject.CreateInstance<GearItemCollection>();
+            gears.items.Add(Rifle);
+            var equipment = new GameObject("EquipmentManager");
+            equipment.SetActive(false);
+            SetField(equipment.AddComponent<EquipmentManager>(), "allGearsCollection", gears);
+            equipment.SetActive(true);
+            PersistentDataAccessors.EquipItemToSlot("weapon", "rifle");
+
+            var scene = new GameObject("Scene");
+            scene.SetActive(false);
+            Emitter = MakePlayer(scene, "rifle").GetComponent<BulletEmitter>();
             ChallengeBalance.instance.LoadChallenge(Mission, Set);
+            scene.SetActive(true);
             EngineLoop.Tick();
         }
 
-        /// The shared scene's bullet pool, both of its prefabs a plain object.
+        /// The shared scene's bullet pool, both of its prefabs a bullet with its trail.
         internal static void MakeBulletsPool()
         {
             GameObject pool = new GameObject("BulletsPool");
             pool.SetActive(false);
             BulletsPool bullets = pool.AddComponent<BulletsPool>();
             bullets._PlayerBulletPrefab = bullets._EnemyBulletPrefab = new GameObject("bullet");
+            bullets._PlayerBulletPrefab.AddComponent<TrailRenderer>();
             pool.SetActive(true);
         }
 
@@ -104,51 +110,23 @@ namespace Gun.Tests
             return go;
         }
 
-        /// The mission scene's whole player rig in place of the base scene's player: camera controller, zoom camera,
-        /// the weapon with its gear under the body, the sight, the swipe area and zoom button; the weapon equipped.
-        protected PlayerWeapon BuildPlayerRig()
+        /// The mission scene's player manager, standing at a point of the path as its Start leaves him, and its player: his
+        /// health, the weapon with the guns under his body (named after their item keys), the zoom camera, the sight, the
+        /// emitter and the camera controller.
+        internal static PlayerWeapon MakePlayer(GameObject scene, params string[] guns)
         {
-            Object.Destroy(GameObject.Find("Player"));
-            Object.Destroy(GameObject.Find("PlayerManager"));
-            Object.Destroy(GameObject.Find("Emitter"));
-            EngineLoop.Tick();
-            Errors.Clear(); // the base scene's player, replaced here by a whole one
-            // The player's bullets, unlike the emitter's, draw a trail: the pool is filled again from a prefab with one.
-            BulletsPool.instance._PlayerBulletPrefab.AddComponent<TrailRenderer>();
-            ((System.Collections.IList)typeof(BulletsPool).GetField("_playerBullets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(BulletsPool.instance)).Clear();
-            BulletsPool.instance.Init();
-            Rifle.itemKey = "rifle";
-            SetField(Rifle, "upgradesAccuracy", new[] { new GearItemUpgrade { theValue = 100f, powerIncrease = 60 } });
-            Mission.RecommendedWeaponPower = 50; // a stronger weapon deals twice the recommended power
-            SetField(Rifle, "upgradesCooldown", new GearItemUpgrade[0]);
-            SetField(Rifle, "upgradesZoom", new GearItemUpgrade[0]);
-            var none = new AnimationCurve();
-            Rifle.recoilParameters = new RecoilParameters { accuracyMin = 100f, accuracyMax = 100f, recoilCurveX = none, recoilCurveY = none,
-                positionOffsetCurve = none, zoomShakeCurveX = none, zoomShakeCurveY = none };
-            Rifle.zoomFovMin = 20f;
-            WeaponSkin skin = ScriptableObject.CreateInstance<WeaponSkin>();
-            skin.inGameMaterialName = "rifle_black";
-            Rifle.availableSkins = new[] { skin };
-
-            var scene = new GameObject("Scene");
-            scene.SetActive(false);
             PlayerManager manager = Child(scene, "PlayerManager").AddComponent<PlayerManager>();
-            manager.enabled = false;
+            manager.enabled = false; // its paths and waves are the test's part
             manager.SensitivityCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(10f, 1f));
+            SetField(manager, "currentPlayerPoint", ScriptableObject.CreateInstance<PlayerPoint>());
             GameObject player = Child(scene, "Player");
             player.tag = "Player";
+            player.AddComponent<PlayerHealth>();
+            player.AddComponent<CameraAnimations>().finalKillCamEnabled = false;
             GameObject body = Child(player, "Player_model");
             body.AddComponent<AnimationStateController>().stateSet = ScriptableObject.CreateInstance<AnimationStateSet>();
             Child(body, "hand");
-            WeaponObject gun = Child(body, "rifle").AddComponent<WeaponObject>();
-            gun.bulletSource = Child(gun.gameObject, "bulletSource");
-            gun.muzzleFX = Child(gun.gameObject, "muzzle");
-            gun.meshObject = Child(gun.gameObject, "mesh");
-            gun.meshObject.AddComponent<SkinnedMeshRenderer>();
-            gun.animations = ScriptableObject.CreateInstance<AnimationStateSet>();
-            gun.sounds = ScriptableObject.CreateInstance<WeaponSoundsSet>();
-            gun.sounds.startShootingSounds = gun.sounds.stopShootingSounds = gun.sounds.betweenShotsSounds = gun.sounds.ricochetSound = new AudioClip[0];
-            gun.sounds.shootSounds = gun.sounds.echoSounds = new[] { new AudioClip() };
+            foreach (string gun in guns) MakeGun(body, gun);
             GameObject eye = Child(player, "Camera");
             eye.transform.localPosition = Vector3.up; // at the enemy's body height
             Camera camera = eye.AddComponent<Camera>();
@@ -164,6 +142,10 @@ namespace Gun.Tests
             SetField(weapon, "cameraZoomController", zoom);
             SetField(weapon, "playerBody", body);
             SetField(weapon, "playerCamera", camera);
+            PlayerSoundSet voice = ScriptableObject.CreateInstance<PlayerSoundSet>();
+            SetField(voice, "headshotTauntChance", 0f);
+            SetField(voice, "killTauntChance", 0f);
+            SetField(weapon, "playerSoundSet", voice);
             AimingUpgradeSet sight = MakeSight(player);
             sight.enemyHealthBars = Child(sight.gameObject, "bars").AddComponent<EnemyHealthBarManager>();
             SetField(weapon, "aimSign", sight.gameObject);
@@ -175,13 +157,34 @@ namespace Gun.Tests
             controller.baseRotation = Vector3.zero;
             controller.playerWeapon = player;
             controller.playerWeaponComponent = weapon;
+            return weapon;
+        }
+
+        /// A weapon's model under the player's body, named after its item key: bullet source, muzzle, mesh, animations, sounds.
+        internal static WeaponObject MakeGun(GameObject body, string key)
+        {
+            WeaponObject gun = Child(body, key).AddComponent<WeaponObject>();
+            gun.bulletSource = Child(gun.gameObject, "bulletSource");
+            gun.muzzleFX = Child(gun.gameObject, "muzzle");
+            gun.meshObject = Child(gun.gameObject, "mesh");
+            gun.meshObject.AddComponent<SkinnedMeshRenderer>();
+            gun.animations = ScriptableObject.CreateInstance<AnimationStateSet>();
+            gun.sounds = ScriptableObject.CreateInstance<WeaponSoundsSet>();
+            gun.sounds.startShootingSounds = gun.sounds.stopShootingSounds = gun.sounds.betweenShotsSounds = gun.sounds.ricochetSound = new AudioClip[0];
+            gun.sounds.shootSounds = gun.sounds.echoSounds = new[] { new AudioClip() };
+            return gun;
+        }
+
+        /// The mission scene's aiming parts for its player: the swipe area and zoom button; the level launched.
+        protected PlayerWeapon BuildPlayerRig()
+        {
+            PlayerWeapon weapon = Object.FindObjectOfType<PlayerWeapon>();
+            GameObject player = weapon.gameObject;
             SwipeAreaButton swipe = new GameObject("SwipeArea").AddComponent<SwipeAreaButton>();
             swipe.CameraControllerOwner = player;
             SwitchZoomButton zoomButton = new GameObject("ZoomButton").AddComponent<SwitchZoomButton>();
             zoomButton.sprite = zoomButton.gameObject.AddComponent<UISprite>();
-            scene.SetActive(true);
-            manager.Launch(); // the loaded mission scene launches the level
-            weapon.SetEquippedWeapons(new System.Collections.Generic.List<WeaponItem> { Rifle });
+            PlayerManager.instance.Launch(); // the loaded mission scene launches the level
             EngineLoop.Tick(3);
             return weapon;
         }

@@ -48,13 +48,9 @@ namespace Gun.Tests
             var assets = new GameObject("PersistentAssets").AddComponent<PersistentAssets>();
             assets.ranks = ScriptableObject.CreateInstance<RanksDefinition>();
             assets.ranks.ranks = new List<RanksDefinition.Rank> { new RanksDefinition.Rank() };
-            var equipment = new GameObject("equipment");
-            equipment.SetActive(false);
-            Set(equipment.AddComponent<EquipmentManager>(), "allGearsCollection", ScriptableObject.CreateInstance<GearItemCollection>());
-            equipment.SetActive(true);
             // The range scene: the player with his weapon, the mission's timer and score, a board worth 75 points.
             BuildMissionScene();
-            PlayerManager.instance.playerWeapon = BuildPlayerRig();
+            BuildPlayerRig();
             var clockFace = new GameObject("MissionTimer");
             clockFace.SetActive(false);
             clockFace.AddComponent<Animator>();
@@ -81,6 +77,22 @@ namespace Gun.Tests
             foreach (string label in new[] { "placeLabel", "nameLabel", "scoreLabel", "rankLevelLabel" })
                 Set(row, label, Part<UILabel>(prefab, label));
             row.rankIcon = Part<UITexture>(prefab, "rankIcon");
+            row.weaponIcon = Part<UITexture>(prefab, "weaponIcon");
+            // The weapon icons' preview: its icon and glow textures, loader, retry button and 3D model place.
+            var preview = new GameObject("GearPreview");
+            preview.SetActive(false);
+            var icons = Part<UITexture>(preview, "2D").gameObject;
+            icons.AddComponent<UITexture>();
+            GearPreview previewer = preview.AddComponent<GearPreview>();
+            Set(previewer, "_Preview2D_GO", icons);
+            foreach (string f in new[] { "_Preview2D_Loader", "_Preview2D_RetryButton", "_Preview3D_GO", "_Preview3D_ModelParent", "_Preview3D_Shadow" })
+            {
+                var part = new GameObject(f);
+                part.transform.parent = preview.transform;
+                Set(previewer, f, part);
+            }
+            preview.SetActive(true);
+            Set(new GameObject("GearPreviewMeister").AddComponent<GearPreviewMeister>(), "_GearPreviewPrefab", preview);
             var view = OnlineTest.Make<ShootingRangeLeaderboardView>();
             view.scoreViewPrefab = prefab;
             view.ResetView(ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.points);

@@ -116,12 +116,11 @@ namespace Gun.Tests
             ChallengeMission trial = world.sniper[0];
             trial.missionType = ChallengeMission.Type.weaponTrial;
             ChallengeBalance.instance.LoadChallenge(trial, world);
-            // The mission scene's player and manager (the player's body and levels are not built).
-            GameObject player = new GameObject("Player");
-            player.tag = "Player";
-            PlayerWeapon weapon = player.AddComponent<PlayerWeapon>();
-            weapon.enabled = false;
-            new GameObject("PlayerManager").AddComponent<PlayerManager>().enabled = false;
+            // The mission scene's player and manager, the models of the weapons it may be given under his body.
+            GameObject scene = new GameObject("Scene");
+            scene.SetActive(false);
+            PlayerWeapon weapon = MissionSceneTest.MakePlayer(scene, "ak-47", "m60", "m1911");
+            scene.SetActive(true);
 
             GameObject go = new GameObject("WeaponTrialBriefing");
             go.SetActive(false);
