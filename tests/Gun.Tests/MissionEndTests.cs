@@ -64,21 +64,15 @@ namespace Gun.Tests
             task.finishImmediately = task.challengeTask = true;
             mission.missionScene.mainTask = task;
             ChallengeBalance.instance.LoadChallenge(mission, set);
+            MissionSceneTest.WeaponAssets(Get<GearItemCollection>(EquipmentManager.Instance, "allGearsCollection")); // a skin each, the recoil's curves
 
             new GameObject("ScoreManager").AddComponent<ScoreManager>();
-            var player = new GameObject("Player");
-            player.tag = "Player";
-            player.SetActive(false);
-            health = player.AddComponent<PlayerHealth>();
+            var scene = new GameObject("Scene");
+            scene.SetActive(false);
+            PlayerWeapon weapon = MissionSceneTest.MakePlayer(scene, "ak-47", "m1911"); // the models of the weapons he starts with
+            health = weapon.GetComponent<PlayerHealth>();
             health.playerSoundSet = ScriptableObject.CreateInstance<PlayerSoundSet>();
             Scenes.Set(health.playerSoundSet, "death", new[] { ScriptableObject.CreateInstance<SoundAsset>() });
-            PlayerWeapon weapon = player.AddComponent<PlayerWeapon>();
-            weapon.enabled = false;
-            // The gear list as the weapon's gear load leaves it.
-            FieldInfo gear = typeof(PlayerWeapon).GetField("_gearObjectsData", BindingFlags.Instance | BindingFlags.NonPublic);
-            gear.SetValue(weapon, System.Activator.CreateInstance(gear.FieldType));
-            player.AddComponent<CameraController>().enabled = false;
-            player.SetActive(true);
             var uiRoot = new GameObject("UI");
             uiRoot.SetActive(false);
             ui = uiRoot.AddComponent<UIManager>();
@@ -90,20 +84,16 @@ namespace Gun.Tests
             failed.missionNameLabel = Child<UILabel>(failed.gameObject, "MissionName");
             ui.revivePanel.SetActive(false);
             uiRoot.SetActive(true);
-            var managers = new GameObject("PlayerManager");
-            managers.SetActive(false);
-            AmbientSoundManager sounds = managers.AddComponent<AmbientSoundManager>();
+            PlayerManager manager = scene.transform.Find("PlayerManager").GetComponent<PlayerManager>();
+            AmbientSoundManager sounds = manager.gameObject.AddComponent<AmbientSoundManager>();
             sounds.missionComplete = new List<AudioClip> { new AudioClip() };
             sounds.missionFailed = new List<AudioClip> { new AudioClip() };
             Fill(sounds);
             sounds.enabled = false;
-            PlayerManager manager = managers.AddComponent<PlayerManager>();
-            manager.enabled = false;
-            manager.cameraController = player.GetComponent<CameraController>();
+            manager.cameraController = weapon.GetComponent<CameraController>();
             Scenes.Set(manager, "ambientSoundManager", sounds);
-            managers.SetActive(true);
+            scene.SetActive(true);
             EngineLoop.Tick();
-            Errors.Clear(); // the weapon's scene parts, not built here, log on waking
         }
 
         internal static GameObject SuccessPrefab(GameObject bundle)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using Gun.Map;
 using UnityEngine;
@@ -112,12 +111,7 @@ namespace Gun.Tests
             SceneManager.SceneBuilder = StoryScene;
             BundleDownloadManager bundles = new GameObject("BundleDownloadManager").AddComponent<BundleDownloadManager>();
             bundles.StartCoroutine(bundles.Initialize()); // as the first scene does
-            foreach (WeaponItem w in Gears.items.OfType<WeaponItem>())
-            {
-                w.availableSkins = new[] { ScriptableObject.CreateInstance<WeaponSkin>() }; // each weapon's standard skin
-                var none = new AnimationCurve();
-                w.recoilParameters = new RecoilParameters { recoilCurveX = none, recoilCurveY = none, positionOffsetCurve = none, zoomShakeCurveX = none, zoomShakeCurveY = none };
-            }
+            MissionSceneTest.WeaponAssets(Gears); // a skin each, the recoil's curves
             NotEnoughEnergyPopup popup = BuildMap();
             ChallengeMission mission = World.missions[1];
             mission.energyRequired = 3;

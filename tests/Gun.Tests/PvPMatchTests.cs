@@ -34,6 +34,8 @@ namespace Gun.Tests
                 var skin = ScriptableObject.CreateInstance<WeaponSkin>();
                 skin.uniqueKey = weapon.itemKey + "_default";
                 weapon.availableSkins = new[] { skin };
+                var none = new AnimationCurve();
+                weapon.recoilParameters = new RecoilParameters { recoilCurveX = none, recoilCurveY = none, positionOffsetCurve = none, zoomShakeCurveX = none, zoomShakeCurveY = none };
             }
             PersistentDataAccessors.EquipItemToSlot("weapon", "ak-47"); // as the tutorial leaves them
             PersistentDataAccessors.EquipItemToSlot("pistol", "m1911");
@@ -200,8 +202,8 @@ namespace Gun.Tests
             player.AddComponent<CameraShaker>();
             player.AddComponent<ProjectileHitResolver>();
             emitter = player.AddComponent<BulletEmitter>();
+            player.AddComponent<Fx_MuzzleFlash>();
             PlayerWeapon weapon = player.AddComponent<PlayerWeapon>();
-            weapon.enabled = false;
             GameObject eye = Child(player, "Camera - Main");
             Set(weapon, "playerCamera", eye.AddComponent<Camera>());
             CameraZoomController zoom = eye.AddComponent<CameraZoomController>();
@@ -209,9 +211,11 @@ namespace Gun.Tests
             Set(weapon, "cameraZoomController", zoom);
             AimingUpgradeSet sight = MissionSceneTest.MakeSight(player);
             Set(weapon, "aimSign", sight.gameObject);
+            player.GetComponent<CameraRecoil>().AimingUpgradeSet = sight;
             GameObject body = Child(player, "Player_model");
             body.AddComponent<AnimationStateController>().stateSet = ScriptableObject.CreateInstance<AnimationStateSet>();
             Child(body, "hand");
+            foreach (string gun in new[] { "ak-47", "m1911" }) MissionSceneTest.MakeGun(body, gun); // the saved slots' weapons' models
             Set(weapon, "playerBody", body);
             Set(weapon, "bakedInGears", new GearItem[0]);
             foreach (string f in new[] { "adrenalineRenderer", "knifeRenderer", "knifeCollider" }) Set(weapon, f, Child(player, f));
@@ -222,11 +226,6 @@ namespace Gun.Tests
             controller.playerWeaponComponent = weapon;
             map.SetActive(true);
             manager.Launch(); // the map's intro starts the player's walk (no code of the game calls it)
-            // The weapons as SetEquippedWeapons leaves them once their models are loaded.
-            var rifles = new List<WeaponItem> { EquipmentManager.Instance.GetSecondaryWeapon(), EquipmentManager.Instance.GetPrimaryWeapon() };
-            foreach (WeaponItem rifle in rifles) rifle.recoilParameters = new RecoilParameters();
-            Set(weapon, "_weaponry", System.Activator.CreateInstance(typeof(PlayerWeapon).Assembly.GetType("Weaponry"), rifles, 0));
-            Set(weapon, "_equippedWeapons", new List<int> { 0, 1 });
 
             var soldier = Soldier();
             EnemyWave wave = ScriptableObject.CreateInstance<EnemyWave>();

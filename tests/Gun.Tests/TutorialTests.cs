@@ -79,6 +79,7 @@ namespace Gun.Tests
                 task.increaseAmount = 4;
                 task.finishImmediately = task.challengeTask = true;
                 Get<ChallengeMission>(Object.FindObjectOfType<TutorialManager>(), "_firstMission").missionScene.mainTask = task;
+                MissionSceneTest.WeaponAssets(Get<GearItemCollection>(EquipmentManager.Instance, "allGearsCollection")); // a skin each, the recoil's curves
             }
             if (scene == "City_Mission1") BuildFirstMission();
         }
@@ -102,6 +103,7 @@ namespace Gun.Tests
             Scenes.Set(health.playerSoundSet, "killTauntChance", 0f);
             player.AddComponent<CameraAnimations>().finalKillCamEnabled = false;
             player.AddComponent<CameraRecoil>();
+            player.AddComponent<Fx_MuzzleFlash>();
             player.AddComponent<ProjectileHitResolver>();
             Emitter = player.AddComponent<BulletEmitter>();
             Camera camera = Child<Camera>(player, "Camera");
@@ -127,21 +129,17 @@ namespace Gun.Tests
             GameObject body = Child<AnimationStateController>(player, "Player_model").gameObject;
             body.GetComponent<AnimationStateController>().stateSet = ScriptableObject.CreateInstance<AnimationStateSet>();
             Child<Transform>(body, "hand");
+            foreach (string gun in new[] { "ak-47", "m1911" }) MakeGun(body, gun); // the models of the weapons he starts with
             weapon = player.AddComponent<PlayerWeapon>();
-            weapon.enabled = false;
             Scenes.Set(weapon, "playerSoundSet", health.playerSoundSet);
             Scenes.Set(weapon, "cameraZoomController", zoom);
             Scenes.Set(weapon, "playerCamera", camera);
             Scenes.Set(weapon, "playerBody", body);
             Scenes.Set(weapon, "bakedInGears", new GearItem[0]);
-            foreach (string f in new[] { "aimSign", "adrenalineRenderer", "knifeRenderer", "knifeCollider" }) Scenes.Set(weapon, f, Child<Transform>(player, f).gameObject);
-            Rifle = ScriptableObject.CreateInstance<WeaponItem>();
-            Rifle.name = "rifle";
-            Scenes.Set(Rifle, "upgradesClipCapacity", new GearItemUpgrade[0]);
-            Scenes.Set(Rifle, "upgradesFireRate", new GearItemUpgrade[0]);
-            Scenes.Set(weapon, "_weaponry", System.Activator.CreateInstance(typeof(PlayerWeapon).Assembly.GetType("Weaponry"), new List<WeaponItem> { Rifle }, 0));
-            FieldInfo gear = typeof(PlayerWeapon).GetField("_gearObjectsData", BindingFlags.Instance | BindingFlags.NonPublic);
-            gear.SetValue(weapon, System.Activator.CreateInstance(gear.FieldType)); // as the weapon's gear load leaves it
+            foreach (string f in new[] { "adrenalineRenderer", "knifeRenderer", "knifeCollider" }) Scenes.Set(weapon, f, Child<Transform>(player, f).gameObject);
+            AimingUpgradeSet sight = MakeSight(player);
+            Scenes.Set(weapon, "aimSign", sight.gameObject);
+            player.GetComponent<CameraRecoil>().AimingUpgradeSet = sight;
             manager.playerWeapon = weapon;
             player.SetActive(true);
 
