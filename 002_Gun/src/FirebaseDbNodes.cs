@@ -194,8 +194,8 @@ public class FirebaseDbNodes
 
         public Dictionary<string, object> ToDictionary()
         {
-            // Holds one weapon and skin pair per player of the two-player team; every key is
-            // always present.
+            // Holds the player's two equipped weapons, each with its skin; every key is always
+            // present.
             Dictionary<string, object> dictionary = new Dictionary<string, object>{
                 {"userId", userId},
                 {"score", score},

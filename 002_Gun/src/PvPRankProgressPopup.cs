@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityHelpers;
 using Gun.PvP;
+using Gun.FirebaseManagment;
 
 /// <summary>
 /// Popup shown after a PvP match: animates rank progress, applies the match's medals and currencies
@@ -196,7 +197,20 @@ public class PvPRankProgressPopup : AbstractPopup {
 		seq.Start(this.gameObject);
 	}
 
+	/// <summary>
+	/// Posts the saved total (pointsToAdd is already in it) with the name and the equipped weapons and
+	/// skins to the PvP board; the Db saves only for a signed-in user.
+	/// </summary>
 	void SendNewScores(int pointsToAdd) {
+		FirebaseManager firebase = FirebaseManager.Instance;
+		if (firebase == null || firebase.Db == null)
+			return;
+
+		WeaponItem secondaryWeapon = EquipmentManager.Instance.GetSecondaryWeapon();
+		WeaponItem primaryWeapon = EquipmentManager.Instance.GetPrimaryWeapon();
+		firebase.Db.SavePvPLeaderboardScore(new FirebaseDbNodes.PvPLeaderboardScore(firebase.UserId, UserPreferences.PvPScore, firebase.Username,
+			secondaryWeapon.itemKey, PersistentDataAccessors.GetEquippedSkin(secondaryWeapon.itemKey),
+			primaryWeapon.itemKey, PersistentDataAccessors.GetEquippedSkin(primaryWeapon.itemKey)));
 	}
 
 	void ExitToMenu() {

@@ -52,6 +52,7 @@ namespace Gun.Tests
             var all = (List<GameObject>)typeof(EngineLoop).GetField("GameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             foreach (GameObject go in all.Where(g => g.transform.parent == null).ToList()) Object.Destroy(go);
             EngineLoop.Tick();
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignOut();
             base.Dispose();
         }
 
@@ -398,6 +399,37 @@ namespace Gun.Tests
             Assert.NotNull(Object.FindObjectOfType<PvPRankProgressPopup>());
             Assert.False(PhotonNetwork.connected);
             Assert.True(Errors.Count == 0, Trace());
+        }
+
+        // Job 34: a match's results popup posts the player's new total to the PvP board in the Firebase tree, and the league
+        // board screen lists him there among the other players, best first.
+        [Fact]
+        public void MatchResult_ReachesTheLeagueBoard_ShownBestFirstAmongTheOthers()
+        {
+            new GameObject("coroutines").AddComponent<CoroutineRunner>();
+            Social.TestSignIn("Sniper42", "p-42");
+            EngineLoop.Tick();
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("p-42");
+            Assert.True(Await(() => Gun.FirebaseManagment.FirebaseManager.Instance.IsSignedIn));
+            var board = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("PvP/Leaderboards/Deathmatch");
+            foreach (var rival in new[] { new FirebaseDbNodes.PvPLeaderboardScore("rival-1", 300, "Ann"), new FirebaseDbNodes.PvPLeaderboardScore("rival-2", 40, "Bob") })
+                board.Child(rival.userId).UpdateChildrenAsync(rival.ToDictionary()); // the rivals' own saves
+            UserPreferences.PvPScore = 60;
+            AssetBundles.AssetBundleManager.AssetSource = Asset;
+            PopupLoader.Instance.gameObject.AddComponent<UIRoot>();
+            PopupLoader.Instance.GetPopup<PvPRankProgressPopup>(popup => popup.SetData(25, 525, 0)); // as the deathmatch's DisplaySummary
+            EngineLoop.RunFor(3f);
+            Assert.Equal("{\"userId\":\"p-42\",\"score\":85,\"name\":\"Sniper42\",\"weapon1\":\"ak-47\",\"skin1\":\"\",\"weapon2\":\"m1911\",\"skin2\":\"\"}",
+                board.Child("p-42").GetValueAsync().Result.GetRawJsonValue());
+
+            var screen = Make<PvPLeaderboardsDisplayer>(); // the leagues screen opens
+            Set(screen, "pvpLeaderboardEntryPrefab", Adopt(Make<PvPLeaderboardEntry>()).gameObject); // the row prefab
+            GameObject circle = Get<GameObject>(screen, "rotatingCircle");
+            Assert.True(Await(() => !circle.activeSelf)); // the board read after the screen's half-second delay
+            PvPLeaderboardEntry[] rows = Get<GameObject>(screen, "scrollViewContainer").GetComponentsInChildren<PvPLeaderboardEntry>();
+            Assert.Equal(new[] { "1 Ann 300", "2 Sniper42 85", "3 Bob 40" }, rows.Select(r => Get<UILabel>(r, "position").text + " " + Get<UILabel>(r, "nickName").text + " " + Get<UILabel>(r, "points").text));
+            Assert.Equal(Color.cyan, Get<UILabel>(rows[1], "nickName").color);
+            Assert.DoesNotContain(Errors, e => e.Contains("PvP")); // (FirebaseManager.CheckVersion fails on the tree's missing androidVersion)
         }
 
         // A bot's kill of the player counts: the player's death and the killer are recorded, the killer's health bar gets the

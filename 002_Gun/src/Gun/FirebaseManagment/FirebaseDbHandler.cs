@@ -612,6 +612,33 @@ namespace Gun.FirebaseManagment
             });
         }
 
+        /// <summary>
+        /// The player's entry on the PvP board, under the user's id, in the shape GetPvPGlobalLeaderboard
+        /// and GetPvPCurrentScore read; a later save replaces it.
+        /// </summary>
+        public void SavePvPLeaderboardScore(FirebaseDbNodes.PvPLeaderboardScore score)
+        {
+            if (HasAccessToDb && score != null)
+            {
+                Dictionary<string, object> childUpdates = new Dictionary<string, object>();
+                childUpdates[FirebaseManager.Instance.UserId] = score.ToDictionary();
+
+                DDebug.Log("SavePvPLeaderboardScore: " + JsonUtility.ToJson(score), LogTags.firebaseDb);
+                pvpLeaderboardNode.UpdateChildrenAsync(childUpdates);
+            }
+            else
+            {
+                if (!HasAccessToDb)
+                {
+                    DDebug.LogWarning("Db is not available", LogTags.firebaseDb);
+                }
+                else
+                {
+                    DDebug.LogError("There are missing arguments ( score: " + score + " )", LogTags.firebaseDb);
+                }
+            }
+        }
+
         public void GetDailyMap(Action<string> callback)
         {
             if (!HasAccessToDb)

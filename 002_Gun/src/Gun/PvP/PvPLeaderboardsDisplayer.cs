@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Gun.FirebaseManagment;
 using UnityEngine;
 using UnityHelpers;
 
@@ -38,6 +39,8 @@ namespace Gun.PvP
 
 		public void DisplayMyLeagueData()
 		{
+			EnableRotatingCircle();
+			FirebaseManager.Instance.Db.GetPvPGlobalLeaderboard(ProcessLeaderboards);
 		}
 
 		private void TestFakeLeaderboard()
