@@ -405,9 +405,9 @@ namespace Gun.Tests
         [Fact]
         public void MatchResult_ReachesTheLeagueBoard_ShownBestFirstAmongTheOthers()
         {
-            new GameObject("coroutines").AddComponent<CoroutineRunner>();
             Social.TestSignIn("Sniper42", "p-42");
             EngineLoop.Tick();
+            Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("androidVersion").SetValueAsync(CurrentBundleVersion.bundleVersionCode);
             Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("p-42");
             Assert.True(Await(() => Gun.FirebaseManagment.FirebaseManager.Instance.IsSignedIn));
             var board = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("PvP/Leaderboards/Deathmatch");
@@ -428,7 +428,7 @@ namespace Gun.Tests
             PvPLeaderboardEntry[] rows = Get<GameObject>(screen, "scrollViewContainer").GetComponentsInChildren<PvPLeaderboardEntry>();
             Assert.Equal(new[] { "1 Ann 300", "2 Sniper42 85", "3 Bob 40" }, rows.Select(r => Get<UILabel>(r, "position").text + " " + Get<UILabel>(r, "nickName").text + " " + Get<UILabel>(r, "points").text));
             Assert.Equal(Color.cyan, Get<UILabel>(rows[1], "nickName").color);
-            Assert.DoesNotContain(Errors, e => e.Contains("PvP")); // (FirebaseManager.CheckVersion fails on the tree's missing androidVersion)
+            Assert.True(Errors.Count == 0, Trace());
         }
 
         // A bot's kill of the player counts: the player's death and the killer are recorded, the killer's health bar gets the
