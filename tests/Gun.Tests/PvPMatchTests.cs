@@ -342,7 +342,6 @@ namespace Gun.Tests
         {
             withMap = true;
             AssetBundles.AssetBundleManager.AssetSource = Asset;
-            PopupLoader.Instance.gameObject.AddComponent<UIRoot>(); // the popups' NGUI root
             AllChallengeMissions worlds = UnityHelpers.MonoSingleton<PersistentAssets>.instance.allWorldsMissions;
             Get<List<ChallengeMission>>(worlds, "pvpSniperChallengeMission").Add(PvPMap("PvP_Docks", worlds.missionSets[0]));
             Social.TestSignIn("Sniper42");
@@ -415,7 +414,6 @@ namespace Gun.Tests
                 board.Child(rival.userId).UpdateChildrenAsync(rival.ToDictionary()); // the rivals' own saves
             UserPreferences.PvPScore = 60;
             AssetBundles.AssetBundleManager.AssetSource = Asset;
-            PopupLoader.Instance.gameObject.AddComponent<UIRoot>();
             PopupLoader.Instance.GetPopup<PvPRankProgressPopup>(popup => popup.SetData(25, 525, 0)); // as the deathmatch's DisplaySummary
             EngineLoop.RunFor(3f);
             Assert.Equal("{\"userId\":\"p-42\",\"score\":85,\"name\":\"Sniper42\",\"weapon1\":\"ak-47\",\"skin1\":\"\",\"weapon2\":\"m1911\",\"skin2\":\"\"}",
