@@ -268,8 +268,6 @@ namespace Gun.Tests
         // Job 18: daily tasks.
         static DailyTaskManager MakeDailyTaskManager()
         {
-            foreach (var f in new[] { "generated" }) SetStatic(typeof(DailyTaskManager), f, false);
-            foreach (var f in new[] { "_currentDay", "_tasksPrefsKeys" }) SetStatic(typeof(DailyTaskManager), f, string.Empty);
             var assets = new GameObject("PersistentAssets").AddComponent<PersistentAssets>();
             assets.ranks = ScriptableObject.CreateInstance<RanksDefinition>();
             assets.ranks.ranks = Enumerable.Range(0, 5).Select(n => new RanksDefinition.Rank { valueRequired = n * 100 }).ToList();
@@ -322,7 +320,6 @@ namespace Gun.Tests
         [Fact]
         public void ANewDayBringsNewTasksAndForgetsYesterdaysProgress()
         {
-            SetStatic(typeof(TutorialTaskState), "s_tutorialTasks", null);
             DailyTaskManager manager = MakeDailyTaskManager();
             manager.Initialize();
             Assert.IsType<BuyUpgradeDailyTask>(manager.CurrentTasks[0]);

@@ -132,12 +132,9 @@ namespace Gun.Tests
             Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
         }
 
-        /// The day's task manager as the menu scene holds it: ranks, a weekly rewards template, no tasks generated yet.
+        /// The day's task manager as the first scene holds it (kept, beside the ranks): one default week of rewards, no tasks drawn yet.
         static DailyTaskManager TaskManager()
         {
-            const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
-            typeof(DailyTaskManager).GetField("generated", statics).SetValue(null, false);
-            foreach (string f in new[] { "_currentDay", "_tasksPrefsKeys" }) typeof(DailyTaskManager).GetField(f, statics).SetValue(null, string.Empty);
             var assets = new GameObject("PersistentAssets").AddComponent<PersistentAssets>();
             assets.ranks = ScriptableObject.CreateInstance<RanksDefinition>();
             assets.ranks.ranks = new List<RanksDefinition.Rank> { new RanksDefinition.Rank(), new RanksDefinition.Rank { valueRequired = 100 } };

@@ -67,6 +67,7 @@ namespace Gun.Tests
             Assert.Equal("ak-47", PersistentDataAccessors.GetEquippedItemInSlot("weapon"));
             Assert.Equal("m1911", PersistentDataAccessors.GetEquippedItemInSlot("pistol"));
             Assert.Same(ChallengeBalance.instance.currentMission, Gun.Map.MissionView.LastMissionPlayed);
+            Assert.NotEmpty(DailyTaskManager.Instance.CurrentTasks); // the day's tasks, drawn at the splash and kept since
             // The splash measured the device (4 GB) and kept high quality; the prefs are brought up to this version.
             Assert.Equal(QualityController.QualityLevel.HIGH, QualityController.GetQuality());
             Assert.Equal(CurrentBundleVersion.bundleVersionCode, PersistentData.GetInt("PrefsUpdater.UPDATED_FOR_VERSION", 0));
