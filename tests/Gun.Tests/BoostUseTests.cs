@@ -47,8 +47,6 @@ namespace Gun.Tests
             Assert.Equal("3", boosts.medkits.text);
 
             PlayerHealth health = Object.FindObjectOfType<PlayerHealth>();
-            health.gameObject.AddComponent<CameraShaker>();
-            health.Awake(); // woken again now the mission is loaded, as in the mission scene
             Errors.Clear(); // the scene parts not built here log on waking
             health.playerSoundSet = ScriptableObject.CreateInstance<PlayerSoundSet>();
             health.playerSoundSet.beingHitSoundChance = 0f;
