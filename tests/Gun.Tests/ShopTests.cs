@@ -251,7 +251,9 @@ namespace Gun.Tests
         [Fact]
         public void RewardedResult_PaysTheIconsRewardAndAnUnfinishedOneNothing()
         {
-            var bridge = new GameObject("AdVedioCallBack").AddComponent<AdVedioCallBack>();
+            ShopTests.ResetStatic(typeof(Adunion4Unity), "mInstance", null); // a fresh start
+            Adunion4Unity.Instance.CloseBanner(); // as SceneLoader wakes: the ad bridge's first use makes its callback object
+            AdVedioCallBack bridge = AdVedioCallBack.Instance;
             bridge.ShowDelayIcon(AdVedioCallBack.IconType.freeCoins);
             EngineLoop.Tick(2);
 
