@@ -98,8 +98,9 @@ namespace Gun.Tests
             Assert.Equal(-1.0, Progress(AchievementManager.AchievementKeys.stars20));
             Assert.Equal(12, ObscuredPrefs.GetInt(AchievementManager.GetAchievementPrefsKey(AchievementManager.AchievementKeys.stars20)));
 
+            SocialManager.CanSaveTrackableData = true; // as the splash leaves it once the app data is loaded
             Social.TestSignIn("player");
-            AchievementManager.RestoreAchievements();
+            SocialManager.SignIn();
             StarBonusManager.StarsGathered = 0;
             StarBonusManager.StarsGathered += 8;
             Assert.Equal(100.0, Progress(AchievementManager.AchievementKeys.stars20));
