@@ -385,6 +385,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
 		Evt<bool, int, int, string>.Register(EVT_SHOOTING_RANGE_TRIALS_BOUGHT, OnShootingRangeTrialsBought);
 		Evt<bool, int, string>.Register(EVT_DAILY_TASK_CHANGE_BOUGHT, OnDailyTaskChangeBought);
 		Evt<bool, int>.Register(EVT_WEAPON_TRIAL_WEAPON_SWITCHED, OnWeaponTrialWeapnSwitched);
+		Evt<bool, int>.Register(EVT_CURRENCY_BONUS, OnCurrencyBonus);
 		Evt<GearItem, string>.Register("UserBuyItem", OnUserBoughtItem);
 		Evt<WeaponSkin, string>.Register("UserBuyItem", OnUserBoughtSkin);
 		Evt<TradableGoods, string, string>.Register(EVT_TRADABLE_GOODS_BOUGHT, OnUserBoughtTradableGoods);

@@ -241,11 +241,13 @@ namespace Gun.Tests
 
             Evt<string>.Dispatch(GameAnalytics.EVT_APP_LOADING, "mainMenu");
             Evt<string>.Dispatch(GameAnalytics.EVT_DAILY_TASK_COMPLETED, "killTenEnemies");
+            Evt<bool, int>.Dispatch(GameAnalytics.EVT_CURRENCY_BONUS, false, 25); // as CurrencyBonusPopup's confirm
             Evt.Dispatch(GameAnalytics.EVT_REWARDED_DISPLAYED);
 
             Assert.True(DDNA.Instance.HasStarted);
             Assert.Contains(DDNA.RecordedEvents, e => e.Name == "appLoading" && (string)Params(e)["loadingStage"] == "mainMenu");
             Assert.Contains(DDNA.RecordedEvents, e => e.Name == "taskCompleted" && (string)Params(e)["taskName"] == "killTenEnemies");
+            Assert.Contains(DDNA.RecordedEvents, e => e.Name == "bonus" && (string)Params(e)["bonusName"] == "Currency bonus");
             Assert.Equal("AD_Displayed", AppsFlyer.RecordedEvents.Last().Key);
             Assert.Equal("Rewarded Ad Displayed", Fabric.Answers.Answers.RecordedEvents.Last().Key);
             Assert.Empty(Errors);
