@@ -340,7 +340,7 @@ public class BundleDownloadManager : MonoBehaviour
         initializing = true;
 
         AssetBundles.AssetBundleManager.SetSourceAssetBundleURL(bundleServerAddress);
-        Evt<string>.Dispatch("GameAnalytics.Bundle", "Bundle server address is: " + bundleServerAddress);
+        Evt<GameAnalytics.BundleEvent, string>.Dispatch("GameAnalytics.Bundle", GameAnalytics.BundleEvent.STATS, "Bundle server address is: " + bundleServerAddress);
         DDebug.Log("Bundle server address is: " + bundleServerAddress, LogTags.assetBundles);
         WWW www = new WWW(bundleServerAddress + AssetBundles.Utility.GetPlatformName() + "/" + AssetBundles.Utility.GetPlatformName());
         float watchdogStart = Time.realtimeSinceStartup;

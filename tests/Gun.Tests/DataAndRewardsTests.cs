@@ -239,6 +239,9 @@ namespace Gun.Tests
             new GameObject("GameAnalytics").AddComponent<GameAnalytics>();
             EngineLoop.Tick();
 
+            var bundles = new GameObject("BundleDownloadManager").AddComponent<BundleDownloadManager>();
+            bundles.StartCoroutine(bundles.Initialize()); // as the first scene does
+            EngineLoop.Tick();
             Evt<string>.Dispatch(GameAnalytics.EVT_APP_LOADING, "mainMenu");
             Evt<string>.Dispatch(GameAnalytics.EVT_DAILY_TASK_COMPLETED, "killTenEnemies");
             Evt<bool, int>.Dispatch(GameAnalytics.EVT_CURRENCY_BONUS, false, 25); // as CurrencyBonusPopup's confirm
@@ -248,6 +251,7 @@ namespace Gun.Tests
             Assert.Contains(DDNA.RecordedEvents, e => e.Name == "appLoading" && (string)Params(e)["loadingStage"] == "mainMenu");
             Assert.Contains(DDNA.RecordedEvents, e => e.Name == "taskCompleted" && (string)Params(e)["taskName"] == "killTenEnemies");
             Assert.Contains(DDNA.RecordedEvents, e => e.Name == "bonus" && (string)Params(e)["bonusName"] == "Currency bonus");
+            Assert.Contains(DDNA.RecordedEvents, e => e.Name == "bundleEvent" && ((string)Params(e)["bundleMessage"]).StartsWith("Bundle server address is: http://"));
             Assert.Equal("AD_Displayed", AppsFlyer.RecordedEvents.Last().Key);
             Assert.Equal("Rewarded Ad Displayed", Fabric.Answers.Answers.RecordedEvents.Last().Key);
             Assert.Empty(Errors);
