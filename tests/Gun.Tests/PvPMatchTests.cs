@@ -408,7 +408,7 @@ namespace Gun.Tests
             Social.TestSignIn("Sniper42", "p-42");
             EngineLoop.Tick();
             Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("androidVersion").SetValueAsync(CurrentBundleVersion.bundleVersionCode);
-            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("p-42");
+            Firebase.Auth.FirebaseAuth.DefaultInstance.SignInForTest("gpg-p-42");
             Assert.True(Await(() => Gun.FirebaseManagment.FirebaseManager.Instance.IsSignedIn));
             var board = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("PvP/Leaderboards/Deathmatch");
             foreach (var rival in new[] { new FirebaseDbNodes.PvPLeaderboardScore("rival-1", 300, "Ann"), new FirebaseDbNodes.PvPLeaderboardScore("rival-2", 40, "Bob") })
@@ -418,8 +418,8 @@ namespace Gun.Tests
             PopupLoader.Instance.gameObject.AddComponent<UIRoot>();
             PopupLoader.Instance.GetPopup<PvPRankProgressPopup>(popup => popup.SetData(25, 525, 0)); // as the deathmatch's DisplaySummary
             EngineLoop.RunFor(3f);
-            Assert.Equal("{\"userId\":\"p-42\",\"score\":85,\"name\":\"Sniper42\",\"weapon1\":\"ak-47\",\"skin1\":\"\",\"weapon2\":\"m1911\",\"skin2\":\"\"}",
-                board.Child("p-42").GetValueAsync().Result.GetRawJsonValue());
+            Assert.Equal("{\"userId\":\"gpg-p-42\",\"score\":85,\"name\":\"Sniper42\",\"weapon1\":\"ak-47\",\"skin1\":\"\",\"weapon2\":\"m1911\",\"skin2\":\"\"}",
+                board.Child("gpg-p-42").GetValueAsync().Result.GetRawJsonValue());
 
             var screen = Make<PvPLeaderboardsDisplayer>(); // the leagues screen opens
             Set(screen, "pvpLeaderboardEntryPrefab", Adopt(Make<PvPLeaderboardEntry>()).gameObject); // the row prefab

@@ -123,7 +123,7 @@ namespace Gun.PvP
 				var rankForPoints = PvPRankManager.Instance.GetRankForPoints(scores[i].score);
 				var pLE = pvpLeaderboardEntry.GetComponent<PvPLeaderboardEntry>();
 				// Displayed rank is one-based: startingPosition 200 and i 0 show "201".
-				pLE.SetData((startingPosition + i + 1).ToString(), scores[i].name, rankForPoints, scores[i].score.ToString(), scores[i].userId == UnityEngine.Social.localUser.id);
+				pLE.SetData((startingPosition + i + 1).ToString(), scores[i].name, rankForPoints, scores[i].score.ToString(), scores[i].userId == FirebaseManager.Instance.UserId);
 				currentlyDisplayedPositions.Add(pLE.gameObject);
 			}
 			// The grid is repositioned only after all rows are added, so layout runs once.
