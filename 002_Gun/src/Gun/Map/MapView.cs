@@ -812,6 +812,9 @@ namespace Gun.Map {
         }
 
         void AnimateMapIcons() {
+            if (menuMapAnimations != null) {
+                menuMapAnimations.AnimateObjects();
+            }
         }
 
         void SetWorldNameAndNumber() {
