@@ -132,6 +132,7 @@ public class ShootingRangeMissionBehaviour : CustomMissionBehaviour
 
   private void OnCountdownFinished()
   {
+    SendStartEvents();
     Evt<bool>.Dispatch("PlayerWeapon.DeadlyWeaponsEnabled", true);
 
     switch (this.type)

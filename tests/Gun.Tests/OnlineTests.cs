@@ -109,12 +109,16 @@ namespace Gun.Tests
         public void Run_TargetsHitAfterTheCountdownAddUpInTheScore()
         {
             var range = MakeRange(out var score);
+            range.sendEventsOnBegin.Add("Range.begun");
+            int begun = 0;
+            Evt.Register("Range.begun", () => begun++);
             MakeDecalPool();
             Assert.False(range.transform.GetChild(0).gameObject.activeSelf);
 
             Evt.Dispatch("Range.start");
             Assert.True(range.transform.GetChild(0).gameObject.activeSelf);
             Evt.Dispatch("HUDCountdown.COUNTDOWN_FINISHED");
+            Assert.Equal(1, begun); // the run's start events, sent once its countdown ends
 
             var ten = MakeBoard(10f, out var tenZone);
             var twentyFive = MakeBoard(25f, out var twentyFiveZone);
