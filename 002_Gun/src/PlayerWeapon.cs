@@ -1490,6 +1490,7 @@ public class PlayerWeapon : MonoBehaviour
 	{
 		_weaponry.CurrWeaponState.clipBulletsLeft = _weaponry.CurrWeaponItem.ClipCapacity;
 		_scoreManager.Reload();
+		Evt.Dispatch("PlayerWeapon.WeaponReloaded");
 
 		_timeSinceReloadStart = 0f;
 		ClearState(State.Reloading);

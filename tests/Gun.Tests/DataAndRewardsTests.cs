@@ -272,7 +272,7 @@ namespace Gun.Tests
         }
 
         // Job 18: daily tasks.
-        static DailyTaskManager MakeDailyTaskManager()
+        internal static DailyTaskManager MakeDailyTaskManager()
         {
             foreach (var f in new[] { "generated" }) SetStatic(typeof(DailyTaskManager), f, false);
             foreach (var f in new[] { "_currentDay", "_tasksPrefsKeys" }) SetStatic(typeof(DailyTaskManager), f, string.Empty);

@@ -274,5 +274,27 @@ namespace Gun.Tests
             Assert.Equal(1, finished);
 
         }
+
+        // Job 18: the day's reload task counts the player's reloads in a mission.
+        [Fact]
+        public void AReloadInAMission_AdvancesTheReloadDailyTask()
+        {
+            Galnovia.PersistentData.SetBool("TutorialManager.TutorialPassed", true);
+            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetString("NoSyncDailyTaskManager.SkippedTasks_" + System.DateTime.Now.ToString(DailyTaskManager.dateFormat), ";1^ReloadWeaponDailyTask^2;");
+            DailyTaskManager tasks = DataAndRewardsTests.MakeDailyTaskManager();
+            tasks.Initialize();
+            BuildMissionScene();
+            PlayerWeapon weapon = BuildPlayerRig();
+
+            Assert.True(weapon.ShootStart());
+            EngineLoop.RunFor(3f); // the rifle's ten bullets at five a second
+            weapon.ShootStop();
+            Assert.True(weapon.IsReloading);
+            EngineLoop.RunFor(11f); // its ten-second reload
+            Assert.Equal(10, weapon.CurrentWeaponBulletsLeft);
+            Assert.Equal(1, Assert.IsType<ReloadWeaponDailyTask>(tasks.CurrentTasks[0]).CurrentStep);
+            Object.Destroy(tasks.gameObject); // the scene's end takes the tasks off the events
+            EngineLoop.Tick();
+        }
     }
 }
