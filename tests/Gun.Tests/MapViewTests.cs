@@ -81,8 +81,6 @@ namespace Gun.Tests
             var equipment = new GameObject("EquipmentManager");
             equipment.SetActive(false);
             var gears = (GearItemCollection)typeof(Scenes).GetMethod("Gears", All).Invoke(null, null);
-            foreach (GearItem item in gears.items)
-                if (item is WeaponItem weapon) weapon.availableSkins = new[] { ScriptableObject.CreateInstance<WeaponSkin>() };
             Scenes.Set(equipment.AddComponent<EquipmentManager>(), "allGearsCollection", gears);
             equipment.SetActive(true);
             PersistentDataAccessors.EquipItemToSlot("weapon", "ak-47");

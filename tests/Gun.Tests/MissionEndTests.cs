@@ -63,7 +63,6 @@ namespace Gun.Tests
             task.finishImmediately = task.challengeTask = true;
             mission.missionScene.mainTask = task;
             ChallengeBalance.instance.LoadChallenge(mission, set);
-            MissionSceneTest.WeaponAssets(Get<GearItemCollection>(EquipmentManager.Instance, "allGearsCollection")); // a skin each, the recoil's curves
 
             new GameObject("ScoreManager").AddComponent<ScoreManager>();
             var scene = new GameObject("Scene");

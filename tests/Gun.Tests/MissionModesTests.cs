@@ -111,7 +111,6 @@ namespace Gun.Tests
             SceneManager.SceneBuilder = StoryScene;
             BundleDownloadManager bundles = new GameObject("BundleDownloadManager").AddComponent<BundleDownloadManager>();
             bundles.StartCoroutine(bundles.Initialize()); // as the first scene does
-            MissionSceneTest.WeaponAssets(Gears); // a skin each, the recoil's curves
             NotEnoughEnergyPopup popup = BuildMap();
             ChallengeMission mission = World.missions[1];
             mission.energyRequired = 3;

@@ -175,18 +175,6 @@ namespace Gun.Tests
             return gun;
         }
 
-        /// The catalogue's weapons as their assets hold them: a skin each, the recoil's curves.
-        internal static void WeaponAssets(GearItemCollection gears)
-        {
-            foreach (GearItem item in gears.items)
-                if (item is WeaponItem w)
-                {
-                    w.availableSkins = new[] { ScriptableObject.CreateInstance<WeaponSkin>() };
-                    var none = new AnimationCurve();
-                    w.recoilParameters = new RecoilParameters { recoilCurveX = none, recoilCurveY = none, positionOffsetCurve = none, zoomShakeCurveX = none, zoomShakeCurveY = none };
-                }
-        }
-
         /// The mission scene's aiming parts for its player: the swipe area and zoom button; the level launched.
         protected PlayerWeapon BuildPlayerRig()
         {

@@ -29,14 +29,6 @@ namespace Gun.Tests
             // The persistent managers of the first scene, without its controller (which would go on to the splash).
             Scenes.Build(Scenes.First);
             Object.DestroyImmediate(GameObject.Find("UI Root"));
-            foreach (WeaponItem weapon in Get<GearItemCollection>(EquipmentManager.Instance, "allGearsCollection").items.OfType<WeaponItem>())
-            {
-                var skin = ScriptableObject.CreateInstance<WeaponSkin>();
-                skin.uniqueKey = weapon.itemKey + "_default";
-                weapon.availableSkins = new[] { skin };
-                var none = new AnimationCurve();
-                weapon.recoilParameters = new RecoilParameters { recoilCurveX = none, recoilCurveY = none, positionOffsetCurve = none, zoomShakeCurveX = none, zoomShakeCurveY = none };
-            }
             PersistentDataAccessors.EquipItemToSlot("weapon", "ak-47"); // as the tutorial leaves them
             PersistentDataAccessors.EquipItemToSlot("pistol", "m1911");
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;

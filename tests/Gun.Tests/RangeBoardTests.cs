@@ -24,7 +24,7 @@ namespace Gun.Tests
         }
 
         // A day's run ends with its countdown: the points go to the player's and friends' board and to the global one,
-        // which comes back best first among the rivals' saves.
+        // which comes back best first among the rivals' saves, a save with an unknown skin among them.
         [Fact]
         public void RunEnd_PostsThePointsToTheDaysBoards_TheGlobalOneShownBestFirst()
         {
@@ -39,8 +39,8 @@ namespace Gun.Tests
             clock.StopAllCoroutines(); // its pending request is the one the time server answers, with no retry after it
             typeof(GetTimeStamp).GetMethod("HandleServerTimeStamp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(clock, new object[] { day, new DateTimeOffset(day, TimeSpan.Zero).ToUnixTimeSeconds() });
             var board = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("leaderboardGlobalDaily/" + firebase.Db.MakeDailyGlobalShootingRangeLeaderboardId());
-            foreach (var s in new[] { new FirebaseDbNodes.LeaderboardScore("rival-1", 40, "Ann"), new FirebaseDbNodes.LeaderboardScore("rival-2", 120, "Bob") })
-                board.Child(s.userId).UpdateChildrenAsync(s.ToDictionary()); // the rivals' own saves
+            foreach (var s in new[] { new FirebaseDbNodes.LeaderboardScore("rival-1", 40, "Ann", "rifle", "rifle_gold"), new FirebaseDbNodes.LeaderboardScore("rival-2", 120, "Bob") })
+                board.Child(s.userId).UpdateChildrenAsync(s.ToDictionary()); // the rivals' own saves; Ann's names a skin this game lacks
             typeof(PlayShootingRangeScreen).GetProperty("SelectedMode").SetValue(null, PlayShootingRangeScreen.Modes.dailyChallenge);
             typeof(PlayShootingRangeScreen).GetProperty("SelectedMission").SetValue(null, ScriptableObject.CreateInstance<ShootingRangeMissionScene>());
             typeof(PlayShootingRangeScreen).GetProperty("Playtest").SetValue(null, false);

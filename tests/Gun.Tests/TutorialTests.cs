@@ -79,7 +79,6 @@ namespace Gun.Tests
                 task.increaseAmount = 4;
                 task.finishImmediately = task.challengeTask = true;
                 Get<ChallengeMission>(Object.FindObjectOfType<TutorialManager>(), "_firstMission").missionScene.mainTask = task;
-                MissionSceneTest.WeaponAssets(Get<GearItemCollection>(EquipmentManager.Instance, "allGearsCollection")); // a skin each, the recoil's curves
             }
             if (scene == "City_Mission1") BuildFirstMission();
         }
