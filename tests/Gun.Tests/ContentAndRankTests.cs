@@ -83,13 +83,6 @@ namespace Gun.Tests
             Assert.Equal(2, Directory.GetDirectories(shared).Length);
         }
 
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.parent = parent.transform;
-            return go.AddComponent<T>();
-        }
-
         // Job 28: a won mission's XP crosses a rank threshold: the success popup's rank check animates the bar, then the
         // rewards popup (from the popup bundle) pays the new rank's reward and the XP is added.
         /// The mission scene at its win: the lasting managers, the mission played, the success popup from the popup bundle.
@@ -106,7 +99,7 @@ namespace Gun.Tests
             bundle.SetActive(false);
             AssetBundles.AssetBundleManager.AssetSource = name =>
             {
-                GameObject prefab = name == "RewardsController-Prefab" ? RewardsPrefab() : name == "MissionSuccessPopup-Prefab" ? SuccessPrefab() : null;
+                GameObject prefab = name == "RewardsController-Prefab" ? RewardsPrefab() : name == "MissionSuccessPopup-Prefab" ? MissionEndTests.SuccessPrefab(bundle) : null;
                 prefab?.transform.SetParent(bundle.transform, false);
                 prefab?.SetActive(true);
                 return prefab;
@@ -155,23 +148,6 @@ namespace Gun.Tests
 
             Assert.Equal((90, 0, eagles), (UserPreferences.XpCount, UserPreferences.UserRank, UserPreferences.HardCurrency));
             Assert.Null(UnityEngine.Object.FindObjectOfType<RewardsController>());
-        }
-
-        static GameObject SuccessPrefab()
-        {
-            var prefab = new GameObject("MissionSuccessPopup-Prefab");
-            prefab.SetActive(false);
-            prefab.AddComponent<Animator>();
-            var p = prefab.AddComponent<MissionSuccessPopup>();
-            foreach (string f in new[] { "nextButton", "retryButton", "doubleRewardButton" }) Scenes.Set(p, f, Child<UIButtonDelegate>(prefab, f));
-            foreach (string f in new[] { "headshots", "health", "completion" }) Scenes.Set(p, f, Child<UILabel>(Child<UIWidget>(prefab, f + "Row").gameObject, f));
-            var view = Child<MissionSuccessExperienceView>(prefab, "Experience");
-            var bar = Child<UIProgressBar>(view.gameObject, "Bar");
-            bar.foregroundWidget = Child<UISprite>(bar.gameObject, "Fill");
-            Scenes.Set(view, "_ProgressBar", bar);
-            foreach (string f in new[] { "_ExpBeforeSlashAfter", "_RankNameAndNumber" }) Scenes.Set(view, f, Child<UILabel>(view.gameObject, f));
-            Scenes.Set(p, "experienceView", view);
-            return prefab;
         }
 
         static GameObject RewardsPrefab()
@@ -224,10 +200,7 @@ namespace Gun.Tests
             PersistentData.Save();
             Restart();
 
-            EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
-            SceneManager.LoadScene(Scenes.First);
-            EngineLoop.Tick();
-            EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
+            Launch();
             AwaitSplashSignIn();
 
             Assert.True(EngineLoop.TickUntil(() => SceneManager.GetActiveScene().name == "City_Mission2", 1500));

@@ -25,13 +25,6 @@ namespace Gun.Tests
             base.Dispose();
         }
 
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
-        }
-
         /// The scene's references: each empty serialized field holding an object or an engine/NGUI component gets a child of its own.
         internal static void Fill(Component c)
         {

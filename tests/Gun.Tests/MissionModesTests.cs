@@ -46,13 +46,6 @@ namespace Gun.Tests
             base.Dispose();
         }
 
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
-        }
-
         /// The map screen's part: the scene loader, the popup loader with the energy popup loaded, the map.
         protected NotEnoughEnergyPopup BuildMap()
         {

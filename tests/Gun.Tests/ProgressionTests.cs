@@ -10,13 +10,6 @@ namespace Gun.Tests
 {
     public class ProgressionTests : GameTest
     {
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.parent = parent.transform;
-            return go.AddComponent<T>();
-        }
-
         // The menu's notification markers, which the claim and open handlers tell to switch off.
         static void Markers(NotificationType type)
         {

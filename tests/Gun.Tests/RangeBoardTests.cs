@@ -16,13 +16,6 @@ namespace Gun.Tests
             base.Dispose();
         }
 
-        static T Part<T>(GameObject parent, string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.parent = parent.transform; // in the prefab, so each row gets its own
-            return go.AddComponent<T>();
-        }
-
         // A day's run ends with its countdown: the points go to the player's and friends' board and to the global one,
         // which comes back best first among the rivals' saves, a save with an unknown skin among them.
         [Fact]
@@ -56,7 +49,7 @@ namespace Gun.Tests
             clockFace.AddComponent<Animator>();
             var timer = clockFace.AddComponent<MissionTimer>();
             timer.content = new GameObject("content");
-            timer.secondsLabel = Part<UILabel>(clockFace, "seconds");
+            timer.secondsLabel = Child<UILabel>(clockFace, "seconds");
             clockFace.SetActive(true);
             var range = ShootingRangeTests.MakeRange(out var score);
             range.countdownDuration = 2f;
@@ -75,13 +68,13 @@ namespace Gun.Tests
             var prefab = new GameObject("row");
             var row = prefab.AddComponent<ShootingRangeLeaderboardScoreView>();
             foreach (string label in new[] { "placeLabel", "nameLabel", "scoreLabel", "rankLevelLabel" })
-                Set(row, label, Part<UILabel>(prefab, label));
-            row.rankIcon = Part<UITexture>(prefab, "rankIcon");
-            row.weaponIcon = Part<UITexture>(prefab, "weaponIcon");
+                Set(row, label, Child<UILabel>(prefab, label));
+            row.rankIcon = Child<UITexture>(prefab, "rankIcon");
+            row.weaponIcon = Child<UITexture>(prefab, "weaponIcon");
             // The weapon icons' preview: its icon and glow textures, loader, retry button and 3D model place.
             var preview = new GameObject("GearPreview");
             preview.SetActive(false);
-            var icons = Part<UITexture>(preview, "2D").gameObject;
+            var icons = Child<UITexture>(preview, "2D").gameObject;
             icons.AddComponent<UITexture>();
             GearPreview previewer = preview.AddComponent<GearPreview>();
             Set(previewer, "_Preview2D_GO", icons);

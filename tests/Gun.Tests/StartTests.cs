@@ -32,15 +32,6 @@ namespace Gun.Tests
             base.Dispose();
         }
 
-        /// What the engine does at launch: the boot hooks, then the first scene.
-        static void Launch()
-        {
-            EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
-            SceneManager.LoadScene(Scenes.First);
-            EngineLoop.Tick();
-            EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
-        }
-
         static string Scene { get { return SceneManager.GetActiveScene().name; } }
 
         List<string> Loading()

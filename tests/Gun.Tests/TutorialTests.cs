@@ -62,13 +62,6 @@ namespace Gun.Tests
             base.Dispose();
         }
 
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
-        }
-
         void Build(string scene)
         {
             if (scene != "City_Mission1") Scenes.Build(scene);
@@ -164,10 +157,7 @@ namespace Gun.Tests
         /// The engine's launch, up to the tutorial's first mission.
         void StartToFirstMission()
         {
-            EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
-            SceneManager.LoadScene(Scenes.First);
-            EngineLoop.Tick();
-            EngineLoop.RunInitializeOnLoadMethods(typeof(MiniSplashSceneController).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
+            Launch();
             AwaitSplashSignIn();
             Assert.True(EngineLoop.TickUntil(() => SceneManager.GetActiveScene().name == "City_Mission1", 1500));
             EngineLoop.RunFor(1f);

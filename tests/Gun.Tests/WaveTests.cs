@@ -90,13 +90,6 @@ namespace Gun.Tests
     /// Job 6: the weapon trial's briefing lends a weapon for the mission: gameplay gets it, the saved slots don't.
     public class WeaponTrialLendingTests : GameTest
     {
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
-        }
-
         [Fact]
         public void TrialBriefing_LendsAStrongerUnboughtWeaponToGameplay_AndLeavesTheSavedSlots()
         {
