@@ -150,7 +150,7 @@ namespace Gun.Tests
             Assert.Null(UnityEngine.Object.FindObjectOfType<RewardsController>());
         }
 
-        static GameObject RewardsPrefab()
+        internal static GameObject RewardsPrefab()
         {
             var prefab = new GameObject("RewardsController-Prefab");
             prefab.SetActive(false);

@@ -136,13 +136,8 @@ namespace Gun.Tests
             popups.Camera2D = new GameObject("2D").AddComponent<Camera>();
             popups.Camera3D = new GameObject("3D").AddComponent<Camera>();
             loader.SetActive(true);
-            var prefab = new GameObject("RewardsController-Prefab");
-            prefab.SetActive(false);
-            prefab.AddComponent<Animator>();
-            prefab.AddComponent<AudioSource>();
-            var rewards = prefab.AddComponent<RewardsController>();
-            rewards.RewardsButton = Child<UIButtonDelegate>(prefab, "open");
-            rewards.CollectButton = Child<UIButtonDelegate>(prefab, "collect");
+            GameObject prefab = ContentAndRankTests.RewardsPrefab();
+            var rewards = prefab.GetComponent<RewardsController>();
             rewards.crateTextures = new Texture[] { new Texture2D(1, 1) };
             rewards.crateRenderer = Child<MeshRenderer>(prefab, "crate");
             AssetBundleManager.AssetSource = name => name == "RewardsController-Prefab" ? prefab : null;
