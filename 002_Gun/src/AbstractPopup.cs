@@ -209,6 +209,8 @@ public abstract class AbstractPopup : MonoBehaviour
                 }
                 if (d.popup != null && SceneHelpers.IsCurrentScene(d.currSceneName))
                     d.popup.ShowDequeuedPopup(d.showParams);
+                else
+                    ShowQueuedPopupIfNeeded();
             }
 
         }
