@@ -403,9 +403,9 @@ public static class AchievementManager
         if (failure)
         {
             string achievementPrefsKey = GetAchievementPrefsKey(achievement);
-            // Stored as 100 so RestoreAchievement later reports a full unlock rather than a
-            // reveal.
-            ObscuredPrefs.SetInt(achievementPrefsKey, (int)unlockProgressValue);
+            // Stored as 100 for an unlock and 0 for a reveal, so RestoreAchievement later reports
+            // the same kind of progress.
+            ObscuredPrefs.SetInt(achievementPrefsKey, (int)(!onlyReveal ? unlockProgressValue : revealProgressValue));
         }
     }
 
