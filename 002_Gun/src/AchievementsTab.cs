@@ -201,9 +201,9 @@ public class AchievementView : MonoBehaviour
 
                 achievementLevel.text = Localization.Get("level");
 
-                // Level shown: 3 once gold is complete, 2 once silver is, else 1. This reads the
-                // medal data outside the null check above.
-                achievementLevel.text += !goldAchievement.completed ? ((!silverAchievement.completed) ? " 1" : " 2") : " 3";
+                // Level shown: 3 once gold is complete, 2 once silver is, else 1. Missing medal
+                // data counts as not complete.
+                achievementLevel.text += (goldAchievement == null || !goldAchievement.completed) ? ((silverAchievement == null || !silverAchievement.completed) ? " 1" : " 2") : " 3";
             }
             else
             {
