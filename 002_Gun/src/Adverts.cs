@@ -38,7 +38,7 @@ public class Adverts : MonoSingleton<Adverts>
 
   InterstitialAd _interstitialAd;
   Coroutine _interstitialTimeoutCoroutine;
-  CachedInterstitials _cachedInterstitials;
+  CachedInterstitials _cachedInterstitials = new CachedInterstitials();
 
   RewardBasedVideoAd _rewardedAd;
   Coroutine _rewardedTimeoutCoroutine;
@@ -426,10 +426,10 @@ public class Adverts : MonoSingleton<Adverts>
     /// Parallel lists: the same index in all four refers to one cached ad, so they must change
     /// together.
     /// </summary>
-    List<InterstitialAd> _interstitials;
-    List<string> _ids;
-    List<bool> _areEventsAttached;
-    List<int> _numFailedLoads;
+    List<InterstitialAd> _interstitials = new List<InterstitialAd>();
+    List<string> _ids = new List<string>();
+    List<bool> _areEventsAttached = new List<bool>();
+    List<int> _numFailedLoads = new List<int>();
 
     /// <summary>
     /// Adds in to cache ad with id, number of failed to load times it initiated to 0
