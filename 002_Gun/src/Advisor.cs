@@ -97,11 +97,11 @@ public class Advisor : MonoBehaviour
 
 	private void DisplayHint()
 	{
-		// Both branches share hintsToShowIndices, so its length comes from whichever list filled
-		// it first.
+		// Both branches share hintsToShowIndices, so it is rebuilt whenever its length does not
+		// match the list being shown.
 		if (TutorialManager.TutorialPassed())
 		{
-			if (hintsToShowIndices == null)
+			if (hintsToShowIndices == null || hintsToShowIndices.Count != hintsList.Length)
 			{
 				hintsToShowIndices = GetShuffledIndices(hintsList.Length);
 			}
@@ -117,7 +117,7 @@ public class Advisor : MonoBehaviour
 		}
 		else
 		{
-			if (hintsToShowIndices == null)
+			if (hintsToShowIndices == null || hintsToShowIndices.Count != tutorialHintsList.Length)
 			{
 				hintsToShowIndices = GetShuffledIndices(tutorialHintsList.Length);
 			}
