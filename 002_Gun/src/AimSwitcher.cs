@@ -23,7 +23,7 @@ public class AimSwitcher : MonoBehaviour
 		{
 			radioGroup.radioButtonObjects = new[]{realAimingBtn, crosshairAimingBtn};
 			// The initial selection mirrors the weapon's current zoom mode.
-			if (weaponController.IsInZoomMode)
+			if (weaponController != null && weaponController.IsInZoomMode)
 			{
 				radioGroup.SelectObject(realAimingBtn);
 			}
