@@ -420,8 +420,8 @@ public class AnimationStateSet : ScriptableObject
     }
 
     /// <summary>
-    /// The setters capture the loop variable. In C# 5 and later each iteration gets its own copy,
-    /// so each setter writes its own entry. Writing through them after the lists have changed
+    /// The setters capture a per-iteration copy of the loop index, so each setter writes its own
+    /// entry. Writing through them after the lists have changed
     /// length can hit the wrong entry or go out of range.
     /// </summary>
     public IEnumerable<StateData> AllStates()
@@ -429,12 +429,13 @@ public class AnimationStateSet : ScriptableObject
         RepairRandomsCount();
         for (int i = 0; i < _complexStates.Count; ++i)
         {
+            int index = i;
             var state = new StateData(_complexStates[i],
                                       _states[i].array,
                                       _randoms[i],
                                       _variants[i],
-                                      random => _randoms[i] = random,
-                                      var => _variants[i] = var);
+                                      random => _randoms[index] = random,
+                                      var => _variants[index] = var);
             yield return state;
         }
     }
