@@ -57,14 +57,16 @@ public class ArsenalButton : UIMapButton
         {
             // first check recommended power
             int recommendedPower = (mission != null) ? mission.RecommendedWeaponPower : 0;
+            WeaponItem secondaryWeapon = EquipmentManager.Instance.GetSecondaryWeapon();
+            WeaponItem primaryWeapon = EquipmentManager.Instance.GetPrimaryWeapon();
             if ((mission != null) && (mission.missionType == ChallengeMission.Type.sniper))
             {
                 currentWeapon = EquipmentManager.Instance.CurrentSniperRifle();
 
             }
                                                                                       // then check power
-            else if ((EquipmentManager.Instance.GetSecondaryWeapon().MaxWeaponPower > recommendedPower && EquipmentManager.Instance.GetSecondaryWeaponPower() >= EquipmentManager.Instance.GetPrimaryWeaponPower())
-                       || EquipmentManager.Instance.GetPrimaryWeapon().category == GearItem.GearItemCategory.PISTOL)  // then check if primary weapon - pistol
+            else if (secondaryWeapon != null && (primaryWeapon == null || primaryWeapon.category == GearItem.GearItemCategory.PISTOL  // then check if primary weapon - pistol
+                       || (secondaryWeapon.MaxWeaponPower > recommendedPower && EquipmentManager.Instance.GetSecondaryWeaponPower() >= EquipmentManager.Instance.GetPrimaryWeaponPower())))
             {
                 currentWeapon = EquipmentManager.Instance.GetSecondaryWeapon();
             }
