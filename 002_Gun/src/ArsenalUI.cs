@@ -685,6 +685,9 @@ public class ArsenalUI : MonoBehaviour
 						if(PersistentDataAccessors.BuyItem(item))
 						{
 							onSuccess.Invoke();
+						}else
+						{
+							SetOriginalItemPrice();
 						}
 					},
 					() =>
