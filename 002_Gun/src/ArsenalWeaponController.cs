@@ -501,10 +501,10 @@ public class ArsenalWeaponController : UnityEngine.MonoBehaviour {
 	void Update() {
 		if (requestItem != null) {
 			int result = 0;
-			foreach (GearItem item in collection) {
+			foreach (GearItem item in itemsHolderList[currentCategory].items) {
 				if (item.itemKey == requestItem) {
-					// result is an index into the full collection, not into the current category,
-					// and is compared against currentPage.
+					// result is an index into the current category's items, and is compared
+					// against currentPage.
 					int diff = result - currentPage;
 					int dir = diff >= 0 ? 1 : -1;
 					while (diff != 0) {
