@@ -77,7 +77,15 @@ public static class AssetBundlesRemover
     /// </summary>
     public static bool RemoveAssetBundleFromCache (string uniqueSceneNameFromBundle)
     {
-        string path = FindDirectory(Application.persistentDataPath, uniqueSceneNameFromBundle);
+        string path = null;
+        foreach (DirectoryInfo folder in new DirectoryInfo(Application.persistentDataPath).GetDirectories())
+        {
+            path = FindDirectory(Application.persistentDataPath + "/" + folder.Name, uniqueSceneNameFromBundle);
+            if (path != null)
+            {
+                break;
+            }
+        }
 
         if (path != null)
         {
