@@ -161,6 +161,7 @@ public class AttackNotifications : MonoBehaviour
 		
 		foreach (var hitNotification in _hitNotifications)
 		{
+			hitNotificationsPool.Remove(hitNotification);
 			Destroy(hitNotification.gameObject);
 		}
 		_hitNotifications.Clear();
@@ -413,8 +414,7 @@ public class AttackNotifications : MonoBehaviour
 		
 		var count = HitNotificationPrefabs.Length;
 		HitNotificationWidget hitWidget = null;
-		// Two hit widgets per prefab; each one is also added to the on-screen list as it is
-		// created.
+		// Two hit widgets per prefab, kept hidden in the pool until a hit needs one.
 		for (int i = 0; i < count; ++i)
 		{
 			hitWidget = CreateHitNotificationWithPrefab(HitNotificationPrefabs[i]);
@@ -468,7 +468,9 @@ public class AttackNotifications : MonoBehaviour
 		{
 			// The cast truncates, so the last pooled widget is picked only when Random.value is
 			// exactly 1.
-			widget = hitNotificationsPool[(int)(Random.value * (hitNotificationsPool.Count - 1))];
+			int index = (int)(Random.value * (hitNotificationsPool.Count - 1));
+			widget = hitNotificationsPool[index];
+			hitNotificationsPool.RemoveAt(index);
 		}
 		else
 		{			
@@ -510,7 +512,7 @@ public class AttackNotifications : MonoBehaviour
 		widget.onRemove = delegate(GameObject w) 
 		{
 			// Removes the captured widget itself from the on-screen list, whatever object is
-			// passed in.
+			// passed in. The widget destroys itself right after, so it is not pooled again.
 			_hitNotifications.Remove(widget);
 		};
 		gameObject.transform.parent = prefab.transform.parent;
@@ -518,7 +520,6 @@ public class AttackNotifications : MonoBehaviour
 		gameObject.transform.localRotation = prefab.transform.localRotation;
 		gameObject.transform.localScale = prefab.transform.localScale;
 		gameObject.SetActive(true);
-		_hitNotifications.Add(widget);
 		
 		return widget;
 	}
