@@ -88,7 +88,10 @@ public class AudioLoader : MonoBehaviour {
 
     void OnDestroy()
     {
-        ActiveInstance = null;
+        if (ActiveInstance == this)
+        {
+            ActiveInstance = null;
+        }
         loadedSounds.Clear();
         loadingSounds.Clear();
     }
