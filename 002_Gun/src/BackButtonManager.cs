@@ -31,6 +31,8 @@ public class BackButtonManager : MonoBehaviour {
 		if(viewHistoryList.Count > 1) {
 			// The last entry is the current view, so the one before it is the view to return to.
 			string prevView = viewHistoryList[viewHistoryList.Count-2];
+			viewHistoryList.RemoveAt(viewHistoryList.Count-1);
+			_lastView = prevView;
 
 			UIMap.Show(prevView);
 		}
