@@ -182,9 +182,9 @@ public class BoostItemDisplay : MonoBehaviour
 		
 		// An empty stock opens a buy flow only once the cooldown has run out and no buy popup is
 		// already open.
-		if(itemQuantity <= 0 && !buyClicked)
+		if(itemQuantity <= 0)
 		{
-			if(buyCooldown <= 0)
+			if(buyCooldown <= 0 && !buyClicked)
 			{
 				BuyBoost(item, label, radial);
 				buyClicked = true;
@@ -274,6 +274,8 @@ public class BoostItemDisplay : MonoBehaviour
 							};
 							
 							PopupLoader.Instance.GetPopup(hardCurrencyNotification);
+							// PvP took no pause when the flow opened, so only the button is unlocked.
+							buyClicked = false;
 						}
 
 					}, UnpauseAndUnlockButton);
