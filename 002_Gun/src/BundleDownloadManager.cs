@@ -177,7 +177,7 @@ public class BundleDownloadManager : MonoBehaviour
 
         bool weaponsDownloadFinished = false;
         PreloadWeapons(() => weaponsDownloadFinished = true);
-        yield return new WaitUntil(() => weaponsDownloadFinished);
+        yield return new WaitUntil(() => weaponsDownloadFinished || !PreloadingWeapons);
 
         List<ChallengeMissionSet> sets = MapView.AllSets.missionSets;
         foreach (ChallengeMissionSet set in sets)
