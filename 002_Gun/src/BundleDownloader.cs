@@ -60,6 +60,7 @@ public class BundleDownloader : MonoBehaviour
     public void CancelDownload()
     {
         BundleDownloadManager.Instance.CancelPreloading();
+        Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
         buttonLabel.text = Localization.Get("download", true);
 
