@@ -147,6 +147,7 @@ public class BuyCrateButton : MonoBehaviour
 			else
 			{
 				// The free crate skips confirmation.
+				_buyingLocked = true;
 				BuyCrate();
 			}
 		}
