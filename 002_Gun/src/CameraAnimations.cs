@@ -210,6 +210,13 @@ public class CameraAnimations : MonoBehaviour
 
 					if(finalKillCamEnabled) {
 						if (isLastEnemyKilledConditional1 || isLastEnemyKilledConditional2) {
+							if (anyIsPlaying) {
+								return;
+							}
+							if (waitingForExitTimeScale) {
+								waitingForExitTimeScale = false;
+								ActionManager.AbortTarget(movieCamera);
+							}
 							onGrenadeThrown = true;
 							OnEnter (uberEpicGrenadeCameraPrefab);
 							LastEnemyKillCam (enemyInArray, grenade);
@@ -255,6 +262,7 @@ public class CameraAnimations : MonoBehaviour
 	}
 
 	void StartUberEpicGrenadeAnimation(Transform target, Transform grenade) {
+		onGrenadeThrown = false;
 		MonoSingleton<PlayerManager>.instance.playerWeapon.ForceCorrectPositionForKillCam ();
 		
 		movieCamera.GetComponent<UberEpicGrenade> ().enemy = target;
