@@ -318,6 +318,7 @@ public class CameraController : MonoBehaviour {
 
         if (playerDead) {
             DDebug.LogError("Player dead and trying to navigate!", LogTags.defaultTag);
+            return;
         }
 
         currentlyNavigating = true;
