@@ -176,6 +176,7 @@ public class ChallengeBalance : MonoSingleton<ChallengeBalance>
         }
         if (currentTask != null)
         {
+            Evt.Unregister("ChallengeTaskFinished", ChallengeTaskFinished);
             Evt.Register("ChallengeTaskFinished", ChallengeTaskFinished);
 
             currentTask.OnEnter();
@@ -386,7 +387,7 @@ public class ChallengeBalance : MonoSingleton<ChallengeBalance>
                 // appears in another scene.
                 if (!SceneHelpers.IsCurrentScene(currentSceneName)) return;
                 _engageParameters = engageParams;
-                if (_summaryPopupsDisplayed) ProcessEngageResponse(!dontShowDeltaSpecialOffer);
+                if (_summaryPopupsDisplayed) ProcessEngageResponse(dontShowDeltaSpecialOffer);
             },
             (exception) =>
             {
