@@ -214,12 +214,12 @@ public class ConfirmationPopup : AbstractPopup
             spriteBlinkAnim.Play();
         };
             
+        confirmButton.SafeComponent<UIButtonDelegate>().onClickHandler = delegate { };
         uiClipAnim.OnFinished =
         delegate
         {
             // The confirm handler is attached only after the intro clip finishes, so an early tap
-            // cannot confirm. The handler from an earlier Show stays attached until it is replaced
-            // here.
+            // cannot confirm. Until then the button holds an empty handler set above.
             confirmButton.SafeComponent<UIButtonDelegate>().onClickHandler =
             delegate
             {
