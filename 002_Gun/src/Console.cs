@@ -206,7 +206,11 @@ public class Console : MonoBehaviour
         GUILayout.BeginHorizontal();
         
         if (GUILayout.Button (clearLabel))
+        {
             entries.Clear ();
+            infoCount = 0;
+            warningCount = 0;
+        }
         
         collapse = GUILayout.Toggle (collapse, collapseLabel, GUILayout.ExpandWidth (false));
         
@@ -239,8 +243,8 @@ public class Console : MonoBehaviour
         entries.Add(entry);
 
         // Logs and warnings are each capped at 150 entries by dropping the oldest of the same
-        // type. Errors are never trimmed. After Clear, the counters are not reset, so trimming
-        // resumes on the next log.
+        // type. Errors are never trimmed. After Clear, the counters are reset, so counting
+        // starts again from zero.
         bool removeEntry = false;
         // Trim excessive logs
         switch (type)
