@@ -25,6 +25,7 @@ public class CrossOutLabel : MonoBehaviour
     {
         // The line is cleared first so a repeated call animates again from zero.
         Reset();
+        line.gameObject.SetActive(true);
         StartCoroutine(CrossOutCoroutine());
     }
 
