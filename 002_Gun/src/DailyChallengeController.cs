@@ -268,9 +268,9 @@ public static class DailyChallengeController {
 	}
 
 	public static int GetUpgradeDeliveryTimeForWeapon(int upgradeLevel){
-		// After clamping, level 0 reads defaultLevelTime[-1], which throws. Levels 1 to 6 read the
-		// defaults for 30 s up to 2 h; level 6 and above never reach the 3 h entry.
-		upgradeLevel = Mathf.Clamp(upgradeLevel, 0, defaultLevelTime.Length - 1);
+		// Levels count from 1 (the first upgrade) and are clamped to 1 to 7, which read the
+		// defaults for 30 s up to 3 h.
+		upgradeLevel = Mathf.Clamp(upgradeLevel, 1, defaultLevelTime.Length);
 		return CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt(upgradeDeliveryTimeForWeaponKey + upgradeLevel, defaultLevelTime[upgradeLevel - 1]);
 	}
 	
@@ -278,10 +278,10 @@ public static class DailyChallengeController {
 		CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt(upgradeDeliveryTimeForWeaponKey + upgradeLevel, time);
 	}
 	/// <summary>
-	/// Clears stored overrides for levels 0 to 6, so later reads fall back to the defaults.
+	/// Clears stored overrides for levels 0 to 7, so later reads fall back to the defaults.
 	/// </summary>
 	public static void ResetUpgradeDeliveryTimesForWeapons(){
-		for(int i = 0; i < defaultLevelTime.Length; i++){
+		for(int i = 0; i <= defaultLevelTime.Length; i++){
 			CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.DeleteKey(upgradeDeliveryTimeForWeaponKey + i);
 		}
 	}
@@ -383,7 +383,7 @@ public static class DailyChallengeController {
 	}
 	public static void RemoveOngoingUpgrade(string upgradeName, bool addSuffix = true){
 		string localKey = upgradeName;
-		string serverKey = upgradeName;
+		string serverKey = addSuffix ? upgradeName : upgradeName.Replace(localTimeSuffix, serverTimeSuffix);
 		if (addSuffix) {
 			localKey += ongoingUpgradeKeySuffixLocal;
 			serverKey += ongoingUpgradeKeySuffixServer;
@@ -440,24 +440,27 @@ public static class DailyChallengeController {
 
 	/// <summary>
 	/// Halves the remaining time and records that the faster delivery has been used. For 600 s
-	/// left, delivery moves to 300 s from now. Any timer already scheduled keeps its old delay.
+	/// left, delivery moves to 300 s from now. The delivery timer is rescheduled to the new time.
 	/// </summary>
 	public static void SetNewTimeUntilUpgradeDelivery(string upgradeName, int upgradeNumber){
 		string localKey = upgradeName + ongoingUpgradeKeySuffixLocal;
 		string serverKey = upgradeName + ongoingUpgradeKeySuffixServer;
 
 		// server sync available
-		if (PersistentData.HasKey(serverKey)){
+		if (PersistentData.HasKey(serverKey) && isSync){
 			long remainingTime = (PersistentData.GetLong(serverKey, 0, PersistentData.StartTrackMode.encrypted) - serverTime)/2;
 			PersistentData.SetLong(serverKey, serverTime + remainingTime, true);
 			PersistentData.SetLong(localKey, localTime + remainingTime, true);
 			SetFasterUpgradeDeliveryUsedToTrueForWeapon(upgradeName + "_" + upgradeNumber);
+			SetDelayedUpgradeCallback(remainingTime, () => { UpgradeItem(localKey); }, localKey);
 		}else{ //only local time
 			if (!PersistentData.HasKey(localKey)) return;
 			
 			long remainingTime = (PersistentData.GetLong(localKey, 0, PersistentData.StartTrackMode.encrypted) - localTime)/2;
 			PersistentData.SetLong(localKey, localTime + remainingTime, true);
+			PersistentData.DeleteKey(serverKey);
 			SetFasterUpgradeDeliveryUsedToTrueForWeapon(upgradeName + "_" + upgradeNumber);
+			SetDelayedUpgradeCallback(remainingTime, () => { UpgradeItem(localKey); }, localKey);
 		}
 	}
 
