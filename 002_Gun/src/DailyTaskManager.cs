@@ -251,8 +251,8 @@ public class DailyTaskManager : MonoBehaviour
 
 	public static void SkipTutorialDay()
 	{
-		// Writes through ObscuredPrefs while TutorialDay reads and writes through PersistentData.
-		ObscuredPrefs.SetString("NoSyncDailyTaskManager.TutorialDay", string.Empty);	
+		// Writes through the same store that TutorialDay reads.
+		TutorialDay = string.Empty;	
 	}
 
 	public List<DailyTask> CurrentTasks { get; private set; }
@@ -387,6 +387,7 @@ public class DailyTaskManager : MonoBehaviour
 		
 		CurrentTasks = new List<DailyTask>();
 		CurrentDay = now.ToString(dateFormat);
+		_skippedTasks = string.Empty;
 
         // Rewards must exist before tasks are built, since each task receives a reward object.
         DefineRewards();
@@ -741,6 +742,7 @@ public class DailyTaskManager : MonoBehaviour
 		CurrentDay = DateTime.Now.ToString(dateFormat);
 		TutorialDay = string.Empty;
 		ClearOldTasksPrefs();
+		generated = false;
 		
 		if (Instance != null) Instance.Refresh();
 	}
