@@ -292,15 +292,8 @@ public class DailyTasksScreen : MonoBehaviour
         }
         // The counter is reset for every card updated, so it effectively restarts at each refresh.
         _numCardsCompletedIntro = 0;
-        card.OnIntroAnimComplete += () =>
-        {
-            // CARDS_ARRANGED fires once every card, including hidden ones, has reported its intro
-            // animation finished.
-            if (++_numCardsCompletedIntro >= cards.Length)
-            {
-                Evt.Dispatch(Events.CARDS_ARRANGED);
-            }
-        };
+        card.OnIntroAnimComplete -= OnCardIntroAnimComplete;
+        card.OnIntroAnimComplete += OnCardIntroAnimComplete;
 
         for (int i = 0; i < card.rewardAmountLabels.Length; i++)
             card.rewardAmountLabels[i].text = task.Reward.amountLabel;
@@ -313,6 +306,15 @@ public class DailyTasksScreen : MonoBehaviour
             card.rewardIcons[i].MakePixelPerfect();
             card.rewardIcons[i].keepAspectRatio = UIWidget.AspectRatioSource.BasedOnHeight;
             card.rewardIcons[i].height = 35;
+        }
+    }
+
+    private void OnCardIntroAnimComplete()
+    {
+        // CARDS_ARRANGED fires once every shown card has reported its intro animation finished.
+        if (++_numCardsCompletedIntro >= Mathf.Min(DailyTaskManager.Instance.CurrentTasks.Count, cards.Length))
+        {
+            Evt.Dispatch(Events.CARDS_ARRANGED);
         }
     }
 
