@@ -80,7 +80,7 @@ public class DetailedStatView : MonoBehaviour {
 	/// </summary>
 	public void UpdateStatView(float statValue, float statValueMax)
 	{
-		circleFill.fillAmount = statValue / statValueMax;
+		circleFill.fillAmount = statValueMax != 0 ? statValue / statValueMax : 0;
 
         if(showPercentage)
         {
@@ -94,7 +94,7 @@ public class DetailedStatView : MonoBehaviour {
 
 	public void UpdateStatViewWithTwoValues(int statValue, int secondStatValue)
 	{
-		circleFill.fillAmount = statValue / (float)(secondStatValue + statValue);
+		circleFill.fillAmount = (secondStatValue + statValue) != 0 ? statValue / (float)(secondStatValue + statValue) : 0;
 
 		if (showPercentage)
 		{
