@@ -48,6 +48,8 @@ public class DynamicDecalPool : UnityHelpers.MonoSingleton<DynamicDecalPool>
     // Takes the front decal and moves it to the back, round-robin, so the list never shrinks.
     Decal decal = this._decals[0];
     this._decals.RemoveAt(0);
+    if (decal.transform == null)
+      return this.AddDecal(this._decals, this._DecalPrefab).transform;
     this._decals.Add(decal);
     return decal.transform;
   }
