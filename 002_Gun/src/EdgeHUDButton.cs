@@ -101,7 +101,8 @@ public class EdgeHUDButton : MonoBehaviour
 
 		// The hide listener is only active after this button's own show. It is removed again when
 		// the count reaches zero.
-		Evt<string>.Register(Events.HIDE, OnHide);
+		if (_numActivations++ == 0)
+			Evt<string>.Register(Events.HIDE, OnHide);
 		Show();
 	}//-------------------------------------------------------------------------------
 
