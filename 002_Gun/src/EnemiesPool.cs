@@ -96,9 +96,8 @@ public class EnemiesPool : MonoSingleton<EnemiesPool>
 					// A randomized wave records only the first spawn's prefab, with
 					// maxUnitsSpawned as its count, and ends the walk over points.
 					wavePrefabsCount[point.enemyWave.spawns[0].prefab.gameObject] = point.enemyWave.maxUnitsSpawned;
-					// This assigns rather than adds, so enemies counted at earlier points are
-					// dropped from the total.
-					enemiesTotal = point.enemyWave.maxUnitsSpawned;
+					// Added to the enemies counted at earlier points.
+					enemiesTotal += point.enemyWave.maxUnitsSpawned;
 					break;
 				}
 				else
