@@ -6,6 +6,7 @@ public class EnemyCommandWaitForEnemiesToDie : EnemyCommand
 	public int amount = 1;
 	private Enemy enemy;
 	private int enemiesLeft;
+	private int startKillCount;
 
 	public override bool cloneable
 	{
@@ -34,6 +35,7 @@ public class EnemyCommandWaitForEnemiesToDie : EnemyCommand
 		this.enemy = enemy;
 
 		enemiesLeft = amount;
+		startKillCount = ScoreManager.Instance.KillCount;
 	}
 
 	public override float EstimateDuration(Enemy enemy, int pointOffset, float accumulatedDuration)
@@ -46,9 +48,8 @@ public class EnemyCommandWaitForEnemiesToDie : EnemyCommand
 
 	public override void FixedUpdate()
 	{
-		// Compares against the global kill count, not kills since this command started, so it can
-		// finish on its first tick.
-		if(ScoreManager.Instance.KillCount >= amount)
+		// Compares the kills made since this command started against the amount.
+		if(ScoreManager.Instance.KillCount - startKillCount >= amount)
 		{
 			isDone = true;
 		}
