@@ -16,6 +16,8 @@ public class EnemyDecorationController : MonoBehaviour
 
 	int hideAnimHash;
 	bool visible;
+	Coroutine showRoutine;
+	Coroutine pendingDestroy;
 
 	Camera enemyCamera;
 	Camera enemyCameraOutline;
@@ -47,7 +49,13 @@ public class EnemyDecorationController : MonoBehaviour
 		else
 		{
 			visible = true;
-			StartCoroutine(Show(header, dsc));
+			if (pendingDestroy != null)
+			{
+				StopCoroutine(pendingDestroy);
+				pendingDestroy = null;
+				DestroyDecoration();
+			}
+			showRoutine = StartCoroutine(Show(header, dsc));
 		}
 	}
 
@@ -77,21 +85,27 @@ public class EnemyDecorationController : MonoBehaviour
 		}
 
 		// Removal waits destroyDelay seconds so the "Hide" animation can play out.
-		StartCoroutine(DestroyDelay());
+		pendingDestroy = StartCoroutine(DestroyDelay());
 	}
 
     void DestroyDecoration()
     {
-        // Assumes Show has completed; a call while the asset is still loading finds these fields
-        // unset.
-        Destroy(decoration.gameObject);
-        Destroy(enemyCamera.gameObject);
-        Destroy(enemyCameraOutline.gameObject);
+        // Stops a Show still loading the asset; fields that were never set are skipped.
+        if (showRoutine != null)
+        {
+            StopCoroutine(showRoutine);
+            showRoutine = null;
+        }
+        if (decoration != null) Destroy(decoration.gameObject);
+        if (enemyCamera != null) Destroy(enemyCamera.gameObject);
+        if (enemyCameraOutline != null) Destroy(enemyCameraOutline.gameObject);
     }
 
 	IEnumerator DestroyDelay()
 	{
 		yield return new WaitForSeconds(destroyDelay);
+
+		pendingDestroy = null;
 
 		DestroyDecoration();
 	}
