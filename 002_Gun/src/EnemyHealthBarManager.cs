@@ -86,9 +86,13 @@ public class EnemyHealthBarManager : MonoBehaviour {
 			}
 			else
 			{
-				// An exhausted pool grows without limit, and the new clone skips the parent and
+				// An exhausted pool grows without limit, and the new clone gets the parent and
 				// transform copy done in Awake.
 				healthBars.Add((EnemyHealthBar)Instantiate(blueprint));
+				healthBars.Last().transform.parent = blueprint.transform.parent;
+				healthBars.Last().transform.position = blueprint.transform.position;
+				healthBars.Last().transform.rotation = blueprint.transform.rotation;
+				healthBars.Last().transform.localScale = blueprint.transform.localScale;
 				healthBars.Last().AssignEnemy(enemy, dontHide);
 			}
 		}
