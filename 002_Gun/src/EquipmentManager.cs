@@ -105,7 +105,8 @@ public class EquipmentManager : MonoBehaviour {
 
     void OnDestroy()
     {
-        instance = null;
+        if (instance == this)
+            instance = null;
     }
 
 	public static EquipmentManager Instance {
@@ -263,10 +264,10 @@ public class EquipmentManager : MonoBehaviour {
 			// and picks the strongest non-pistol in the tier.
 			if (weapon.consumable || PersistentDataAccessors.ItemIsBought(weapon)) {
 				WeaponItem wItem = weapon as WeaponItem;
-				// The comparison uses WeaponPower, but weaponBasePower is stored as the running
-				// maximum, so the two can disagree for upgraded weapons.
+				// The comparison uses WeaponPower, and WeaponPower is also stored as the running
+				// maximum, so upgrades are counted.
 				if (wItem.tier == tier && wItem.WeaponPower > maxPower && wItem.category!=GearItem.GearItemCategory.PISTOL) {
-					maxPower = wItem.weaponBasePower;
+					maxPower = wItem.WeaponPower;
 					item = wItem;
 				}
 			}
@@ -471,13 +472,13 @@ public class EquipmentManager : MonoBehaviour {
     }
 
 	public int GetBestEquippedWeaponPowerButNotSniper() {
-		// These variants call GetPrimaryWeapon().category directly, so they need a primary weapon
-		// to be equipped; with none, the call dereferences null.
+		// These variants read GetPrimaryWeapon().category only when a primary weapon is equipped;
+		// with none, the primary counts as zero power.
 		int secondary = GetSecondaryWeaponPower();
 		int primary = GetPrimaryWeaponPower();
 		if (GetSecondaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE)
 			secondary = 0;
-		if (GetPrimaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE)
+		if (GetPrimaryWeapon() != null && GetPrimaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE)
 			primary = 0;
 
 		return (secondary > primary) ? secondary : primary;
@@ -488,7 +489,7 @@ public class EquipmentManager : MonoBehaviour {
 		int primary = GetPrimaryWeaponPower();
 		if (GetSecondaryWeapon().category != GearItem.GearItemCategory.SNIPER_RIFLE)
 			secondary = 0;
-		if (GetPrimaryWeapon().category != GearItem.GearItemCategory.SNIPER_RIFLE)
+		if (GetPrimaryWeapon() == null || GetPrimaryWeapon().category != GearItem.GearItemCategory.SNIPER_RIFLE)
 			primary = 0;
 
 		return (secondary > primary) ? secondary : primary;
@@ -499,7 +500,7 @@ public class EquipmentManager : MonoBehaviour {
 		int primary = GetPrimaryWeaponPower();
 		if (GetSecondaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE || GetSecondaryWeapon().tier != tier)
 			secondary = 0;
-		if (GetPrimaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE || GetPrimaryWeapon().tier != tier)
+		if (GetPrimaryWeapon() == null || GetPrimaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE || GetPrimaryWeapon().tier != tier)
 			primary = 0;
 
 		return (secondary > primary) ? secondary : primary;
@@ -513,10 +514,10 @@ public class EquipmentManager : MonoBehaviour {
 		int secondary = GetSecondaryWeaponPower();
 		int primary = GetPrimaryWeaponPower();
 		if (GetSecondaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE) {
-			if (GetPrimaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE)
+			if (GetPrimaryWeapon() != null && GetPrimaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE)
 				return Mathf.Max(primary, secondary);
 			return primary;
-		} else if (GetPrimaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE) {
+		} else if (GetPrimaryWeapon() != null && GetPrimaryWeapon().category == GearItem.GearItemCategory.SNIPER_RIFLE) {
 			return secondary;
 		} else
 			return Mathf.Max(primary, secondary);
@@ -977,7 +978,7 @@ public class EquipmentManager : MonoBehaviour {
 		// is owned.
 		if (weapon.category != GearItem.GearItemCategory.SNIPER_RIFLE) {
 			weapon = GetPrimaryWeapon();
-			if (weapon.category != GearItem.GearItemCategory.SNIPER_RIFLE)
+			if (weapon == null || weapon.category != GearItem.GearItemCategory.SNIPER_RIFLE)
 				weapon = BestUnlockedSniperRifle();
 		}
 		return weapon;
