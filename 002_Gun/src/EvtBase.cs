@@ -101,16 +101,21 @@ public class EvtBase<DT>
 	{
 		List<DT> list;
 		duringEnumerate++;
-		if (listeners.TryGetValue(eventName, out list))
+		try
 		{
-			// Walks backwards, so later listeners are called first.
-			for (int i = list.Count - 1; i >= 0; i--)
+			if (listeners.TryGetValue(eventName, out list))
 			{
-				yield return list[i];
+				// Walks backwards, so later listeners are called first.
+				for (int i = list.Count - 1; i >= 0; i--)
+				{
+					yield return list[i];
+				}
 			}
 		}
-		// Only reached when the enumeration runs to the end; a listener that throws leaves the
-		// counter raised and the queues never flush.
-		duringEnumerate--;
+		finally
+		{
+			// Reached when the enumeration ends or is disposed early, including when a listener throws.
+			duringEnumerate--;
+		}
 	}
 }
