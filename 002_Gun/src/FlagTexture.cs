@@ -5,8 +5,8 @@ using System.IO;
 /// NGUI texture that shows a flag loaded from Resources by ISO code.
 /// </summary>
 public class FlagTexture : UITexture {
-    public static readonly string FLAGS_PATH = "Textures" + Path.DirectorySeparatorChar +
-                                                            "Flags" + Path.DirectorySeparatorChar;
+    public static readonly string FLAGS_PATH = "Textures" + "/" +
+                                                            "Flags" + "/";
     
     public bool SetFlagByISOCode( string isoCode ) {
         mainTexture = Resources.Load<Texture2D>( FLAGS_PATH + isoCode );
