@@ -23,7 +23,7 @@ namespace Galnovia.AnimEngine
 		{
 			UIAnimationData currData = allAnimations[n];
 			// Sets OnFinished on the playAfter animation, replacing any handler it already had,
-			// and only for entries present at Awake; AddAnimation does not wire chaining later.
+			// for entries present at Awake; AddAnimation wires entries added later.
 			if (currData.playAfter != null)
 			{
 				currData.playAfter.OnFinished = () => {
@@ -52,8 +52,11 @@ namespace Galnovia.AnimEngine
 
 		for (int n = 0; n < length; ++n)
 		{
-			// Plays every entry at once, including those that also chain off another animation.
-			allAnimations[n].animation.Play();
+			// Plays every entry at once, except those that chain off another animation.
+			if (allAnimations[n].playAfter == null)
+			{
+				allAnimations[n].animation.Play();
+			}
 		}
 	}
 
@@ -121,6 +124,18 @@ namespace Galnovia.AnimEngine
 		uiAnimData.playAfter = playAfter;
 
 		allAnimations.Add(uiAnimData);
+
+		if (playAfter != null)
+		{
+			playAfter.OnFinished = () => {
+				if (uiAnimData.offset > 0.0f)
+				{
+					StartCoroutine(OffsetAnimation(uiAnimData.animation, uiAnimData.offset));
+				} else {
+					uiAnimData.animation.Play();
+				}
+			};
+		}
 	}
 
 	public void RemoveAnimation(UIAnimation anim)
