@@ -394,7 +394,7 @@ namespace Galnovia
 		    if( ObscuredPrefs.HasKey( key ) )
             {
                 // Encrypted longs are under the hood stored as strings ( because they are over 32bits long )
-                long.TryParse( ObscuredPrefs.GetString( key, "0" ), out originalValue );	//Only way to get the 64bit longs
+                originalValue = ObscuredPrefs.GetLong( key, defaultValue );
                 if( startTrackAs == StartTrackMode.notEncrypted )
                 {
                     // Move it to normal one
@@ -484,9 +484,9 @@ namespace Galnovia
 		    if( ObscuredPrefs.HasKey( key ) )
             {
 
-                // This reads the encrypted entry as an int, while SetBool writes encrypted bools
+                // This reads the encrypted entry as a bool, matching how SetBool writes encrypted bools
                 // with ObscuredPrefs.SetBool.
-                originalValue = ObscuredPrefs.GetInt( key, defaultValue ? 1 : 0 ) == 1;
+                originalValue = ObscuredPrefs.GetBool( key, defaultValue );
                 if( startTrackAs == StartTrackMode.notEncrypted )
                 {
                     // Move it to normal one
