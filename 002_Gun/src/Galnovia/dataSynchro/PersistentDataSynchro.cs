@@ -118,8 +118,8 @@ namespace Galnovia.dataSynchro
 		{
 			if (pause)
 			{
-				PlayerPrefs.Save();
 				SaveLastLocalDataChangeTimestamp();
+				PlayerPrefs.Save();
 			}
 		}
 
@@ -206,6 +206,11 @@ namespace Galnovia.dataSynchro
 				{
 					_synchroPending = false;
 					_pushingDataPending = false;
+					if (_pullingDataPending)
+					{
+						PersistentData.CacheAllData = false;
+						PersistentData.FlushCachedData();
+					}
 					_pullingDataPending = false;
 					TriggerSynchroResultHandler(SynchroResult.failedSynchroTimeout, onSynchroResult);
 				}));
@@ -237,6 +242,11 @@ namespace Galnovia.dataSynchro
 			}
 			if (_lastTimestamp < 0)
 			{
+				if (_synchroPending)
+				{
+					KillProcessTimeout();
+					_synchroPending = false;
+				}
 				TriggerSynchroResultHandlerAndError(SynchroResult.failedNoTimestamp, onPushResult, "Trying to synchronize app data with external source but no access to timestamp");
 				return;
 			}
@@ -312,6 +322,8 @@ namespace Galnovia.dataSynchro
 				_timeoutCoroutine = StartCoroutine(TimeoutCoroutine(timoutSecs, delegate
 				{
 					_pullingDataPending = false;
+					PersistentData.CacheAllData = false;
+					PersistentData.FlushCachedData();
 					TriggerSynchroResultHandler(SynchroResult.failedPullTimeout, onPullResult);
 				}));
 			}
