@@ -847,7 +847,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
 		WeaponItem weaponToExchange = EquipmentManager.Instance.GetPrimaryWeapon();
 		// Secondary is treated as the current weapon unless the primary is stronger. In that case
 		// the two swap, so "current" is always the stronger of the pair.
-		if (weaponToExchange != null && weaponToExchange.WeaponPower > currentWeapon.WeaponPower)
+		if (weaponToExchange != null && (currentWeapon == null || weaponToExchange.WeaponPower > currentWeapon.WeaponPower))
 		{
 			WeaponItem tmpwItem = currentWeapon;
 			currentWeapon = weaponToExchange;
@@ -1831,6 +1831,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
                 };
 				
                 UniRate.Instance.PromptIfNetworkAvailable();
+                onFinish();
 			}
 			// Game reconfiguration
 			else if (engageParams.engageAction == "GAME_CONFIG" && !engageParams.areCached)
@@ -2062,7 +2063,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
 	private void LogAppsFlyerPurchase(decimal price, string currency = null, string itemType = null, string itemId = null)
 	{
 		Dictionary<string, string> eventValue = new Dictionary<string, string>();
-		eventValue.Add("af_revenue", price.ToString());
+		eventValue.Add("af_revenue", price.ToString(CultureInfo.InvariantCulture));
 		eventValue.Add("af_content_type", itemType);
 		eventValue.Add("af_content_id", itemId);
 		eventValue.Add("af_currency", currency);
@@ -2214,7 +2215,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
 		Dictionary<string, object> eventParams;
 		// The same stronger-first swap as in the lobby event, so mission events and the lobby
 		// event name the weapons the same way.
-		if (weaponToExchange != null && weaponToExchange.WeaponPower > currentWeapon.WeaponPower)
+		if (weaponToExchange != null && (currentWeapon == null || weaponToExchange.WeaponPower > currentWeapon.WeaponPower))
 		{
 			WeaponItem tmpwItem = currentWeapon;
 			currentWeapon = weaponToExchange;
@@ -2513,7 +2514,8 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
 					onFinish();
 				});
 			}
-			else if (product.TradableGoods.Goods.Gears[0] is WeaponItem
+			else if (product.TradableGoods.Goods.Gears != null && product.TradableGoods.Goods.Gears.Length > 0
+			                			&& product.TradableGoods.Goods.Gears[0] is WeaponItem
 			                			&& (product.TradableGoods.Goods.Gears[0] as WeaponItem).gearName == "AK 47"
 			                			&& deltaParams.duration > 0)
 			{
