@@ -26,12 +26,16 @@ public class GlowRenderer : MonoBehaviour
     void OnDestroy()
     {
         commandBuffer.Dispose();
-        Destroy(Instance);
-        Instance = null;
+        if (Instance == this)
+        {
+            Destroy(Instance);
+            Instance = null;
+        }
     }
 
     public void RenderGlow(RenderTexture textureToGlow, UnityEngine.Camera cam, int downsampleFactor, int iterations, float blurMinSpread, float blurSpread)
     {
+        cam.RemoveCommandBuffer(CameraEvent.BeforeImageEffectsOpaque, commandBuffer);
         cam.AddCommandBuffer(CameraEvent.BeforeImageEffectsOpaque, commandBuffer);
 
         RenderTargetIdentifier renderTarget = new RenderTargetIdentifier(textureToGlow);
