@@ -194,12 +194,12 @@ namespace Gun.FirebaseManagment
 
             if (!string.IsNullOrEmpty(registeredGlobalDailyLeaderboard))
             {
-                dailySocialLeaderboardNode.Child(registeredGlobalDailyLeaderboard).ValueChanged -= OnShootingRangeDailyGlobalLeaderboardChanged;
+                dailyGlobalLeaderboardNode.Child(registeredGlobalDailyLeaderboard).ValueChanged -= OnShootingRangeDailyGlobalLeaderboardChanged;
             }
 
             if (!string.IsNullOrEmpty(registeredGlobalWeeklyLeaderboard))
             {
-                weeklySocialLeaderboardNode.Child(registeredGlobalWeeklyLeaderboard).ValueChanged -= OnShootingRangeWeeklyGlobalLeaderboardChanged;
+                weeklyGlobalLeaderboardNode.Child(registeredGlobalWeeklyLeaderboard).ValueChanged -= OnShootingRangeWeeklyGlobalLeaderboardChanged;
             }
         }
 
@@ -221,7 +221,7 @@ namespace Gun.FirebaseManagment
                 {
                     // Each child value goes in with GetValue(false), which returns plain values
                     // without priority wrappers.
-                    if (task.IsCompleted && task.Result != null && task.Result.Exists)
+                    if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled && task.Result != null && task.Result.Exists)
                     {
                         foreach (DataSnapshot child in task.Result.Children)
                         {
@@ -231,17 +231,17 @@ namespace Gun.FirebaseManagment
                     }
                     else
                     {
-                        if (task.IsFaulted)
+                        if (task.IsFaulted || task.IsCanceled)
                         {
                             Debug.LogError($"Loading profile task faulted");
                         }
-                        // A faulted task is also completed, so reading Result here can throw again
-                        // rather than just logging.
-                        if (task.Result == null)
+                        // A faulted or cancelled task is also completed, so Result is only read
+                        // when neither applies.
+                        else if (task.Result == null)
                         {
                             Debug.LogError($"Loading profile task returned null result");
                         }
-                        if (task.Result != null && !task.Result.Exists)
+                        else if (!task.Result.Exists)
                         {
                             Debug.LogError($"Loading profile task doesnt exist");
                         }
@@ -264,7 +264,7 @@ namespace Gun.FirebaseManagment
             {
                 Loom.QueueOnMainThread(() =>
                 {
-                    if (task.IsCompleted && task.Result != null && task.Result.Exists)
+                    if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled && task.Result != null && task.Result.Exists)
                     {
                         foreach (DataSnapshot child in task.Result.Children)
                         {
@@ -274,15 +274,15 @@ namespace Gun.FirebaseManagment
                     }
                     else
                     {
-                        if (task.IsFaulted)
+                        if (task.IsFaulted || task.IsCanceled)
                         {
                             Debug.LogError($"Loading profile task faulted");
                         }
-                        if (task.Result == null)
+                        else if (task.Result == null)
                         {
                             Debug.LogError($"Loading profile task returned null result");
                         }
-                        if (task.Result != null && !task.Result.Exists)
+                        else if (!task.Result.Exists)
                         {
                             Debug.LogError($"Loading profile task doesnt exist");
                         }
@@ -513,12 +513,15 @@ namespace Gun.FirebaseManagment
                 Loom.QueueOnMainThread(() =>
                 {
                     DDebug.Log("Get global scores " + leaderboardNode, LogTags.firebaseDb);
-                    // When the node is missing or the read fails, neither the validator nor the
-                    // callback is ever called.
-                    if (task.IsCompleted && task.Result != null && task.Result.Exists)
+                    // When the node is missing or the read fails, an empty board is built.
+                    if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled && task.Result != null && task.Result.Exists)
                     {
                         var leaderboardData = task.Result.Children.ToList();
                         MakeGlobalLeaderboard(leaderboardData, cacheDataValidator, callback);
+                    }
+                    else
+                    {
+                        MakeGlobalLeaderboard(new List<DataSnapshot>(), cacheDataValidator, callback);
                     }
                 });
             });
@@ -541,10 +544,17 @@ namespace Gun.FirebaseManagment
                 Loom.QueueOnMainThread(() =>
                 {
                     DDebug.Log("Get pvp scores " + pvpLeaderboardNode, LogTags.firebaseDb);
-                    if (task.IsCompleted && task.Result != null && task.Result.Exists)
+                    if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled && task.Result != null && task.Result.Exists)
                     {
                         var leaderboardData = task.Result.Children.ToList();
                         MakePvPGlobalLeaderboard(leaderboardData, callback);
+                    }
+                    else
+                    {
+                        if (callback != null)
+                        {
+                            callback(null);
+                        }
                     }
                 });
             });
@@ -882,9 +892,9 @@ namespace Gun.FirebaseManagment
             {
                 Loom.QueueOnMainThread(() =>
                 {
-                    // IsCompleted is also true for faulted tasks, so this callback reports success
-                    // even when the write failed.
-                    if (task.IsCompleted)
+                    // IsCompleted is also true for faulted tasks, so faulted and cancelled writes
+                    // are excluded before reporting success.
+                    if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
                     {
                         callbackSuccess(true);
                     }
