@@ -310,8 +310,8 @@ namespace Gun.FirebaseManagment
 
         void AuthStateChanged(object sender, EventArgs eventArgs)
         {
-            // Fires only when the current user differs from the stored one. If they are the same,
-            // including both null, the state is treated as signed out.
+            // Fires only when the current user differs from the stored one. If they are the same
+            // and both are null, the state is treated as signed out.
             if (auth.CurrentUser != user)
             {
 
@@ -327,7 +327,7 @@ namespace Gun.FirebaseManagment
                     DDebug.Log("AuthStateChanged - Signed in " + user.UserId, LogTags.firebase);
                 }
             }
-            else
+            else if (user == null)
             {
                 IsSignedIn = false;
                 DDebug.Log("AuthStateChanged - user is null!", LogTags.firebase);
@@ -528,6 +528,7 @@ namespace Gun.FirebaseManagment
 
                 if (auth != null)
                 {
+                    bool alreadySignedOut = auth.CurrentUser == null;
                     // This handler is added before SignOut so that the state change SignOut causes
                     // triggers the quit.
                     auth.StateChanged += (object sender, EventArgs eventArgs) =>
@@ -537,6 +538,8 @@ namespace Gun.FirebaseManagment
 
                     SignOut();
                     FB.LogOut();
+                    if (alreadySignedOut)
+                        Application.Quit();
                 }
                 else
                 {
@@ -559,13 +562,21 @@ namespace Gun.FirebaseManagment
             {
                 Loom.QueueOnMainThread(() =>
                 {
-                    facebookFirebaseToken = task.Result;
+                    facebookFirebaseToken = (task.IsFaulted || task.IsCanceled) ? null : task.Result;
                 });
             });
 
             // Waits until the token task sets a value. If the task never sets one, this coroutine
             // does not finish.
             yield return new WaitUntil(() => facebookFirebaseToken != string.Empty);
+
+            if (facebookFirebaseToken == null)
+            {
+                SignOut();
+                DDebug.LogError("Failed to get Firebase token for Facebook user", LogTags.firebase);
+                onLinkResult(false, "unknown");
+                yield break;
+            }
 
             UnityWebRequest www = UnityWebRequest.Get("https://functions.example/mapPlatforms" +
                 "?socialUserID=" + firebaseID +
