@@ -377,12 +377,13 @@ namespace Gun.GameModes.ShootingRange
                     // use the same key or the label and action disagree.
                     if (!AssetBundles.AssetBundleManager.IsBundleCached(shootingRange.sceneName.ToLower()))
                     {
-                        // SelectedMode is read again when the download finishes, so a mode switch
-                        // during the download starts the other mode.
+                        // The mode is taken at click time, so a mode switch during the download
+                        // still starts the mode that was chosen.
+                        Modes modeAtClick = SelectedMode;
                         BundleDownloadManager.Instance.PreloadScene(shootingRange.mission,
                                delegate
                                {
-                                   ConfirmStartMissionAfterDownload(shootingRange, SelectedMode);
+                                   ConfirmStartMissionAfterDownload(shootingRange, modeAtClick);
                                });
                         DownloadProgressBar.StartDownload();
                     }
