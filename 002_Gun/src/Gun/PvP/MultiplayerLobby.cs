@@ -58,6 +58,8 @@ public class MultiplayerLobby : MonoBehaviour
     private void OnDisable()
     {
         Evt<int>.Unregister(Events.SHOW_NEXT_MAP, ShowNextMap);
+        _changeMap.onClick.RemoveListener(ChangeMap);
+        _disconnect.onClick.RemoveListener(DisconnectFromLobby);
     }
 
     private void SetApplicationSettings()
