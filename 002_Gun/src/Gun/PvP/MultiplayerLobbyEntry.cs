@@ -122,7 +122,7 @@ namespace Gun.PvP
 
             _flagIcon.sprite = Sprite.Create(
                 countryTexture, 
-                new Rect(0, 0, _flagIcon.rectTransform.rect.width, _flagIcon.rectTransform.rect.height), 
+                new Rect(0, 0, countryTexture.width, countryTexture.height), 
                 _flagIcon.rectTransform.pivot);
         }
 
@@ -154,6 +154,7 @@ namespace Gun.PvP
             // after that the slot keeps the player and shows disconnected.
             if (PhotonMultiplayerManager.Instance.currentGameState <= PhotonMultiplayerManager.LobbyState.WAITING_FOR_PLAYERS)
             {
+                _isSet = false;
                 _waitingAnim.SetActive(true);
                 _bigWaitingAnim.StartAnimation(Localization.Get("waiting", true).Trim(new char[] { '.' }));
                 _playerName.text = placeholder;
