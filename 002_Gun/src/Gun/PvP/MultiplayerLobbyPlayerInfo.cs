@@ -307,7 +307,8 @@ namespace Gun.PvP {
 		private void HostChanged() {
 			// The new host restarts the timeout so stalled players are handled under its
 			// authority.
-			_waitForPlayersCoroutine = StartCoroutine(WaitForTimeout());
+			KillWaitForTimeoutCroutine();
+			_waitForTimeoutCroutine = StartCoroutine(WaitForTimeout());
 			if (pmm.IsWaitingForAI()) {
 				pmm.SetAllAIPlayersReady();
 			}
