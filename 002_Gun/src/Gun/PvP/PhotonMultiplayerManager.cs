@@ -511,16 +511,16 @@ namespace Gun.PvP
 
             foreach (var player in PhotonNetwork.playerList)
             {
-                if (!connectedPlayers.ContainsKey(player.NickName))
+                if (!connectedPlayers.ContainsKey(player.UserId))
                 {
-                    connectedPlayers.Add(player.NickName, new Players { isReady = false, userID = player.UserId, nickname = player.NickName, isAI = false, isDisconnected = false });
+                    connectedPlayers.Add(player.UserId, new Players { isReady = false, userID = player.UserId, nickname = player.NickName, isAI = false, isDisconnected = false });
                 }
                 else
                 {
-                    connectedPlayers[player.NickName].userID = player.UserId;
-                    connectedPlayers[player.NickName].nickname = player.NickName;
-                    connectedPlayers[player.NickName].isAI = false;
-                    connectedPlayers[player.NickName].isDisconnected = false;
+                    connectedPlayers[player.UserId].userID = player.UserId;
+                    connectedPlayers[player.UserId].nickname = player.NickName;
+                    connectedPlayers[player.UserId].isAI = false;
+                    connectedPlayers[player.UserId].isDisconnected = false;
                 }
             }
 
