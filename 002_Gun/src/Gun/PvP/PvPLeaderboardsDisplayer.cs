@@ -99,7 +99,7 @@ namespace Gun.PvP
 			int startingPosition = 0;
 			// FindIndex returns -1 when the user is absent, which leaves the page starting at
 			// zero.
-			int positionOfMyUser = scores.FindIndex(arg => arg.userId == "SamplePlayer");
+			int positionOfMyUser = scores.FindIndex(arg => arg.userId == FirebaseManager.Instance.UserId);
 			if (positionOfMyUser > MAX_LEADERBOARDS_POSITIONS)
 			{
 				// Rounds down to a multiple of 100, e.g. index 257 gives start 200, so the page
