@@ -33,13 +33,15 @@ namespace Gun.PvP
 
 		private void Update()
 		{
-			// Space sets a random score and clears taken rewards, then redraws.
+			// In the editor, Space sets a random score and clears taken rewards, then redraws.
+#if UNITY_EDITOR
 			if (Input.GetKeyDown(KeyCode.Space))
 			{
 				UserPreferences.PvPScore = UnityEngine.Random.Range(0, 10000);
 				UserPreferences.PvPRewardsTaken = string.Empty;
 				SetData();
 			}
+#endif
 		}
 
 		private void SetData()
