@@ -154,7 +154,7 @@ namespace Gun.PvP {
 				_lockingTime = 2;
 				// Stops aim and lock coroutines so only the new 2 second lock runs.
 				StopAllCoroutines();
-				StartCoroutine(WaitForPlayerToLock());
+				_waitForLockCoroutine = StartCoroutine(WaitForPlayerToLock());
 			}
 		}
 
