@@ -322,10 +322,12 @@ namespace Gun.PvP
         {
             if (IsMasterClient)
             {
-                if (IsAI(senderID) && !newValue)
+                // Only a bot killer is credited here; a human killer's own client adds his kill's 5
+                // through its kill events, so crediting him here too would count it twice.
+                if (IsAI(senderID) && !newValue && IsAI(killedBy))
                 {
-                    var state = holder.GetPlayerState(senderID);
-                    // A killed bot's own recorded score is raised by 5.
+                    var state = holder.GetPlayerState(killedBy);
+                    // The killing bot's recorded score is raised by 5.
                     currentView.RPC("ChangeScore", PhotonTargets.All, state.userID, state.Score + 5f);
                 }
             }
