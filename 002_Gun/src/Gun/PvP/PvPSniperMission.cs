@@ -561,7 +561,7 @@ namespace Gun.PvP
 
                 foreach (var p in pmm.connectedPlayers.Values)
                 {
-                    if (p.nickname == PhotonNetwork.player.UserId)
+                    if (p.userID == PhotonNetwork.player.UserId)
                     {
                         continue;
                     }
