@@ -613,7 +613,7 @@ namespace Gun.PvP
             this.SendPlayerDontSeeEnemy();
             this.ActualizePlayerVisibility();
           }
-          return;
+          continue;
         }
         float angle = Vector3.Angle(this.player.transform.forward, (this.ei[index].enemy.transform.position - this.player.transform.position).normalized);
         if (angle < SCOPE_NOTIFICATION_MAX_ANGLE)
