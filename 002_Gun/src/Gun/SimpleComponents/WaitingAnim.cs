@@ -101,6 +101,8 @@ namespace Gun.SimpleComponents
 			// Coroutines cannot start on an inactive object.
 			if (gameObject.activeInHierarchy)
 			{
+                StopAllCoroutines();
+                isRunning = false;
                 StartCoroutine(Start());
 			}
 		}
