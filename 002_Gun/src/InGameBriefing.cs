@@ -12,6 +12,8 @@ public class InGameBriefing : AbstractPopup
 	public UIText description;
 	public GameObject okButton;
 
+	private bool waitingForWeapon;
+
 	// Use this for initialization
 	void Start()
 	{
@@ -19,8 +21,8 @@ public class InGameBriefing : AbstractPopup
 
 		PlayerManager playerManager = UnityHelpers.MonoSingleton<PlayerManager>.instance;
 		
-		// Clicks are ignored until the player weapon exists; this handler has no guard, so
-		// repeated clicks while the weapon loads register the callback and show the notice again.
+		// Clicks are ignored until the player weapon exists; while the weapon loads, only the
+		// first click registers the callback and shows the notice.
 		okButton.SafeComponent<UIButtonDelegate>().onClickHandler = delegate
 		{
 			if (playerManager.playerWeapon == null)
@@ -30,6 +32,12 @@ public class InGameBriefing : AbstractPopup
 
 			if (!playerManager.playerWeapon.Initialized)
 			{
+				if (waitingForWeapon)
+				{
+					return;
+				}
+				waitingForWeapon = true;
+
 				// If the weapon is still loading, the mission start is deferred to the
 				// weapon-initialized event while a notice covers the wait.
 				EvtBase<EvtDelegate>.Register("PlayerWeapon.PlayerWeaponInitialized", OnPlayerWeaponInitialized);
@@ -63,6 +71,7 @@ public class InGameBriefing : AbstractPopup
 		// Unregisters first so that a later initialized event cannot start the mission a second
 		// time.
 		EvtBase<EvtDelegate>.Unregister("PlayerWeapon.PlayerWeaponInitialized", OnPlayerWeaponInitialized);
+		waitingForWeapon = false;
 
 		HideSimpleMonit();
 
