@@ -335,7 +335,7 @@ public class InGameWeaponTrialBriefing : MonoBehaviour
 
 			weapon = survivalWeapons[index];
 		}
-		while (weapon.itemKey == lastRandomedWeapon);
+		while (weapon.itemKey == lastRandomedWeapon && survivalWeapons.Any(w => w.itemKey != lastRandomedWeapon));
 
 		lastRandomedWeapon = weapon.itemKey;
 
