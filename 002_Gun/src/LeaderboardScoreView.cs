@@ -33,7 +33,7 @@ public class LeaderboardScoreView : MonoBehaviour
 
         // Rank is treated as 1-based in the ranks table, so a rank of 0 would index before the
         // start.
-        if(score.rank >= 0)
+        if(score.rank > 0)
         {
             string rankTextureName = UnityHelpers.MonoSingleton<PersistentAssets>.instance.ranks.ranks[score.rank - 1].textureName;
             rankLevelLabel.text     = score.rank.ToString();
