@@ -27,6 +27,10 @@ public class LookAtCamera : MonoBehaviour {
 		if(_camera == null)
 		{
 			_camera = Camera.main;
+			if(_camera == null)
+			{
+				return;
+			}
 		}
 
 		if(holdRotationZ)
