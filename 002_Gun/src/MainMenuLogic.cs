@@ -265,10 +265,14 @@ public class MainMenuLogic : MonoBehaviour
             }
             else
             {
-                // Searches from the string start, so a chunk with no newline after startPos would
-                // give a non-positive length.
+                // Searches from the string start; a chunk with no newline after startPos is cut at
+                // the limit instead.
                 int backSlashNPos = ddnaConfigParams.Substring(0, startPos + charsPerLog).LastIndexOf("\n");
                 toPos = backSlashNPos - startPos;
+                if (toPos <= 0)
+                {
+                    toPos = charsPerLog;
+                }
             }
 
             DDebug.Log(ddnaConfigParams.Substring(startPos, toPos));
