@@ -382,12 +382,12 @@ public class MissionWarningPopup : AbstractPopup
     }
 
     /// <summary>
-    /// Shows the current sniper rifle and lets the player equip it into the slot named "pistol".
+    /// Shows the best unlocked sniper rifle and lets the player equip it into the slot named "pistol".
     /// After the blink, the popup hides and playMissionAction runs if one was given.
     /// </summary>
     public void ShowWeaponEquipPanel(ChallengeMission mission, ChallengeMissionSet set, Action playMissionAction = null)
 	{
-		WeaponItem weapon = EquipmentManager.Instance.CurrentSniperRifle();
+		WeaponItem weapon = EquipmentManager.Instance.BestUnlockedSniperRifle();
         var skin = PersistentDataAccessors.GetEquippedSkinItem(weapon);
 
         equipPanel.SetActive(true);
@@ -551,7 +551,6 @@ public class MissionWarningPopup : AbstractPopup
 			// Energy is used only when this delayed call runs, after the energy check below has
 			// passed.
 			var starPlayingMission = new UnityHelpers.Call.Delegate(()=>{
-				DailyChallengeController.UseEnergy(mission.energyRequired);
 				UnityHelpers.MonoSingleton<ChallengeBalance>.instance.LoadChallenge(mission, set);
 
 				if (ScoreManager.Instance != null) {
@@ -564,7 +563,7 @@ public class MissionWarningPopup : AbstractPopup
 
                 var bundleName = mission.SceneName.ToLower();
                 // A bundled world that is not cached needs the player to agree to download it.
-                // Energy is already spent by this point, and the scene is not loaded on that path.
+                // Energy is not spent on that path, and the scene is not loaded on that path.
                 if (!AssetBundles.AssetBundleManager.IsBundleCached(bundleName) && set.IsBundled)
                 {
                     PopupLoader.Instance.GetPopup<ConfirmRejectMonit>(confirm =>
@@ -580,6 +579,7 @@ public class MissionWarningPopup : AbstractPopup
                 }
                 else
                 {
+                    DailyChallengeController.UseEnergy(mission.energyRequired);
                     SceneLoader.Instance.LoadScene(mission.SceneName);
                 }
 
