@@ -122,9 +122,9 @@ public class MultiplayerTestUi : MonoBehaviour
 				match.SendDataPackage (package, false);
 			}
 			
-			// Touch is read separately from the mouse; only the first finger's press starts a
-			// shot.
-			if (Input.touchCount > 0)
+			// Touch is read only when no mouse press came this frame; only the first finger's
+			// press starts a shot.
+			else if (Input.touchCount > 0)
 			{
 				Touch touch = Input.GetTouch(0);
 				if(touch.phase == TouchPhase.Began)
@@ -194,6 +194,7 @@ public class MultiplayerTestUi : MonoBehaviour
 
 	void OnMatchStarted ()
 	{
+		StopAllCoroutines();
 		isSearching = false;
 		host.SetActive (true);
 		guest.SetActive (true);
@@ -233,8 +234,8 @@ public class MultiplayerTestUi : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Requests quick play once a second until ResetUi stops all coroutines; one WaitForSeconds is
-	/// reused to avoid allocating each loop.
+	/// Requests quick play once a second until the match starts or ResetUi stops all coroutines; one
+	/// WaitForSeconds is reused to avoid allocating each loop.
 	/// </summary>
 	IEnumerator FindMatch()
 	{
