@@ -169,6 +169,10 @@ public class NotificationMarkerView : MonoBehaviour
     public void Initialize()
     {
 	    spriteWidget = GetComponent<UIWidget>();
+	    if (spriteWidget && !gameObject.activeSelf)
+	    {
+		    gameObject.SetActive(true);
+	    }
 	    
 	    EventKey = KEY_PREFIX + notificationType + EVENT_KEY_DEACTIVATION_SUFIX;
 	    ActivePrefsKey = KEY_PREFIX + notificationType + PREFS_KEY_ACTIVE;
