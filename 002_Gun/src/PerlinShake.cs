@@ -10,11 +10,17 @@ public class PerlinShake : MonoBehaviour {
 	public float speed = 1f;
 	public float magnitude = 0.1f;
 
+	private bool shaking;
+	private Vector3 shakeStart;
+
 
 	public void PlayShake() {
-		// Stops any running shake so two never fight over the camera; a shake stopped early does
-		// not restore its start position.
+		// Stops any running shake so two never fight over the camera; a shake stopped early
+		// restores its start position first.
 		StopAllCoroutines();
+		if (shaking) {
+			Camera.main.transform.position = shakeStart;
+		}
 		StartCoroutine("Shake");
 	}
 
@@ -23,6 +29,8 @@ public class PerlinShake : MonoBehaviour {
 		float elapsed = 0.0f;
 
 		Vector3 startPosition = Camera.main.transform.position;
+		shakeStart = startPosition;
+		shaking = true;
 
 		// A random noise offset makes each shake follow a different path.
 		float randomStart = Random.Range(-1000.0f, 1000.0f);
@@ -43,13 +51,14 @@ public class PerlinShake : MonoBehaviour {
 			x *= magnitude * damper;
 			y *= magnitude * damper;
 
-			// X and Y are set to the offset itself, not the start position plus the offset, so the
-			// camera sits near the origin during the shake.
-			Camera.main.transform.position = new Vector3(x, y, startPosition.z);
+			// X and Y are the start position plus the offset, so the camera jitters around its
+			// own position during the shake.
+			Camera.main.transform.position = new Vector3(startPosition.x + x, startPosition.y + y, startPosition.z);
 
 			yield return null;
 		}
 		Camera.main.transform.position = startPosition;
+		shaking = false;
 	}
 
 	void Update() {
