@@ -116,7 +116,7 @@ public class PlayerPoint : ScriptableObject {
 	/// defaults.
 	/// </summary>
 	public PlayerPoint Copy() {
-		var ret = new PlayerPoint();
+		var ret = ScriptableObject.CreateInstance<PlayerPoint>();
 		ret.position = position;
 		ret.rotation = rotation;
 		ret.ease = ease;
