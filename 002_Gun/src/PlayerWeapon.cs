@@ -69,8 +69,8 @@ public class PlayerWeapon : MonoBehaviour
 			{
 				return 0.0f;
 			}
-			// The cache is reset only by Switch and SwitchTo(string). An awesome-ammo multiplier
-			// or a mission change made after the first read is not picked up until the next
+			// The cache is reset by Switch, SwitchTo(string) and awesome-ammo changes. A mission
+			// change made after the first read is not picked up until the next
 			// switch.
 			if (cachedDamage > 0) return cachedDamage;
 			if (_weaponry.CurrWeaponItem.WeaponPower < ChallengeBalance.instance.currentMission.RecommendedWeaponPower)
@@ -997,6 +997,7 @@ public class PlayerWeapon : MonoBehaviour
 	{
 		_awesomeAmmoItem = item;
 		_awesomeAmmoElapsed = 0f;
+		cachedDamage = -1f;
 		return true;
 	}
 
@@ -1390,6 +1391,7 @@ public class PlayerWeapon : MonoBehaviour
 			{
 				Evt.Dispatch(_awesomeAmmoItem.itemKey + "_end");
 				_awesomeAmmoItem = null;
+				cachedDamage = -1f;
 			}
 		}
 	}
@@ -1424,14 +1426,16 @@ public class PlayerWeapon : MonoBehaviour
 		{
 			HideCurrWeapon();
 		}
+		var previousWeaponState = _weaponry.CurrWeaponState;
 		if (!SetCurrWeaponIndex(_switchingToIndex))
 		{
 			return;
 		}
 		// A switch during mega clip saves the new weapon's count and fills it again. The previous
-		// weapon is left holding INFINITY_BULLETS.
+		// weapon gets its saved count back.
 		if (_megaClipItem)
 		{
+			previousWeaponState.clipBulletsLeft = _previousBulletsLeft;
 			_previousBulletsLeft = _weaponry.CurrWeaponState.clipBulletsLeft;
 			_weaponry.CurrWeaponState.clipBulletsLeft = INFINITY_BULLETS;
 		}
@@ -2191,14 +2195,13 @@ public class PlayerWeapon : MonoBehaviour
 		{
 			return false;
 		}
-		// In aim mode the throw is queued, but ThrowGrenade returns false while Zooming is set.
-		// The queue then drops it, even though HandGrenadeUsed has already been dispatched.
+		// In aim mode the throw is queued and runs from the queue once the zoom-out has finished.
+		// HandGrenadeUsed is dispatched when that queued throw runs.
 		if (_zoomMode)
 		{
 			EnqueueAction(State.Throwing);
 			SetZoomMode(false);
 		  
-			Evt.Dispatch("HandGrenadeUsed");
 			return true;
 		}
 		_timeSinceThrowingStart = 0f;
