@@ -99,12 +99,20 @@ public class PopupLoader : MonoBehaviour
         {
             // standart case
             // call standart callback that hides game object
-            StartPopupLoadingCoroutine(LoadingData.LoadingType.forHiding, (T localInstance) => { localInstance.Hide(); });
+            StartPopupLoadingCoroutine(LoadingData.LoadingType.forHiding, (T localInstance) => { RestoreCamera3DDepth(localInstance); localInstance.Hide(); });
         }
         else
         {
             // call custom hiding callback
-            StartPopupLoadingCoroutine(LoadingData.LoadingType.forHiding, customHide);
+            StartPopupLoadingCoroutine(LoadingData.LoadingType.forHiding, (T localInstance) => { RestoreCamera3DDepth(localInstance); customHide(localInstance); });
+        }
+    }
+
+    private void RestoreCamera3DDepth(AbstractPopup popup)
+    {
+        if (popup != null && popup.Require3DCamera && popup.CameraDepth >= 0)
+        {
+            Camera3D.depth = defaultCamera3DDepth;
         }
     }
 
@@ -297,6 +305,10 @@ public class PopupLoader : MonoBehaviour
                     // Reparenting keeps world scale, so local scale is reset to one under the new
                     // camera.
                     abstractPopup.transform.localScale = Vector3.one;
+                }
+                else if (abstractPopup.Require3DCamera && abstractPopup.CameraDepth >= 0)
+                {
+                    Camera3D.depth = abstractPopup.CameraDepth;
                 }
 
                 onFound(finalPrefab);
