@@ -49,8 +49,8 @@ namespace PopupsHelper
 			_isAnyPopupShown = false;
 			if (_popupsQueue != null && _popupsQueue.Count != 0)
 			{
-				// With more than one waiting, the shown popup chains back here on hide; the last
-				// one is shown without a hide callback, so the flag stays true after it.
+				// Each shown popup chains back here on hide; once the queue is empty the flag is
+				// cleared.
 				if (_popupsQueue.Count > 1)
 				{
 					PopupLoader.PopupDelegate<MenuTutorialPopup> pPopupDel = delegate(MenuTutorialPopup majorPopup)
@@ -66,7 +66,7 @@ namespace PopupsHelper
 				{
 					PopupLoader.PopupDelegate<MenuTutorialPopup> pPopupDel2 = delegate(MenuTutorialPopup majorPopup)
 					{
-						majorPopup.Show(_popupsQueue.Dequeue());
+						majorPopup.Show(_popupsQueue.Dequeue(), onLastPopupHide);
 					};
 					PopupLoader.Instance.GetPopup(pPopupDel2);
 				}
