@@ -78,8 +78,9 @@ public class PurchaseButton : PurchaseButtonBase
             priceLabel.gameObject.SetActive(false);
             newPrice.text = tradableGoods.Price.FormattedStringValue;
             // Old price is derived from the gear count, not from a base price. Integer division
-            // first: 10 gears gives 4 * 2 - 0.01 = 7.99, and fewer than 5 gears gives -0.01.
+            // first: 10 gears gives 4 * 2 - 0.01 = 7.99; with fewer than 5 gears it is hidden.
             oldPrice.text = (4 * (tradableGoods.Goods.Gears.Length/5) - .01).ToString();
+            oldPrice.gameObject.SetActive(tradableGoods.Goods.Gears.Length >= 5);
         }
         else if (tradableGoods.Price.CurrencyType == Currency.hard ||
 		         tradableGoods.Price.CurrencyType == Currency.soft)
@@ -202,10 +203,10 @@ public class PurchaseButton : PurchaseButtonBase
         infoLabelsWidget.width = newWidgetWidth;
 
         rightAnchor.absolute = 0;
-        rightAnchor.relative = 0f;
+        rightAnchor.relative = 1f;
 
         leftAnchor.absolute = 0;
-        leftAnchor.relative = 1;
+        leftAnchor.relative = 0;
 
         // Two labels use the single small currency icon, three use both currency icons. Any other
         // count, in practice one, centres that label across mainWidget with 10 units of padding on
@@ -335,8 +336,8 @@ public class PurchaseButton : PurchaseButtonBase
     }
 
     /// <summary>
-    /// Boost listeners are removed on disable, but _boostEventsAdded stays true, so AddBoostData
-    /// will not register them again when the button is re-enabled.
+    /// Boost listeners are removed on disable and _boostEventsAdded is cleared, so AddBoostData
+    /// registers them again when the button is re-enabled.
     /// </summary>
     private void OnDisable()
     {
@@ -344,6 +345,15 @@ public class PurchaseButton : PurchaseButtonBase
         Evt.Unregister("UserPreferences.AdrenalineValueChanged", AddBoostData);
         Evt.Unregister("UserPreferences.MedkitValueChanged", AddBoostData);
         Evt.Unregister(UserPreferences.Event.SPOTTER_VALUE_CHANGED, AddBoostData);
+        _boostEventsAdded = false;
+    }
+
+    private void OnEnable()
+    {
+        if (aditionalInfo != null && aditionalInfo.enabled)
+        {
+            AddBoostData();
+        }
     }
 
     /// <summary>
