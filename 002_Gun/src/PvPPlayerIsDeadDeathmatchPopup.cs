@@ -101,9 +101,13 @@ public class PvPPlayerIsDeadDeathmatchPopup : AbstractPopup
 		}
 		if (entries == null)
 		{
-			// The entry array is sized on the first call only, so a later call with more results
-			// would index past it.
+			// The entry array is sized on the first call and grown when a later call has more
+			// results.
 			entries = new GameObject[results.Length];
+		}
+		else if (entries.Length < results.Length)
+		{
+			System.Array.Resize(ref entries, results.Length);
 		}
 		_killedBy = killedBy;
 		_killedWith = killedWith;
