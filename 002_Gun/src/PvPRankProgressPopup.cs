@@ -42,6 +42,7 @@ public class PvPRankProgressPopup : AbstractPopup {
 
 	#region Public Methods
 	void Update() {
+#if UNITY_EDITOR
 		if (Input.GetKey(KeyCode.T)) {
 			var currentRank = PvPRankManager.Instance.GetCurrentRankData();
 			SetData(3000, currentRank.goldPerMatch, currentRank.eaglePerMatch);
@@ -50,6 +51,7 @@ public class PvPRankProgressPopup : AbstractPopup {
 		if (Input.GetKey(KeyCode.R)) {
 			UserPreferences.PvPScore = 0;
 		}
+#endif
 	}
 
 	/// <summary>
