@@ -55,8 +55,11 @@ public class SceneLoader : MonoBehaviour
 
             panel = GetComponent<UIPanel>();
             // The loader starts inactive and is only switched on for a load; HidePanel switches it
-            // off again at the end.
-            gameObject.SetActive(false);
+            // off again at the end. With StartWithFadeOut it stays on for that first HidePanel.
+            if (!StartWithFadeOut)
+            {
+                gameObject.SetActive(false);
+            }
 
             if (StartWithFadeOut)
             {
@@ -82,7 +85,10 @@ public class SceneLoader : MonoBehaviour
         StopAllCoroutines();
         SceneManager.sceneLoaded -= LevelLoadedCallback;
         SceneManager.activeSceneChanged -= OnSceneChanged;
-        Instance = null;
+        if (Instance == this)
+        {
+            Instance = null;
+        }
     }
     
     #region Scene loading
