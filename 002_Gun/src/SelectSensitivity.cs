@@ -5,7 +5,7 @@ public class SelectSensitivity : MonoBehaviour
 {
     /// <summary>
     /// Only a truthy target is touched; its CameraController receives this object's sensitivity
-    /// value each time the handler runs.
+    /// value each time the handler runs for an active toggle.
     /// </summary>
     public GameObject target;
     public float sensitivity = 1f;
@@ -25,7 +25,7 @@ public class SelectSensitivity : MonoBehaviour
 
     void OnActivate(bool isActive)
     {
-        if (target)
+        if (target && isActive)
         {
            target.GetComponent<CameraController>().sensitivity = sensitivity;
         }
