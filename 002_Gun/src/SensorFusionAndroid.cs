@@ -96,8 +96,8 @@ public class SensorFusionAndroid
 		this.lastOmega = num;
 		// Rotation angle over one step, e.g. 1 rad/s times a 0.02 s step gives 0.02 rad.
 		float num2 = num * timeFactor;
-		float num3 = Mathf.Sin(num2);
-		float num5 = Mathf.Cos(num2);
+		float num3 = Mathf.Sin(num2 / 2f);
+		float num5 = Mathf.Cos(num2 / 2f);
 		deltaRotationVector[0] = num3 * array[0];
 		deltaRotationVector[1] = num3 * array[1];
 		deltaRotationVector[2] = num3 * array[2];
