@@ -42,18 +42,21 @@ public class Shake : MonoBehaviour {
 	public void StartShake(float _strength = 5f, float _duration = 0.2f) {
 		strength = _strength;
 		duration = _duration;
-		// The resting point is taken when the shake starts, so moving the target during a shake is
+		// The resting point is taken when a shake starts from rest, so moving the target during a shake is
 		// undone when it ends.
-		originalPosition = shakeTarget.localPosition;
+		if (!started) {
+			originalPosition = shakeTarget.localPosition;
+		}
 		started = true;
 		timer = 0;
 	}
 
 	public void Reset()
 	{
-		// This moves this transform, not shakeTarget, and it uses world position where the rest of
-		// the class uses local position.
-		transform.position = originalPosition;
+		// This puts shakeTarget back at its local resting point if a shake is running.
+		if (started && shakeTarget != null) {
+			shakeTarget.localPosition = originalPosition;
+		}
 		started = false;
 		timer = 0;
 	}
