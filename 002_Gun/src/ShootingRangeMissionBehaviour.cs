@@ -145,8 +145,9 @@ public class ShootingRangeMissionBehaviour : CustomMissionBehaviour
         break;
     }
 
-    // Wave 0 is always shown here, whatever the flag, once the mode coroutine has started.
-    ShowWave(0);
+    // Wave 0 is shown here only when the flag is set, once the mode coroutine has started.
+    if (this._showFirstWaveRightAfterCountdown)
+      ShowWave(0);
   }
 
   private IEnumerator HighscoreRun()
