@@ -92,9 +92,9 @@ public class SimpleMonit : AbstractPopup
 	{
 		if (Show(queue, title, message, queue))
 		{
-			ShowPopup();
 			SetMessage(message);
 			SetTitle(title);
+			ShowPopup();
 		}
 	}
 
@@ -107,8 +107,6 @@ public class SimpleMonit : AbstractPopup
 			uIClipAnimation.OnFinished = delegate
 			{
 				base.gameObject.SetActive(value: false);
-				// The title resets on close so a later plain Show starts from the default header.
-				SetDefaultTitle();
 				NGUIHelpers.RefreshPanelForGameObject(base.gameObject);
 				OnOutroFinish();
 			};
@@ -117,7 +115,6 @@ public class SimpleMonit : AbstractPopup
 		else
 		{
 			base.gameObject.SetActive(value: false);
-			SetDefaultTitle();
 			NGUIHelpers.RefreshPanelForGameObject(base.gameObject);
 			OnOutroFinish();
 		}
@@ -133,6 +130,8 @@ public class SimpleMonit : AbstractPopup
 		// Unregistering before showing the queued popup lets the next popup open, since this one
 		// no longer counts as displayed.
 		ReportPopupClosedToAnalytics(_currTitle);
+		// The title resets on close so a later plain Show starts from the default header.
+		SetDefaultTitle();
 		UnregisterThisPopupDisplayed();
 		AbstractPopup.ShowQueuedPopupIfNeeded();
 	}
