@@ -124,8 +124,8 @@ public class SplashScreenController : MonoBehaviour
 
         DDebug.LogError("Splash scene Firebase login timeout", LogTags.defaultTag);
 
-        // A sign-in answer that arrives after this flag is set skips the version check and goes
-        // straight to InitializeAppData.
+        // A sign-in answer that arrives after this flag is set does nothing more, as loading has
+        // already gone on from here.
         _firebaseLoginTimedOut = true;
 
         InitializeAppData();
@@ -148,8 +148,8 @@ public class SplashScreenController : MonoBehaviour
 
         DDebug.LogError("----------- logged in to Firebase " + success + " ", LogTags.defaultTag);
 
-        // Success within the time limit waits for the version check or its timeout; every other
-        // outcome continues loading at once.
+        // Success within the time limit waits for the version check or its timeout; a failure
+        // within it continues loading at once.
         if (success && _firebaseLoginTimedOut == false)
         {
             // start timeout as we have to check for version and only afterwards continue
@@ -161,8 +161,10 @@ public class SplashScreenController : MonoBehaviour
             return; // we don't want to continue yet in the loading proccess
         }
 
-        // If the timeout already fired, this is a second call to InitializeAppData, so engagement
-        // requests can be sent twice.
+        // If the timeout already fired, InitializeAppData has run already, so nothing more is done.
+        if (_firebaseLoginTimedOut)
+            return;
+
         InitializeAppData();
     }
 
