@@ -103,6 +103,9 @@ public class SwipeDetect : MonoBehaviour
                 {
                     vertical = true;
                 }
+            // Rotation is re-allowed before a flick is handled, so the flick's spin can hold it off
+            // until that spin ends.
+            WeaponRotatingController.instance.IsRotatingAllow = true;
             if (horizontal)
             {
                 float dCm = Mathf.Abs(offset.x) / dpcm;
@@ -170,7 +173,7 @@ public class SwipeDetect : MonoBehaviour
         }
         else
         {
-            // Rotation is only re-allowed on a drag end with no drag in progress.
+            // Rotation is also re-allowed on a drag end with no drag in progress.
             WeaponRotatingController.instance.IsRotatingAllow = true;
         }
     }
