@@ -161,6 +161,7 @@ public class SwitchNavigatorClass : MonoBehaviour
 		foreach (GameObject graphic in itemsGraphicsHolderList[category].itemsGraphics)
 		{
 			Vector3 point = Vector3.zero;
+			graphic.SetActive(true);
 
 			if (itemIndex == 0)
 			{
@@ -609,10 +610,11 @@ public class SwitchNavigatorClass : MonoBehaviour
 		if (restored)
 		{
 			itemsGraphicsHolderList[currentCategory].isSwitchInProgress = true;
+			int lockedCategory = currentCategory;
 			// Lock duration matches the 0.2 s move in RestorePosition.
 			Delayed.Call(0.2f, delegate
 					{ 
-						itemsGraphicsHolderList[currentCategory].isSwitchInProgress = false; 
+						itemsGraphicsHolderList[lockedCategory].isSwitchInProgress = false; 
 					});
 		}
 		return true;
