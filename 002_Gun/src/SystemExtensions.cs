@@ -246,6 +246,10 @@ public static class SystemExtensions
 			// Re-aligns the stamp to the current boundary so runs keep to the grid rather than
 			// drifting.
 			dateTime = GetTimeStamp.Floor(now, timeSpan).Add(startingOffset);
+			if (dateTime > now)
+			{
+				dateTime = dateTime.Subtract(timeSpan);
+			}
 			GetTimeStamp.SaveTimeStampForKey(dateTime, key);
 			action();
 			return true;
