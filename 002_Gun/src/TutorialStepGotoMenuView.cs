@@ -33,6 +33,7 @@ public class TutorialStepGotoMenuView : TutorialStepSceneLoader
         {
             // Fields are reset on each enter, so one instance can be re-entered.
             _requestedViewName = viewName;
+            _coroutinesRunner = coroutinesRunner;
             _onViewAvailable = onViewAvailable;
             if (_onViewAvailable == null)
                 _onViewAvailable = delegate { };
@@ -93,8 +94,7 @@ public class TutorialStepGotoMenuView : TutorialStepSceneLoader
             // Stops a pending delayed exit so it cannot call Exit after the step has already left.
             if (_exitCoroutine != null) _coroutinesRunner.StopCoroutine(_exitCoroutine);
             _exitCoroutine = null;
-            // Nulled on exit; a later OnUIMapNodeShown with blockExit true would then dereference
-            // null.
+            // Nulled on exit; restored from the constructor argument on the next enter.
             _coroutinesRunner = null;
         };
     }
