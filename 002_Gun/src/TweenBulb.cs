@@ -6,9 +6,15 @@ public class TweenBulb : MonoBehaviour
     public delegate void OnComplete();
     public OnComplete onComplete;
 
+    Vector3 originalLocalScale;
+
+    void Awake()
+    {
+        originalLocalScale = transform.localScale;
+    }
+
     void OnEnable()
     {
-        var originalLocalScale = transform.localScale;
         var filledUpScale = Vector3.zero;
         // The element grows from zero to 1.5 times its scale, then settles back, taking 0.1 s each
         // way.
