@@ -37,6 +37,7 @@ public class UIClipAnimation : UIAnimation
         // Looping goes through the coroutine, which calls base.Play itself.
         if(numLoops > 0)
         {
+            gameObject.SetActive(true);
             StartCoroutine(LoopAnimation());
         }
         else
@@ -68,9 +69,8 @@ public class UIClipAnimation : UIAnimation
 
     void PrepareAniamtion()
     {
-        // Checks this object but adds to animationTarget; the two differ when a separate target is
-        // set.
-        if (GetComponent<Animation>() == null)
+        // Checks animationTarget and adds the component there when it is missing.
+        if (animationTarget.GetComponent<Animation>() == null)
             animationTarget.SafeComponent<Animation>();
 
         // The clip is added on every play, under its own name.
@@ -143,15 +143,13 @@ public class UIClipAnimation : UIAnimation
 
         base.Play();
 
-        // numLoops is decremented while numPlayed grows, so the loop ends about halfway: numLoops
-        // 4 plays twice, and numLoops ends at 2.
+        // numPlayed grows once per play until it reaches numLoops.
         while(numPlayed < numLoops)
         {
             PrepareAniamtion();
             animationTarget.GetComponent<Animation>().Play(clipToPlay.name);
             // Waits one clip length in real seconds, regardless of speed.
             yield return new WaitForSeconds(clipToPlay.length);
-            numLoops--;
             numPlayed++;
         }
         OnAnimFinished();
