@@ -10,10 +10,10 @@ public class UISelectableButtonColor : UIButtonColor, IUISelectable<UISelectable
 		}
 		set
 		{
-			// Set before OnPress so the press override below returns early; the visual press is
-			// not applied.
+			// Call the base OnPress directly so the visual press is applied even though the
+			// press override below ignores presses while selected.
 			_selected = value;
-			OnPress(value);
+			base.OnPress(value);
 		}
 	}
 
