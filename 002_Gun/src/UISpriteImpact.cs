@@ -13,6 +13,7 @@ public class UISpriteImpact : MonoBehaviour
     public GameObject[] enableAtImpactEnd = null;
     public float onEnableDelay = 0;
     bool started = false;
+    bool delayedImpactPending = false;
 
     List<UnityHelpers.Action> currentActions = new List<UnityHelpers.Action>();
 
@@ -35,9 +36,10 @@ public class UISpriteImpact : MonoBehaviour
     void OnEnable()
     {
         Start();
-        // The scale is captured on every enable. A delayed impact leaves the scale at zero, and
-        // the next enable would capture that.
-        originalLocalScale = transform.localScale;
+        // The scale is captured on every enable, except while a delayed impact is pending, since
+        // that leaves the scale at zero.
+        if (!delayedImpactPending)
+            originalLocalScale = transform.localScale;
 
         if (onEnable == true)
         {
@@ -49,6 +51,7 @@ public class UISpriteImpact : MonoBehaviour
                 // The element stays hidden, with zero scale and zero alpha, until the delayed
                 // impact runs.
                 gameObject.transform.localScale = Vector3.zero;
+                delayedImpactPending = true;
 
                 UnityHelpers.Delayed.Call(onEnableDelay, Impact);
             }
@@ -61,6 +64,7 @@ public class UISpriteImpact : MonoBehaviour
 
     public void Impact()
     {
+        delayedImpactPending = false;
         // Any running impact is aborted first. Their onAbort handlers snap alpha and scale to
         // their final values, so a restart never begins from a half-finished state.
         if (currentActions.Count > 0)
