@@ -46,7 +46,9 @@ public class UUIMenuController : MonoBehaviour
 			UIMap.instance.OnNodeChanged -= UnclickMenuButtons;
 		}
 
-		instance = null;
+		if (instance == this) {
+			instance = null;
+		}
 	}
 
 	private void Start ()
