@@ -40,9 +40,7 @@ namespace UnityHelpers {
 		public override void OnExit() {
 			base.OnExit();
 			foreach(FiniteTimeAction action in actions) {
-				if(!action.isDone) {
-					action.OnExit();
-				}
+				action.OnExit();
 			}
 		}
 	}
