@@ -252,8 +252,7 @@ public class VirtualGoodsPack
 		if (goodsToCompare.SoftCurrency != SoftCurrency ||
 			goodsToCompare.HardCurrency != HardCurrency) return false;
 		
-		// One-way check by itemKey only: extra gears in the other pack, duplicate counts and skins
-		// are not compared.
+		// Gears are matched by itemKey and skins by uniqueKey, both ways and counting copies.
 		for (int i = 0; i < Gears.Length; i++)
 		{
 			GearItem itemToCompare = Gears[i];
@@ -272,6 +271,12 @@ public class VirtualGoodsPack
 			if (foundItemInOtherPack == false)
 				return false;
 		}
+		
+		if (!Gears.Select(g => g.itemKey).OrderBy(k => k, System.StringComparer.Ordinal).SequenceEqual(
+			goodsToCompare.Gears.Select(g => g.itemKey).OrderBy(k => k, System.StringComparer.Ordinal))) return false;
+		
+		if (!Skins.Select(s => s.uniqueKey).OrderBy(k => k, System.StringComparer.Ordinal).SequenceEqual(
+			goodsToCompare.Skins.Select(s => s.uniqueKey).OrderBy(k => k, System.StringComparer.Ordinal))) return false;
 		
 		return true;
 	}
@@ -403,9 +408,9 @@ public class VirtualGoodsPack
 				{
 					GearItem currentGear = gearPool[i];
 					
-					// Each pool gear is added at most once, so a saved duplicate like "a,a" loads
-					// as one copy.
-					if (gearIDList.Contains(currentGear.itemKey))
+					// Each pool gear is added once per saved copy, so "a,a" loads as two copies.
+					int copies = gearIDList.FindAll(id => id == currentGear.itemKey).Count;
+					for (int c = 0; c < copies; c++)
 						gearResults.Add(currentGear);
 					
 					// Skins are found only through WeaponItem.availableSkins; skins of other gears
