@@ -23,9 +23,9 @@ public class VirtualGoodsTaskReward : TaskReward {
         }
       }
 
-      // The name and icon come from the first gear slot only, even when the pack holds several
-      // gears.
-      GearItem item = _goods.Gears[0];
+      // The name and icon come from the first non-null gear slot only, even when the pack holds
+      // several gears.
+      GearItem item = Array.Find(_goods.Gears, g => g != null);
 
       amountLabel = itemCounter.ToString();
 
