@@ -284,15 +284,15 @@ public class WeaponItem : GearItem
 		int num2 = PersistentDataAccessors.IsItemUpgraded(this, statName) + 1;
 		if (statName == "accuracy")
 		{
-			array = upgradesAccuracy;
+			array = UpgradesAccuracy;
 		}
 		else if (statName == "clipCapacity")
 		{
-			array = upgradesClipCapacity;
+			array = UpgradesClipCapacity;
 		}
 		else if (statName == "fireRate")
 		{
-			array = upgradesFireRate;
+			array = UpgradesFireRate;
 		}
 		else if (statName == "cooldown")
 		{
@@ -300,7 +300,7 @@ public class WeaponItem : GearItem
 		}
 		else if (statName == "zoom")
 		{
-			array = upgradesZoom;
+			array = UpgradesZoom;
 		}
 
 		// When the stat is already at its top level, or the stat name is unknown, int.MaxValue is
