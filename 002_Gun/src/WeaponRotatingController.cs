@@ -37,7 +37,7 @@ public class WeaponRotatingController : MonoBehaviour
 
     void OnDestroy ()
     {
-        instance = null;
+        if (instance == this) instance = null;
     }
     #endregion
 
