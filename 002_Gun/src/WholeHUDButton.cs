@@ -35,16 +35,16 @@ public class WholeHUDButton : MonoBehaviour
 	{
 		// Each activate needs a matching deactivate. The button stays visible until the count
 		// returns to zero.
-		_numActivations++;
-		Evt.Register(Events.DEACTIVATE, OnDeactivate);
+		if (_numActivations++ == 0)
+			Evt.Register(Events.DEACTIVATE, OnDeactivate);
 		this.gameObject.SetActive(true);
 	}
 
 	private void OnDeactivate()
 	{
-		Evt.Unregister(Events.DEACTIVATE, OnDeactivate);
 		if (--_numActivations <= 0)
 		{
+			Evt.Unregister(Events.DEACTIVATE, OnDeactivate);
 			_numActivations = 0;
 			this.gameObject.SetActive(false);
 		}
