@@ -109,7 +109,8 @@ public class ArsenalWeaponController : UnityEngine.MonoBehaviour {
     public void OnDestroy()
     {
         reRolled = false;
-        instance = null;
+        if (instance == this)
+            instance = null;
     }
     
 	/// <summary>

@@ -64,7 +64,8 @@ public class CameraMenuZoom : MonoBehaviour
 
 	void OnDestroy()
 	{
-		instance = null;
+		if (instance == this)
+			instance = null;
 	}
 
 	void Start ()

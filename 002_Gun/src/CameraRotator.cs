@@ -56,7 +56,8 @@ public class CameraRotator : MonoBehaviour  {
 
 	void OnDestroy()
 	{
-		instance = null;
+		if (instance == this)
+			instance = null;
 	}
 
     void Start () 

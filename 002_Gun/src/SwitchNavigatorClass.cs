@@ -114,7 +114,8 @@ public class SwitchNavigatorClass : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		instance = null;
+		if (instance == this)
+			instance = null;
 	}
 
 	protected void Start()
