@@ -48,7 +48,7 @@ namespace Gun.Map {
         public static bool animateSpecOpsUnlocked = false;
 
         static readonly string
-            MAP_TEXTURES_URL = "Textures" + Path.DirectorySeparatorChar + "worldMaps" + Path.DirectorySeparatorChar;
+            MAP_TEXTURES_URL = "Textures/worldMaps/";
 
         [SerializeField]
         MapButtonsManager _MapButtonsManager;
