@@ -192,5 +192,21 @@ namespace Gun.Tests
             Assert.Equal(300f, UserPreferences.SoftCurrency);
             Assert.Equal(5000.0, Stored("softCurrencyKey_fe"));
         }
+
+        [Fact]
+        public void Sync_WithoutServerTime_CannotPushALocalChange_AndTheNextSyncIsNotHeldPending()
+        {
+            PlayerPrefs.SetString("PersistentData.timestamp", (Noon - 3600).ToString()); // a change dated in an earlier session
+            StartGame(0); // the time server is out of reach, nothing stored online
+
+            var results = new List<Result>();
+            synchro.SynchronizeData(results.Add, 7f);
+            Assert.True(Await(() => results.Count == 1));
+            synchro.SynchronizeData(results.Add, 7f);
+            Assert.True(Await(() => results.Count == 2));
+            EngineLoop.RunFor(8f); // past both timeouts
+
+            Assert.Equal(new[] { Result.failedNoTimestamp, Result.failedNoTimestamp }, results);
+        }
     }
 }

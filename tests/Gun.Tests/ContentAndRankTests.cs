@@ -83,6 +83,36 @@ namespace Gun.Tests
             Assert.Equal(2, Directory.GetDirectories(shared).Length);
         }
 
+        // The old bundles' removal leaves the saved data beside an old bundle's file at the data folder's top.
+        [Fact]
+        public void FirstStart_OldBundleFileAtTheDataRoot_KeepsTheSavedData()
+        {
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "harborMission328475.manifest"), "x");
+            PlayerPrefs.SetInt("coins", 7);
+            PlayerPrefs.Save();
+
+            Make<BundleDownloadManager>("BundleDownloadManager");
+            PlayerPrefs.Reload();
+            Assert.Equal(7, PlayerPrefs.GetInt("coins"));
+        }
+
+        // A PvP preload asked for while a weapons preload runs goes on once that one ends.
+        [Fact]
+        public void PvpPreload_DuringAWeaponsPreload_FinishesWhenItEnds()
+        {
+            var manager = Make<BundleDownloadManager>("BundleDownloadManager");
+            var assets = new GameObject("PersistentAssets").AddComponent<PersistentAssets>();
+            assets.allWorldsMissions = ScriptableObject.CreateInstance<AllChallengeMissions>();
+            manager.PreloadingWeapons = true;   // a weapons preload is downloading
+            int finished = 0;
+            manager.PreloadPvp(() => finished++);
+            EngineLoop.Tick();
+
+            manager.PreloadingWeapons = false;  // and ends
+            EngineLoop.Tick(2);
+            Assert.Equal((1, false), (finished, manager.PreloadingPvp));
+        }
+
         // Job 28: a won mission's XP crosses a rank threshold: the success popup's rank check animates the bar, then the
         // rewards popup (from the popup bundle) pays the new rank's reward and the XP is added.
         /// The mission scene at its win: the lasting managers, the mission played, the success popup from the popup bundle.

@@ -43,5 +43,21 @@ namespace Gun.Tests
             Evt.Dispatch("EvtTests.Nested");
             Assert.Equal((1, 1), (early, late));
         }
+
+        [Fact]
+        public void AListenerThatThrowsDoesNotHoldBackLaterRegistrations()
+        {
+            var calls = new List<string>();
+            EvtDelegate<decimal> thrower = n => { throw new System.InvalidOperationException(); };
+            EvtDelegate<decimal> later = n => calls.Add("later" + n);
+            Evt<decimal>.Register("EvtTests.Throws", thrower);
+
+            Assert.Throws<System.InvalidOperationException>(() => Evt<decimal>.Dispatch("EvtTests.Throws", 1m));
+            Evt<decimal>.Unregister("EvtTests.Throws", thrower);
+            Evt<decimal>.Register("EvtTests.Throws", later);
+            Evt<decimal>.Dispatch("EvtTests.Throws", 2m);
+
+            Assert.Equal(new[] { "later2" }, calls);
+        }
     }
 }

@@ -138,6 +138,23 @@ namespace Gun.Tests
             Assert.Empty(Errors);
         }
 
+        // A scene that holds the scene loader again makes a second one, which destroys itself: the loader kept from the
+        // start stays SceneLoader.Instance and still loads the mission a Play asks for.
+        [Fact]
+        public void ASecondSceneLoaderGoesAway_TheKeptOneStillLoadsTheMission()
+        {
+            SceneManager.SceneBuilder = StoryScene;
+            BuildMap();
+            SceneLoader kept = SceneLoader.Instance;
+            new GameObject("SceneLoader").AddComponent<SceneLoader>();
+            EngineLoop.Tick();
+
+            Assert.Same(kept, SceneLoader.Instance);
+            Assert.True(MissionView.PlayMission(World.missions[1], World));
+            EngineLoop.RunFor(1.2f);
+            Assert.Equal("City_Mission2", SceneLoader.LastLoadedScene);
+        }
+
         /// The mission scene's part for the end of a mission: the player with his health, the loaded mission with a
         /// kill task, and the kills the score counted (the first a headshot).
         protected ChallengeMission LoadMission(ChallengeMission mission, int kills)

@@ -133,6 +133,22 @@ namespace Gun.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // A board destroyed with a decal on it: when the decal ring comes round to that decal, the hit gets a live one.
+        [Fact]
+        public void ADecalLostWithItsBoard_IsReplacedWhenTheRingComesRound()
+        {
+            MakeDecalPool();
+            var board = MakeBoard(10f, out _);
+            DynamicDecalPool.instance.ShowDecal(Vector3.zero, board.transform);
+            UnityEngine.Object.Destroy(board.gameObject);
+            EngineLoop.Tick();
+            var wall = new GameObject("wall").transform;
+            for (int i = 0; i < 19; i++) DynamicDecalPool.instance.ShowDecal(Vector3.zero, wall);
+
+            Transform decal = DynamicDecalPool.instance.ShowDecal(Vector3.one, wall);
+            Assert.True(decal != null && decal.position == Vector3.one && decal.parent == wall);
+        }
+
         PlayShootingRangeScreen MakeScreen()
         {
             UserPreferences.ShootingRangeMaxTries = 3;

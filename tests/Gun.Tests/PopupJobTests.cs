@@ -132,6 +132,21 @@ namespace Gun.Tests
             Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
         }
 
+        // Job 15: an offer of two medkits is saved; read back after a restart, it still holds both.
+        [Fact]
+        public void ASavedOfferOfTwoCopies_LoadsBackWithBoth()
+        {
+            GearItem medkit = Item<GearItem>("medkit", 10);
+            Equipment(medkit);
+            var pack = new VirtualGoodsPack();
+            pack.AddGear(medkit, 2);
+            PeriodicalPromotions.SetPromotion(new TradableGoods(pack, new Price(Currency.hard, 5)), 3600);
+
+            typeof(PeriodicalPromotions).GetField("_currentPromotions", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            TimePromotionData loaded = Assert.Single(PeriodicalPromotions.GetCurrPromos());
+            Assert.Equal(new[] { medkit, medkit }, loaded.promoTradableGoods.Goods.Gears);
+        }
+
         /// The day's task manager as the first scene holds it (kept, beside the ranks): one default week of rewards, no tasks drawn yet.
         static DailyTaskManager TaskManager()
         {

@@ -451,6 +451,43 @@ namespace Gun.Tests
             Assert.True(Errors.Count == 0, Trace());
         }
 
+        // Job 8: the player's kill of a bot adds its 5 to his score once (through his own kill events) and nothing to the dead bot.
+        [Fact]
+        public void PlayerKillsABot_TheKillCountsOnceForHimAndNothingForTheBot()
+        {
+            Enemy[] rivals = PlayMatch();
+            int shown = 0;
+            EvtDelegate<string, int> count = (reason, value) => shown += value;
+            EvtBase<EvtDelegate<string, int>>.Register("KillNotificationManager.AddScoreToShow", count);
+            float playerBefore = Player.Score;
+            PvPSniperMission.PlayerState bot = PvPSniperMission.holder.GetPlayerState(rivals[0].customHealthBarName);
+            float botBefore = 0f;
+            for (int frame = 0; frame < 300 && bot.IsAlive; frame++)
+            {
+                botBefore = bot.Score;
+                if (Player.IsAlive) Shoot(rivals[0]);
+                if (bot.IsAlive) EngineLoop.Tick();
+            }
+            EvtBase<EvtDelegate<string, int>>.Unregister("KillNotificationManager.AddScoreToShow", count);
+            Assert.False(bot.IsAlive, Trace());
+            Assert.Equal(botBefore, bot.Score);
+            Assert.Equal(playerBefore + shown, Player.Score);
+            Assert.True(Errors.Count == 0, Trace());
+        }
+
+        // The death popup's scoreboard refreshed with a player more than before (one joined the room) gets a row for him.
+        [Fact]
+        public void TheDeathScoreboardTakesAPlayerMoreOnItsNextRefresh()
+        {
+            var popup = ((GameObject)Asset("PvPPlayerIsDeadDeathmatchPopup-Prefab")).GetComponent<PvPPlayerIsDeadDeathmatchPopup>();
+            PvPSniperMission.ResultEntry Row(string name) => new PvPSniperMission.ResultEntry { name = name, country = "PL", score = 1 };
+            popup.SetData(true, new[] { Row("a"), Row("b") }, "a", string.Empty);
+            popup.SetData(true, new[] { Row("a"), Row("b"), Row("c") }, "a", string.Empty);
+
+            GameObject[] rows = Get<GameObject[]>(popup, "entries");
+            Assert.Equal(new[] { "a", "b", "c" }, rows.Select(r => Get<UILabel>(r.GetComponent<PvPScoreEntry>(), "_nickname").text));
+        }
+
         string Trace()
         {
             return string.Join("\n----\n", Errors.Select(e => string.Join("\n", e.Split('\n').Take(6)))) + string.Join("\n", Log.Skip(Log.Count - 40));

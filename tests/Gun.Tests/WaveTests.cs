@@ -93,8 +93,49 @@ namespace Gun.Tests
         [Fact]
         public void TrialBriefing_LendsAStrongerUnboughtWeaponToGameplay_AndLeavesTheSavedSlots()
         {
-            const BindingFlags All = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
             EquipmentManager.TrialWeapon = null;
+            PlayerWeapon weapon = null;
+            InGameWeaponTrialBriefing briefing = Briefing(() =>
+            {
+                // The mission scene's player and manager, the models of the weapons it may be given under his body.
+                GameObject scene = new GameObject("Scene");
+                scene.SetActive(false);
+                weapon = MissionSceneTest.MakePlayer(scene, "ak-47", "m60", "m1911");
+                scene.SetActive(true);
+            });
+            Assert.Equal(new[] { "m60" }, briefing.survivalWeapons.ConvertAll(w => w.itemKey));
+
+            briefing.playButton.gameObject.SendMessage("OnClick");
+            EngineLoop.Tick(3);
+
+            Assert.Equal("m60", EquipmentManager.TrialWeapon.itemKey);
+            Assert.Equal("m60", weapon.CurrentWeapon.itemKey);
+            Assert.Equal("ak-47", PersistentDataAccessors.GetEquippedItemInSlot("weapon"));
+            Assert.Equal("m60", briefing.weaponNameLabel.text);
+            Assert.Equal("m1911", PersistentDataAccessors.GetEquippedItemInSlot("pistol"));
+            Assert.False(PersistentDataAccessors.ItemIsBought(EquipmentManager.TrialWeapon));
+        }
+
+        // A paid change of weapon with a single offer left draws that offer again (the "NewWeapon" animation's event
+        // calls SetRandomItem) instead of drawing forever for another one.
+        [Fact]
+        public void TrialBriefing_AChangeWithOneOfferLeft_OffersItAgain()
+        {
+            InGameWeaponTrialBriefing briefing = Briefing(() => UserPreferences.HardCurrency = 1);
+            Assert.Equal("m60", briefing.weaponNameLabel.text); // the only stronger one
+
+            briefing.changeWeaponButton.gameObject.SendMessage("OnClick");
+            briefing.SetRandomItem();
+
+            Assert.Equal(0, UserPreferences.HardCurrency);
+            Assert.Equal("m60", briefing.weaponNameLabel.text);
+        }
+
+        /// The weapon trial loaded with ak-47 and m1911 equipped, the scene's own parts, then the started briefing,
+        /// which offers ak-47 (power 100), m60 and m1911: only the m60 is stronger.
+        static InGameWeaponTrialBriefing Briefing(System.Action sceneParts)
+        {
+            const BindingFlags All = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
             GearItemCollection gears = (GearItemCollection)typeof(Scenes).GetMethod("Gears", All).Invoke(null, null);
             ChallengeMissionSet world = (ChallengeMissionSet)typeof(Scenes).GetMethod("World", All).Invoke(null, null);
             GameObject equipment = new GameObject("EquipmentManager");
@@ -109,16 +150,12 @@ namespace Gun.Tests
             ChallengeMission trial = world.sniper[0];
             trial.missionType = ChallengeMission.Type.weaponTrial;
             ChallengeBalance.instance.LoadChallenge(trial, world);
-            // The mission scene's player and manager, the models of the weapons it may be given under his body.
-            GameObject scene = new GameObject("Scene");
-            scene.SetActive(false);
-            PlayerWeapon weapon = MissionSceneTest.MakePlayer(scene, "ak-47", "m60", "m1911");
-            scene.SetActive(true);
+            sceneParts();
 
             GameObject go = new GameObject("WeaponTrialBriefing");
             go.SetActive(false);
+            go.AddComponent<Animator>();
             InGameWeaponTrialBriefing briefing = go.AddComponent<InGameWeaponTrialBriefing>();
-            // ak-47 (power 100) and m1911 are equipped: only the m60 is stronger.
             briefing.survivalWeapons = new List<WeaponItem>();
             foreach (string key in new[] { "ak-47", "m60", "m1911" }) briefing.survivalWeapons.Add((WeaponItem)gears.items.Find(i => i.itemKey == key));
             briefing.weaponChanceMultiplier = new List<int> { 5, 1, 5 };
@@ -131,24 +168,17 @@ namespace Gun.Tests
             GameObject preview = new GameObject("Preview");
             preview.SetActive(false);
             preview.transform.SetParent(briefing.weaponIcon.transform, false);
-            Scenes.Set(preview.AddComponent<GearPreview>(), "_Preview2D_GO", icons);
+            GearPreview gearPreview = preview.AddComponent<GearPreview>();
+            Scenes.Set(gearPreview, "_Preview2D_GO", icons);
+            Scenes.Set(gearPreview, "_Preview2D_Loader", new GameObject("Loader"));
+            Scenes.Set(gearPreview, "_Preview3D_GO", new GameObject("3D"));
             preview.SetActive(true);
             foreach (string label in new[] { "headerLabel", "weaponNameLabel", "weaponTierLabel", "firepowerLabel", "accuracyLabel",
                          "firerateLabel", "clipSizeLabel", "reloadLabel", "changePriceLabel" })
                 Scenes.Set(briefing, label, Child<UILabelExt>(go, label));
             go.SetActive(true);
             EngineLoop.Tick();
-            Assert.Equal(new[] { "m60" }, briefing.survivalWeapons.ConvertAll(w => w.itemKey));
-
-            briefing.playButton.gameObject.SendMessage("OnClick");
-            EngineLoop.Tick(3);
-
-            Assert.Equal("m60", EquipmentManager.TrialWeapon.itemKey);
-            Assert.Equal("m60", weapon.CurrentWeapon.itemKey);
-            Assert.Equal("ak-47", PersistentDataAccessors.GetEquippedItemInSlot("weapon"));
-            Assert.Equal("m60", briefing.weaponNameLabel.text);
-            Assert.Equal("m1911", PersistentDataAccessors.GetEquippedItemInSlot("pistol"));
-            Assert.False(PersistentDataAccessors.ItemIsBought(EquipmentManager.TrialWeapon));
+            return briefing;
         }
     }
 }
