@@ -124,16 +124,16 @@ public class UIText : MonoBehaviour
 			this._text = value;
 			if (this.autoFormatInt)
 			{
-				string value2 = value;
+				string formatted = value;
 				try
 				{
-					value2 = UIText.FormatIntM(long.Parse(value));
+					formatted = UIText.FormatIntM(long.Parse(value));
 				}
 				catch (FormatException)
 				{
-					value2 = value;
+					formatted = value;
 				}
-				value = value2;
+				value = formatted;
 			}
 			if (this.labels == null || this.labels.Length == 0)
 			{
@@ -196,29 +196,28 @@ public class UIText : MonoBehaviour
 	/// </summary>
 	public static string FormatIntM(long value)
 	{
-		long num = value / 1000000L;
-		if (num > 0L)
+		long millions = value / 1000000L;
+		if (millions > 0L)
 		{
-			long num2 = value % 1000000L;
-			string empty;
-			if (num2 >= 10000L)
+			long belowMillion = value % 1000000L;
+			string decimals;
+			if (belowMillion >= 10000L)
 			{
-				string text = ".";
-				long num3 = num2 / 10000L;
-				empty = text + num3.ToString("D2");
+				long hundredthsOfMillion = belowMillion / 10000L;
+				decimals = "." + hundredthsOfMillion.ToString("D2");
 			}
 			else
 			{
-				empty = string.Empty;
+				decimals = string.Empty;
 			}
-			return num.ToString() + empty + "M";
+			return millions.ToString() + decimals + "M";
 		}
-		long num4 = value / 1000L;
-		long num5 = value % 1000L;
-		if (num4 < 10L)
+		long thousands = value / 1000L;
+		long belowThousand = value % 1000L;
+		if (thousands < 10L)
 		{
 			return value.ToString();
 		}
-		return num4.ToString() + " " + num5.ToString("D3");
+		return thousands.ToString() + " " + belowThousand.ToString("D3");
 	}
 }
