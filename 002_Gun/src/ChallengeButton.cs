@@ -72,20 +72,19 @@ public class ChallengeButton : MonoBehaviour
         long num = WeaponTrialMissionTimer.TimeUntilNextMission;
         if (0 < num)
         {
-            // num2 is hours, num3 is the remaining minutes and num4 is the remaining seconds; for
-            // example, 3725 gives 1, 2 and 5.
-            long num2 = num / 60 / 60;
-            long num3 = num / 60 - num2 * 60;
-            long num4 = num - num3 * 60 - num2 * 60 * 60;
+            // For example, 3725 gives 1 hour, 2 minutes and 5 seconds.
+            long hours = num / 60 / 60;
+            long minutes = num / 60 - hours * 60;
+            long seconds = num - minutes * 60 - hours * 60 * 60;
             // Shows hh:mm while an hour or more remains and mm:ss otherwise, so the label always
             // has two fields.
-            if (0 < num2)
+            if (0 < hours)
             {
-                timer.text = num2.ToString("00") + ":" + num3.ToString("00");
+                timer.text = hours.ToString("00") + ":" + minutes.ToString("00");
             }
             else
             {
-                timer.text = num3.ToString("00") + ":" + num4.ToString("00");
+                timer.text = minutes.ToString("00") + ":" + seconds.ToString("00");
             }
             wasActive = true;
             ((Component)timerPanel).gameObject.SetActive(true);
