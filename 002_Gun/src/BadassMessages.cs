@@ -54,8 +54,7 @@ public class BadassMessages : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		MessageLink[] array = events;
-		foreach (MessageLink key in array)
+		foreach (MessageLink key in events)
 		{
 			if (delegates.ContainsKey(key))
 			{
@@ -106,13 +105,13 @@ public class BadassMessages : MonoBehaviour
 		IsShowing = true;
 		// Timings scale inversely with animationScale, which must be non-zero. Scale 2 gives a
 		// 0.1s fade-in, a 0.175s hold plus showAdditionalTime, and a 0.075s fade-out.
-		float num = 0.2f / messageLink.animationScale;
-		float num2 = 0.35f / messageLink.animationScale + messageLink.showAdditionalTime;
+		float fadeInDuration = 0.2f / messageLink.animationScale;
+		float holdDuration = 0.35f / messageLink.animationScale + messageLink.showAdditionalTime;
 		float duration = 0.15f / messageLink.animationScale;
 		UILabel sprite = messageLink.sprite;
 		// Releases after fade-in plus hold, so the next message can start during this fade-out.
 		// Aborting resets the scale and hides this label.
-		Sequence releaseAllAction = new Sequence(new DelayTime(num + num2), new Call(delegate
+		Sequence releaseAllAction = new Sequence(new DelayTime(fadeInDuration + holdDuration), new Call(delegate
 		{
 			IsShowing = false;
 		}));
@@ -121,7 +120,7 @@ public class BadassMessages : MonoBehaviour
 		sprite.gameObject.SetActive(true);
 		Vector3 originalSpriteScale = sprite.transform.localScale;
 		sprite.transform.localScale = Vector3.zero;
-		Sequence sequence = new Sequence(new Simultaneity(new FadeUIWidgetTo(1f, num), new EaseExponentialOut(new ScaleTo(originalSpriteScale, num, true))), new DelayTime(num2), new FadeUIWidgetTo(0f, duration), new Call(delegate
+		Sequence sequence = new Sequence(new Simultaneity(new FadeUIWidgetTo(1f, fadeInDuration), new EaseExponentialOut(new ScaleTo(originalSpriteScale, fadeInDuration, true))), new DelayTime(holdDuration), new FadeUIWidgetTo(0f, duration), new Call(delegate
 		{
 			sprite.gameObject.SetActive(false);
 		}));
