@@ -21,8 +21,7 @@ public class Balance : ScriptableObject
 			select field.Name).ToArray()
 			where name.Contains("prop_")
 			select name).ToArray();
-		string[] array = properties;
-		foreach (string name in array)
+		foreach (string name in properties)
 		{
 			List<BalanceProperty> value = this.GetValue<List<BalanceProperty>>(name);
 			if (value == null)
@@ -52,8 +51,8 @@ public class Balance : ScriptableObject
 		}
 		// Keys drop the "prop_" prefix. An unknown name throws, and an empty list yields null and
 		// returns def.
-		float[] array = batch[prop];
-		if (array == null)
+		float[] valuePerModule = batch[prop];
+		if (valuePerModule == null)
 		{
 			return def;
 		}
@@ -61,51 +60,50 @@ public class Balance : ScriptableObject
 		{
 			moduleIndex = 1;
 		}
-		if (moduleIndex >= array.Length)
+		if (moduleIndex >= valuePerModule.Length)
 		{
-			return array[array.Length - 1];
+			return valuePerModule[valuePerModule.Length - 1];
 		}
-		return array[moduleIndex - 1];
+		return valuePerModule[moduleIndex - 1];
 	}
 
 	private void Batch()
 	{
 		batch = new Dictionary<string, float[]>();
-		string[] array = properties;
-		foreach (string text in array)
+		foreach (string fieldName in properties)
 		{
-			List<BalanceProperty> value = this.GetValue<List<BalanceProperty>>(text);
-			if (value == null)
+			List<BalanceProperty> steps = this.GetValue<List<BalanceProperty>>(fieldName);
+			if (steps == null)
 			{
 				continue;
 			}
 			// Expands the steps into one value per module. Steps (from 1, 5) and (from 3, 8) give
 			// [5, 5, 8].
-			int num = ((value.Count > 0) ? value.Last()._from : 0);
+			int moduleCount = ((steps.Count > 0) ? steps.Last()._from : 0);
 			// A last step with _from 0 still gets a one-entry table.
-			if (num == 0 && value.Count > 0)
+			if (moduleCount == 0 && steps.Count > 0)
 			{
-				num = 1;
+				moduleCount = 1;
 			}
-			float[] array2 = ((num > 0) ? new float[num] : null);
-			for (int j = 0; j < num; j++)
+			float[] valuePerModule = ((moduleCount > 0) ? new float[moduleCount] : null);
+			for (int j = 0; j < moduleCount; j++)
 			{
-				array2[j] = 0f;
+				valuePerModule[j] = 0f;
 			}
-			for (int k = 0; k < value.Count - 1; k++)
+			for (int k = 0; k < steps.Count - 1; k++)
 			{
-				BalanceProperty balanceProperty = value[k];
-				BalanceProperty balanceProperty2 = value[k + 1];
-				for (int l = balanceProperty._from - 1; l <= balanceProperty2._from - 2; l++)
+				BalanceProperty step = steps[k];
+				BalanceProperty nextStep = steps[k + 1];
+				for (int l = step._from - 1; l <= nextStep._from - 2; l++)
 				{
-					array2[l] = balanceProperty._value;
+					valuePerModule[l] = step._value;
 				}
 			}
-			if (array2 != null)
+			if (valuePerModule != null)
 			{
-				array2[num - 1] = value.Last()._value;
+				valuePerModule[moduleCount - 1] = steps.Last()._value;
 			}
-			batch.Add(text.Replace("prop_", string.Empty), array2);
+			batch.Add(fieldName.Replace("prop_", string.Empty), valuePerModule);
 		}
 	}
 }
