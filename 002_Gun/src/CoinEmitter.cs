@@ -35,17 +35,15 @@ public class CoinEmitter : MonoBehaviour
 
     private IEnumerator Start()
     {
-        coins = ((Component)this).GetComponentsInChildren<Rigidbody>();
-        renderers = ((Component)this).GetComponentsInChildren<MeshRenderer>();
+        coins = GetComponentsInChildren<Rigidbody>();
+        renderers = GetComponentsInChildren<MeshRenderer>();
         // Sized to the coin count.
         velocities = new Vector3[coins.Length];
-        Rigidbody[] array = coins;
-        foreach (Rigidbody obj in array)
+        foreach (Rigidbody coin in coins)
         {
-            ((Component)obj).transform.position = ((Component)this).transform.position + new Vector3(RandomSign, RandomSign, RandomSign) * Random.value * 0.2f;
+            coin.transform.position = transform.position + new Vector3(RandomSign, RandomSign, RandomSign) * Random.value * 0.2f;
         }
-        Rigidbody[] array2 = coins;
-        foreach (Rigidbody rigidbody in array2)
+        foreach (Rigidbody rigidbody in coins)
         {
             rigidbody.isKinematic = false;
             // X and Z get a random sign, so the coins spread in every horizontal direction, while
@@ -61,16 +59,15 @@ public class CoinEmitter : MonoBehaviour
     {
         // Only the first renderer is checked; this assumes all renderers start at the same scale
         // and shrink at the same rate. It throws if there are no renderers.
-        while (Enumerable.First<MeshRenderer>((IEnumerable<MeshRenderer>)renderers).transform.localScale.x > 0.05f)
+        while (renderers.First().transform.localScale.x > 0.05f)
         {
-            MeshRenderer[] array = renderers;
-            foreach (MeshRenderer renderer in array)
+            foreach (MeshRenderer renderer in renderers)
             {
-                ((Component)renderer).transform.localScale = Vector3.MoveTowards(((Component)renderer).transform.localScale, Vector3.zero, Time.deltaTime * fadeoutSpeed);
+                renderer.transform.localScale = Vector3.MoveTowards(renderer.transform.localScale, Vector3.zero, Time.deltaTime * fadeoutSpeed);
             }
             yield return null;
         }
         // Destroying the root object removes every coin along with it.
-        Object.Destroy(((Component)this).gameObject);
+        Object.Destroy(gameObject);
     }
 }
