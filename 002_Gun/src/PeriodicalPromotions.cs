@@ -40,23 +40,23 @@ public static class PeriodicalPromotions
 		{
 			return promotionFor;
 		}
-		string text = "PeriodicalPromo_";
+		string idPrefix = "PeriodicalPromo_";
 		int counter = PeriodicalPromotions.Counter;
 		// The counter is advanced before the key is written, so if saving fails partway the ID is
 		// not reused.
 		PeriodicalPromotions.Counter = counter + 1;
-		string text2 = text + counter;
+		string promoID = idPrefix + counter;
 		long localTime = DailyChallengeController.localTime;
-		promotionFor = new TimePromotionData(durationSecs, localTime, text2, promoTradableGoods, null);
+		promotionFor = new TimePromotionData(durationSecs, localTime, promoID, promoTradableGoods, null);
 		// The ID key is stored with itself as value; the loader treats its presence as proof that
 		// the offer's other keys exist.
-		PersistentData.SetString(text2, text2, true);
-		PersistentData.SetInt(text2 + "_duration", durationSecs, true);
-		PersistentData.SetLong(text2 + "_start", localTime, true);
-		TradableGoods.Save(promoTradableGoods, text2 + "_promo");
-		string @string = PersistentData.GetString("PeriodicalPromotions.ALL_PROMOS_KEYS_KEY", string.Empty, PersistentData.StartTrackMode.encrypted);
+		PersistentData.SetString(promoID, promoID, true);
+		PersistentData.SetInt(promoID + "_duration", durationSecs, true);
+		PersistentData.SetLong(promoID + "_start", localTime, true);
+		TradableGoods.Save(promoTradableGoods, promoID + "_promo");
+		string allPromoIDs = PersistentData.GetString("PeriodicalPromotions.ALL_PROMOS_KEYS_KEY", string.Empty, PersistentData.StartTrackMode.encrypted);
 		// Adds the ID to the comma-separated index, with no leading comma when the index is empty.
-		PersistentData.SetString("PeriodicalPromotions.ALL_PROMOS_KEYS_KEY", (!(@string != string.Empty)) ? text2 : (@string + "," + text2), true);
+		PersistentData.SetString("PeriodicalPromotions.ALL_PROMOS_KEYS_KEY", (!(allPromoIDs != string.Empty)) ? promoID : (allPromoIDs + "," + promoID), true);
 		PeriodicalPromotions._currentPromotions.Add(promotionFor);
 		// Re-sorting keeps the list ordered by end time after each insert.
 		PeriodicalPromotions._currentPromotions.Sort(PeriodicalPromotions.SortByStartTimeAscending);
