@@ -25,21 +25,20 @@ public class TargetHolesAnimation : MonoBehaviour
 	{
 		AudioSource shootingSoundsSource = base.gameObject.AddComponent<AudioSource>();
 		int i = 0;
-		Vector2[] array = holePositions;
 		int j = 0;
-		while (j < array.Length)
+		while (j < holePositions.Length)
 		{
-			Vector2 hole = array[j];
+			Vector2 hole = holePositions[j];
 			// Only every second hit spawns a hole, sound and label step.
 			if (i % 2 == 0)
 			{
 				// Hit positions are 0..1 and are mapped to a 320x500 area centred on the target,
 				// e.g. (0.5, 0.5) gives (0, 0).
-				Vector2 vector = new Vector2(hole.x * 320f - 160f, hole.y * 500f - 250f);
+				Vector2 holeLocalPosition = new Vector2(hole.x * 320f - 160f, hole.y * 500f - 250f);
 				GameObject target = Object.Instantiate(holePrefab);
 				target.transform.parent = base.transform;
 				target.transform.localScale = Vector3.one;
-				target.transform.localPosition = vector;
+				target.transform.localPosition = holeLocalPosition;
 				target.transform.Rotate(new Vector3(0f, 0f, Random.Range(0f, 360f)));
 				GetComponentInChildren<ParticleSystem>().Play();
 				StartCoroutine(ShakeTarget());
@@ -61,8 +60,7 @@ public class TargetHolesAnimation : MonoBehaviour
 				yield return new WaitForSeconds(TIME_BEETWEEN_HOLES);
 			}
 			i++;
-			int num = j + 1;
-			j = num;
+			j++;
 		}
 		if (formatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.points)
 		{
@@ -81,7 +79,7 @@ public class TargetHolesAnimation : MonoBehaviour
 	private IEnumerator ShakeTarget()
 	{
 		// Tilts the whole target 9 degrees for 0.03 s, then restores it.
-		Quaternion targetRotation = Quaternion.Euler(9f, 0f, 0f);
+		Quaternion targetRotation = Quaternion.Euler(SHAKE_ANGLE, 0f, 0f);
 		Quaternion localRotation = base.transform.localRotation;
 		base.transform.localRotation = targetRotation;
 		yield return new WaitForSeconds(0.03f);
