@@ -66,20 +66,20 @@ public class ConfirmUpdateMonit : SimpleMonit
 	{
 		if (confirmButton != null)
 		{
-			PredefinedColor component = confirmButton.GetComponent<PredefinedColor>();
-			if (component != null)
+			PredefinedColor predefinedColor = confirmButton.GetComponent<PredefinedColor>();
+			if (predefinedColor != null)
 			{
 				// Only one previous colour is kept; calling this twice in a row remembers the
 				// first override, not the original colour.
-				_defaultConfirmButtonColor = component.GetCurrentColor();
-				component.SetColor(color);
+				_defaultConfirmButtonColor = predefinedColor.GetCurrentColor();
+				predefinedColor.SetColor(color);
 				return;
 			}
-			UISprite component2 = confirmButton.GetComponent<UISprite>();
-			if (component2 != null)
+			UISprite sprite = confirmButton.GetComponent<UISprite>();
+			if (sprite != null)
 			{
-				_defaultConfirmButtonColor = component2.color;
-				component2.color = color;
+				_defaultConfirmButtonColor = sprite.color;
+				sprite.color = color;
 			}
 		}
 	}
