@@ -19,12 +19,11 @@ public class ChangeCameraFarOnEvent : MonoBehaviour
         // The event carries the distance as text; float.Parse throws on text that is not a number
         // and depends on the current culture.
         float farClipPlane = float.Parse(newFar);
-        Camera[] array = targets;
-        foreach (Camera c in array)
+        foreach (Camera c in targets)
         {
             // Cameras with "outline" anywhere in their name, ignoring case, clip 20% closer; for
             // example, 100 gives 80.
-            if (((Object)c).name.ToLower().Contains("outline"))
+            if (c.name.ToLower().Contains("outline"))
             {
                 c.farClipPlane = farClipPlane - farClipPlane * 0.2f;
             }
