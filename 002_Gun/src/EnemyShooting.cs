@@ -1195,13 +1195,13 @@ public class EnemyShooting : MonoBehaviour
             {
                 float kBulletVisualHeight = 1.5f;
                 float timeLength = lengthVector.magnitude;
-                float vector = lengthVector.y;
+                float verticalDifference = lengthVector.y;
                 // The horizontal reach is shortened by kBulletVisualHeight (1.5 m) while the
                 // vertical difference is kept. The path is then split into two halves that rise
                 // and fall by half-length × tan(angle). For example, a 10 m half at 20° gives
                 // about 3.64 m.
                 lengthVector *= (timeLength - kBulletVisualHeight) / timeLength;
-                lengthVector.y = vector;
+                lengthVector.y = verticalDifference;
                 Vector3 half = lengthVector * 0.5f;
                 float moveUp = half.magnitude * Mathf.Tan(grenadeAngle / 180f * Mathf.PI);
                 Vector3 bulletTrajectoryHalf1 = half;
