@@ -75,33 +75,33 @@ public class SensorFusionAndroid
 
 	private void getRotationVectorFromGyro(Vector3 gyroValues, ref Vector4 deltaRotationVector, float timeFactor)
 	{
-		float[] array = new float[3];
-		array[0] = 0f;
-		array[1] = 0f;
-		array[2] = 0f;
+		float[] axis = new float[3];
+		axis[0] = 0f;
+		axis[1] = 0f;
+		axis[2] = 0f;
 		// Angular speed in rad/s; below EPSILON the axis stays zero, so the delta rotation has no
 		// vector part and gyroUsed is false.
-		float num = Mathf.Sqrt(gyroValues[0] * gyroValues[0] + gyroValues[1] * gyroValues[1] + gyroValues[2] * gyroValues[2]);
-		if (num > SensorFusionAndroid.EPSILON)
+		float angularSpeed = Mathf.Sqrt(gyroValues[0] * gyroValues[0] + gyroValues[1] * gyroValues[1] + gyroValues[2] * gyroValues[2]);
+		if (angularSpeed > SensorFusionAndroid.EPSILON)
 		{
-			array[0] = gyroValues[0] / num;
-			array[1] = gyroValues[1] / num;
-			array[2] = gyroValues[2] / num;
+			axis[0] = gyroValues[0] / angularSpeed;
+			axis[1] = gyroValues[1] / angularSpeed;
+			axis[2] = gyroValues[2] / angularSpeed;
 			this.gyroUsed = true;
 		}
 		else
 		{
 			this.gyroUsed = false;
 		}
-		this.lastOmega = num;
+		this.lastOmega = angularSpeed;
 		// Rotation angle over one step, e.g. 1 rad/s times a 0.02 s step gives 0.02 rad.
-		float num2 = num * timeFactor;
-		float num3 = Mathf.Sin(num2 / 2f);
-		float num5 = Mathf.Cos(num2 / 2f);
-		deltaRotationVector[0] = num3 * array[0];
-		deltaRotationVector[1] = num3 * array[1];
-		deltaRotationVector[2] = num3 * array[2];
-		deltaRotationVector[3] = num5;
+		float angle = angularSpeed * timeFactor;
+		float sinHalfAngle = Mathf.Sin(angle / 2f);
+		float cosHalfAngle = Mathf.Cos(angle / 2f);
+		deltaRotationVector[0] = sinHalfAngle * axis[0];
+		deltaRotationVector[1] = sinHalfAngle * axis[1];
+		deltaRotationVector[2] = sinHalfAngle * axis[2];
+		deltaRotationVector[3] = cosHalfAngle;
 	}
 
 	/// <summary>
@@ -122,11 +122,10 @@ public class SensorFusionAndroid
 			// matrix, starting integration from that absolute orientation.
 			if (this.initState)
 			{
-				float[] array = new float[9];
-				array = this.getRotationMatrixFromOrientation(this.accMagOrientation);
-				Vector3 vector = Vector3.zero;
-				SensorFusionAndroid.getOrientation9(array, ref vector);
-				this.gyroMatrix = this.matrixMultiplication(this.gyroMatrix, array);
+				float[] accMagMatrix = this.getRotationMatrixFromOrientation(this.accMagOrientation);
+				Vector3 seedOrientation = Vector3.zero;
+				SensorFusionAndroid.getOrientation9(accMagMatrix, ref seedOrientation);
+				this.gyroMatrix = this.matrixMultiplication(this.gyroMatrix, accMagMatrix);
 				this.initState = false;
 			}
 			Vector4 deltaRotationVector = Vector4.zero;
@@ -139,9 +138,9 @@ public class SensorFusionAndroid
 			}
 			DDebug.Log("Gyro set!");
 			this.timestamp = Time.time;
-			float[] array2 = new float[9];
-			SensorFusionAndroid.getRotationMatrixFromVector9(ref array2, deltaRotationVector);
-			this.gyroMatrix = this.matrixMultiplication(this.gyroMatrix, array2);
+			float[] deltaRotationMatrix = new float[9];
+			SensorFusionAndroid.getRotationMatrixFromVector9(ref deltaRotationMatrix, deltaRotationVector);
+			this.gyroMatrix = this.matrixMultiplication(this.gyroMatrix, deltaRotationMatrix);
 			SensorFusionAndroid.getOrientation9(this.gyroMatrix, ref this.gyroOrientation);
 		}
 	}
@@ -152,28 +151,28 @@ public class SensorFusionAndroid
 	/// </summary>
 	public static void getRotationMatrixFromVector9(ref float[] R, Vector4 rotationVector)
 	{
-		float num = Mathf.Sqrt(1f - rotationVector[0] * rotationVector[0] - rotationVector[1] * rotationVector[1] - rotationVector[2] * rotationVector[2]);
-		float num2 = rotationVector[0];
-		float num3 = rotationVector[1];
-		float num4 = rotationVector[2];
-		float num5 = 2f * num2 * num2;
-		float num6 = 2f * num3 * num3;
-		float num7 = 2f * num4 * num4;
-		float num8 = 2f * num2 * num3;
-		float num9 = 2f * num4 * num;
-		float num10 = 2f * num2 * num4;
-		float num11 = 2f * num3 * num;
-		float num12 = 2f * num3 * num4;
-		float num13 = 2f * num2 * num;
-		R[0] = 1f - num6 - num7;
-		R[1] = num8 - num9;
-		R[2] = num10 + num11;
-		R[3] = num8 + num9;
-		R[4] = 1f - num5 - num7;
-		R[5] = num12 - num13;
-		R[6] = num10 - num11;
-		R[7] = num12 + num13;
-		R[8] = 1f - num5 - num6;
+		float w = Mathf.Sqrt(1f - rotationVector[0] * rotationVector[0] - rotationVector[1] * rotationVector[1] - rotationVector[2] * rotationVector[2]);
+		float x = rotationVector[0];
+		float y = rotationVector[1];
+		float z = rotationVector[2];
+		float xx2 = 2f * x * x;
+		float yy2 = 2f * y * y;
+		float zz2 = 2f * z * z;
+		float xy2 = 2f * x * y;
+		float zw2 = 2f * z * w;
+		float xz2 = 2f * x * z;
+		float yw2 = 2f * y * w;
+		float yz2 = 2f * y * z;
+		float xw2 = 2f * x * w;
+		R[0] = 1f - yy2 - zz2;
+		R[1] = xy2 - zw2;
+		R[2] = xz2 + yw2;
+		R[3] = xy2 + zw2;
+		R[4] = 1f - xx2 - zz2;
+		R[5] = yz2 - xw2;
+		R[6] = xz2 - yw2;
+		R[7] = yz2 + xw2;
+		R[8] = 1f - xx2 - yy2;
 	}
 
 	/// <summary>
@@ -181,30 +180,30 @@ public class SensorFusionAndroid
 	/// </summary>
 	public static void getRotationMatrixFromVector16(ref float[] R, Vector3 rotationVector)
 	{
-		float num = Mathf.Sqrt(1f - rotationVector[0] * rotationVector[0] - rotationVector[1] * rotationVector[1] - rotationVector[2] * rotationVector[2]);
-		float num2 = rotationVector[0];
-		float num3 = rotationVector[1];
-		float num4 = rotationVector[2];
-		float num5 = 2f * num2 * num2;
-		float num6 = 2f * num3 * num3;
-		float num7 = 2f * num4 * num4;
-		float num8 = 2f * num2 * num3;
-		float num9 = 2f * num4 * num;
-		float num10 = 2f * num2 * num4;
-		float num11 = 2f * num3 * num;
-		float num12 = 2f * num3 * num4;
-		float num13 = 2f * num2 * num;
-		R[0] = 1f - num6 - num7;
-		R[1] = num8 - num9;
-		R[2] = num10 + num11;
+		float w = Mathf.Sqrt(1f - rotationVector[0] * rotationVector[0] - rotationVector[1] * rotationVector[1] - rotationVector[2] * rotationVector[2]);
+		float x = rotationVector[0];
+		float y = rotationVector[1];
+		float z = rotationVector[2];
+		float xx2 = 2f * x * x;
+		float yy2 = 2f * y * y;
+		float zz2 = 2f * z * z;
+		float xy2 = 2f * x * y;
+		float zw2 = 2f * z * w;
+		float xz2 = 2f * x * z;
+		float yw2 = 2f * y * w;
+		float yz2 = 2f * y * z;
+		float xw2 = 2f * x * w;
+		R[0] = 1f - yy2 - zz2;
+		R[1] = xy2 - zw2;
+		R[2] = xz2 + yw2;
 		R[3] = 0f;
-		R[4] = num8 + num9;
-		R[5] = 1f - num5 - num7;
-		R[6] = num12 - num13;
+		R[4] = xy2 + zw2;
+		R[5] = 1f - xx2 - zz2;
+		R[6] = yz2 - xw2;
 		R[7] = 0f;
-		R[8] = num10 - num11;
-		R[9] = num12 + num13;
-		R[10] = 1f - num5 - num6;
+		R[8] = xz2 - yw2;
+		R[9] = yz2 + xw2;
+		R[10] = 1f - xx2 - yy2;
 		R[11] = 0f;
 		R[12] = (R[13] = (R[14] = 0f));
 		R[15] = 1f;
@@ -235,44 +234,44 @@ public class SensorFusionAndroid
 	/// </summary>
 	private float[] getRotationMatrixFromOrientation(Vector3 o)
 	{
-		float[] array = new float[9];
-		float[] array2 = new float[9];
-		float[] array3 = new float[9];
-		float num5 = Mathf.Sin(o[1]);
-		float num4 = Mathf.Cos(o[1]);
-		float num3 = Mathf.Sin(o[2]);
-		float num2 = Mathf.Cos(o[2]);
-		float num = Mathf.Sin(o[0]);
-		float num6 = Mathf.Cos(o[0]);
-		array[0] = 1f;
-		array[1] = 0f;
-		array[2] = 0f;
-		array[3] = 0f;
-		array[4] = num4;
-		array[5] = num5;
-		array[6] = 0f;
-		array[7] = -num5;
-		array[8] = num4;
-		array2[0] = num2;
-		array2[1] = 0f;
-		array2[2] = num3;
-		array2[3] = 0f;
-		array2[4] = 1f;
-		array2[5] = 0f;
-		array2[6] = -num3;
-		array2[7] = 0f;
-		array2[8] = num2;
-		array3[0] = num6;
-		array3[1] = num;
-		array3[2] = 0f;
-		array3[3] = -num;
-		array3[4] = num6;
-		array3[5] = 0f;
-		array3[6] = 0f;
-		array3[7] = 0f;
-		array3[8] = 1f;
-		float[] a = this.matrixMultiplication(array, array2);
-		return this.matrixMultiplication(array3, a);
+		float[] xRotation = new float[9];
+		float[] yRotation = new float[9];
+		float[] zRotation = new float[9];
+		float sinX = Mathf.Sin(o[1]);
+		float cosX = Mathf.Cos(o[1]);
+		float sinY = Mathf.Sin(o[2]);
+		float cosY = Mathf.Cos(o[2]);
+		float sinZ = Mathf.Sin(o[0]);
+		float cosZ = Mathf.Cos(o[0]);
+		xRotation[0] = 1f;
+		xRotation[1] = 0f;
+		xRotation[2] = 0f;
+		xRotation[3] = 0f;
+		xRotation[4] = cosX;
+		xRotation[5] = sinX;
+		xRotation[6] = 0f;
+		xRotation[7] = -sinX;
+		xRotation[8] = cosX;
+		yRotation[0] = cosY;
+		yRotation[1] = 0f;
+		yRotation[2] = sinY;
+		yRotation[3] = 0f;
+		yRotation[4] = 1f;
+		yRotation[5] = 0f;
+		yRotation[6] = -sinY;
+		yRotation[7] = 0f;
+		yRotation[8] = cosY;
+		zRotation[0] = cosZ;
+		zRotation[1] = sinZ;
+		zRotation[2] = 0f;
+		zRotation[3] = -sinZ;
+		zRotation[4] = cosZ;
+		zRotation[5] = 0f;
+		zRotation[6] = 0f;
+		zRotation[7] = 0f;
+		zRotation[8] = 1f;
+		float[] xyRotation = this.matrixMultiplication(xRotation, yRotation);
+		return this.matrixMultiplication(zRotation, xyRotation);
 	}
 
 	/// <summary>
@@ -280,17 +279,17 @@ public class SensorFusionAndroid
 	/// </summary>
 	private float[] matrixMultiplication(float[] A, float[] B)
 	{
-		float[] array = new float[9];
-		array[0] = A[0] * B[0] + A[1] * B[3] + A[2] * B[6];
-		array[1] = A[0] * B[1] + A[1] * B[4] + A[2] * B[7];
-		array[2] = A[0] * B[2] + A[1] * B[5] + A[2] * B[8];
-		array[3] = A[3] * B[0] + A[4] * B[3] + A[5] * B[6];
-		array[4] = A[3] * B[1] + A[4] * B[4] + A[5] * B[7];
-		array[5] = A[3] * B[2] + A[4] * B[5] + A[5] * B[8];
-		array[6] = A[6] * B[0] + A[7] * B[3] + A[8] * B[6];
-		array[7] = A[6] * B[1] + A[7] * B[4] + A[8] * B[7];
-		array[8] = A[6] * B[2] + A[7] * B[5] + A[8] * B[8];
-		return array;
+		float[] product = new float[9];
+		product[0] = A[0] * B[0] + A[1] * B[3] + A[2] * B[6];
+		product[1] = A[0] * B[1] + A[1] * B[4] + A[2] * B[7];
+		product[2] = A[0] * B[2] + A[1] * B[5] + A[2] * B[8];
+		product[3] = A[3] * B[0] + A[4] * B[3] + A[5] * B[6];
+		product[4] = A[3] * B[1] + A[4] * B[4] + A[5] * B[7];
+		product[5] = A[3] * B[2] + A[4] * B[5] + A[5] * B[8];
+		product[6] = A[6] * B[0] + A[7] * B[3] + A[8] * B[6];
+		product[7] = A[6] * B[1] + A[7] * B[4] + A[8] * B[7];
+		product[8] = A[6] * B[2] + A[7] * B[5] + A[8] * B[8];
+		return product;
 	}
 
 	/// <summary>
@@ -300,49 +299,49 @@ public class SensorFusionAndroid
 	/// </summary>
 	private void calculateFusedOrientation()
 	{
-		float num = 1f - SensorFusionAndroid.FILTER_COEFFICIENT;
+		float accMagCoefficient = 1f - SensorFusionAndroid.FILTER_COEFFICIENT;
 		if((double)this.gyroOrientation[0] < -1.5707963705062866 && (double)this.accMagOrientation[0] > 0f)
 		{
-			this.fusedOrientation[0] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * ((double)this.gyroOrientation[0] + 6.2831855010986328) + (double)num * (double)this.accMagOrientation[0]);
+			this.fusedOrientation[0] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * ((double)this.gyroOrientation[0] + 6.2831855010986328) + (double)accMagCoefficient * (double)this.accMagOrientation[0]);
 			// Wraps the blend back into range when it exceeds π.
 			this.fusedOrientation[0] -= ((!((double)this.fusedOrientation[0] > 3.1415927410125732)) ? 0f : 6.2831855f);
 		}
 		else if((double)this.accMagOrientation[0] < -1.5707963705062866 && (double)this.gyroOrientation[0] > 0f)
 		{
-			this.fusedOrientation[0] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * (double)this.gyroOrientation[0] + (double)num * ((double)this.accMagOrientation[0] + 6.2831855010986328));
+			this.fusedOrientation[0] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * (double)this.gyroOrientation[0] + (double)accMagCoefficient * ((double)this.accMagOrientation[0] + 6.2831855010986328));
 			this.fusedOrientation[0] -= ((!((double)this.fusedOrientation[0] > 3.1415927410125732)) ? 0f : 6.2831855f);
 		}
 		else
 		{
-			this.fusedOrientation[0] = SensorFusionAndroid.FILTER_COEFFICIENT * this.gyroOrientation[0] + num * this.accMagOrientation[0];
+			this.fusedOrientation[0] = SensorFusionAndroid.FILTER_COEFFICIENT * this.gyroOrientation[0] + accMagCoefficient * this.accMagOrientation[0];
 		}
 		if((double)this.gyroOrientation[1] < -1.5707963705062866 && (double)this.accMagOrientation[1] > 0f)
 		{
-			this.fusedOrientation[1] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * ((double)this.gyroOrientation[1] + 6.2831855010986328) + (double)num * (double)this.accMagOrientation[1]);
+			this.fusedOrientation[1] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * ((double)this.gyroOrientation[1] + 6.2831855010986328) + (double)accMagCoefficient * (double)this.accMagOrientation[1]);
 			this.fusedOrientation[1] -= ((!((double)this.fusedOrientation[1] > 3.1415927410125732)) ? 0f : 6.2831855f);
 		}
 		else if((double)this.accMagOrientation[1] < -1.5707963705062866 && (double)this.gyroOrientation[1] > 0f)
 		{
-			this.fusedOrientation[1] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * (double)this.gyroOrientation[1] + (double)num * ((double)this.accMagOrientation[1] + 6.2831855010986328));
+			this.fusedOrientation[1] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * (double)this.gyroOrientation[1] + (double)accMagCoefficient * ((double)this.accMagOrientation[1] + 6.2831855010986328));
 			this.fusedOrientation[1] -= ((!((double)this.fusedOrientation[1] > 3.1415927410125732)) ? 0f : 6.2831855f);
 		}
 		else
 		{
-			this.fusedOrientation[1] = SensorFusionAndroid.FILTER_COEFFICIENT * this.gyroOrientation[1] + num * this.accMagOrientation[1];
+			this.fusedOrientation[1] = SensorFusionAndroid.FILTER_COEFFICIENT * this.gyroOrientation[1] + accMagCoefficient * this.accMagOrientation[1];
 		}
 		if((double)this.gyroOrientation[2] < -1.5707963705062866 && (double)this.accMagOrientation[2] > 0f)
 		{
-			this.fusedOrientation[2] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * ((double)this.gyroOrientation[2] + 6.2831855010986328) + (double)num * (double)this.accMagOrientation[2]);
+			this.fusedOrientation[2] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * ((double)this.gyroOrientation[2] + 6.2831855010986328) + (double)accMagCoefficient * (double)this.accMagOrientation[2]);
 			this.fusedOrientation[2] -= ((!((double)this.fusedOrientation[2] > 3.1415927410125732)) ? 0f : 6.2831855f);
 		}
 		else if((double)this.accMagOrientation[2] < -1.5707963705062866 && (double)this.gyroOrientation[2] > 0f)
 		{
-			this.fusedOrientation[2] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * (double)this.gyroOrientation[2] + (double)num * ((double)this.accMagOrientation[2] + 6.2831855010986328));
+			this.fusedOrientation[2] = (float)((double)SensorFusionAndroid.FILTER_COEFFICIENT * (double)this.gyroOrientation[2] + (double)accMagCoefficient * ((double)this.accMagOrientation[2] + 6.2831855010986328));
 			this.fusedOrientation[2] -= ((!((double)this.fusedOrientation[2] > 3.1415927410125732)) ? 0f : 6.2831855f);
 		}
 		else
 		{
-			this.fusedOrientation[2] = SensorFusionAndroid.FILTER_COEFFICIENT * this.gyroOrientation[2] + num * this.accMagOrientation[2];
+			this.fusedOrientation[2] = SensorFusionAndroid.FILTER_COEFFICIENT * this.gyroOrientation[2] + accMagCoefficient * this.accMagOrientation[2];
 		}
 		// Feeding the fused result back into the gyro state lets the accel/mag reading correct
 		// gyro drift on every step.
@@ -363,42 +362,42 @@ public class SensorFusionAndroid
 	/// </summary>
 	public static bool getRotationMatrix(ref float[] R, Vector3 gravity, Vector3 geomagnetic)
 	{
-		float num = gravity[0];
-		float num2 = gravity[1];
-		float num3 = gravity[2];
-		float num4 = geomagnetic[0];
-		float num5 = geomagnetic[1];
-		float num6 = geomagnetic[2];
-		float num7 = num5 * num3 - num6 * num2;
-		float num8 = num6 * num - num4 * num3;
-		float num9 = num4 * num2 - num5 * num;
-		float num10 = Mathf.Sqrt(num7 * num7 + num8 * num8 + num9 * num9);
-		if ((double)num10 < 0.10000000149011612)
+		float gravityX = gravity[0];
+		float gravityY = gravity[1];
+		float gravityZ = gravity[2];
+		float magneticX = geomagnetic[0];
+		float magneticY = geomagnetic[1];
+		float magneticZ = geomagnetic[2];
+		float eastX = magneticY * gravityZ - magneticZ * gravityY;
+		float eastY = magneticZ * gravityX - magneticX * gravityZ;
+		float eastZ = magneticX * gravityY - magneticY * gravityX;
+		float eastLength = Mathf.Sqrt(eastX * eastX + eastY * eastY + eastZ * eastZ);
+		if ((double)eastLength < 0.10000000149011612)
 		{
 			return false;
 		}
-		float num11 = 1f / num10;
-		num7 *= num11;
-		num8 *= num11;
-		num9 *= num11;
-		float num12 = 1f / Mathf.Sqrt(num * num + num2 * num2 + num3 * num3);
-		num *= num12;
-		num2 *= num12;
-		num3 *= num12;
-		float num13 = num2 * num9 - num3 * num8;
-		float num14 = num3 * num7 - num * num9;
-		float num15 = num * num8 - num2 * num7;
+		float inverseEastLength = 1f / eastLength;
+		eastX *= inverseEastLength;
+		eastY *= inverseEastLength;
+		eastZ *= inverseEastLength;
+		float inverseGravityLength = 1f / Mathf.Sqrt(gravityX * gravityX + gravityY * gravityY + gravityZ * gravityZ);
+		gravityX *= inverseGravityLength;
+		gravityY *= inverseGravityLength;
+		gravityZ *= inverseGravityLength;
+		float northX = gravityY * eastZ - gravityZ * eastY;
+		float northY = gravityZ * eastX - gravityX * eastZ;
+		float northZ = gravityX * eastY - gravityY * eastX;
 		if (R != null)
 		{
-			R[0] = num7;
-			R[1] = num8;
-			R[2] = num9;
-			R[3] = num13;
-			R[4] = num14;
-			R[5] = num15;
-			R[6] = num;
-			R[7] = num2;
-			R[8] = num3;
+			R[0] = eastX;
+			R[1] = eastY;
+			R[2] = eastZ;
+			R[3] = northX;
+			R[4] = northY;
+			R[5] = northZ;
+			R[6] = gravityX;
+			R[7] = gravityY;
+			R[8] = gravityZ;
 		}
 		return true;
 	}
