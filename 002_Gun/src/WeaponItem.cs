@@ -360,8 +360,7 @@ public class WeaponItem : GearItem
 	{
 		get
 		{
-			WeaponSkin[] array = availableSkins;
-			foreach (WeaponSkin weaponSkin in array)
+			foreach (WeaponSkin weaponSkin in availableSkins)
 			{
 				if (weaponSkin)
 				{
@@ -376,8 +375,7 @@ public class WeaponItem : GearItem
 	{
 		get
 		{
-			WeaponSkin[] array = availableSkins;
-			foreach (WeaponSkin weaponSkin in array)
+			foreach (WeaponSkin weaponSkin in availableSkins)
 			{
 				if (weaponSkin)
 				{
@@ -392,8 +390,7 @@ public class WeaponItem : GearItem
 	{
 		get
 		{
-			WeaponSkin[] array = availableSkins;
-			foreach (WeaponSkin weaponSkin in array)
+			foreach (WeaponSkin weaponSkin in availableSkins)
 			{
 				if (weaponSkin)
 				{
@@ -408,14 +405,14 @@ public class WeaponItem : GearItem
 	{
 		get
 		{
-			int num = PersistentDataAccessors.IsItemUpgraded(this, "accuracy");
+			int level = PersistentDataAccessors.IsItemUpgraded(this, "accuracy");
 			if (upgradesAccuracy.Length <= 0)
 			{
 				return 80f;
 			}
 			// The stored level is clamped so that a saved level beyond the array still reads the
 			// last entry.
-			return upgradesAccuracy[Mathf.Clamp(num, 0, upgradesAccuracy.Length - 1)].theValue;
+			return upgradesAccuracy[Mathf.Clamp(level, 0, upgradesAccuracy.Length - 1)].theValue;
 		}
 	}
 
@@ -435,12 +432,12 @@ public class WeaponItem : GearItem
 	{
 		get
 		{
-			int num = PersistentDataAccessors.IsItemUpgraded(this, "clipCapacity");
+			int level = PersistentDataAccessors.IsItemUpgraded(this, "clipCapacity");
 			if (upgradesClipCapacity.Length <= 0)
 			{
 				return 10;
 			}
-			return (int)upgradesClipCapacity[Mathf.Clamp(num, 0, upgradesClipCapacity.Length - 1)].theValue;
+			return (int)upgradesClipCapacity[Mathf.Clamp(level, 0, upgradesClipCapacity.Length - 1)].theValue;
 		}
 	}
 
@@ -448,12 +445,12 @@ public class WeaponItem : GearItem
 	{
 		get
 		{
-			int num = PersistentDataAccessors.IsItemUpgraded(this, "fireRate");
+			int level = PersistentDataAccessors.IsItemUpgraded(this, "fireRate");
 			if (upgradesFireRate.Length <= 0)
 			{
 				return 5f;
 			}
-			return upgradesFireRate[Mathf.Clamp(num, 0, upgradesFireRate.Length - 1)].theValue;
+			return upgradesFireRate[Mathf.Clamp(level, 0, upgradesFireRate.Length - 1)].theValue;
 		}
 	}
 
@@ -461,12 +458,12 @@ public class WeaponItem : GearItem
 	{
 		get
 		{
-			int num = PersistentDataAccessors.IsItemUpgraded(this, "cooldown");
+			int level = PersistentDataAccessors.IsItemUpgraded(this, "cooldown");
 			if (upgradesCooldown.Length <= 0)
 			{
 				return 10f;
 			}
-			return upgradesCooldown[Mathf.Clamp(num, 0, upgradesCooldown.Length - 1)].theValue;
+			return upgradesCooldown[Mathf.Clamp(level, 0, upgradesCooldown.Length - 1)].theValue;
 		}
 	}
 
@@ -479,12 +476,12 @@ public class WeaponItem : GearItem
 			{
 				return zoomFovMin;
 			}
-			int num = PersistentDataAccessors.IsItemUpgraded(this, "zoom");
+			int level = PersistentDataAccessors.IsItemUpgraded(this, "zoom");
 			if (upgradesZoom.Length <= 0)
 			{
 				return zoomFovMin;
 			}
-			return upgradesZoom[Mathf.Clamp(num, 0, upgradesZoom.Length - 1)].theValue;
+			return upgradesZoom[Mathf.Clamp(level, 0, upgradesZoom.Length - 1)].theValue;
 		}
 	}
 
@@ -496,21 +493,21 @@ public class WeaponItem : GearItem
 	{
 		get
 		{
-			int num = PersistentDataAccessors.IsItemUpgraded(this, "accuracy");
-			int num2 = PersistentDataAccessors.IsItemUpgraded(this, "fireRate");
-			int num3 = PersistentDataAccessors.IsItemUpgraded(this, "clipCapacity");
-			int num4 = PersistentDataAccessors.IsItemUpgraded(this, "cooldown");
-			int num5 = (upgradesAccuracy.Length <= 0) ? 0 : upgradesAccuracy[Mathf.Clamp(num, 0, upgradesAccuracy.Length - 1)].powerIncrease;
-			int num6 = (upgradesFireRate.Length <= 0) ? 0 : upgradesFireRate[Mathf.Clamp(num2, 0, upgradesFireRate.Length - 1)].powerIncrease;
-			int num7 = (upgradesClipCapacity.Length <= 0) ? 0 : upgradesClipCapacity[Mathf.Clamp(num3, 0, upgradesClipCapacity.Length - 1)].powerIncrease;
-			int num8 = (upgradesCooldown.Length <= 0) ? 0 : upgradesCooldown[Mathf.Clamp(num4, 0, upgradesCooldown.Length - 1)].powerIncrease;
-			int num9 = 0;
+			int accuracyLevel = PersistentDataAccessors.IsItemUpgraded(this, "accuracy");
+			int fireRateLevel = PersistentDataAccessors.IsItemUpgraded(this, "fireRate");
+			int clipCapacityLevel = PersistentDataAccessors.IsItemUpgraded(this, "clipCapacity");
+			int cooldownLevel = PersistentDataAccessors.IsItemUpgraded(this, "cooldown");
+			int accuracyPower = (upgradesAccuracy.Length <= 0) ? 0 : upgradesAccuracy[Mathf.Clamp(accuracyLevel, 0, upgradesAccuracy.Length - 1)].powerIncrease;
+			int fireRatePower = (upgradesFireRate.Length <= 0) ? 0 : upgradesFireRate[Mathf.Clamp(fireRateLevel, 0, upgradesFireRate.Length - 1)].powerIncrease;
+			int clipCapacityPower = (upgradesClipCapacity.Length <= 0) ? 0 : upgradesClipCapacity[Mathf.Clamp(clipCapacityLevel, 0, upgradesClipCapacity.Length - 1)].powerIncrease;
+			int cooldownPower = (upgradesCooldown.Length <= 0) ? 0 : upgradesCooldown[Mathf.Clamp(cooldownLevel, 0, upgradesCooldown.Length - 1)].powerIncrease;
+			int zoomPower = 0;
 			if (HasZoomUpgrades)
 			{
-				int num10 = PersistentDataAccessors.IsItemUpgraded(this, "zoom");
-				num9 = upgradesZoom[Mathf.Clamp(num10, 0, upgradesZoom.Length - 1)].powerIncrease;
+				int zoomLevel = PersistentDataAccessors.IsItemUpgraded(this, "zoom");
+				zoomPower = upgradesZoom[Mathf.Clamp(zoomLevel, 0, upgradesZoom.Length - 1)].powerIncrease;
 			}
-			return weaponBasePower + num5 + num6 + num7 + num8 + num9;
+			return weaponBasePower + accuracyPower + fireRatePower + clipCapacityPower + cooldownPower + zoomPower;
 		}
 	}
 
@@ -521,16 +518,16 @@ public class WeaponItem : GearItem
 	{
 		get
 		{
-			int num = (upgradesAccuracy.Length <= 0) ? 0 : upgradesAccuracy[upgradesAccuracy.Length - 1].powerIncrease;
-			int num2 = (upgradesFireRate.Length <= 0) ? 0 : upgradesFireRate[upgradesFireRate.Length - 1].powerIncrease;
-			int num3 = (upgradesClipCapacity.Length <= 0) ? 0 : upgradesClipCapacity[upgradesClipCapacity.Length - 1].powerIncrease;
-			int num4 = (upgradesCooldown.Length <= 0) ? 0 : upgradesCooldown[upgradesCooldown.Length - 1].powerIncrease;
-			int num5 = 0;
+			int accuracyPower = (upgradesAccuracy.Length <= 0) ? 0 : upgradesAccuracy[upgradesAccuracy.Length - 1].powerIncrease;
+			int fireRatePower = (upgradesFireRate.Length <= 0) ? 0 : upgradesFireRate[upgradesFireRate.Length - 1].powerIncrease;
+			int clipCapacityPower = (upgradesClipCapacity.Length <= 0) ? 0 : upgradesClipCapacity[upgradesClipCapacity.Length - 1].powerIncrease;
+			int cooldownPower = (upgradesCooldown.Length <= 0) ? 0 : upgradesCooldown[upgradesCooldown.Length - 1].powerIncrease;
+			int zoomPower = 0;
 			if (HasZoomUpgrades)
 			{
-				num5 = upgradesZoom[upgradesZoom.Length - 1].powerIncrease;
+				zoomPower = upgradesZoom[upgradesZoom.Length - 1].powerIncrease;
 			}
-			return weaponBasePower + num + num2 + num3 + num4 + num5;
+			return weaponBasePower + accuracyPower + fireRatePower + clipCapacityPower + cooldownPower + zoomPower;
 		}
 	}
 
@@ -538,31 +535,31 @@ public class WeaponItem : GearItem
 	{
 		get
 		{
-			int num = PersistentDataAccessors.IsItemUpgraded(this, "accuracy");
+			int accuracyLevel = PersistentDataAccessors.IsItemUpgraded(this, "accuracy");
 			// A stat can still be upgraded while the stored level is below the last index.
-			if (upgradesAccuracy.Length > 0 && upgradesAccuracy.Length - 1 > num)
+			if (upgradesAccuracy.Length > 0 && upgradesAccuracy.Length - 1 > accuracyLevel)
 			{
 				return true;
 			}
-			int num2 = PersistentDataAccessors.IsItemUpgraded(this, "fireRate");
-			if (upgradesFireRate.Length > 0 && upgradesFireRate.Length - 1 > num2)
+			int fireRateLevel = PersistentDataAccessors.IsItemUpgraded(this, "fireRate");
+			if (upgradesFireRate.Length > 0 && upgradesFireRate.Length - 1 > fireRateLevel)
 			{
 				return true;
 			}
-			int num3 = PersistentDataAccessors.IsItemUpgraded(this, "clipCapacity");
-			if (upgradesClipCapacity.Length > 0 && upgradesClipCapacity.Length - 1 > num3)
+			int clipCapacityLevel = PersistentDataAccessors.IsItemUpgraded(this, "clipCapacity");
+			if (upgradesClipCapacity.Length > 0 && upgradesClipCapacity.Length - 1 > clipCapacityLevel)
 			{
 				return true;
 			}
-			int num4 = PersistentDataAccessors.IsItemUpgraded(this, "cooldown");
-			if (upgradesCooldown.Length > 0 && upgradesCooldown.Length - 1 > num4)
+			int cooldownLevel = PersistentDataAccessors.IsItemUpgraded(this, "cooldown");
+			if (upgradesCooldown.Length > 0 && upgradesCooldown.Length - 1 > cooldownLevel)
 			{
 				return true;
 			}
 			if (HasZoomUpgrades)
 			{
-				int num5 = PersistentDataAccessors.IsItemUpgraded(this, "zoom");
-				if (upgradesZoom.Length > 0 && upgradesZoom.Length - 1 > num5)
+				int zoomLevel = PersistentDataAccessors.IsItemUpgraded(this, "zoom");
+				if (upgradesZoom.Length > 0 && upgradesZoom.Length - 1 > zoomLevel)
 				{
 					return true;
 				}
