@@ -71,8 +71,8 @@ namespace Gun.PvP
     {
       if (Input.GetKeyDown(KeyCode.Space))
       {
-        PhotonPlayer[] array = ((IEnumerable<PhotonPlayer>) PhotonNetwork.playerList).ToArray<PhotonPlayer>();
-        PhotonNetwork.CloseConnection(Array.Find<PhotonPlayer>(array, (Predicate<PhotonPlayer>) (arg => arg.NickName == "SamplePlayer")));
+        PhotonPlayer[] players = ((IEnumerable<PhotonPlayer>) PhotonNetwork.playerList).ToArray<PhotonPlayer>();
+        PhotonNetwork.CloseConnection(Array.Find<PhotonPlayer>(players, (Predicate<PhotonPlayer>) (arg => arg.NickName == "SamplePlayer")));
       }
       if (Input.GetKeyUp(KeyCode.KeypadEnter))
         Evt<string, string>.Dispatch("PlayerTakeBoost", "Player0", "medkit");
@@ -91,8 +91,8 @@ namespace Gun.PvP
         return;
       for (int index = 0; index < this._sniperAimNotifiers.Length; ++index)
       {
-        if (this._sniperAimNotifiers != null && !((UnityEngine.Object) this._sniperAimNotifiers[index] == (UnityEngine.Object) null) && !((UnityEngine.Object) ((Component) this._sniperAimNotifiers[index]).gameObject == (UnityEngine.Object) null))
-          UnityEngine.Object.DestroyImmediate((UnityEngine.Object) ((Component) this._sniperAimNotifiers[index]).gameObject);
+        if (this._sniperAimNotifiers != null && !((UnityEngine.Object) this._sniperAimNotifiers[index] == (UnityEngine.Object) null) && !((UnityEngine.Object) this._sniperAimNotifiers[index].gameObject == (UnityEngine.Object) null))
+          UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this._sniperAimNotifiers[index].gameObject);
       }
     }
 
@@ -170,14 +170,14 @@ namespace Gun.PvP
         else
         {
           if (this.CurrentPlayer.isAimingAt != shooterID)
-            Evt<Vector3>.Dispatch("ShowHitIndicator", ((Component) this.ei[this.playerIDToEnemyNum[shooterID]].scope).transform.position);
+            Evt<Vector3>.Dispatch("ShowHitIndicator", this.ei[this.playerIDToEnemyNum[shooterID]].scope.transform.position);
           this.LocalPlayerWasHitBy(shooterID, damage);
           this.PlayShootingEnemyAnim(this.playerIDToEnemyNum[shooterID]);
         }
       }
       else
       {
-        int num = this.playerIDToEnemyNum[receiverID];
+        int receiverEnemyNum = this.playerIDToEnemyNum[receiverID];
         EnemyHealthBarManager.EnemyHealthBarManagerInstance.Update();
         if (!(shooterID != PvPSniperMission.myID))
           return;
@@ -388,13 +388,13 @@ namespace Gun.PvP
         this.GetPlayerState(senderID).HP = 0.0f;
         if (killedBy == PvPSniperMission.myID)
         {
-          int num1 = this.playerIDToEnemyNum[senderID];
-          bool flag = this.CurrentPlayer.lastKilledBy == senderID;
+          int killedEnemyNum = this.playerIDToEnemyNum[senderID];
+          bool revenge = this.CurrentPlayer.lastKilledBy == senderID;
           ScoreManager.Instance.PvPEnemyKill();
           Evt<string, int>.Dispatch("KillNotificationManager.AddScoreToShow", "Damage", (int) Mathf.Max(1f, damage));
-          this.SendKillEvents(false, flag);
-          this.PlayerKilledEnemy(this.ei[num1].enemyScript, flag);
-          if (flag)
+          this.SendKillEvents(false, revenge);
+          this.PlayerKilledEnemy(this.ei[killedEnemyNum].enemyScript, revenge);
+          if (revenge)
           {
             this.CurrentPlayer.lastKilledBy = string.Empty;
             int index = this.playerIDToEnemyNum[senderID];
@@ -655,7 +655,7 @@ namespace Gun.PvP
         {
           this._sniperNotifiersGO[index] = UnityEngine.Object.Instantiate<GameObject>(this._sniperNotifierPrefab, (Transform) null, true);
           this._sniperAimNotifiers[index] = this._sniperNotifiersGO[index].GetComponent<SniperAimNotifier>();
-          this._sniperAimNotifiers[index].SetTarget(((Component) ((Component) this.ei[index].scope).transform).gameObject);
+          this._sniperAimNotifiers[index].SetTarget(this.ei[index].scope.transform.gameObject);
           this.PlayIdleEnemyAnimation(index);
         }
         this._enemyHasBeenAssigned = true;
@@ -695,18 +695,18 @@ namespace Gun.PvP
     private int GetScoresToAdd(float scoreMultiplier = 1f)
     {
       PvPSniperMission.ResultEntry[] orderedResults = this.GetOrderedResults();
-      string[] array = ((IEnumerable<PvPSniperMission.ResultEntry>) orderedResults).Select<PvPSniperMission.ResultEntry, string>((Func<PvPSniperMission.ResultEntry, string>) (arg => arg.name)).ToArray<string>();
+      string[] names = ((IEnumerable<PvPSniperMission.ResultEntry>) orderedResults).Select<PvPSniperMission.ResultEntry, string>((Func<PvPSniperMission.ResultEntry, string>) (arg => arg.name)).ToArray<string>();
       int place;
       int playerRankPoints;
       if (!Application.isEditor)
       {
         playerRankPoints = PhotonMultiplayerManager.Instance.GetPlayerPvpRankPoints(PhotonNetwork.playerName);
-        place = Array.IndexOf<string>(array, PhotonNetwork.playerName);
+        place = Array.IndexOf<string>(names, PhotonNetwork.playerName);
       }
       else
       {
         playerRankPoints = PhotonMultiplayerManager.Instance.GetPlayerPvpRankPoints(PhotonNetwork.playerName);
-        place = Array.IndexOf<string>(array, "Editoriauke");
+        place = Array.IndexOf<string>(names, "Editoriauke");
       }
       return this.GetScoreForPlace(playerRankPoints, place, scoreMultiplier);
     }
@@ -714,29 +714,28 @@ namespace Gun.PvP
     private int GetScoreForPlace(int playerPvpRankPoints, int place = 0, float scoreMultiplier = 1f)
     {
       PvPSniperMission.ResultEntry[] orderedResults = this.GetOrderedResults();
-      int[] array = ((IEnumerable<PvPSniperMission.ResultEntry>) orderedResults).Select<PvPSniperMission.ResultEntry, int>((Func<PvPSniperMission.ResultEntry, int>) (arg => arg.score)).ToArray<int>();
-      int num1 = ((IEnumerable<int>) array).Where<int>((Func<int, bool>) (arg => arg != -1)).Count<int>();
-      int num2 = 0;
-      if (num1 == 4)
-        num2 = PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[place];
-      if (num1 == 3)
+      int[] scores = ((IEnumerable<PvPSniperMission.ResultEntry>) orderedResults).Select<PvPSniperMission.ResultEntry, int>((Func<PvPSniperMission.ResultEntry, int>) (arg => arg.score)).ToArray<int>();
+      int playerCount = ((IEnumerable<int>) scores).Where<int>((Func<int, bool>) (arg => arg != -1)).Count<int>();
+      int placePoints = 0;
+      if (playerCount == 4)
+        placePoints = PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[place];
+      if (playerCount == 3)
       {
         if (place == 0)
-          num2 = PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[0];
+          placePoints = PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[0];
         else if (place == 1)
-          num2 = PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[1] + PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[2];
+          placePoints = PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[1] + PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[2];
         else
-          num2 = PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[3];
+          placePoints = PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[3];
       }
-      if (num1 == 2)
-        num2 = place != 0 ? PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[3] : PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[0];
-      int num3 = 0;
-      int num4 = ((IEnumerable<int>) array).Sum();
-      if (num4 > 0)
-        num3 = 10 * array[place] / num4;
-      int num5 = num2 + num3;
-      int num6 = (int) ((double) num5 * (double) scoreMultiplier);
-      return num6;
+      if (playerCount == 2)
+        placePoints = place != 0 ? PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[3] : PvPRankManager.Instance.GetRankForPoints(playerPvpRankPoints).pointsPerPlaces[0];
+      int scoreShare = 0;
+      int totalScore = ((IEnumerable<int>) scores).Sum();
+      if (totalScore > 0)
+        scoreShare = 10 * scores[place] / totalScore;
+      int points = placePoints + scoreShare;
+      return (int) ((double) points * (double) scoreMultiplier);
     }
 
     private void ExitMultiplayer()
@@ -781,15 +780,15 @@ namespace Gun.PvP
         UnityHelpers.MonoSingleton<PersistentAssets>.instance.pvpAudioMixer.FindSnapshot("Silent").TransitionTo(0.5f);
       PvPRank currentRankData = PvPRankManager.Instance.GetCurrentRankData();
       PvPSniperMission.ResultEntry[] orderedResults = this.GetOrderedResults();
-      string[] array = ((IEnumerable<PvPSniperMission.ResultEntry>) orderedResults).Select<PvPSniperMission.ResultEntry, string>((Func<PvPSniperMission.ResultEntry, string>) (arg => arg.name)).ToArray<string>();
+      string[] playerNames = ((IEnumerable<PvPSniperMission.ResultEntry>) orderedResults).Select<PvPSniperMission.ResultEntry, string>((Func<PvPSniperMission.ResultEntry, string>) (arg => arg.name)).ToArray<string>();
       string localPlayerName = Application.isEditor ? "Editoriauke" : PhotonNetwork.playerName;
-      int num = Array.IndexOf<string>(array, localPlayerName) + 1;
+      int position = Array.IndexOf<string>(playerNames, localPlayerName) + 1;
       VirtualGoodsPack pack = new VirtualGoodsPack();
       pack.SoftCurrency = currentRankData.goldPerMatch;
       pack.HardCurrency = currentRankData.eaglePerMatch;
       int pvpKillCount = ScoreManager.Instance.PvPKillCount;
       int pvpDeathCount = ScoreManager.Instance.PvPDeathCount;
-      Evt<VirtualGoodsPack, int, int, int>.Dispatch("GameAnalytics.PvPMissionFinished", pack, num, pvpKillCount, pvpDeathCount);
+      Evt<VirtualGoodsPack, int, int, int>.Dispatch("GameAnalytics.PvPMissionFinished", pack, position, pvpKillCount, pvpDeathCount);
       PopupLoader.Instance.GetPopup<PvPDeathmatchFinishedPopup>((PopupLoader.PopupDelegate<PvPDeathmatchFinishedPopup>) (onFound =>
       {
         PvPSniperMission.ResultEntry[] results = this.GetOrderedResults();
@@ -798,15 +797,14 @@ namespace Gun.PvP
           int playerRankPoints = PhotonMultiplayerManager.Instance.GetPlayerPvpRankPoints(results[index].name);
           results[index].medals = this.GetScoreForPlace(playerRankPoints, index, 1f);
         }
-        PvPDeathmatchFinishedPopup finishedPopup = onFound;
-        string[] array1 = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, string>((Func<PvPSniperMission.ResultEntry, string>) (e => e.name)).ToArray<string>();
-        int[] array2 = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, int>((Func<PvPSniperMission.ResultEntry, int>) (e => e.score)).ToArray<int>();
-        string[] array3 = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, string>((Func<PvPSniperMission.ResultEntry, string>) (e => e.country)).ToArray<string>();
-        WeaponItem[] array4 = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, WeaponItem>((Func<PvPSniperMission.ResultEntry, WeaponItem>) (e => e.primaryWeapon)).ToArray<WeaponItem>();
-        string[] array5 = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, string>((Func<PvPSniperMission.ResultEntry, string>) (e => e.primaryWeaponSkinKey)).ToArray<string>();
+        string[] names = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, string>((Func<PvPSniperMission.ResultEntry, string>) (e => e.name)).ToArray<string>();
+        int[] scores = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, int>((Func<PvPSniperMission.ResultEntry, int>) (e => e.score)).ToArray<int>();
+        string[] countries = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, string>((Func<PvPSniperMission.ResultEntry, string>) (e => e.country)).ToArray<string>();
+        WeaponItem[] primaryWeapons = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, WeaponItem>((Func<PvPSniperMission.ResultEntry, WeaponItem>) (e => e.primaryWeapon)).ToArray<WeaponItem>();
+        string[] primarySkinsKeys = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, string>((Func<PvPSniperMission.ResultEntry, string>) (e => e.primaryWeaponSkinKey)).ToArray<string>();
         string nickName = this.CurrentPlayer.nickName;
-        int[] array6 = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, int>((Func<PvPSniperMission.ResultEntry, int>) (e => e.medals)).ToArray<int>();
-        finishedPopup.SetData(array1, array2, array3, array4, array5, nickName, array6);
+        int[] medals = ((IEnumerable<PvPSniperMission.ResultEntry>) results).Select<PvPSniperMission.ResultEntry, int>((Func<PvPSniperMission.ResultEntry, int>) (e => e.medals)).ToArray<int>();
+        onFound.SetData(names, scores, countries, primaryWeapons, primarySkinsKeys, nickName, medals);
         onFound.SetOnClickAction((Action) (() =>
         {
           PopupLoader.Instance.UnloadPopup<PvPDeathmatchFinishedPopup>();
