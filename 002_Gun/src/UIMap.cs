@@ -303,44 +303,44 @@ public class UIMap : MonoSingleton<UIMap>
 			return;
 		}
 		locked = true;
-		Dictionary<UINode, bool> dictionary = new Dictionary<UINode, bool>();
-		Dictionary<string, UINode> dictionary2 = new Dictionary<string, UINode>();
+		Dictionary<UINode, bool> nodeVisibility = new Dictionary<UINode, bool>();
+		Dictionary<string, UINode> newPathNodesByName = new Dictionary<string, UINode>();
 		// Push the screen being left unless it opts out of history or lists the target as an
 		// exception.
 		if (current != null && current != showNode && addToHistory && current.trackHistory && (current.trackHistoryExceptions == null || !current.trackHistoryExceptions.Contains(showNode)))
 		{
 			history.Push(current);
 		}
-		UINode uINode = current;
+		UINode oldChainNode = current;
 		// Old chain starts as hidden; popParent also clears each temporary parent on the way up.
-		while (uINode != null)
+		while (oldChainNode != null)
 		{
-			dictionary.Add(uINode, false);
-			uINode = uINode.popParent;
+			nodeVisibility.Add(oldChainNode, false);
+			oldChainNode = oldChainNode.popParent;
 		}
 		// Set after walking the old chain, so popParent above cannot clear this new temporary
 		// parent.
 		showNode.tmpParent = parent;
-		UINode uINode2 = showNode;
-		bool flag = true;
-		while (uINode2 != null)
+		UINode newChainNode = showNode;
+		bool visible = true;
+		while (newChainNode != null)
 		{
-			if (dictionary.ContainsKey(uINode2))
+			if (nodeVisibility.ContainsKey(newChainNode))
 			{
-				dictionary[uINode2] = flag;
+				nodeVisibility[newChainNode] = visible;
 			}
 			else
 			{
-				dictionary.Add(uINode2, flag);
+				nodeVisibility.Add(newChainNode, visible);
 			}
 			// What this node decides is for its parent: with a temporary parent the parent always
 			// stays visible; otherwise hideParent, or tmpHideParent on the target, hides it.
-			flag = (!(uINode2.tmpParent != null)) ? ((showNode != uINode2 || !tmpHideParent) && !uINode2.hideParent) : true;
-			if (!string.IsNullOrEmpty(uINode2.name))
+			visible = (!(newChainNode.tmpParent != null)) ? ((showNode != newChainNode || !tmpHideParent) && !newChainNode.hideParent) : true;
+			if (!string.IsNullOrEmpty(newChainNode.name))
 			{
-				dictionary2.Add(uINode2.name, uINode2);
+				newPathNodesByName.Add(newChainNode.name, newChainNode);
 			}
-			uINode2 = uINode2.getParent;
+			newChainNode = newChainNode.getParent;
 		}
 		current = showNode;
 		MonoBehaviour receiver = showNode.receiver;
@@ -358,49 +358,49 @@ public class UIMap : MonoSingleton<UIMap>
 			}
 		}
 		// Views about to be shown, passed to Hide so an animated hide can take them into account.
-		List<GameObject> list = new List<GameObject>();
-		foreach (KeyValuePair<UINode, bool> keyValuePair in dictionary)
+		List<GameObject> viewsToShow = new List<GameObject>();
+		foreach (KeyValuePair<UINode, bool> keyValuePair in nodeVisibility)
 		{
 			UINode key = keyValuePair.Key;
 			GameObject view = key.view;
-			flag = keyValuePair.Value;
-			if (view.activeSelf != flag && flag)
+			visible = keyValuePair.Value;
+			if (view.activeSelf != visible && visible)
 			{
-				list.Add(view);
+				viewsToShow.Add(view);
 			}
 		}
-		foreach (KeyValuePair<UINode, bool> keyValuePair2 in dictionary)
+		foreach (KeyValuePair<UINode, bool> keyValuePair in nodeVisibility)
 		{
-			UINode key2 = keyValuePair2.Key;
-			GameObject view2 = key2.view;
-			flag = keyValuePair2.Value;
-			if (view2.activeSelf != flag)
+			UINode key = keyValuePair.Key;
+			GameObject view = key.view;
+			visible = keyValuePair.Value;
+			if (view.activeSelf != visible)
 			{
-				UIGenericInOut component = view2.GetComponent<UIGenericInOut>();
+				UIGenericInOut component = view.GetComponent<UIGenericInOut>();
 				// Views with UIGenericInOut animate out instead of being switched off at once.
-				if (!flag && component != null)
+				if (!visible && component != null)
 				{
-					component.Hide(list);
+					component.Hide(viewsToShow);
 				}
 				else
 				{
-					view2.SetActive(flag);
+					view.SetActive(visible);
 				}
 			}
-			string name = key2.name;
-			if (flag && !string.IsNullOrEmpty(name))
+			string name = key.name;
+			if (visible && !string.IsNullOrEmpty(name))
 			{
 				Evt<bool>.Dispatch(name, immediate);
 			}
 		}
-		foreach (KeyValuePair<UINode, bool> keyValuePair3 in dictionary)
+		foreach (KeyValuePair<UINode, bool> keyValuePair in nodeVisibility)
 		{
-			string name2 = keyValuePair3.Key.name;
-			if (buttons.ContainsKey(name2))
+			string name = keyValuePair.Key.name;
+			if (buttons.ContainsKey(name))
 			{
 				// Buttons for nodes on the new path are always selected; others follow their
 				// visibility.
-				buttons[name2].selected = ((!dictionary2.ContainsKey(name2)) ? keyValuePair3.Value : true);
+				buttons[name].selected = ((!newPathNodesByName.ContainsKey(name)) ? keyValuePair.Value : true);
 			}
 		}
 		Evt<string>.Dispatch(UIMAP_SHOW_NODE_EVENT, showNode.name);
