@@ -57,7 +57,6 @@ public class ArsenalButton : UIMapButton
         {
             // first check recommended power
             int recommendedPower = (mission != null) ? mission.RecommendedWeaponPower : 0;
-            WeaponItem secondaryWeapon = EquipmentManager.Instance.GetSecondaryWeapon();
             WeaponItem primaryWeapon = EquipmentManager.Instance.GetPrimaryWeapon();
             if ((mission != null) && (mission.missionType == ChallengeMission.Type.sniper))
             {
@@ -65,8 +64,8 @@ public class ArsenalButton : UIMapButton
 
             }
                                                                                       // then check power
-            else if (secondaryWeapon != null && (primaryWeapon == null || primaryWeapon.category == GearItem.GearItemCategory.PISTOL  // then check if primary weapon - pistol
-                       || (secondaryWeapon.MaxWeaponPower > recommendedPower && EquipmentManager.Instance.GetSecondaryWeaponPower() >= EquipmentManager.Instance.GetPrimaryWeaponPower())))
+            else if ((EquipmentManager.Instance.GetSecondaryWeapon().MaxWeaponPower > recommendedPower && EquipmentManager.Instance.GetSecondaryWeaponPower() >= EquipmentManager.Instance.GetPrimaryWeaponPower())
+                       || primaryWeapon == null || primaryWeapon.category == GearItem.GearItemCategory.PISTOL)  // then check if primary weapon - pistol
             {
                 currentWeapon = EquipmentManager.Instance.GetSecondaryWeapon();
             }

@@ -847,7 +847,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
 		WeaponItem weaponToExchange = EquipmentManager.Instance.GetPrimaryWeapon();
 		// Secondary is treated as the current weapon unless the primary is stronger. In that case
 		// the two swap, so "current" is always the stronger of the pair.
-		if (weaponToExchange != null && (currentWeapon == null || weaponToExchange.WeaponPower > currentWeapon.WeaponPower))
+		if (weaponToExchange != null && weaponToExchange.WeaponPower > currentWeapon.WeaponPower)
 		{
 			WeaponItem tmpwItem = currentWeapon;
 			currentWeapon = weaponToExchange;
@@ -2215,7 +2215,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics>
 		Dictionary<string, object> eventParams;
 		// The same stronger-first swap as in the lobby event, so mission events and the lobby
 		// event name the weapons the same way.
-		if (weaponToExchange != null && (currentWeapon == null || weaponToExchange.WeaponPower > currentWeapon.WeaponPower))
+		if (weaponToExchange != null && weaponToExchange.WeaponPower > currentWeapon.WeaponPower)
 		{
 			WeaponItem tmpwItem = currentWeapon;
 			currentWeapon = weaponToExchange;
