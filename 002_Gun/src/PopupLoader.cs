@@ -69,10 +69,8 @@ public class PopupLoader : MonoBehaviour
         AbstractPopup prefab;
         // The 3D camera depth is restored before hiding, matching the raise done when the popup
         // was placed.
-        if (currentPopups.TryGetValue(prefabName, out prefab) && prefab.Require3DCamera && prefab.CameraDepth >= 0)
-        {
-            Camera3D.depth = defaultCamera3DDepth;
-        }
+        currentPopups.TryGetValue(prefabName, out prefab);
+        RestoreCamera3DDepth(prefab);
 
         if (_prefabsLoadingData.ContainsKey(prefabName))
         {
@@ -341,10 +339,7 @@ public class PopupLoader : MonoBehaviour
         AbstractPopup prefab;
         string prefabName = typeof (T).ToString();
         currentPopups.TryGetValue(prefabName, out prefab);
-        if (prefab && prefab.Require3DCamera && prefab.CameraDepth >= 0)
-        {
-            Camera3D.depth = defaultCamera3DDepth;
-        }
+        RestoreCamera3DDepth(prefab);
         
         if (prefab != null)
         {
