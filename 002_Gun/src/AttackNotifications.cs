@@ -161,7 +161,6 @@ public class AttackNotifications : MonoBehaviour
 		
 		foreach (var hitNotification in _hitNotifications)
 		{
-			hitNotificationsPool.Remove(hitNotification);
 			Destroy(hitNotification.gameObject);
 		}
 		_hitNotifications.Clear();
