@@ -142,7 +142,7 @@ namespace Gun.Tests
             pack.AddGear(medkit, 2);
             PeriodicalPromotions.SetPromotion(new TradableGoods(pack, new Price(Currency.hard, 5)), 3600);
 
-            typeof(PeriodicalPromotions).GetField("_currentPromotions", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            ShopTests.ResetStatic(typeof(PeriodicalPromotions), "_currentPromotions", null); // as after a restart
             TimePromotionData loaded = Assert.Single(PeriodicalPromotions.GetCurrPromos());
             Assert.Equal(new[] { medkit, medkit }, loaded.promoTradableGoods.Goods.Gears);
         }
