@@ -38,7 +38,7 @@ public class CameraShaderReplacer : MonoBehaviour
 
         Shader.SetGlobalColor("_FogColor", RenderSettings.fogColor);
 
-        Evt.Unregister("PlayerWeapon.PlayerWeaponInitialized", OnPlayerWeaponsLoaded);
+        Evt.Register("PlayerWeapon.PlayerWeaponInitialized", OnPlayerWeaponsLoaded);
         // Called by hand so the first setup happens with the fields above ready.
         OnEnable();
     }
