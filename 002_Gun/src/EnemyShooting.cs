@@ -805,8 +805,8 @@ public class EnemyShooting : MonoBehaviour
 	        }
 	    }
 
-        currentShootingAction.type = EnemyShootingActionType.NOT_SHOOTING;
 	    currentShootingAction = shootingActions[currentShootingActionNumber];
+        currentShootingAction.type = EnemyShootingActionType.NOT_SHOOTING;
 	    currentShootingActionDuration = 100000000f; // may play endlessly
         ApplyCurrentAction();
 	}
