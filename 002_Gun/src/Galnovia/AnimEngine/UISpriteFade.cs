@@ -40,6 +40,8 @@ namespace Galnovia.AnimEngine
                 yield return new WaitForSeconds(animTime / 100);
                 alpha -= 0.01f;
             }
+
+            OnAnimFinished();
         }
 
         public void ResetColor()
