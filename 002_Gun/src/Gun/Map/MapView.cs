@@ -845,10 +845,11 @@ namespace Gun.Map {
                         SPECOPS_INTRODUCTION_DESCRIPTION_KEY,
                         false,
                         () => {
-                            CreateMissionSetView(CurrentSet, specOpsMission);
                             // Introduced is set only after the popup is closed, so a popup that is
-                            // dismissed some other way is shown again next time.
+                            // dismissed some other way is shown again next time. It is set before
+                            // the view is rebuilt, which checks the story again.
                             specOpsMission.Introduced = true;
+                            CreateMissionSetView(CurrentSet, specOpsMission);
                             CheckSpecOps();
                         }, string.Empty, string.Empty, string.Empty);
                 };
