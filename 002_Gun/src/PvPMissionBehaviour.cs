@@ -153,7 +153,8 @@ public abstract class PvPMissionBehaviour : CustomMissionBehaviour
 
     /// <summary>
     /// Picks the highest score; a later score equal to the current best marks the result as a draw.
-    /// With no scores, or all scores at zero, the first comparison against 0 already yields "DRAW".
+    /// With all scores at zero, the first comparison against 0 already yields "DRAW". The result
+    /// goes out as PvP_RESULT, empty when there are no scores.
     /// </summary>
     protected override void FinishMission()
     {
@@ -174,6 +175,7 @@ public abstract class PvPMissionBehaviour : CustomMissionBehaviour
             }
         }
 
+        Evt<string>.Dispatch(Events.PvP_RESULT, winner);
         base.FinishMission();
     }
 
