@@ -78,12 +78,13 @@ public class TaskMissionTime : Task
     }
 
     /// <summary>
-    /// This does not stop the clock, so Remains keeps growing after the finish unless the task is
-    /// paused.
+    /// Banks the last interval and stops the clock as a pause does, so Remains stays at the
+    /// finish time.
     /// </summary>
     private void MissionFinish()
     {
         timePassed += Time.time - lastTime;
+        paused = true;
     }
 
     private void MissionPause()
