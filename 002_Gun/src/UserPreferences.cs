@@ -1026,20 +1026,19 @@ public static class UserPreferences {
 
 	/// <summary>
 	/// On the first read ever, this returns the stored value or 0 and sets the first-bonus flag.
-	/// Every later read returns 86400 seconds (one day) without reading storage, whatever has been
-	/// stored.
+	/// Every later read returns the value set or stored, else 86400 seconds (one day), and caches it.
 	/// </summary>
 	public static int TimeToNextStarBonus{
 		get{ 
 			// 1 * 24 * 60 * 60 = 86400 seconds.
 			int secondsDelay = 1 * 24 * 60 * 60;
-			_cachedTimeToNextStarBonus = secondsDelay;
 			if(!firstStarBonus) {
 				secondsDelay = 0;
 				_cachedTimeToNextStarBonus = -1;
 				// This getter writes to storage, so only the first read after install sees the
-				// first-bonus branch.
+				// first-bonus branch. Its 0 is not cached, so later reads default to one day.
 				firstStarBonus = true;
+				return PersistentData.GetInt("UserPreferences.TimeToNextStarBonus", secondsDelay, PersistentData.StartTrackMode.encrypted);
 			}
 			
 			if(_cachedTimeToNextStarBonus < 0)
