@@ -774,8 +774,8 @@ namespace Galnovia
 
         /// <summary>
         /// Each entry key must be a full key with a type postfix. Values are converted to the type
-        /// named in the postfix. A failing entry aborts the rest of the image, and the exception is
-        /// only logged.
+        /// named in the postfix. A failing entry is skipped and its exception only logged; the rest of
+        /// the image is still written.
         /// </summary>
         public static void SetDataImage( Dictionary<string, object> image )
         {
@@ -789,54 +789,62 @@ namespace Galnovia
                 bool              encrypted;
                 foreach( var image_kvPair in image )
                 {
-                    // This reverses ReplaceForbiddenCharacters from GetWholeSavedData.
-                    fullOrigianlKey = RestoreForbiddenChars( image_kvPair.Key );
-                    undorthodoxKey = AllKeysData.ExtractBaseKeyFrom( fullOrigianlKey );   //When encrypting , it's stored with added _x ( where x is the varType prefix ) bcause PlayerPrefs (for some weird reason) doesn't supoort multiple data types for the same key LOL
-                    keyType = AllKeysData.GetVarTypeOf( fullOrigianlKey );
-                    encrypted = AllKeysData.IsFullKeyEncrypted( fullOrigianlKey );
+                    try
+                    {
+                        // This reverses ReplaceForbiddenCharacters from GetWholeSavedData.
+                        fullOrigianlKey = RestoreForbiddenChars( image_kvPair.Key );
+                        undorthodoxKey = AllKeysData.ExtractBaseKeyFrom( fullOrigianlKey );   //When encrypting , it's stored with added _x ( where x is the varType prefix ) bcause PlayerPrefs (for some weird reason) doesn't supoort multiple data types for the same key LOL
+                        keyType = AllKeysData.GetVarTypeOf( fullOrigianlKey );
+                        encrypted = AllKeysData.IsFullKeyEncrypted( fullOrigianlKey );
                     
-                    // The setter below calls AddKey again; the repeat finds the key already listed
-                    // and adds nothing.
-                    AllKeysData.AddKey( undorthodoxKey, keyType, encrypted );
+                        // The setter below calls AddKey again; the repeat finds the key already listed
+                        // and adds nothing.
+                        AllKeysData.AddKey( undorthodoxKey, keyType, encrypted );
                     
-                    if( keyType.Equals( VarType.floatType ) )
-                    {
-                        // It's a float
-                        Debug.Log("Float " + undorthodoxKey);
-                        SetFloat( undorthodoxKey, Convert.ToSingle( image_kvPair.Value ), encrypted );
+                        if( keyType.Equals( VarType.floatType ) )
+                        {
+                            // It's a float
+                            Debug.Log("Float " + undorthodoxKey);
+                            SetFloat( undorthodoxKey, Convert.ToSingle( image_kvPair.Value ), encrypted );
+                        }
+                        else if( keyType.Equals( VarType.intType ) )
+                        {
+                            // It's a int
+                            Debug.Log("Int " + undorthodoxKey);
+                            SetInt( undorthodoxKey, Convert.ToInt32( image_kvPair.Value ), encrypted );
+                        }
+                        else if( keyType.Equals( VarType.stringType ) )
+                        {
+                            // It's a string
+                            Debug.Log("String" + undorthodoxKey);
+                            // A string or bool value that is not already that exact type throws here,
+                            // and the entry is skipped.
+                            SetString( undorthodoxKey, ( string ) image_kvPair.Value, encrypted );
+                        }
+                        else if( keyType.Equals( VarType.boolType ) )
+                        {
+                            // It's a bool
+                            Debug.Log("Bool" + undorthodoxKey);
+                            SetBool( undorthodoxKey, (bool)image_kvPair.Value, encrypted );
+                        }
+                        else if( keyType.Equals( VarType.longType ) )
+                        {
+                            // It's a Long
+                            Debug.Log("Long" + undorthodoxKey);
+                            // A boxed int here throws InvalidCastException, because unboxing needs an
+                            // exact long.
+                            SetLong( undorthodoxKey, ( long ) image_kvPair.Value, encrypted );
+                        }
+                        else
+                        {
+                            Debug.LogError( "Trying to set not handled PlayerPrefs type: " + keyType );
+                            continue;
+                        }
                     }
-                    else if( keyType.Equals( VarType.intType ) )
+                    catch( Exception e )
                     {
-                        // It's a int
-                        Debug.Log("Int " + undorthodoxKey);
-                        SetInt( undorthodoxKey, Convert.ToInt32( image_kvPair.Value ), encrypted );
-                    }
-                    else if( keyType.Equals( VarType.stringType ) )
-                    {
-                        // It's a string
-                        Debug.Log("String" + undorthodoxKey);
-                        // A string or bool value that is not already that exact type throws here,
-                        // and the remaining entries are skipped.
-                        SetString( undorthodoxKey, ( string ) image_kvPair.Value, encrypted );
-                    }
-                    else if( keyType.Equals( VarType.boolType ) )
-                    {
-                        // It's a bool
-                        Debug.Log("Bool" + undorthodoxKey);
-                        SetBool( undorthodoxKey, (bool)image_kvPair.Value, encrypted );
-                    }
-                    else if( keyType.Equals( VarType.longType ) )
-                    {
-                        // It's a Long
-                        Debug.Log("Long" + undorthodoxKey);
-                        // A boxed int here throws InvalidCastException, because unboxing needs an
-                        // exact long.
-                        SetLong( undorthodoxKey, ( long ) image_kvPair.Value, encrypted );
-                    }
-                    else
-                    {
-                        Debug.LogError( "Trying to set not handled PlayerPrefs type: " + keyType );
-                        continue;
+                        // A failing entry is logged and skipped, and the rest of the image is still written.
+                        Debug.Log("ERROR SAVING DATA IMAGE: " + e );
                     }
                 }
             }
