@@ -251,6 +251,8 @@ public static class AchievementManager
 
             // Clear achievement progress, so it wont be reused with next restore.
             ObscuredPrefs.SetInt(GetAchievementPrefsKey(achievement), 0);
+            // Handed out now: a report that fails stores the steps again, so none live only in memory.
+            IncrementAchievementFromCache(achievement);
         }
     }
 
