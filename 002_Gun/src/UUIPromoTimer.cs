@@ -79,11 +79,12 @@ public class UUIPromoTimer : MonoBehaviour
 			}
 		}
 
+		// Cleared before the handler, which may start a new timer and store its coroutine here.
+		_timerCoroutine = null;
+
 		if (_onFinishedHandler != null) {
 			_onFinishedHandler ();
 		}
-
-		_timerCoroutine = null;
 	}
 
 	private void DisplayTimeLeft (long timeLeftSeconds)
