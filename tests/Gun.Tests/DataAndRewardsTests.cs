@@ -150,12 +150,13 @@ namespace Gun.Tests
         }
 
         [Fact]
-        public void ABadEntryInADataImageStopsTheRestWithoutThrowing()
+        public void ABadEntryInADataImageIsSkippedAndTheRestWrittenWithoutThrowing()
         {
             PersistentData.SetDataImage(new Dictionary<string, object> { { "first_ie", 5 }, { "bad_le", 5 }, { "late_ie", 6 } });
 
             Assert.Equal(5, PersistentData.GetInt("first"));
-            Assert.False(PersistentData.HasKey("late"));
+            Assert.False(PersistentData.HasKey("bad"));
+            Assert.Equal(6, PersistentData.GetInt("late"));
             Assert.Contains(Log, l => l.StartsWith("ERROR SAVING DATA IMAGE"));
         }
 
