@@ -99,6 +99,16 @@ namespace Gun.Tests
             Assert.Equal(100.0, Progress(AchievementManager.AchievementKeys.stars20));
             Assert.Equal(0, ObscuredPrefs.GetInt(AchievementManager.GetAchievementPrefsKey(AchievementManager.AchievementKeys.stars20)));
         }
+
+        // Steps restored from prefs whose report fails are saved again, not kept only in memory until a game quits.
+        [Fact]
+        public void Achievements_RestoredStepsThatFailToReport_StaySaved()
+        {
+            string key = AchievementManager.GetAchievementPrefsKey(AchievementManager.AchievementKeys.kill50);
+            ObscuredPrefs.SetInt(key, 7);
+            AchievementManager.RestoreAchievements();
+            Assert.Equal(7, ObscuredPrefs.GetInt(key));
+        }
             TutorialManager MakeTutorial()
         {
             var manager = new GameObject("TutorialManager").AddComponent<TutorialManager>();
@@ -159,6 +169,16 @@ namespace Gun.Tests
 
             StarBonusManager.AddStarInBox();
             Assert.Equal(0, StarBonusManager.starsInBox);
+        }
+
+        // The star bonus interval set after the first read is the one the timer restarts with.
+        [Fact]
+        public void StarBonus_TheIntervalSetIsTheOneTheTimerRestartsWith()
+        {
+            Assert.Equal(0, UserPreferences.TimeToNextStarBonus);
+            UserPreferences.TimeToNextStarBonus = 3600;
+            StarBonusTimeManager.ResetTimer();
+            Assert.Equal(3600, StarBonusTimeManager.TimeUntilNextBonus);
         }
     }
 }
