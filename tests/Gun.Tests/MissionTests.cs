@@ -284,5 +284,38 @@ namespace Gun.Tests
             Object.Destroy(tasks.gameObject); // the scene's end takes the tasks off the events
             EngineLoop.Tick();
         }
+
+        // An enemy told to stop before its first planned action, with no idle action ahead, turns the last one idle.
+        [Fact]
+        public void AnEnemyStoppedBeforeItsFirstShot_GoesIdleOnItsLastAction()
+        {
+            BuildMissionScene();
+            new GameObject("Camera - Main").transform.SetParent(GameObject.FindWithTag("Player").transform, false);
+            new GameObject("Dynamic");
+            Enemy enemy = MakeEnemy("a", 0f, 100f);
+            enemy.balance = ScriptableObject.CreateInstance<BalanceEnemy>(); // its balance asset: 1 for every property
+            enemy.balance.CreateInit();
+            foreach (FieldInfo f in typeof(BalanceEnemy).GetFields()) if (f.Name.StartsWith("prop_")) f.SetValue(enemy.balance, new System.Collections.Generic.List<BalanceProperty> { new BalanceProperty { _value = 1f } });
+            EnemyShooting shooting = enemy.gameObject.AddComponent<EnemyShooting>();
+            EngineLoop.Tick();
+
+            shooting.AddShootingActions(5f);
+            shooting.StopShooting();
+            Assert.Equal(EnemyShootingActionType.NOT_SHOOTING, Get<EnemyShootingAction>(shooting, "currentShootingAction").type);
+        }
+
+        // A timed task counts the mission's time up to its finish and no further.
+        [Fact]
+        public void ATimedTaskStopsCountingAtTheMissionsFinish()
+        {
+            var task = ScriptableObject.CreateInstance<TaskMissionTime>();
+            task.OnEnter();
+            Evt.Dispatch(TaskMissionTime.challengeStarted);
+            EngineLoop.RunFor(10f);
+            Evt.Dispatch(TaskMissionTime.challengeFinished);
+            EngineLoop.RunFor(5f);
+            task.OnExit();
+            Assert.InRange(task.Remains(), 9, 10);
+        }
     }
 }
