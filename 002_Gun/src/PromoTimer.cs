@@ -118,13 +118,15 @@ public class PromoTimer : MonoBehaviour
 			// the handler runs only once because the loop then ends.
 			if(timeLeft <= 0)
 			{
+				// Cleared before the handler, which may start a new countdown and store it here.
+				_timerCoroutine = null;
+
 				//Call promotion has run out
 				if(_onFinishedHandler != null)
 				{
 					_onFinishedHandler.Invoke();
 				}
 
-				_timerCoroutine = null;
 				yield break;
 			}
 		}
