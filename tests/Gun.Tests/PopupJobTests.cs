@@ -112,6 +112,24 @@ namespace Gun.Tests
             Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
         }
 
+        // Job 15: when the tile's offer runs out, the next one takes over the timer, which stops when that one is cleared too.
+        [Fact]
+        public void WhenTheTilesOfferRunsOut_TheNextOffersTimerStopsWhenItIsCleared()
+        {
+            PromotionController tile = PromotionTile();
+            EngineLoop.Tick();
+            var price = new Price(Currency.hard, 5);
+            TimePromotionData next = PeriodicalPromotions.SetPromotion(new TradableGoods(new VirtualGoodsPack { SoftCurrency = 1000, PackName = "Coin rain" }, price), 3600);
+            PeriodicalPromotions.SetPromotion(new TradableGoods(new VirtualGoodsPack { SoftCurrency = 500, PackName = "Flash" }, price), 1);
+            System.Threading.Thread.Sleep(1000); // the clock of offers is the wall clock
+            EngineLoop.RunFor(1f);
+            Assert.Equal("COIN RAIN", Text(tile, "promotionName"));
+
+            PeriodicalPromotions.ClearPromo(next);
+            EngineLoop.RunFor(1f);
+            Assert.Equal(string.Empty, Text(tile, "promotionTimeLeft"));
+        }
+
         // Job 15: an offer of 4500 coins at $2.99 over 3000 coins at $4.99: the tile's badge compares the prices the store gives.
         [Fact]
         public void AnIAPOffer_BadgeComparesTheStorePrices()
