@@ -112,22 +112,48 @@ namespace Gun.Tests
             Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
         }
 
-        // Job 15: when the tile's offer runs out, the next one takes over the timer, which stops when that one is cleared too.
-        [Fact]
-        public void WhenTheTilesOfferRunsOut_TheNextOffersTimerStopsWhenItIsCleared()
+        /// Two offers come while a promotion display shows: the one-second one runs out and the hour-long one takes over.
+        static TimePromotionData RunOutTheFirstOfTwoOffers()
         {
-            PromotionController tile = PromotionTile();
             EngineLoop.Tick();
             var price = new Price(Currency.hard, 5);
             TimePromotionData next = PeriodicalPromotions.SetPromotion(new TradableGoods(new VirtualGoodsPack { SoftCurrency = 1000, PackName = "Coin rain" }, price), 3600);
             PeriodicalPromotions.SetPromotion(new TradableGoods(new VirtualGoodsPack { SoftCurrency = 500, PackName = "Flash" }, price), 1);
             System.Threading.Thread.Sleep(1000); // the clock of offers is the wall clock
             EngineLoop.RunFor(1f);
+            return next;
+        }
+
+        // Job 15: when the tile's offer runs out, the next one takes over the timer, which stops when that one is cleared too.
+        [Fact]
+        public void WhenTheTilesOfferRunsOut_TheNextOffersTimerStopsWhenItIsCleared()
+        {
+            PromotionController tile = PromotionTile();
+            TimePromotionData next = RunOutTheFirstOfTwoOffers();
             Assert.Equal("COIN RAIN", Text(tile, "promotionName"));
 
             PeriodicalPromotions.ClearPromo(next);
             EngineLoop.RunFor(1f);
             Assert.Equal(string.Empty, Text(tile, "promotionTimeLeft"));
+        }
+
+        // Job 15: the same on the top bar's promotion, whose timer writes a uGUI text.
+        [Fact]
+        public void WhenTheTopBarsOfferRunsOut_TheNextOffersTimerStopsWhenItIsCleared()
+        {
+            TopBarPromotionController bar = Make<TopBarPromotionController>("TopBar", p =>
+            {
+                foreach (string text in new[] { "promotionName", "promotionTimeLeft", "_BadgeLabel" })
+                    Set(p, text, Path(p.transform, text, typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>());
+                Set(p, "promoTimer", Path(p.transform, "timer", typeof(UUIPromoTimer)).GetComponent<UUIPromoTimer>());
+                foreach (string group in new[] { "_TodaysBestDealGroup", "_PromoGroup", "_BadgeGroup", "_PromoMainIcon" }) Set(p, group, Path(p.transform, group));
+            });
+            TimePromotionData next = RunOutTheFirstOfTwoOffers();
+            Assert.Equal("COIN RAIN", ((UnityEngine.UI.Text)Get(bar, "promotionName")).text);
+
+            PeriodicalPromotions.ClearPromo(next);
+            EngineLoop.RunFor(1f);
+            Assert.Equal(string.Empty, ((UnityEngine.UI.Text)Get(bar, "promotionTimeLeft")).text);
         }
 
         // Job 15: an offer of 4500 coins at $2.99 over 3000 coins at $4.99: the tile's badge compares the prices the store gives.
