@@ -581,5 +581,21 @@ namespace Gun.Tests
             Assert.NotNull(plugin.DefaultUserProfile.CustomUserID);
             Assert.Equal(DeltaDNA.DDNA.Instance.UserID, plugin.DefaultUserProfile.CustomUserID);
         }
+
+        // A menu sprite's fade runs to its end and reports it, so it can be played again.
+        [Fact]
+        public void ASpriteFadeEndsAndReportsIt()
+        {
+            var go = new GameObject("sprite");
+            go.AddComponent<UISprite>();
+            var fade = (Galnovia.AnimEngine.UIAnimation)go.AddComponent(typeof(Galnovia.AnimEngine.UIAnimation).Assembly.GetType("Galnovia.AnimEngine.UISpriteFade"));
+            int finished = 0;
+            fade.OnFinished = () => finished++;
+
+            fade.Play();
+            EngineLoop.RunFor(5f);
+            Assert.Equal(1, finished);
+            Assert.False(fade.IsPlaying());
+        }
     }
 }
