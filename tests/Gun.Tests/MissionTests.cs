@@ -285,6 +285,21 @@ namespace Gun.Tests
             EngineLoop.Tick();
         }
 
+        // With fog off at the start, the camera's fog shader gets its distances for the zoom once the player's weapon is loaded.
+        [Fact]
+        public void TheCamerasFogDistancesAreSetOnceTheWeaponLoads()
+        {
+            RenderSettings.fog = false;
+            RenderSettings.fogStartDistance = 100f;
+            Shader.SetGlobalFloat("_FogNear", 0f);
+            var eye = new GameObject("WeaponCamera"); // the mission scene's, ready before the player's weapon loads
+            var zoom = eye.AddComponent<CameraZoomController>();
+            Set(zoom, "cameraSet", new[] { eye.AddComponent<Camera>() });
+            Set(eye.AddComponent<CameraShaderReplacer>(), "zoomController", zoom);
+            BuildMissionScene();
+            Assert.Equal(100f, Shader.GetGlobalFloat("_FogNear"));
+        }
+
         // An enemy told to stop before its first planned action, with no idle action ahead, turns the last one idle.
         [Fact]
         public void AnEnemyStoppedBeforeItsFirstShot_GoesIdleOnItsLastAction()
