@@ -69,8 +69,9 @@ namespace Gun.Tests
             return set;
         }
 
-        [Fact]
-        public void BrowsingToAWorldShowsItsMissions_AndAWorldAfterAnUnfinishedOneStaysLocked()
+        /// The map scene: two worlds (city, metro), the equipment, the UI map whose world view holds the map view,
+        /// and a button on the main screen that opens the first world.
+        static (ChallengeMissionSet city, ChallengeMissionSet metro, MapView map, MissionView missions, GameObject lockScreen, UIMapButton button) MapScene()
         {
             var city = World("city", 5);
             var metro = World("metro", 3);
@@ -134,13 +135,21 @@ namespace Gun.Tests
             missions.transform.SetParent(briefing.transform, false);
             root.AddComponent<UIMap>().defaultDefaultView = "mainScreen";
             EngineLoop.Tick();
-            city.CurrentPrimary = 2;
 
             var button = new GameObject("cityButton");
             button.transform.SetParent(main.view.transform, false);
             var mapButton = button.AddComponent<UIMapButton>();
             Scenes.Set(mapButton, "viewName", "worldView");
             Scenes.Set(mapButton, "setWorld", 0);
+            return (city, metro, map, missions, lockScreen, mapButton);
+        }
+
+        [Fact]
+        public void BrowsingToAWorldShowsItsMissions_AndAWorldAfterAnUnfinishedOneStaysLocked()
+        {
+            var (city, metro, map, missions, lockScreen, mapButton) = MapScene();
+            GameObject button = mapButton.gameObject;
+            city.CurrentPrimary = 2;
             button.SendMessage("OnClick");
             EngineLoop.Tick(5);
 
@@ -171,6 +180,41 @@ namespace Gun.Tests
             Assert.Equal("MAPSTAGE 2", Get<UILabel>(map, "stageNumber").text);
             Assert.Contains(" 1/3", missions.missionCounter.text);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // The spec ops story comes up on a world with spec ops open; closing it marks the mission introduced and does not show it again.
+        [Fact]
+        public void TheSpecOpsStoryClosedOnTheMap_IsNotShownAgain()
+        {
+            var scene = MapScene();
+            var loader = new GameObject("PopupLoader");
+            loader.SetActive(false);
+            var popups = loader.AddComponent<PopupLoader>();
+            popups.Camera2D = new GameObject("2D").AddComponent<Camera>();
+            popups.Camera3D = new GameObject("3D").AddComponent<Camera>();
+            loader.SetActive(true);
+            var prefab = new GameObject("StoryPopup");
+            prefab.SetActive(false);
+            Fill(prefab.AddComponent<StoryPopup>(), 0).gameObject.AddComponent<Animator>();
+            Func<string, UnityEngine.Object> assets = AssetBundles.AssetBundleManager.AssetSource;
+            AssetBundles.AssetBundleManager.AssetSource = name => name == "StoryPopup-Prefab" ? prefab : assets(name);
+            scene.city.specOps[0].missionScene.localizedNameKey = "citySpecOps1"; // its name, as the mission's asset holds it
+            scene.city.CurrentPrimary = 8;
+            scene.button.SendMessage("OnClick");
+            EngineLoop.Tick(5);
+
+            StoryPopup popup = StoryPopup.Instance;
+            Assert.True(popup.gameObject.activeSelf);
+            var tap = Get<UIButtonDelegate>(popup, "_TapToCloseButton");
+            UIButtonDelegate.UIDelegate shown = tap.onClickHandler;
+            tap.gameObject.SendMessage("OnClick");
+            popup.GetComponent<Animator>().Play("Hidden"); // the hide animation ends
+            EngineLoop.Tick(3);
+
+            Assert.Same(shown, tap.onClickHandler); // the close did not show the story again (a showing re-wires this)
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            Assert.False(popup.gameObject.activeSelf);
+            Assert.True(scene.city.specOps[0].Introduced);
         }
     }
 }
