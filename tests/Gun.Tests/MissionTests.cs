@@ -285,6 +285,27 @@ namespace Gun.Tests
             EngineLoop.Tick();
         }
 
+        // A duel over common targets ends when its last target is shot, and sends who scored most.
+        [Fact]
+        public void ATargetsDuelEndsAtItsLastTarget_AndSendsTheWinner()
+        {
+            BuildMissionScene();
+            var go = new GameObject("Duel");
+            go.SetActive(false);
+            var duel = go.AddComponent<PvPCommonTargetsDuel>();
+            Set(duel, "_VirtualShooterGO", new GameObject("VirtualShooter"));
+            Set(duel, "_targets", new AbstractTargetBoard[2]);
+            go.SetActive(true);
+            string result = null;
+            EvtDelegate<string> onResult = r => result = r;
+            Evt<string>.Register(PvPMissionBehaviour.Events.PvP_RESULT, onResult);
+
+            Evt<float, GameObject, string>.Dispatch(AbstractTargetBoard.Events.TARGET_SHOT, 5f, null, "player");
+            Evt<float, GameObject, string>.Dispatch(AbstractTargetBoard.Events.TARGET_SHOT, 3f, null, "Opponent");
+            Evt<string>.Unregister(PvPMissionBehaviour.Events.PvP_RESULT, onResult);
+            Assert.Equal("WINNER: player", result);
+        }
+
         // With fog off at the start, the camera's fog shader gets its distances for the zoom once the player's weapon is loaded.
         [Fact]
         public void TheCamerasFogDistancesAreSetOnceTheWeaponLoads()
