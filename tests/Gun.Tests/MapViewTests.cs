@@ -187,12 +187,7 @@ namespace Gun.Tests
         public void TheSpecOpsStoryClosedOnTheMap_IsNotShownAgain()
         {
             var scene = MapScene();
-            var loader = new GameObject("PopupLoader");
-            loader.SetActive(false);
-            var popups = loader.AddComponent<PopupLoader>();
-            popups.Camera2D = new GameObject("2D").AddComponent<Camera>();
-            popups.Camera3D = new GameObject("3D").AddComponent<Camera>();
-            loader.SetActive(true);
+            ShopTests.Make<PopupLoader>("Popups", null, "Camera2D", new GameObject("2D").AddComponent<Camera>(), "Camera3D", new GameObject("3D").AddComponent<Camera>());
             var prefab = new GameObject("StoryPopup");
             prefab.SetActive(false);
             Fill(prefab.AddComponent<StoryPopup>(), 0).gameObject.AddComponent<Animator>();
