@@ -120,7 +120,7 @@ namespace Gun.Tests
             TimePromotionData next = PeriodicalPromotions.SetPromotion(new TradableGoods(new VirtualGoodsPack { SoftCurrency = 1000, PackName = "Coin rain" }, price), 3600);
             PeriodicalPromotions.SetPromotion(new TradableGoods(new VirtualGoodsPack { SoftCurrency = 500, PackName = "Flash" }, price), 1);
             System.Threading.Thread.Sleep(1000); // the clock of offers is the wall clock
-            EngineLoop.RunFor(1f);
+            EngineLoop.RunFor(2f);
             return next;
         }
 
