@@ -81,6 +81,16 @@ namespace Gun.Tests
             EngineLoop.Tick();
         }
 
+        /// An enemy's balance asset: the hp given, 1 for every other property.
+        internal static BalanceEnemy EnemyBalance(float hp)
+        {
+            BalanceEnemy balance = ScriptableObject.CreateInstance<BalanceEnemy>();
+            balance.CreateInit();
+            foreach (FieldInfo f in typeof(BalanceEnemy).GetFields())
+                if (f.Name.StartsWith("prop_")) f.SetValue(balance, new System.Collections.Generic.List<BalanceProperty> { new BalanceProperty { _value = f.Name == "prop_hp" ? hp : 1f } });
+            return balance;
+        }
+
         /// The shared scene's bullet pool, both of its prefabs a bullet with its trail.
         internal static void MakeBulletsPool()
         {
@@ -329,9 +339,7 @@ namespace Gun.Tests
             new GameObject("Camera - Main").transform.SetParent(GameObject.FindWithTag("Player").transform, false);
             new GameObject("Dynamic");
             Enemy enemy = MakeEnemy("a", 0f, 100f);
-            enemy.balance = ScriptableObject.CreateInstance<BalanceEnemy>(); // its balance asset: 1 for every property
-            enemy.balance.CreateInit();
-            foreach (FieldInfo f in typeof(BalanceEnemy).GetFields()) if (f.Name.StartsWith("prop_")) f.SetValue(enemy.balance, new System.Collections.Generic.List<BalanceProperty> { new BalanceProperty { _value = 1f } });
+            enemy.balance = EnemyBalance(100f);
             EnemyShooting shooting = enemy.gameObject.AddComponent<EnemyShooting>();
             EngineLoop.Tick();
 

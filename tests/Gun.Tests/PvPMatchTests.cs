@@ -139,10 +139,7 @@ namespace Gun.Tests
             prefab.AddComponent<AnimationStateController>().stateSet = ScriptableObject.CreateInstance<AnimationStateSet>();
             Enemy enemy = prefab.AddComponent<Enemy>();
             enemy.customBalance = true;
-            enemy.balance = ScriptableObject.CreateInstance<BalanceEnemy>(); // its balance asset: 10 hp, 1 for the rest
-            enemy.balance.CreateInit();
-            foreach (FieldInfo f in typeof(BalanceEnemy).GetFields().Where(f => f.Name.StartsWith("prop_")))
-                f.SetValue(enemy.balance, new List<BalanceProperty> { new BalanceProperty { _value = f.Name == "prop_hp" ? 10f : 1f } });
+            enemy.balance = MissionSceneTest.EnemyBalance(10f); // its balance asset: 10 hp, 1 for the rest
             prefab.AddComponent<EnemyShooting>();
             prefab.AddComponent<Fx_MuzzleFlash>();
             foreach (var part in new[] { ("EnemyHead", 1.8f), ("Enemy", 1f) })
